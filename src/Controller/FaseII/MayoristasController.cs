@@ -1,0 +1,79 @@
+using Model.Entities;
+using Model.Abstract;
+using Model.Concrete;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace Controller.FaseII
+{
+    /// <summary>
+    /// Imports a wholesaler's price list from a spreadsheet into SQL storage, updating products
+    /// that exist and inserting new ones.
+    /// </summary>
+    public class MayoristasController
+    {
+        private IMayoristaRepository mayoristaRepository;
+        private IMayoristaProductoRepository productosRepository;
+        private IMayoristaProductoRepository excelProductosRepository;
+
+        public MayoristasController(IMayoristaRepository mayoristaRepository,
+            IMayoristaProductoRepository productosRepository, IMayoristaProductoRepository excelProductosRepository)
+        {
+            this.mayoristaRepository = mayoristaRepository;
+            this.productosRepository = productosRepository;
+            this.excelProductosRepository = excelProductosRepository;
+        }
+
+        public bool importar( int mayoristaId, string pathFile)
+        {
+            var result = true;
+            ((ExcelMayoristaProductoRepository)this.excelProductosRepository).PathFile = pathFile;
+            List<MayoristaProducto> productosNuevos = this.excelProductosRepository.getProductosBy(mayoristaId).ToList();
+            if (productosNuevos.Count > 0)
+            {
+                foreach (var producto in productosNuevos)
+                {
+                    bool exist = productosRepository.exist(producto);
+                    if (exist)
+                    {
+                        // The update result is ignored, so only failed inserts make the import
+                        // return false.
+                        this.productosRepository.update(producto);
+                    }
+                    else
+                    {
+                        // After one failed insert, && skips every later insert, though updates
+                        // still run.
+                        result = result && this.productosRepository.save(producto);
+                    }
+                }
+            }
+            return result;
+        }
+
+        public IEnumerable<MayoristaProducto> getProductosBy(int mayoristaId)
+        {
+            var data = this.productosRepository.getProductosBy(mayoristaId);
+            return data;
+        }
+
+        public Mayorista getMayoristaBy(int id)
+        {
+            var mayorista = mayoristaRepository.getById(id);
+            return mayorista;
+        }
+
+        public bool update(Mayorista mayorista)
+        {
+            var result = mayoristaRepository.update(mayorista);
+            return result;
+        }
+
+        public static MayoristasController getInstance()
+        {
+            MayoristasController mayoCont = new MayoristasController(
+                new SqlMayoristaRepository(), new SqlMayoristaProductoRepository(), new ExcelMayoristaProductoRepository());
+            return mayoCont;
+        }
+    }
+} 

@@ -1,0 +1,292 @@
+using System;
+using System.Collections.Generic;
+using System.ComponentModel;
+using System.Drawing;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using ABB.Robotics.RobotStudio.Stations;
+using ValleTia.GUISupport;
+using RobotStudio.API.Internal;
+using Bitmap = System.Drawing.Bitmap;
+
+
+namespace ValleTia.Controller
+{
+  internal class LibraryLoadCtrl : UserControl, IDialogPage
+  {
+    private ListView listView;
+    private Label label2;
+    private Button buttonBrowse;
+    private ColumnHeader columnHeader1;
+    private Label labelExistingLibraries;
+    private ComboBox comboBoxExistingLibraries;
+    private Label label1;
+    private PictureBox pictureBox1;
+
+    internal LibraryLoadCtrl(List<StationVcMapper.LibraryInfo> libraries, string title, string oldLibraryId, bool browseMode)
+    {
+      this.InitializeComponent();
+      WinFormsUtils.ScaleColumns(this.listView);
+      this.Caption = string.Format(ControllerResource.SelectLibraryFor, (object) title);
+      this.PopulateListView((IEnumerable<StationVcMapper.LibraryInfo>) libraries, oldLibraryId);
+      if (browseMode)
+      {
+        // In browse mode label2 holds a format string that takes the title.
+        this.label2.Text = string.Format(this.label2.Text, (object) title);
+        this.PopulateExistingLibraries();
+      }
+      else
+      {
+        // Outside browse mode only the list is offered, so the browse button, existing mechanisms
+        // and preview are hidden, and the caption label is aligned with the list.
+        this.label2.Text = this.Caption;
+        this.comboBoxExistingLibraries.Visible = false;
+        this.labelExistingLibraries.Visible = false;
+        this.buttonBrowse.Visible = false;
+        this.pictureBox1.Visible = false;
+        this.label1.Left = this.listView.Left;
+      }
+    }
+
+    private void PopulateExistingLibraries()
+    {
+      ABB.Robotics.RobotStudio.Stations.Station activeStation = ABB.Robotics.RobotStudio.Stations.Station.ActiveStation;
+      // Without an active station the combo stays empty.
+      if (activeStation == null)
+        return;
+      // Walks the whole component tree through ChildInstances and keeps only mechanisms with at
+      // least one joint.
+      IEnumerable<ABB.Robotics.RobotStudio.Stations.Mechanism> source = activeStation.GraphicComponents.Descendants<GraphicComponent>((Func<GraphicComponent, IEnumerable<GraphicComponent>>) (g => g.ChildInstances)).OfType<ABB.Robotics.RobotStudio.Stations.Mechanism>().Where<ABB.Robotics.RobotStudio.Stations.Mechanism>((Func<ABB.Robotics.RobotStudio.Stations.Mechanism, bool>) (m => m.GetJointTypes().Length != 0));
+      foreach (ABB.Robotics.RobotStudio.Stations.Mechanism mechanism in source)
+        this.comboBoxExistingLibraries.Items.Add((object) new StationVcMapper.LibraryInfo((GraphicComponent) mechanism));
+    }
+
+    private void PopulateListView(IEnumerable<StationVcMapper.LibraryInfo> libraries, string oldLibraryId)
+    {
+      foreach (StationVcMapper.LibraryInfo library in libraries)
+      {
+        ListViewItem listViewItem = new ListViewItem();
+        listViewItem.Text = library.ToString();
+        // Preselects the previously chosen library, if it is listed.
+        listViewItem.Selected = library.LibraryId == oldLibraryId;
+        listViewItem.Tag = (object) library;
+        this.listView.Items.Add(listViewItem);
+      }
+    }
+
+    private void InitializeComponent()
+    {
+      ComponentResourceManager componentResourceManager = new ComponentResourceManager(typeof (LibraryLoadCtrl));
+      this.listView = new ListView();
+      this.columnHeader1 = new ColumnHeader();
+      this.label2 = new Label();
+      this.buttonBrowse = new Button();
+      this.labelExistingLibraries = new Label();
+      this.comboBoxExistingLibraries = new ComboBox();
+      this.pictureBox1 = new PictureBox();
+      this.label1 = new Label();
+      ((ISupportInitialize) this.pictureBox1).BeginInit();
+      this.SuspendLayout();
+      this.listView.Columns.AddRange(new ColumnHeader[1]
+      {
+        this.columnHeader1
+      });
+      this.listView.FullRowSelect = true;
+      this.listView.HeaderStyle = ColumnHeaderStyle.Nonclickable;
+      this.listView.HideSelection = false;
+      componentResourceManager.ApplyResources((object) this.listView, "listView");
+      this.listView.MultiSelect = false;
+      this.listView.Name = "listView";
+      this.listView.UseCompatibleStateImageBehavior = false;
+      this.listView.View = View.Details;
+      this.listView.SelectedIndexChanged += new EventHandler(this.listView_SelectedIndexChanged);
+      this.listView.DoubleClick += new EventHandler(this.listView_DoubleClick);
+      componentResourceManager.ApplyResources((object) this.columnHeader1, "columnHeader1");
+      this.label2.FlatStyle = FlatStyle.System;
+      componentResourceManager.ApplyResources((object) this.label2, "label2");
+      this.label2.Name = "label2";
+      componentResourceManager.ApplyResources((object) this.buttonBrowse, "buttonBrowse");
+      this.buttonBrowse.Name = "buttonBrowse";
+      this.buttonBrowse.Click += new EventHandler(this.buttonBrowse_Click);
+      componentResourceManager.ApplyResources((object) this.labelExistingLibraries, "labelExistingLibraries");
+      this.labelExistingLibraries.FlatStyle = FlatStyle.System;
+      this.labelExistingLibraries.Name = "labelExistingLibraries";
+      this.comboBoxExistingLibraries.DropDownStyle = ComboBoxStyle.DropDownList;
+      this.comboBoxExistingLibraries.FormattingEnabled = true;
+      componentResourceManager.ApplyResources((object) this.comboBoxExistingLibraries, "comboBoxExistingLibraries");
+      this.comboBoxExistingLibraries.Name = "comboBoxExistingLibraries";
+      this.comboBoxExistingLibraries.SelectedValueChanged += new EventHandler(this.comboBoxExistingLibraries_SelectedValueChanged);
+      this.pictureBox1.BorderStyle = BorderStyle.FixedSingle;
+      componentResourceManager.ApplyResources((object) this.pictureBox1, "pictureBox1");
+      this.pictureBox1.Name = "pictureBox1";
+      this.pictureBox1.TabStop = false;
+      componentResourceManager.ApplyResources((object) this.label1, "label1");
+      this.label1.Name = "label1";
+      componentResourceManager.ApplyResources((object) this, "$this");
+      this.AutoScaleMode = AutoScaleMode.Font;
+      this.Controls.Add((Control) this.label1);
+      this.Controls.Add((Control) this.pictureBox1);
+      this.Controls.Add((Control) this.comboBoxExistingLibraries);
+      this.Controls.Add((Control) this.labelExistingLibraries);
+      this.Controls.Add((Control) this.buttonBrowse);
+      this.Controls.Add((Control) this.label2);
+      this.Controls.Add((Control) this.listView);
+      this.Name = nameof (LibraryLoadCtrl);
+      ((ISupportInitialize) this.pictureBox1).EndInit();
+      this.ResumeLayout(false);
+      this.PerformLayout();
+    }
+
+    private void listView_SelectedIndexChanged(object sender, EventArgs e)
+    {
+      // With no single selection, the preview and caption are cleared.
+      Image image = (Image) null;
+      string str = string.Empty;
+      if (this.listView.SelectedIndices.Count == 1)
+      {
+        // List and combo selections are kept exclusive: choosing here clears the combo, and
+        // choosing in the combo clears the list. GetSelectedLibrary and CanApply rely on at most
+        // one being set.
+        this.comboBoxExistingLibraries.SelectedIndex = -1;
+        StationVcMapper.LibraryInfo tag = this.listView.SelectedItems[0].Tag as StationVcMapper.LibraryInfo;
+        if (tag.LibraryId != null)
+        {
+          string fileName = (string) null;
+          // A LibraryId starting with "{" is the unique id of an object in the active station, and
+          // its preview comes from that object's library file. Any other id is taken as the
+          // library file path itself.
+          if (tag.LibraryId.StartsWith("{"))
+          {
+            if (ABB.Robotics.RobotStudio.Stations.Station.ActiveStation.GetObjectFromUniqueId(tag.LibraryId) is GraphicComponent objectFromUniqueId && objectFromUniqueId.Library != null)
+              fileName = objectFromUniqueId.Library.FileInfo.FullName;
+          }
+          else
+            fileName = tag.LibraryId;
+          if (!string.IsNullOrEmpty(fileName))
+          {
+            LibInfo libInfo = LibInfoCache.GetLibInfo(fileName);
+            if (libInfo != null)
+            {
+              image = libInfo.Image;
+              str = libInfo.Caption;
+            }
+          }
+        }
+        else if (tag.LibraryType != null)
+        {
+          string str1 = tag.LibraryType.Attribute((XName) "preview")?.Value;
+          if (!string.IsNullOrEmpty(str1))
+          {
+            // The preview file name is resolved relative to the library type's "path" attribute.
+            string path = Path.Combine(tag.LibraryType.Attribute((XName) "path").Value, str1);
+            if (File.Exists(path))
+              image = (Image) new Bitmap(path);
+          }
+        }
+      }
+      this.pictureBox1.Image = image;
+      this.label1.Text = str;
+      EventHandler canApplyChanged = this.CanApplyChanged;
+      if (canApplyChanged == null)
+        return;
+      canApplyChanged((object) this, EventArgs.Empty);
+    }
+
+    private void buttonBrowse_Click(object sender, EventArgs e)
+    {
+      ShellOpenProjectDialog openProjectDialog = new ShellOpenProjectDialog(ProjectFileTypes.Libraries);
+      ((ShellFileDialog) openProjectDialog).Title = this.Caption;
+      if (((ShellFileDialog) openProjectDialog).ShowDialog((IWin32Window) this) != DialogResult.OK)
+        return;
+      ListViewItem listViewItem = this.listView.Items.Cast<ListViewItem>().FirstOrDefault<ListViewItem>((Func<ListViewItem, bool>) (i =>
+      {
+        StationVcMapper.LibraryInfo tag = i.Tag as StationVcMapper.LibraryInfo;
+        // A Tag may hold a LibraryInfo or a plain path string. The paths are compared ignoring
+        // case so that browsing again to a listed file reselects it instead of adding a duplicate.
+        string b = tag != null ? tag.LibraryId : i.Tag as string;
+        return string.Equals(((ShellFileDialog) openProjectDialog).FileName, b, StringComparison.OrdinalIgnoreCase);
+      }));
+      if (listViewItem == null)
+      {
+        listViewItem = new ListViewItem()
+        {
+          Checked = false,
+          Text = Path.GetFileNameWithoutExtension(((ShellFileDialog) openProjectDialog).FileName),
+          Tag = (object) new StationVcMapper.LibraryInfo(((ShellFileDialog) openProjectDialog).FileName)
+        };
+        this.listView.Items.Add(listViewItem);
+      }
+      // Selecting the item raises SelectedIndexChanged, which refreshes the preview and clears the
+      // combo.
+      listViewItem.Selected = true;
+    }
+
+    private void listView_DoubleClick(object sender, EventArgs e)
+    {
+      this.Activated((object) this, new EventArgs());
+    }
+
+    internal StationVcMapper.LibraryInfo GetSelectedLibrary()
+    {
+      // A list selection takes precedence over the combo.
+      if (this.listView.SelectedIndices.Count == 1)
+        return this.listView.SelectedItems[0].Tag as StationVcMapper.LibraryInfo;
+      if (this.comboBoxExistingLibraries.SelectedIndex != -1)
+        return this.comboBoxExistingLibraries.SelectedItem as StationVcMapper.LibraryInfo;
+      return (StationVcMapper.LibraryInfo) null;
+    }
+
+    private void comboBoxExistingLibraries_SelectedValueChanged(object sender, EventArgs e)
+    {
+      if (this.comboBoxExistingLibraries.SelectedIndex != -1)
+        this.listView.SelectedIndices.Clear();
+      EventHandler canApplyChanged = this.CanApplyChanged;
+      if (canApplyChanged == null)
+        return;
+      canApplyChanged((object) this, EventArgs.Empty);
+    }
+
+    public bool Apply()
+    {
+      if (this.listView.SelectedItems.Count == 1)
+      {
+        StationVcMapper.LibraryInfo tag = this.listView.SelectedItems[0].Tag as StationVcMapper.LibraryInfo;
+        if (tag.LibraryType != null)
+        {
+          // A null result means the configuration dialog was dismissed, so Apply fails and the
+          // page stays open. Otherwise the configured info replaces the tag and is what
+          // GetSelectedLibrary returns.
+          StationVcMapper.LibraryInfo newTag = StationVcMapper.ShowLibraryConfigDlg(tag.LibraryType, this);
+          if (newTag == null)
+            return false;
+          this.listView.SelectedItems[0].Tag = (object) newTag;
+        }
+      }
+      return true;
+    }
+
+    public string Caption { get; private set; }
+
+    public Bitmap Icon
+    {
+      get
+      {
+        return (Bitmap) null;
+      }
+    }
+
+    public bool CanApply
+    {
+      get
+      {
+        return this.listView.SelectedIndices.Count == 1 || this.comboBoxExistingLibraries.SelectedIndex != -1;
+      }
+    }
+
+    public event EventHandler CanApplyChanged;
+
+    public event EventHandler Activated;
+  }
+}
