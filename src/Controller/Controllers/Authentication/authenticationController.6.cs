@@ -127,7 +127,7 @@ namespace Controller.Controllers.Authentication
 
             var connectionstring = new MySqlConnectionStringBuilder
             {
-                Server = "203.0.113.10",
+                Server = _subDatabaseServer,
                 Database = companyModel.company_name,
                 UserID = "admin",
                 Password = "YOUR_DB_PASSWORD"
