@@ -18,7 +18,6 @@ namespace ValleTia.Controller
 	using ValleTia.EventRecorder;
 	using ValleTia.Framework;
 	using ValleTia.GUISupport;
-	using ValleTia.GUISupport.WpfControls;
 	using RobotStudio.API.Internal;
 	using RobotStudio.Services.Controller;
 	using RobotStudio.Services.RobApi;

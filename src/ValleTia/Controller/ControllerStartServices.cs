@@ -1,14 +1,11 @@
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
-using ABB.Robotics.RobotStudio.UI.General;
 using ValleTia.GUISupport;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations.Forms;
 using System.Resources;
 using System.Xml.Serialization;
-using ValleTia.RobAPIWrapper;
-using ValleTia.ControllersAPI;
 using Interop.LgVCHelper;
 using ValleTia.RapidCommands;
 using RobotStudio.API.Internal;

@@ -5,12 +5,12 @@ using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio.Stations.Forms;
 using ABB.Robotics.RobotStudio;
 using Interop.LgVCHelper;
-using StationLogic;
+using ValleTia.StationLogic;
 using System.IO;
 using System.Text;
 using ValleTia.GUISupport;
 using System.Windows.Forms;
-using ABB.Robotics.RobotStudio.Service.Controller;
+using RobotStudio.Services.Controller;
 using ABB.Robotics.RobotStudio.Environment;
 using RobotStudio.API.Internal;
 
@@ -542,6 +542,13 @@ namespace ValleTia.Controller
             }
             return true;
         }
+
+        public System.Threading.Tasks.Task<bool> ApplyAsync() => System.Threading.Tasks.Task.FromResult(Apply());
+
+        /// <summary>
+        /// The frames are written to the station, so no restart follows.
+        /// </summary>
+        public bool RestartRequired() => false;
 
         public event EventHandler ContentChanged;
 

@@ -15,7 +15,7 @@ using System.Drawing;
 using System.Threading.Tasks;
 using ValleTia.GUISupport;
 using ValleTia.StationLogic;
-using StationVcMapper;
+using static ValleTia.Controller.StationVcMapper;
 using ApiServices = RobotStudio.API.Internal.ApiServices;
 using Vector3 = ABB.Robotics.Math.Vector3;
 using System.ComponentModel;

@@ -2,7 +2,6 @@ using System.Linq;
 using System.Threading.Tasks;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.Transfer;
 using RobotStudio.API;
 using RobotStudio.API.Internal;
 

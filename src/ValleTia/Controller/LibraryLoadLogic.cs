@@ -46,7 +46,7 @@ namespace ValleTia.Controller
 		/// <summary>
 		/// List of the kinematics of the mechanical units in the system type
 		/// </summary>
-		private List<MechUnitInfo> m_mechunitsToLibraryList = new List<MechUnitInfo>();
+		private List<StationVCManager.MechUnitInfo> m_mechunitsToLibraryList = new List<StationVCManager.MechUnitInfo>();
 		/// <summary>
 		/// Map that has mechanical unit type as key and as values a list of the robot models that can
 		/// be mounted of the mechanical unit
@@ -117,7 +117,7 @@ namespace ValleTia.Controller
 		/// <summary>
 		/// Returns the mechunits found in the controller and the libraries associated with them
 		/// </summary>
-		public MechUnitInfo[] GetLibrariesToLoad()
+		public StationVCManager.MechUnitInfo[] GetLibrariesToLoad()
 		{
 			// Holds only the units that SetupMechunitsAndLibrariesMapping kept; empty until that
 			// method has run.
@@ -150,7 +150,7 @@ namespace ValleTia.Controller
 			//Find the manipulators for LOAD
 			for (int j = 0; j < noOfManagedMechUnits; j++)
 			{
-				MechUnitInfo mUnit = new MechUnitInfo();
+				StationVCManager.MechUnitInfo mUnit = new StationVCManager.MechUnitInfo();
 				Matrix4d mMatrix = new Matrix4d();
 				vcExtAxis.GetManipulator(j,ref mUnit.MechanicalUnitName, ref mUnit.LibraryType,
 					ref mMatrix, ref mUnit.noOfAxis, ref mUnit.BaseFrameMovedByMechUnit);
@@ -231,7 +231,7 @@ namespace ValleTia.Controller
 		/// LibraryLoadDialog.
 		/// </summary>
 		/// <param name="mechUnitInfo">Mechanical unit to set up a model for</param>
-		public bool UpdateLibrary(ref MechUnitInfo mechUnitInfo)
+		public bool UpdateLibrary(ref StationVCManager.MechUnitInfo mechUnitInfo)
 		{
 			double tracklength = 0.0;
 			string irbcarriedname = String.Empty;

@@ -1,10 +1,6 @@
 using System.Windows.Forms;
-using ABB.Robotics.Controllers;
-using ABB.Robotics.RobotStudio.Controllers.Intelligence;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
-using ValleTia.RobAPIWrapper;
-using ValleTia.ControllersAPI;
 using Interop.LgVCHelper;
 using RobotStudio.API.Internal;
 

@@ -16,7 +16,6 @@ using System.Windows;
 using RobotStudio.UI.Controller;
 using System.Collections.Generic;
 using ABB.Robotics.RobotStudio.Stations;
-using Sp.Agent.Installation.Details;
 using System;
 using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Diagnostics;

@@ -21,13 +21,10 @@ using ABB.Robotics.RobotStudio.Stations;
 
 using ValleTia.AttachmentManager;
 using ValleTia.Controller;
-using ValleTia.ControllersAPI;
 using ValleTia.GUISupport;
 using ValleTia.RapidCommands;
 using ValleTia.RapidServices;
 using ValleTia.RapidSync;
-using ValleTia.RobotStudio.GUISupport;
-using ValleTia.RobotStudio.Stations;
 using ValleTia.StationLogic;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.Controller;

@@ -10,7 +10,7 @@ using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Diagnostics;
 using ABB.Robotics.RobotStudio.Environment;
-using ABB.Robotics.RobotStudio.Selection;
+using static ABB.Robotics.RobotStudio.Selection;
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;
 using RobotStudio.API.Internal;

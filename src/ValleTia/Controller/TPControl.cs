@@ -9,19 +9,12 @@ using ABB.Robotics.RobotStudio.Diagnostics;
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;
 using System.Runtime.Remoting;
-using ABB.Robotics.RobotStudio.Controllers.Intelligence;
 using MessageBox = System.Windows.Forms.MessageBox;
-using ValleTia.RobAPIWrapper;
 using RobotStudio.API.Internal;
-using ValleTia.ControllersAPI;
 using ValleTia.RapidCommands;
-using ABB.Robotics.RobotStudio.Controllers.RapidCommandCreators;
 using System.CodeDom;
 using System.Xml.Serialization;
-using ABB.Robotics.RobotStudio.Midas;
-using ABB.Robotics.RobotStudio.Controllers.RapidCommandInterpreters;
 using Interop.UiControllerSystem;
-using ValleTia.FramesABB;
 
 namespace ValleTia.Controller
 {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 using System.Drawing;
 using System.Collections;
 
-using ABB.Robotics.RobotStudio.Project;
+using static ABB.Robotics.RobotStudio.Project;
 
 using ABB.Robotics.RobotStudio.Stations;
 using ValleTia.GUISupport;

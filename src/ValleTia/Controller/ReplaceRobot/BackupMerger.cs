@@ -9,9 +9,6 @@ namespace ValleTia.Controller.ReplaceRobot
 
     using RobotStudio.API.Internal;
     using RobotStudio.Services.RobApi;
-    using RobotStudio.Services.RobApi.Backup;
-    using RobotStudio.Services.RobApi.Internal;
-    using RobotStudio.UI.ExtensionManagement;
 
     /// <summary>
     /// Builds the restore image from two backups of the same controller. The backup taken before

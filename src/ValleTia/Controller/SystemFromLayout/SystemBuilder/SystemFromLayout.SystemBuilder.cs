@@ -3,11 +3,11 @@ using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
-using GUISupport;
+using ValleTia.GUISupport;
 using RobotStudio.UI.Controller;
 using RobotStudio.UI.Modeling;
 using RobotStudio.UI.Rapid;
-using StationLogic;
+using ValleTia.StationLogic;
 using System.Windows;
 
 namespace ValleTia.Controller.SystemFromLayout.SystemBuilder

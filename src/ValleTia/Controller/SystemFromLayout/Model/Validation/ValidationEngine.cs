@@ -9,7 +9,6 @@ namespace ValleTia.Controller.SystemFromLayout.Model.Validation
     using ABB.Robotics.RobotStudio.Stations;
     using RobotStudio.API.Internal;
     using RobotStudio.API.Internal.ExtensionManagement;
-    using RobotStudio.Services.RapidDom;
     using RobotStudio.Services.RobApi;
     using RobotStudio.Services.Systems;
 
