@@ -85,13 +85,6 @@ namespace ABB.Robotics.RobotStudio.UI
 		public string Text { get; set; }
 	}
 
-	public partial class WpfTreeView
-	{
-		public dynamic AdjustColumnWidths(object p0) { return default; }
-		public dynamic GetObjectFromElement(object p0) { return default; }
-		public global::RobotStudio.API.Internal.TreeModel TreeModel { get; set; }
-		public global::System.Windows.Controls.GridView View { get; set; }
-	}
 
 	public partial class WpfCheckedTreeNode_Children : global::System.Collections.Generic.List<global::ABB.Robotics.RobotStudio.UI.WpfTreeNode>
 	{

@@ -146,16 +146,7 @@ namespace RobotStudio.API.Internal
 		public bool UserFrameProgrammed { get; set; }
 	}
 
-	public partial class ShellKeys
-	{
-		public static object NormalWindow { get; set; }
-	}
 
-	public partial class SkinKeys
-	{
-		public static object GalleryBackgroundBrushKey { get; set; }
-		public static object NormalForegroundBrushKey { get; set; }
-	}
 
 	public partial class SolutionFolders
 	{

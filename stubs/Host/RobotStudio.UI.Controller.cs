@@ -19,16 +19,6 @@ namespace RobotStudio.UI.Controller
 		public string SystemId { get; set; }
 	}
 
-	public partial class CreateVcCtrl
-	{
-		public global::System.Threading.Tasks.Task<string> CreateController() { return default; }
-		public static void HandleVcCreationException(object p0) { }
-		public void Init() { }
-		public bool IsInputOk { get; set; }
-		public bool IsTemplateChecked { get; set; }
-		public dynamic LocationModel { get; set; }
-		public event global::System.Action<object, global::System.ComponentModel.PropertyChangedEventArgs> PropertyChanged;
-	}
 
 	public partial class ListSystemsCtrl
 	{

@@ -1,0 +1,18 @@
+// Stand-in for the host program's GUISupport assembly: the resource keys of its styles and skin
+// (the plug-in's XAML names this assembly).
+using System.Windows;
+
+namespace RobotStudio.API.Internal
+{
+	public static class ShellKeys
+	{
+		public static ResourceKey NormalWindow { get; } = new ComponentResourceKey(typeof(ShellKeys), nameof(NormalWindow));
+	}
+
+	public static class SkinKeys
+	{
+		public static ResourceKey GalleryBackgroundBrushKey { get; } = new ComponentResourceKey(typeof(SkinKeys), nameof(GalleryBackgroundBrushKey));
+
+		public static ResourceKey NormalForegroundBrushKey { get; } = new ComponentResourceKey(typeof(SkinKeys), nameof(NormalForegroundBrushKey));
+	}
+}
