@@ -1,11 +1,9 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: RobInstall media program types.
 
 namespace ABB.Robotics.RobInstallAPI.Interop.RobInstallMediaLib
 {
 	public enum ProgramType
 	{
-		kControllerProgram, PROGRAM_ROBOTWARE, ROBWARE_ADDIN
+		PROGRAM_ROBOTWARE, ROBWARE_ADDIN, kControllerProgram
 	}
-
 }

@@ -1,15 +1,17 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: the RobInstall media interface.
 
 namespace ABB.Robotics.RobInstallAPI.Interop.RobInstallMediapoolLib
 {
 	public interface IRobInstallMedia
 	{
-		void GetProgramInfo(out ushort p0, out ushort p1, out ushort p2, out ushort p3, out string p4, out string p5, out string p6);
-		void GetProgramInfoEx(out global::RobotStudio.Services.Controller.RobInstallProgramInfo p0);
-		void GetProgramSignatureNr(out string p0, out uint p1);
-		void GetVCKey(object p0, object p1, out string p2);
-		void InitMedia(object p0);
-	}
+		void InitMedia(string path);
 
+		void GetProgramInfo(out ushort major, out ushort minor, out ushort revision, out ushort build, out string title, out string type, out string buildTag);
+
+		void GetProgramInfoEx(out global::RobotStudio.Services.Controller.RobInstallProgramInfo info);
+
+		void GetProgramSignatureNr(out string signatures, out uint count);
+
+		void GetVCKey(ushort signature, global::ABB.Robotics.RobotStudio.Stations.RobInstallOwner owner, out string key);
+	}
 }

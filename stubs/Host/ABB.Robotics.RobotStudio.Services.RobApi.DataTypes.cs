@@ -1,12 +1,30 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: settings for merging controller configuration files.
 using System;
+using System.Collections.Generic;
+using System.Linq;
 
 namespace ABB.Robotics.RobotStudio.Services.RobApi.DataTypes
 {
-	public partial class ReplaceSettings
+	/// <summary>Which configuration types take their attributes from another file, and per instance which attributes do not.</summary>
+	public class ReplaceSettings
 	{
-		public ReplaceSettings(object p0, object p1, object p2, object p3, object p4) { }
-		public void AddExclusion(object p0, object p1) { }
-	}
+		readonly Dictionary<string, List<string>> _exclusions = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
 
+		public ReplaceSettings(params string[] types)
+		{
+			Types = types.ToList();
+		}
+
+		public List<string> Types { get; }
+
+		public void AddExclusion(string instanceName, IEnumerable<string> attributes)
+		{
+			if (!_exclusions.TryGetValue(instanceName, out var list))
+				_exclusions[instanceName] = list = new List<string>();
+			list.AddRange(attributes);
+		}
+
+		public IEnumerable<string> GetExclusions(string instanceName) =>
+			instanceName != null && _exclusions.TryGetValue(instanceName, out var list) ? list : Enumerable.Empty<string>();
+	}
 }

@@ -1,236 +1,49 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: station services (controller events, sync log messages, controller software products and templates, controller enums).
 using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using ABB.Robotics.RobotStudio.Controllers;
+using RobotStudio.API.Internal;
+using RobotStudio.API.Internal.ExtensionManagement;
+using RobotStudio.Services.RobApi;
 
 namespace ABB.Robotics.RobotStudio.Stations
 {
-	public partial class CommandBarGalleryPopup
-	{
-		public static global::ABB.Robotics.RobotStudio.Stations.CommandBarGalleryPopup FromID(object p0) { return default; }
-		public global::ABB.Robotics.RobotStudio.Stations.CommandBarGalleryPopup_GalleryControls GalleryControls { get; set; }
-	}
-
-	public partial class CommandBarHeader
-	{
-	}
-
-	public partial class CommandBarPopup
-	{
-		public dynamic Controls { get; set; }
-		public global::ValleTia.StationLogic.CommandBarPopupEnableMode Enabled { get; set; }
-		public static global::ABB.Robotics.RobotStudio.Stations.CommandBarPopup FromID(object p0) { return default; }
-		public event global::System.Action<object, global::System.EventArgs> UpdateContent;
-	}
-
-	public partial class CommandGroupExecuteCommandEventArgs
-	{
-		public string Tag { get; set; }
-	}
-
-	public delegate void CommandGroupExecuteCommandEventHandler(object sender, global::ABB.Robotics.RobotStudio.Stations.CommandGroupExecuteCommandEventArgs e);
-
-	public partial class DigitalButton : global::System.Windows.Forms.Control
-	{
-		public DigitalButton(object p0) { }
-		public event global::System.EventHandler Click;
-		public bool CrossConnection { get; set; }
-		public dynamic Inverted { get; set; }
-		public bool IsInput { get; set; }
-		public dynamic Name { get; set; }
-		public int Value { get; set; }
-	}
-
-	public partial class DisplayCommandGroupEventArgs
-	{
-		public void AddItem(object p0, object p1) { }
-		public void AddItem(object p0, object p1, object p2, object p3, object p4) { }
-	}
-
-	public delegate void DisplayCommandGroupEventHandler(object sender, global::ABB.Robotics.RobotStudio.Stations.DisplayCommandGroupEventArgs e);
-
-	public partial class EditSignalLists
-	{
-		public EditSignalLists(object p0) { }
-		public string AllLists { get; set; }
-		public string SelectedList { get; set; }
-		public global::System.Windows.Forms.DialogResult ShowDialog(object p0) { return default; }
-		public dynamic Text { get; set; }
-	}
-
-	public partial class EventDispatcher
-	{
-		public static void RaiseUpdateContent(object p0) { }
-	}
-
-	public partial class EventLogForm
-	{
-		public EventLogForm() { }
-		public global::System.Windows.Forms.FormBorderStyle FormBorderStyle { get; set; }
-		public global::System.Windows.Forms.Form Owner { get; set; }
-		public void SetHTML(object p0) { }
-		public void Show() { }
-		public global::System.Drawing.Size Size { get; set; }
-		public string Text { get; set; }
-	}
-
-	public partial class ExceptionLogMessage : global::ABB.Robotics.RobotStudio.LogMessage
-	{
-		public ExceptionLogMessage(object p0, object p1) : base(p0) { }
-	}
-
-	public partial class ExecuteCommandEventArgs
-	{
-		public global::System.Threading.Tasks.Task CompletionTask { get; set; }
-		public string Id { get; set; }
-	}
-
-	public delegate void ExecuteCommandEventHandler(object sender, global::ABB.Robotics.RobotStudio.Stations.ExecuteCommandEventArgs e);
+	// ---- levels, formats and controller enums ----
 
 	public enum FeatureLevel
 	{
-		Pro
-	}
-
-	public partial class HelpTool
-	{
-		public HelpTool() { }
-		public dynamic HelpFile { get; set; }
-		public string HelpID { get; set; }
-		public dynamic HelpParent { get; set; }
-		public void ShowHelp() { }
-	}
-
-	public interface IRobInstallMedia2
-	{
-		void GetRWProgramSignatureNr2(object p0, object p1, out string p2, out uint p3);
-	}
-
-	public interface IRobInstallMediapool
-	{
-		void GetEnumMediapoolItemsBySignature(object p0, out global::ABB.Robotics.RobotStudio.Stations.RobInstallMediapoolEnumItems p1, out uint p2);
-		void GetEnumMediapoolItemsByTitle(object p0, object p1, out global::ABB.Robotics.RobotStudio.Stations.RobInstallMediapoolEnumItems p2, out uint p3);
-		void GetEnumMediapoolItemsByType(object p0, out global::ABB.Robotics.RobotStudio.Stations.RobInstallMediapoolEnumItems p1, out uint p2);
-		void SetMediapoolPath(object p0);
-	}
-
-	public interface IRobInstallSystem
-	{
-		void AddAdditionalOption(object p0, object p1);
-		void AddDriveModule(object p0, object p1);
-		void CreateSystem(object p0, object p1, object p2);
-		void GetKeystringInfo(object p0, out uint p1, out uint p2, out string p3);
-		void GetSystemInfo(out string p0);
-		void GetSystemOptions(out string p0);
-		void SetSystemOptions(object p0);
-	}
-
-	public partial class KeepRobCfgBSOinMemCoClass
-	{
-		public KeepRobCfgBSOinMemCoClass() { }
-	}
-
-	public partial class LogicExpression
-	{
-		public LogicExpression(object p0, object p1) { }
-		public bool Evaluate() { return default; }
-	}
-
-	public partial class MastershipToken
-	{
-		public MastershipToken(object p0, object p1, object p2) { }
-		public dynamic Resource { get; set; }
-	}
-
-	public partial class MessageBoxEx
-	{
-		public static global::ABB.Robotics.RobotStudio.Stations.MessageBoxExButtons Show(object p0, object p1, object p2, object p3, object p4) { return default; }
-		public static global::ABB.Robotics.RobotStudio.Stations.MessageBoxExButtons Show(object p0, object p1, object p2, object p3, object p4, object p5, ref bool p6) { return default; }
-	}
-
-	public enum MessageBoxExButtons
-	{
-		Yes, YesNo, YesNoCancel
-	}
-
-	public partial class NumericButton : global::System.Windows.Forms.Control
-	{
-		public NumericButton(object p0) { }
-		public event global::System.EventHandler Click;
-		public event global::System.EventHandler Clicked;
-		public bool IsEditing { get; set; }
-		public bool IsInput { get; set; }
-		public decimal MaxValue { get; set; }
-		public decimal MinValue { get; set; }
-		public dynamic Name { get; set; }
-		public int Value { get; set; }
-		public event global::System.EventHandler ValueChanged;
-	}
-
-	public partial class OnlinePackageCache
-	{
-		public static global::System.Threading.Tasks.Task<dynamic> GetModelPackagesAsync(object p0) { return default; }
-	}
-
-	public partial class PackageComponentInfo
-	{
-		public PackageComponentInfo() { }
-		public dynamic Id { get; set; }
-		public dynamic Version { get; set; }
-	}
-
-	public partial class PageChangedEventArgs
-	{
-		public int OldTabIndex { get; set; }
-		public int TabIndex { get; set; }
-	}
-
-	public partial class ProductInformation
-	{
-		public dynamic ProductDescription { get; set; }
-		public dynamic ProductIdentity { get; set; }
-	}
-
-	public partial class ProductManifestReader
-	{
-		public static dynamic ProductManifestFileReader(object p0) { return default; }
+		Basic, Pro
 	}
 
 	public enum ProjectFormat
 	{
-		Rsx
+		Rsx, Rsstn
 	}
 
-	public partial class RapidCommandHandler
+	public enum VirtualControllerRestartMode
 	{
-		public static dynamic Instance { get; set; }
+		Default, Warm, ColdStart, ColdConfigured, Initialize, NoRestart, NotStarted, PowerOn, Recovery, Reset, Restart, Automatic
 	}
 
-	public partial class RasSentence
+	public enum SyncDirection
 	{
-		public void GetInstructionNameTokenData(out dynamic p0, out string p1) { p0 = default; p1 = default; }
-		public dynamic Tokens { get; set; }
-	}
-
-	public partial class RasToken
-	{
-		public static dynamic GetCategory(object p0) { return default; }
-		public class TokenType
-		{
-		}
-	}
-
-	public partial class RegexHelper
-	{
-		public static bool Match(object p0, object p1, out global::ABB.Robotics.RobotStudio.Stations.RegexHelper_Match_out2 p2) { p2 = default; return default; }
-	}
-
-	public partial class RestartHandler
-	{
-		public static dynamic DoStartStationController { get; set; }
+		ToController, ToStation, SystemToStation
 	}
 
 	public enum RobBaseFrameType
 	{
-		Conveyor, ConveyorPinned, eBase, eConveyor, eConveyorGroup, eTrack
+		eBase, eTrack, eConveyor, eConveyorGroup, Conveyor, ConveyorPinned
+	}
+
+	public enum RobMechUnitType
+	{
+		Robot, RobArm, Positioner, External
 	}
 
 	public enum RobCtrlType
@@ -240,7 +53,7 @@ namespace ABB.Robotics.RobotStudio.Stations
 
 	public enum RobExecutionState
 	{
-		Running
+		Stopped, Running
 	}
 
 	public enum RobHResult
@@ -248,85 +61,53 @@ namespace ABB.Robotics.RobotStudio.Stations
 		FileAccessNotBackupAndRestore, FromWin32Error101E
 	}
 
-	public enum RobInstallKeyType
+	[Flags]
+	public enum RobModuleAttributes
 	{
-		ROBWARE_KEYTYPE_DRIVE_MODULE
+		None = 0, SysModule = 1
 	}
 
-	public partial class RobInstallMedia
+	public class RobModuleInfo
 	{
-		public string Path { get; set; }
-		public global::RobotStudio.Services.RobApi.RobMediaVersion Version { get; set; }
+		public string Name { get; set; }
+
+		public bool IsSystemModule { get; set; }
 	}
 
-	public partial class RobInstallMediapoolClass : global::ABB.Robotics.RobotStudio.Stations.IRobInstallMediapool
+	public class RobLoginInfo
 	{
-		public RobInstallMediapoolClass() { }		public void GetEnumMediapoolItemsBySignature(object p0, out global::ABB.Robotics.RobotStudio.Stations.RobInstallMediapoolEnumItems p1, out uint p2) { p1 = default; p2 = default; }
-		public void GetEnumMediapoolItemsByTitle(object p0, object p1, out global::ABB.Robotics.RobotStudio.Stations.RobInstallMediapoolEnumItems p2, out uint p3) { p2 = default; p3 = default; }
-		public void GetEnumMediapoolItemsByType(object p0, out global::ABB.Robotics.RobotStudio.Stations.RobInstallMediapoolEnumItems p1, out uint p2) { p1 = default; p2 = default; }
-		public void SetMediapoolPath(object p0) { }
 	}
 
-	public partial class RobInstallMediapoolEnumItems
+	public struct RobMastershipStatus
 	{
-		public void Next(object p0, out global::ABB.Robotics.RobotStudio.Stations.RobInstallMediapoolItem p1, out uint p2) { p1 = default; p2 = default; }
-		public void Reset() { }
 	}
 
-	public partial class RobInstallMediapoolItem
+	/// <summary>Mastership of a controller resource, handed out by a MastershipBase.</summary>
+	public class MastershipToken
 	{
-		public void GetBuild(out ushort p0) { p0 = default; }
-		public void GetMajor(out ushort p0) { p0 = default; }
-		public void GetMinor(out ushort p0) { p0 = default; }
-		public void GetPath(out string p0) { p0 = default; }
-		public void GetRevision(out ushort p0) { p0 = default; }
-	}
+		public MastershipToken(global::RobApiWrapper.MastershipBase owner, global::ValleTia.RobMastershipResource resource, bool granted)
+		{
+			Owner = owner;
+			Resource = resource;
+			Granted = granted;
+		}
 
-	public enum RobInstallOwner
-	{
-		PAINT, SYS
-	}
+		public global::RobApiWrapper.MastershipBase Owner { get; }
 
-	public partial class RobInstallSystemClass : global::ABB.Robotics.RobotStudio.Stations.IRobInstallSystem
-	{
-		public RobInstallSystemClass() { }
-		public void GetProgramPath(object p0, object p1, out string p2) { p2 = default; }
-		public void InitSystem(object p0) { }		public void AddAdditionalOption(object p0, object p1) { }
-		public void AddDriveModule(object p0, object p1) { }
-		public void CreateSystem(object p0, object p1, object p2) { }
-		public void GetKeystringInfo(object p0, out uint p1, out uint p2, out string p3) { p1 = default; p2 = default; p3 = default; }
-		public void GetSystemInfo(out string p0) { p0 = default; }
-		public void GetSystemOptions(out string p0) { p0 = default; }
-		public void SetSystemOptions(object p0) { }
-	}
+		public global::ValleTia.RobMastershipResource Resource { get; }
 
-	public partial class RobInstallSystempoolClass
-	{
-		public RobInstallSystempoolClass() { }
-		public void GetAllEnumSystempoolItems(out global::ABB.Robotics.RobotStudio.Stations.RobInstallSystempoolEnumItems p0, out uint p1) { p0 = default; p1 = default; }
-		public void SetSystempoolPath(object p0) { }
-	}
-
-	public partial class RobInstallSystempoolEnumItems
-	{
-		public void Next(object p0, out global::ABB.Robotics.RobotStudio.Stations.RobInstallSystempoolItem p1, out uint p2) { p1 = default; p2 = default; }
-	}
-
-	public partial class RobInstallSystempoolItem
-	{
-		public void GetName(out string p0) { p0 = default; }
-		public void GetPath(out string p0) { p0 = default; }
+		/// <summary>Whether the controller granted it (false: held locally while another client has it).</summary>
+		public bool Granted { get; }
 	}
 
 	public enum RobIOSignalLogicalState
 	{
-		Locked
+		Unlocked, Locked
 	}
 
-	public partial class RobIOSignalProperties
+	public enum RobIOUnitLogicalState
 	{
-		public global::ABB.Robotics.RobotStudio.Stations.RobIOSignalLogicalState LogicalState { get; set; }
-		public dynamic LogicalValue { get; set; }
+		Connected, Disconnected
 	}
 
 	public enum RobIOSignalSearchMethod
@@ -334,192 +115,35 @@ namespace ABB.Robotics.RobotStudio.Stations
 		ByType
 	}
 
-	public partial class RobIOSignalSearchProperties
-	{
-		public RobIOSignalSearchProperties() { }
-		public global::ABB.Robotics.RobotStudio.Stations.RobIOSignalSearchMethod Method { get; set; }
-	}
-
-	public partial class RobIOSignalWriteArguments
-	{
-		public RobIOSignalWriteArguments() { }
-	}
-
 	public enum RobIOSignalWriteMode
 	{
 		LogicalValue
 	}
 
-	public enum RobIOUnitLogicalState
+	public class RobIOSignalSearchProperties
 	{
-		Connected
+		public RobIOSignalSearchMethod Method { get; set; }
 	}
 
-	public partial class RobIOUnitProperties
-	{
-		public global::ABB.Robotics.RobotStudio.Stations.RobIOUnitLogicalState LogicalState { get; set; }
-	}
-
-	public partial class RobLoginInfo
+	public class RobIOSignalWriteArguments
 	{
 	}
 
-	public partial class RobMastershipStatus
+	public class RobIOSignalProperties
 	{
+		public RobIOSignalLogicalState LogicalState { get; set; }
+
+		public global::RobotStudio.Services.RobApi.Retained.RobIOSignalValue LogicalValue { get; set; }
 	}
 
-	public enum RobMechUnitType
+	public class RobIOUnitProperties
 	{
-		External, Positioner, RobArm, Robot
-	}
-
-	public partial class RobModuleAttributes
-	{
-		public dynamic HasFlag(object p0) { return default; }
-		public static global::System.Enum SysModule { get; set; }
-	}
-
-	public partial class RobModuleInfo
-	{
-		public bool IsSystemModule { get; set; }
-		public string Name { get; set; }
-	}
-
-	public partial class RobotOptionReplacer
-	{
-		public static dynamic InfoMessage { get; set; }
-		public static global::System.Threading.Tasks.Task<dynamic> Replace(object p0, object p1, object p2) { return default; }
-	}
-
-	public partial class RobUtils
-	{
-		public static string StripMechUnitPrefix(object p0) { return default; }
-	}
-
-	public partial class RobVcFactory
-	{
-		public static global::System.Threading.Tasks.Task StopVCKindlyAndThenHard(object p0, object p1) { return default; }
-	}
-
-	public partial class RpkFinder
-	{
-		public static global::System.Threading.Tasks.Task<global::ABB.Robotics.RobotStudio.Stations.RpkFinder_CreateAsync_Result> CreateAsync(object p0, object p1) { return default; }
-	}
-
-	public partial class RpkInfo
-	{
-		public static bool IsAddinFeature(object p0) { return default; }
-		public dynamic PackageComponent { get; set; }
-		public dynamic ProductInformation { get; set; }
-		public dynamic UnpackedDirectory { get; set; }
-	}
-
-	public partial class SelectorInfoVm
-	{
-		public SelectorInfoVm(object p0) { }
-		public dynamic Items { get; set; }
-		public int SelectedIndex { get; set; }
-	}
-
-	public partial class SelectRobotWareComboBox : global::System.Windows.Forms.Control
-	{
-		public SelectRobotWareComboBox() { }
-		public dynamic Filter { get; set; }
-		public string Label { get; set; }
-		public string Name { get; set; }
-		public void SelectCompatibleMedia(global::System.Action<object> p0, object p1) { }
-		public global::RobotStudio.Services.Systems.RobotWareInfo SelectedRobotWare { get; set; }
-		public event global::System.Action<object, global::System.EventArgs> SelectionChanged;
-		public bool ShowLocations { get; set; }
-	}
-
-	public partial class SettingsManager
-	{
-		public dynamic GetSettings2 { get; set; }
-	}
-
-	public partial class ShellFileDialog
-	{
-		public string FileName { get; set; }
-		public global::System.Windows.Forms.DialogResult ShowDialog(object p0) { return default; }
-		public string Title { get; set; }
-	}
-
-	public partial class ShowInstallationEditor
-	{
-		public static global::System.Threading.Tasks.Task Invoke(object p0, object p1) { return default; }
-	}
-
-	public enum SyncDirection
-	{
-		SystemToStation, ToController, ToStation
-	}
-
-	public partial class SyncLogMessage
-	{
-		public int Id { get; set; }
-		public global::ABB.Robotics.RobotStudio.Stations.SyncLogMessageSeverity Severity { get; set; }
-		public dynamic StringArguments { get; set; }
-	}
-
-	public partial class SyncLogMessageId
-	{
-		public static int IdentifierTooLong { get; set; }
-	}
-
-	public enum SyncLogMessageSeverity
-	{
-		Error, FatalError, Info, Information, Warning
-	}
-
-	public partial class TemplateSystemRpk
-	{
-		public string DefaultSystemName { get; set; }
-		public dynamic ModelNames { get; set; }
-	}
-
-	public partial class ToolWindow : global::ABB.Robotics.RobotStudio.Environment.Window
-	{
-		public ToolWindow(object p0) { }
-		public ToolWindow(object p0, object p1) { }
-		public bool ActiveTab { get; set; }
-		public string Caption { get; set; }
-		public void Close() { }
-		public dynamic Control { get; set; }
-		public dynamic Menu { get; set; }
-		public static dynamic Options { get; set; }
-		public global::System.Drawing.Size PreferredSize { get; set; }
-		public static dynamic Project { get; set; }
-		public void SetTabVisibility(object p0, object p1) { }
-		public dynamic StationVCManager { get; set; }
-		public bool Visible { get; set; }
+		public RobIOUnitLogicalState LogicalState { get; set; }
 	}
 
 	public enum TPEventType
 	{
-		TP_CLOSE, TP_INSTRUCTION, TP_READ
-	}
-
-	public delegate void TrackCommandBarControlEventHandler(object sender, global::RobotStudio.Services.Controller.TrackCommandBarControlEventArgs e);
-
-	public partial class TreeImageHelper
-	{
-		public static global::System.Windows.Media.ImageSource GetImage(object p0) { return default; }
-	}
-
-	public partial class UpdateCommandUIEventArgs
-	{
-		public bool Checked { get; set; }
-		public bool Enabled { get; set; }
-		public string Id { get; set; }
-		public bool Visible { get; set; }
-	}
-
-	public delegate void UpdateCommandUIEventHandler(object sender, global::ABB.Robotics.RobotStudio.Stations.UpdateCommandUIEventArgs e);
-
-	public partial class UsageLogger
-	{
-		public static void Log(object p0, object p1) { }
+		TP_INSTRUCTION, TP_READ, TP_CLOSE
 	}
 
 	public enum VCCfgLoadMode
@@ -532,244 +156,520 @@ namespace ABB.Robotics.RobotStudio.Stations
 		elogError, elogWarning
 	}
 
-	public partial class VcProjectHelper
-	{
-		public static global::System.Threading.Tasks.Task RecreateOrRestoreProjectControllerIfNeeded(object p0, object p1, object p2) { return default; }
-	}
-
-	public partial class VfpLauncher
-	{
-		public static global::System.Threading.Tasks.Task CloseVFP(object p0) { return default; }
-		public static global::System.Threading.Tasks.Task CloseVFP(object p0, object p1) { return default; }
-	}
-
-	public partial class ViewModelBase
-	{
-		public void Notify(object p0) { }
-	}
-
-	public enum VirtualControllerRestartMode
-	{
-		Automatic, ColdConfigured, ColdStart, Default, Initialize, NoRestart, NotStarted, PowerOn, Recovery, Reset, Restart, Warm
-	}
-
-	public partial class VmIOSignal
-	{
-		public VmIOSignal(object p0, object p1, object p2, object p3) { }
-		public dynamic Connection { get; set; }
-		public string Name { get; set; }
-		public dynamic SignalObject { get; set; }
-		public global::System.Threading.Tasks.Task Subscribe(object p0) { return default; }
-		public string Type { get; set; }
-		public string Unit { get; set; }
-	}
-
-	public partial class WinFormsUtils
-	{
-		public static void AdjustDropDown(object p0) { }
-		public static void ScaleColumns(object p0) { }
-	}
-
-	public partial class WizardEventArgs
+	/// <summary>Keeps the controller configuration service loaded; the plug-in only holds a reference to it.</summary>
+	[System.Runtime.InteropServices.ComVisible(true)]
+	public class KeepRobCfgBSOinMemCoClass
 	{
 	}
 
-	public partial class WizardPage
+	// ---- RAPID synchronisation ----
+
+	public enum SyncLogMessageSeverity
 	{
-		public WizardPage() { }
-		public dynamic Controls { get; set; }
-		public bool Header { get; set; }
-		public global::System.Drawing.Color HeaderBackgroundColor { get; set; }
-		public global::System.Drawing.Font HeaderFont { get; set; }
-		public bool HeaderImageVisible { get; set; }
-		public string Name { get; set; }
-		public void PerformLayout() { }
-		public int PreviousPage { get; set; }
-		public void ResumeLayout(object p0) { }
-		public global::System.Drawing.Font SubTitleFont { get; set; }
-		public void SuspendLayout() { }
+		Info, Warning, Error, FatalError, Information = Info
 	}
 
-	public partial class WpfDialog
+	public enum SyncLogMessageId
 	{
-		public static bool Show(object p0, object p1) { return default; }
+		IdentifierTooLong = 4057
 	}
 
-	public partial class CommandBarGalleryPopup_GalleryControls : global::System.Collections.Generic.List<global::ValleTia.EnvironmentAPI.CommandBarControl>
+	/// <summary>One message of a synchronisation run: an id (a SyncLogMessageId value), a severity and the text arguments.</summary>
+	public class SyncLogMessage
 	{
+		public SyncLogMessage(int id, SyncLogMessageSeverity severity, params string[] stringArguments)
+		{
+			Id = id;
+			Severity = severity;
+			StringArguments = new List<string>(stringArguments);
+		}
+
+		public int Id { get; }
+
+		public SyncLogMessageSeverity Severity { get; }
+
+		public List<string> StringArguments { get; }
 	}
 
-	public partial class CommandBarPopup_Controls
+	/// <summary>A RAPID instruction split into tokens.</summary>
+	public class RasSentence
 	{
-		public bool Contains() => default;
-		public int IndexOf() => default;
-		public void Insert() { }
-		public void Remove() { }
+		public RasSentence(IEnumerable<RasToken> tokens)
+		{
+			Tokens = tokens.ToList();
+		}
+
+		public List<RasToken> Tokens { get; }
+
+		/// <summary>The first identifier token: the instruction name.</summary>
+		public void GetInstructionNameTokenData(out RasToken.TokenType type, out string name)
+		{
+			RasToken t = Tokens.FirstOrDefault(x => x.Type == RasToken.TokenType.Identifier);
+			type = t?.Type ?? RasToken.TokenType.Identifier;
+			name = t?.Strings.FirstOrDefault();
+		}
 	}
 
-	public partial class ProductInformation_ProductIdentity
+	public class RasToken
 	{
-		public dynamic Version { get; set; }
+		public enum TokenType
+		{
+			Identifier, Keyword, Literal, BasicParserPoint, BasicParserExpression
+		}
+
+		public enum TokenCategory
+		{
+			Word, Value, Point
+		}
+
+		public RasToken(TokenType type, params string[] strings)
+		{
+			Type = type;
+			Strings = strings.ToList();
+		}
+
+		public TokenType Type { get; }
+
+		public List<string> Strings { get; }
+
+		public static TokenCategory GetCategory(TokenType type)
+		{
+			switch (type)
+			{
+				case TokenType.BasicParserPoint:
+					return TokenCategory.Point;
+				case TokenType.Literal:
+				case TokenType.BasicParserExpression:
+					return TokenCategory.Value;
+				default:
+					return TokenCategory.Word;
+			}
+		}
 	}
 
-	public partial class ProductManifestReader_ProductManifestFileReader
+	// ---- controller services ----
+
+	/// <summary>Tells the RAPID editor about controllers that start, disconnect or go away.</summary>
+	public class RapidCommandHandler
 	{
-		public dynamic GetFeatureInformation() => default;
+		public static RapidCommandHandler Instance { get; } = new RapidCommandHandler();
+
+		/// <summary>The offline controllers the RAPID editor works with, by system id.</summary>
+		public Dictionary<string, global::ValleTia.RapidServices.SystemToken> OfflineControllers { get; } = new Dictionary<string, global::ValleTia.RapidServices.SystemToken>();
+
+		public void OnOfflineControllerStarted(SystemId systemId, global::ValleTia.RapidServices.SystemToken token)
+		{
+			OfflineControllers[systemId.ToString()] = token;
+		}
+
+		public void OnControllerDisconnected(SystemId systemId)
+		{
+			OfflineControllers.Remove(systemId.ToString());
+		}
+
+		public void OnControllerRemoved(SystemId systemId)
+		{
+			OfflineControllers.Remove(systemId.ToString());
+		}
 	}
 
-	public partial class RapidCommandHandler_Instance
+	public static class RestartHandler
 	{
-		public void OnControllerDisconnected() { }
-		public void OnControllerRemoved() { }
-		public void OnOfflineControllerStarted() { }
+		/// <summary>Set by the plug-in: starts the station controller of a virtual controller reference (reference, whether the user asked).</summary>
+		public static Func<global::RobotStudio.Services.Controller.VirtualControllerReference, bool, Task> DoStartStationController { get; set; }
 	}
 
-	public partial class RasSentence_Tokens_Item
+	/// <summary>Virtual teach pendant windows, by system id.</summary>
+	public static class VfpLauncher
 	{
-		public dynamic Strings { get; set; }
-		public dynamic Type { get; set; }
+		public static HashSet<string> OpenSystems { get; } = new HashSet<string>();
+
+		public static Task CloseVFP(string systemId)
+		{
+			return CloseVFP(systemId, false);
+		}
+
+		/// <summary>Closes the virtual teach pendant of the system, if one is open.</summary>
+		public static Task CloseVFP(this string systemId, bool waitForExit)
+		{
+			OpenSystems.Remove(systemId);
+			return Task.CompletedTask;
+		}
 	}
 
-	public partial class RasSentence_Tokens_Item_Strings
+	public static class RobVcFactory
 	{
-		public string this[object key] { get => default; set { } }
+		/// <summary>The system ids of the virtual controllers that were stopped.</summary>
+		public static List<string> StoppedSystems { get; } = new List<string>();
+
+		public static Task StopVCKindlyAndThenHard(string systemId, bool waitForExit)
+		{
+			StoppedSystems.Add(systemId);
+			return Task.CompletedTask;
+		}
 	}
 
-	public partial class RegexHelper_Match_out2 : global::System.Collections.Generic.List<global::System.Collections.Generic.KeyValuePair<string, string>>
+	public static class VcProjectHelper
 	{
+		/// <summary>Restores a missing system folder from the backup folder, when there is one.</summary>
+		public static Task RecreateOrRestoreProjectControllerIfNeeded(string systemPath, string backupFolder, bool askUserIfNeeded)
+		{
+			if (!Directory.Exists(systemPath) && !string.IsNullOrEmpty(backupFolder) && Directory.Exists(backupFolder))
+			{
+				CopyDirectory(backupFolder, systemPath);
+			}
+			return Task.CompletedTask;
+		}
+
+		private static void CopyDirectory(string from, string to)
+		{
+			Directory.CreateDirectory(to);
+			foreach (string f in Directory.GetFiles(from))
+			{
+				File.Copy(f, Path.Combine(to, Path.GetFileName(f)));
+			}
+			foreach (string d in Directory.GetDirectories(from))
+			{
+				CopyDirectory(d, Path.Combine(to, Path.GetFileName(d)));
+			}
+		}
 	}
 
-	public partial class RobIOSignalProperties_LogicalValue
+	public static class UsageLogger
 	{
-		public int AnalogValue { get; set; }
-		public decimal DigitalValue { get; set; }
+		public static List<string> Entries { get; } = new List<string>();
+
+		public static void Log(string category, string action)
+		{
+			Entries.Add(category + ": " + action);
+		}
 	}
 
-	public partial class RobotOptionReplacer_InfoMessage
+	public static class RobUtils
 	{
-		public dynamic AddedVirtualLicense { get; set; }
+		/// <summary>Drops a "prefix:" from a mechanical unit type, e.g. "LIB:tcprobot" gives "tcprobot".</summary>
+		public static string StripMechUnitPrefix(string type)
+		{
+			int i = type?.LastIndexOf(':') ?? -1;
+			return i < 0 ? type : type.Substring(i + 1);
+		}
 	}
 
-	public partial class RpkFinder_CreateAsync_Result
+	public static class RegexHelper
 	{
-		public global::System.Collections.Generic.IEnumerable<global::ABB.Robotics.RobotStudio.Stations.RpkInfo> GetProducts() => default;
+		/// <summary>Matches the whole input against the pattern (case-insensitive) and gives the named groups.</summary>
+		public static bool Match(string pattern, string input, out Dictionary<string, string> groups)
+		{
+			groups = new Dictionary<string, string>();
+			Regex regex = new Regex("^(?:" + pattern + ")$", RegexOptions.IgnoreCase);
+			System.Text.RegularExpressions.Match m = regex.Match(input ?? string.Empty);
+			if (!m.Success)
+			{
+				return false;
+			}
+			foreach (string name in regex.GetGroupNames().Where(n => !int.TryParse(n, out _)))
+			{
+				groups[name] = m.Groups[name].Value;
+			}
+			return true;
+		}
 	}
 
-	public partial class RpkInfo_PackageComponent
+	/// <summary>
+	/// A boolean expression of comparisons (==, !=, &lt;, &gt;, &lt;=, &gt;=) between numbers or words, joined by
+	/// &amp;&amp;, ||, ! and parentheses, e.g. "120 &gt;= 100 &amp;&amp; (A == a || B != C)".
+	/// </summary>
+	public class LogicExpression
 	{
-		public dynamic Package { get; set; }
+		private readonly List<string> _tokens;
+		private readonly StringComparison _comparison;
+		private int _pos;
+
+		public LogicExpression(string expression, bool ignoreCase)
+		{
+			_tokens = Regex.Matches(expression, @"\s*(&&|\|\||==|!=|<=|>=|<|>|!|\(|\)|""[^""]*""|'[^']*'|[^\s&|=!<>()]+)")
+				.Cast<System.Text.RegularExpressions.Match>().Select(m => m.Groups[1].Value).ToList();
+			_comparison = ignoreCase ? StringComparison.OrdinalIgnoreCase : StringComparison.Ordinal;
+		}
+
+		public bool Evaluate()
+		{
+			_pos = 0;
+			bool value = Or();
+			if (_pos != _tokens.Count)
+			{
+				throw new FormatException("Unexpected '" + _tokens[_pos] + "' in expression.");
+			}
+			return value;
+		}
+
+		private string Peek => _pos < _tokens.Count ? _tokens[_pos] : null;
+
+		private string Next()
+		{
+			if (_pos >= _tokens.Count)
+			{
+				throw new FormatException("Expression ends too early.");
+			}
+			return _tokens[_pos++];
+		}
+
+		private bool Or()
+		{
+			bool v = And();
+			while (Peek == "||")
+			{
+				Next();
+				v = And() | v;
+			}
+			return v;
+		}
+
+		private bool And()
+		{
+			bool v = Unary();
+			while (Peek == "&&")
+			{
+				Next();
+				v = Unary() & v;
+			}
+			return v;
+		}
+
+		private bool Unary()
+		{
+			if (Peek == "!")
+			{
+				Next();
+				return !Unary();
+			}
+			if (Peek == "(")
+			{
+				Next();
+				bool v = Or();
+				if (Next() != ")")
+				{
+					throw new FormatException("Missing ')' in expression.");
+				}
+				return v;
+			}
+			string left = Operand();
+			string op = Peek;
+			if (op != "==" && op != "!=" && op != "<" && op != ">" && op != "<=" && op != ">=")
+			{
+				if (bool.TryParse(left, out bool b))
+				{
+					return b;
+				}
+				throw new FormatException("'" + left + "' is not a condition.");
+			}
+			Next();
+			string right = Operand();
+			int cmp = double.TryParse(left, NumberStyles.Float, CultureInfo.InvariantCulture, out double l) && double.TryParse(right, NumberStyles.Float, CultureInfo.InvariantCulture, out double r)
+				? l.CompareTo(r)
+				: string.Compare(left, right, _comparison);
+			switch (op)
+			{
+				case "==": return cmp == 0;
+				case "!=": return cmp != 0;
+				case "<": return cmp < 0;
+				case ">": return cmp > 0;
+				case "<=": return cmp <= 0;
+				default: return cmp >= 0;
+			}
+		}
+
+		private string Operand()
+		{
+			string t = Next();
+			return t.Length >= 2 && (t[0] == '"' || t[0] == '\'') ? t.Substring(1, t.Length - 2) : t;
+		}
 	}
 
-	public partial class RpkInfo_ProductInformation
+	// ---- controller software products (RPK), templates and package info ----
+
+	public class ProductIdentity
 	{
-		public dynamic ProductIdentity { get; set; }
+		public string Id { get; set; }
+
+		public RobMediaVersion Version { get; set; }
 	}
 
-	public partial class RpkInfo_ProductInformation_ProductIdentity
+	/// <summary>A product of a system (controller software or an add-in); equal when id and version are.</summary>
+	public class ProductInformation
 	{
-		public dynamic Version { get; set; }
+		public string ProductDescription { get; set; }
+
+		public ProductIdentity ProductIdentity { get; set; } = new ProductIdentity();
+
+		public override bool Equals(object obj)
+		{
+			return obj is ProductInformation p && p.ProductIdentity?.Id == ProductIdentity?.Id && Equals(p.ProductIdentity?.Version?.ToString(), ProductIdentity?.Version?.ToString());
+		}
+
+		public override int GetHashCode()
+		{
+			return ProductIdentity?.Id?.GetHashCode() ?? 0;
+		}
 	}
 
-	public partial class RpkInfo_UnpackedDirectory
+	/// <summary>An unpacked controller software or add-in product package and the features (option ids) it provides.</summary>
+	public class RpkInfo
 	{
-		public dynamic Parent { get; set; }
+		/// <summary>The products the host knows (what RpkFinder searches).</summary>
+		public static List<RpkInfo> KnownProducts { get; } = new List<RpkInfo>();
+
+		public ProductInformation ProductInformation { get; set; } = new ProductInformation();
+
+		public global::RobotStudio.Services.Systems.PackageComponent PackageComponent { get; set; }
+
+		public DirectoryInfo UnpackedDirectory { get; set; }
+
+		/// <summary>True for the controller software itself, false for an add-in.</summary>
+		public bool IsRobotWare { get; set; }
+
+		public List<string> Features { get; } = new List<string>();
+
+		/// <summary>Whether a known add-in product provides the feature.</summary>
+		public static bool IsAddinFeature(string optionId)
+		{
+			return KnownProducts.Any(p => !p.IsRobotWare && p.Features.Contains(optionId));
+		}
 	}
 
-	public partial class RpkInfo_UnpackedDirectory_Parent
+	/// <summary>Finds the add-in products of a controller software version, or of a distribution package.</summary>
+	public class RpkFinder
 	{
-		public string FullName { get; set; }
+		private readonly List<RpkInfo> _products;
+
+		private RpkFinder(List<RpkInfo> products)
+		{
+			_products = products;
+		}
+
+		public static Task<RpkFinder> CreateAsync(RobMediaVersion robotWareVersion, DistributionPackage package)
+		{
+			IEnumerable<RpkInfo> products = RpkInfo.KnownProducts.Where(p => !p.IsRobotWare);
+			if (package != null)
+			{
+				products = products.Where(p => p.PackageComponent?.Package == package);
+			}
+			else if (robotWareVersion != null)
+			{
+				products = products.Where(p => p.ProductInformation.ProductIdentity.Version?.ToString() == robotWareVersion.ToString());
+			}
+			return Task.FromResult(new RpkFinder(products.ToList()));
+		}
+
+		public IEnumerable<RpkInfo> GetProducts(string optionId)
+		{
+			return _products.Where(p => p.Features.Contains(optionId)).ToList();
+		}
 	}
 
-	public partial class SelectorInfoVm_Items
+	/// <summary>A system template in RPK form: the robot models it is made for and the system name it suggests.</summary>
+	public class TemplateSystemRpk
 	{
-		public int IndexOf() => default;
+		public string DefaultSystemName { get; set; }
+
+		public List<string> ModelNames { get; } = new List<string>();
 	}
 
-	public partial class SelectorInfoVm_Items_Item
+	/// <summary>The product settings of the host: the manifests of the loaded products.</summary>
+	public class SettingsManager
 	{
-		public dynamic Features { get; set; }
+		public ProductSettings GetSettings2 { get; } = new ProductSettings();
 	}
 
-	public partial class SelectorInfoVm_Items_Item_Features
+	public class ProductSettings
 	{
-		public int Count { get; set; }
+		public List<ProductSetting> Products { get; } = new List<ProductSetting>();
 	}
 
-	public partial class SelectorInfoVm_Items_Item_Features_Item
+	public class ProductSetting
 	{
-		public string OptionID { get; set; }
+		/// <summary>The product manifest (XML with Feature elements that carry an id attribute).</summary>
+		public Stream ProductManifestStream { get; set; }
 	}
 
-	public partial class SettingsManager_GetSettings2
+	public static class ProductManifestReader
 	{
-		public dynamic Products { get; set; }
+		public static ProductManifest ProductManifestFileReader(Stream stream)
+		{
+			return new ProductManifest(XDocument.Load(stream));
+		}
 	}
 
-	public partial class SettingsManager_GetSettings2_Products_Item
+	public class ProductManifest
 	{
-		public dynamic ProductManifestStream { get; set; }
+		private readonly XDocument _document;
+
+		public ProductManifest(XDocument document)
+		{
+			_document = document;
+		}
+
+		/// <summary>The Feature element with the id, or null.</summary>
+		public XElement GetFeatureInformation(string featureId)
+		{
+			return _document.Descendants().FirstOrDefault(e => e.Name.LocalName == "Feature" && (string)e.Attribute("id") == featureId);
+		}
 	}
 
-	public partial class SyncLogMessage_StringArguments
+	/// <summary>Identifies a package component (id and version) when looking for its package.</summary>
+	public class PackageComponentInfo
 	{
-		public void CopyTo() { }
-		public int Count { get; set; }
+		public string Id { get; set; }
+
+		public string Version { get; set; }
 	}
 
-	public partial class TemplateSystemRpk_ModelNames
+	public static class OnlinePackageCache
 	{
-		public dynamic Contains() => default;
+		/// <summary>The library packages the online store offers.</summary>
+		public static List<InstallablePackageVersion> ModelPackages { get; } = new List<InstallablePackageVersion>();
+
+		public static Task<IEnumerable<InstallablePackageVersion>> GetModelPackagesAsync(bool refreshIfOutdated)
+		{
+			return Task.FromResult<IEnumerable<InstallablePackageVersion>>(ModelPackages.ToList());
+		}
 	}
 
-	public partial class ToolWindow_Menu
+	/// <summary>Replaces the robot options of a system with those of a new robot.</summary>
+	public static class RobotOptionReplacer
 	{
-		public dynamic Controls { get; set; }
+		public enum InfoMessage
+		{
+			None, AddedVirtualLicense
+		}
+
+		/// <summary>The robot options of each system path after a replace.</summary>
+		public static Dictionary<string, List<string>> RobotOptions { get; } = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+
+		public static Task<InfoMessage> Replace(string systemPath, RobMediaVersion robotWareVersion, IEnumerable<OptionInfo> newRobotFeatures)
+		{
+			RobotOptions[systemPath] = newRobotFeatures.Select(f => f.OptionID).ToList();
+			return Task.FromResult(InfoMessage.None);
+		}
 	}
 
-	public partial class ToolWindow_Menu_Controls
+	/// <summary>A controller software media folder.</summary>
+	public class RobInstallMedia
 	{
-		public void Add() { }
+		public string Path { get; set; }
+
+		public RobMediaVersion Version { get; set; }
 	}
 
-	public partial class ToolWindow_Options
+	public static class ShowInstallationEditor
 	{
-		public bool GetValue() => default;
-	}
+		/// <summary>The system paths whose installation was opened for editing.</summary>
+		public static List<string> EditedSystems { get; } = new List<string>();
 
-	public partial class ToolWindow_Project
-	{
-		public global::ABB.Robotics.RobotStudio.Stations.Station ActiveProject { get; set; }
-		// ?? ActiveProjectChanged event System.EventHandler
+		public static Task Invoke(System.Windows.Forms.IWin32Window owner, string systemPath)
+		{
+			EditedSystems.Add(systemPath);
+			return Task.CompletedTask;
+		}
 	}
-
-	public partial class ToolWindow_StationVCManager
-	{
-		// ?? ControllerAddedEvent event ValleTia.Controller.ControllerAddedToManagerEventHandler
-		// ?? ControllerRemovedEvent event ValleTia.Controller.ControllerRemovedFromManagerEventHandler
-		public global::ABB.Robotics.RobotStudio.Stations.RsIrc5Controller GetControllerFromSystemPath() => default;
-		public global::ABB.Robotics.RobotStudio.Stations.RsIrc5Controller GetSelectedController() => default;
-	}
-
-	public partial class VmIOSignal_Connection
-	{
-		public bool CheckVersion() => default;
-		public dynamic IO { get; set; }
-		public bool IsConnected { get; set; }
-	}
-
-	public partial class VmIOSignal_Connection_IO
-	{
-		public global::System.Threading.Tasks.Task WriteIOSignal() => default;
-	}
-
-	public partial class VmIOSignal_SignalObject
-	{
-		public global::RobotStudio.Services.RobApi.Retained.RobIOSignalValue LogicalValue { get; set; }
-	}
-
-	public partial class WizardPage_Controls
-	{
-		public void Add() { }
-	}
-
 }

@@ -1,29 +1,55 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: UI helpers and the WPF tree model.
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.ComponentModel;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Windows.Media;
+using ActiproSoftware.Text;
+using RobotStudio.API.Internal;
+using RobotStudio.Services.RobApi;
+using RobotStudio.Services.Systems;
 
 namespace ABB.Robotics.RobotStudio.UI
 {
-	public partial class CollectionChangedEventArgs
+	/// <summary>A change of a host collection: what was added or removed.</summary>
+	public class CollectionChangedEventArgs : EventArgs
 	{
+		public CollectionChangeAction Action { get; set; }
+		public object Element { get; set; }
 	}
 
 	public enum ControllerMappingState
 	{
-		Mapped, NotMapped
+		NotMapped, Mapped
 	}
 
-	public partial class RobotWareHelper
+	/// <summary>The RobotWare versions installed on this machine.</summary>
+	public static class RobotWareHelper
 	{
-		public static global::System.Threading.Tasks.Task<global::System.Collections.Generic.List<global::RobotStudio.Services.Systems.RobotWareInfo>> GetRobotWaresAsync() { return default; }
-		public static dynamic SelectCompatibleRobotWare(object p0, object p1) { return default; }
+		public static List<RobotWareInfo> InstalledRobotWares { get; } = new List<RobotWareInfo>();
+
+		public static Task<List<RobotWareInfo>> GetRobotWaresAsync() => Task.FromResult(InstalledRobotWares.ToList());
+
+		/// <summary>The latest RobotWare with the same major and minor version as version, or null.</summary>
+		public static RobotWareInfo SelectCompatibleRobotWare(IEnumerable<RobotWareInfo> robotWares, RobMediaVersion version)
+		{
+			if (robotWares == null || version == null)
+				return null;
+			return robotWares
+				.Where(rw => rw.Version != null && rw.Version.Major == version.Major && rw.Version.Minor == version.Minor)
+				.OrderBy(rw => (int)rw.Version.Revision)
+				.LastOrDefault();
+		}
 	}
 
-	public partial class UIServices
+	public static class UIServices
 	{
 		public static NaturalOrderComparer NaturalOrderSort { get; } = new NaturalOrderComparer();
 
 		/// <summary>Orders strings with their digit runs compared as numbers: "di2" before "di10".</summary>
-		public class NaturalOrderComparer : global::System.Collections.Generic.IComparer<string>, global::System.Collections.IComparer
+		public class NaturalOrderComparer : IComparer<string>, System.Collections.IComparer
 		{
 			public int Compare(object x, object y) => Compare(x as string, y as string);
 
@@ -54,61 +80,179 @@ namespace ABB.Robotics.RobotStudio.UI
 		}
 	}
 
-	public partial class WpfCheckedTreeNode : global::ABB.Robotics.RobotStudio.UI.WpfTreeNode
+	/// <summary>A tree model whose rows are WpfTreeNodes under Root. Expanding a DelayPopulate node raises Populate once.</summary>
+	public class WpfTreeModel : TreeModel
 	{
-		public WpfCheckedTreeNode() { }
-		public dynamic Children { get; set; }
+		public WpfTreeModel()
+		{
+			Root = new WpfTreeNode { OwnerModel = this, IsExpanded = true };
+		}
+
+		public WpfTreeNode Root { get; }
+
+		/// <summary>Raised when a DelayPopulate node is expanded for the first time; the handler fills its children.</summary>
+		public event Action<WpfTreeNode> Populate;
+
+		/// <summary>Raised when nodes are added or removed or a node is expanded or collapsed.</summary>
+		public event EventHandler StructureChanged;
+
+		internal void OnPopulate(WpfTreeNode node) => Populate?.Invoke(node);
+		internal void OnStructureChanged() => StructureChanged?.Invoke(this, EventArgs.Empty);
+	}
+
+	/// <summary>The children of a tree node; adding sets the child's Parent.</summary>
+	public class WpfTreeNodeCollection : ObservableCollection<WpfTreeNode>
+	{
+		private readonly WpfTreeNode _owner;
+
+		public WpfTreeNodeCollection(WpfTreeNode owner)
+		{
+			_owner = owner;
+		}
+
+		public DisplayOrder DisplayOrder { get; set; }
+
+		protected override void InsertItem(int index, WpfTreeNode item)
+		{
+			item.Parent = _owner;
+			base.InsertItem(index, item);
+			_owner.Model?.OnStructureChanged();
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			this[index].Parent = null;
+			base.RemoveItem(index);
+			_owner.Model?.OnStructureChanged();
+		}
+
+		protected override void ClearItems()
+		{
+			foreach (var item in this)
+				item.Parent = null;
+			base.ClearItems();
+			_owner.Model?.OnStructureChanged();
+		}
+	}
+
+	public class WpfTreeNode : INotifyPropertyChanged
+	{
+		private string _text;
+		private bool _isExpanded;
+		private bool _populated;
+		private ImageSource _image;
+
+		public WpfTreeNode()
+		{
+			Children = new WpfTreeNodeCollection(this);
+		}
+
+		public WpfTreeNodeCollection Children { get; }
+		public WpfTreeNode Parent { get; internal set; }
+		public object Tag { get; set; }
+
+		/// <summary>The model whose Root this node is under, or null while the node is detached.</summary>
+		public WpfTreeModel Model
+		{
+			get
+			{
+				var node = this;
+				while (node.Parent != null)
+					node = node.Parent;
+				return node.OwnerModel;
+			}
+		}
+
+		internal WpfTreeModel OwnerModel { get; set; }
+
+		public string Text
+		{
+			get => _text;
+			set { _text = value; OnPropertyChanged(nameof(Text)); }
+		}
+
+		public ImageSource Image
+		{
+			get => _image;
+			set { _image = value; OnPropertyChanged(nameof(Image)); }
+		}
+
+		/// <summary>Children are filled by the model's Populate handler when the node is first expanded.</summary>
 		public bool DelayPopulate { get; set; }
-		public global::System.Windows.Media.ImageSource Image { get; set; }
-		public bool IsChecked { get; set; }
-		public bool IsExpanded { get; set; }
-		public void OnPropertyChanged(object p0) { }
-		public dynamic Parent { get; set; }
-		public bool StartExpanded { get; set; }
-		public global::RobotStudio.API.Internal.ProjectObject Tag { get; set; }
-		public string Text { get; set; }
+
+		/// <summary>The node is shown expanded from the start.</summary>
+		public bool StartExpanded
+		{
+			get => IsExpanded;
+			set => IsExpanded = value;
+		}
+
+		public bool IsExpanded
+		{
+			get => _isExpanded;
+			set
+			{
+				if (_isExpanded == value)
+					return;
+				_isExpanded = value;
+				OnPropertyChanged(nameof(IsExpanded));
+				var model = Model;
+				if (value && DelayPopulate && !_populated && model != null)
+				{
+					_populated = true;
+					model.OnPopulate(this);
+				}
+				model?.OnStructureChanged();
+			}
+		}
+
+		/// <summary>All nodes below this one, depth first.</summary>
+		public IEnumerable<WpfTreeNode> Descendants()
+		{
+			foreach (var child in Children.ToList())
+			{
+				yield return child;
+				foreach (var d in child.Descendants())
+					yield return d;
+			}
+		}
+
+		public IEnumerable<T> Descendants<T>() where T : WpfTreeNode => Descendants().OfType<T>();
+
+		public event PropertyChangedEventHandler PropertyChanged;
+
+		protected void OnPropertyChanged(string propertyName) =>
+			PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));
 	}
 
-	public partial class WpfTreeModel
+	/// <summary>A node with a check box. Checking a node checks its subtree; a parent whose children differ becomes undetermined (null).</summary>
+	public class WpfCheckedTreeNode : WpfTreeNode
 	{
-		public WpfTreeModel() { }
-		public event global::System.Action<dynamic> Populate;
-		public global::ABB.Robotics.RobotStudio.UI.WpfTreeNode Root { get; set; }
+		private bool? _isChecked = false;
+
+		public bool? IsChecked
+		{
+			get => _isChecked;
+			set
+			{
+				SetChecked(value);
+				if (value.HasValue)
+					foreach (var child in Descendants<WpfCheckedTreeNode>())
+						child.SetChecked(value);
+				for (var parent = Parent as WpfCheckedTreeNode; parent != null; parent = parent.Parent as WpfCheckedTreeNode)
+				{
+					var states = parent.Children.OfType<WpfCheckedTreeNode>().Select(c => c.IsChecked).Distinct().ToList();
+					parent.SetChecked(states.Count == 1 ? states[0] : null);
+				}
+			}
+		}
+
+		private void SetChecked(bool? value)
+		{
+			if (_isChecked == value)
+				return;
+			_isChecked = value;
+			OnPropertyChanged(nameof(IsChecked));
+		}
 	}
-
-	public partial class WpfTreeNode
-	{
-		public global::ABB.Robotics.RobotStudio.UI.WpfTreeNode_Children Children { get; set; }
-		public global::ABB.Robotics.RobotStudio.UI.WpfTreeNode_Descendants Descendants() { return default; }
-		public bool IsExpanded { get; set; }
-		public global::ABB.Robotics.RobotStudio.Stations.RsTask Tag { get; set; }
-		public string Text { get; set; }
-	}
-
-
-	public partial class WpfCheckedTreeNode_Children : global::System.Collections.Generic.List<global::ABB.Robotics.RobotStudio.UI.WpfTreeNode>
-	{
-		public void Add() { }
-		public global::ActiproSoftware.Text.DisplayOrder DisplayOrder { get; set; }
-	}
-
-	public partial class WpfCheckedTreeNode_Parent
-	{
-		public dynamic Parent { get; set; }
-	}
-
-	public partial class WpfCheckedTreeNode_Parent_Parent
-	{
-		public dynamic Text { get; set; }
-	}
-
-	public partial class WpfTreeNode_Children : global::System.Collections.Generic.List<dynamic>
-	{
-		public global::ActiproSoftware.Text.DisplayOrder DisplayOrder { get; set; }
-	}
-
-	public partial class WpfTreeNode_Descendants : global::System.Collections.Generic.List<dynamic>
-	{
-	}
-
 }

@@ -1,83 +1,469 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: projects, project objects, undo, selection, options, quantities and the log.
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.Linq;
+using System.Threading.Tasks;
+using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio.Stations;
 
 namespace ABB.Robotics.RobotStudio
 {
-	public enum BuiltinQuantity
+	/// <summary>Named values attached to an object. Add replaces an existing value; a missing key reads as default.</summary>
+	public class AttributeDictionary<TValue> : IEnumerable<KeyValuePair<string, TValue>>
 	{
-		Angle, Length, None, Rotation, Time, TimeSec
+		readonly Dictionary<string, TValue> _values = new Dictionary<string, TValue>();
+
+		public TValue this[string key]
+		{
+			get => _values.TryGetValue(key, out TValue v) ? v : default(TValue);
+			set => _values[key] = value;
+		}
+
+		public void Add(string key, TValue value) => _values[key] = value;
+		public bool Remove(string key) => _values.Remove(key);
+		public bool ContainsAttributeKey(string key) => _values.ContainsKey(key);
+		public TValue Get(string key) => this[key];
+		public bool TryGetValue(string key, out TValue value) => _values.TryGetValue(key, out value);
+
+		public bool TryGetValue<T>(string key, out T value)
+		{
+			if (_values.TryGetValue(key, out TValue v) && v is T t)
+			{
+				value = t;
+				return true;
+			}
+			value = default(T);
+			return false;
+		}
+
+		public IEnumerator<KeyValuePair<string, TValue>> GetEnumerator() => _values.GetEnumerator();
+		System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => GetEnumerator();
 	}
 
-	public partial class Conveyor : global::ABB.Robotics.RobotStudio.Stations.Mechanism
+	/// <summary>Base of every object of a project (station, components, controllers, tasks, RAPID data).</summary>
+	public class ProjectObject
 	{
-		public dynamic Layout { get; set; }
 		public string Name { get; set; }
-		public dynamic Transform { get; set; }
-		public string UniqueId { get; set; }
+		public string UniqueId { get; set; } = Guid.NewGuid().ToString("B");
+		public ProjectObject Parent { get; set; }
+		public AttributeDictionary<object> Attributes { get; } = new AttributeDictionary<object>();
+
+		/// <summary>Raised when the host reports a change of an object, e.g. a component's base frame was moved.</summary>
+		public static event EventHandler<ProjectObjectChangedEventArgs> ProjectObjectChanged;
+
+		public static void OnProjectObjectChanged(ProjectObject changedObject, ProjectObjectChangeType changeType) =>
+			ProjectObjectChanged?.Invoke(changedObject, new ProjectObjectChangedEventArgs(changedObject, changeType));
+
+		/// <summary>Objects this object holds directly (a station's components, a controller's tasks, …).</summary>
+		protected internal virtual IEnumerable<ProjectObject> Children => Enumerable.Empty<ProjectObject>();
+
+		/// <summary>Takes the child out of whichever collection of this object holds it.</summary>
+		protected internal virtual bool RemoveChild(ProjectObject child) => false;
+
+		public IEnumerable<ProjectObject> Descendants()
+		{
+			foreach (var child in Children)
+			{
+				yield return child;
+				foreach (var d in child.Descendants())
+					yield return d;
+			}
+		}
+
+		/// <summary>First object up the parent chain (not this one) that matches.</summary>
+		public ProjectObject FindInternalParent(Func<ProjectObject, bool> predicate)
+		{
+			for (var p = Parent; p != null; p = p.Parent)
+				if (predicate(p))
+					return p;
+			return null;
+		}
+
+		public T GetInternalParentOfType<T>() where T : ProjectObject => GetInternalParentOfType<T>(false);
+
+		public T GetInternalParentOfType<T>(bool includeSelf) where T : ProjectObject
+		{
+			for (var p = includeSelf ? this : Parent; p != null; p = p.Parent)
+				if (p is T t)
+					return t;
+			return null;
+		}
+
+		public T GetParentOfType<T>() where T : ProjectObject => GetInternalParentOfType<T>(false);
+
+		public override string ToString() => Name ?? base.ToString();
 	}
 
-	public interface IHasIOSignals
+	/// <summary>A collection of project objects that sets the parent of what it holds and reports additions and removals.</summary>
+	public class ProjectObjectCollection<T> : Collection<T> where T : ProjectObject
 	{
-		event global::ABB.Robotics.RobotStudio.Stations.IOSignalChangedEventHandler IOSignalChanged;
-		global::ABB.Robotics.RobotStudio.IHasIOSignals_IOSignals IOSignals { get; set; }
-		event global::ABB.Robotics.RobotStudio.Stations.IOSignalChangedEventHandler IOSignalValueChanged;
+		readonly ProjectObject _owner;
+
+		public ProjectObjectCollection(ProjectObject owner) { _owner = owner; }
+
+		public event EventHandler<T> Added;
+		public event EventHandler<T> Removed;
+
+		public T this[string name] => this.FirstOrDefault(o => string.Equals(o.Name, name, StringComparison.OrdinalIgnoreCase));
+
+		public bool Contains(string name) => this[name] != null;
+
+		public T[] ToArray() => this.ToList().ToArray();
+
+		public int RemoveAll(Predicate<T> match)
+		{
+			var remove = this.Where(i => match(i)).ToList();
+			foreach (var item in remove)
+				Remove(item);
+			return remove.Count;
+		}
+
+		protected override void InsertItem(int index, T item)
+		{
+			if (item == null)
+				throw new ArgumentNullException(nameof(item));
+			// An object is in one place: adding it elsewhere takes it out of its previous holder.
+			if (item.Parent != null && item.Parent != _owner)
+				item.Parent.RemoveChild(item);
+			item.Parent = _owner;
+			base.InsertItem(index, item);
+			Added?.Invoke(_owner, item);
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			T item = this[index];
+			base.RemoveItem(index);
+			if (item.Parent == _owner)
+				item.Parent = null;
+			Removed?.Invoke(_owner, item);
+		}
+
+		protected override void SetItem(int index, T item)
+		{
+			RemoveItem(index);
+			InsertItem(index, item);
+		}
+
+		protected override void ClearItems()
+		{
+			while (Count > 0)
+				RemoveItem(Count - 1);
+		}
 	}
 
-	public partial class LgVCConfiguration
+	/// <summary>A document: a station or a library. The active one is what the host shows.</summary>
+	public class Project : ProjectObject
 	{
-		public global::ABB.Robotics.RobotStudio.Stations.Forms.CmMechUnitErrorType GetErrorType(object p0) { return default; }
-		public global::Interop.LgVCHelper.BaseFrameType GetMechUnitBaseFrameType(object p0) { return default; }
-		public global::RobotStudio.API.Internal.MultiMoveType GetMultiMoveOption() { return default; }
-		public int GetNumTasks() { return default; }
-		public void GetTaskInfo(object p0, out string p1, out bool p2) { p1 = default; p2 = default; }
+		static Project s_activeProject;
+
+		public static Project ActiveProject
+		{
+			get => s_activeProject;
+			set
+			{
+				if (ReferenceEquals(s_activeProject, value))
+					return;
+				s_activeProject = value;
+				ActiveProjectChanged?.Invoke(value, EventArgs.Empty);
+			}
+		}
+
+		public static event EventHandler ActiveProjectChanged;
+
+		public static ProjectUndoContext UndoContext { get; } = new ProjectUndoContext();
+
+		/// <summary>The document the project was opened from (its title and place); null for a new project.</summary>
+		public global::RobotStudio.API.Internal.DocumentInfo DocumentInfo { get; set; }
+
+		/// <summary>The file the project was loaded from or saved to; null while unsaved.</summary>
+		public System.IO.FileInfo FileInfo { get; set; }
+
+		public SelectionCollection Selection => ABB.Robotics.RobotStudio.Selection.SelectedObjects;
+
+		/// <summary>Writes a copy of the project file to the path (an empty file while the project is unsaved).</summary>
+		public void SaveCopyAs(string fileName)
+		{
+			if (FileInfo != null && FileInfo.Exists)
+				System.IO.File.Copy(FileInfo.FullName, fileName, true);
+			else
+				System.IO.File.WriteAllText(fileName, string.Empty);
+		}
 	}
 
-	public partial class Logger
+	/// <summary>
+	/// Undo steps of the active project. A step is open from BeginUndoStep to EndUndoStep; steps nest
+	/// and only the outermost one is recorded. CancelUndoStep marks the open step so that its
+	/// EndUndoStep records nothing.
+	/// </summary>
+	public class ProjectUndoContext
 	{
-		public static void AddMessage(object p0) { }
-		public static void AddMessage(object p0, object p1) { }
-		public static event global::System.Action<object, global::System.EventArgs> LogMessageActivated;
-		public static event global::System.Action<object, global::RobotStudio.UI.Controller.Commands.LogMessageActivatedEventArgs> MessageActivated;
+		sealed class Step
+		{
+			public string Name;
+			public bool Cancelled;
+		}
+
+		readonly Stack<Step> _open = new Stack<Step>();
+		readonly List<string> _done = new List<string>();
+		readonly List<string> _undone = new List<string>();
+
+		public event EventHandler Undone;
+		public event EventHandler Redone;
+
+		public int Depth => _open.Count;
+		public IReadOnlyList<string> UndoSteps => _done;
+
+		public string CurrentUndoStepName
+		{
+			get => _open.Count > 0 ? _open.Peek().Name : null;
+			set
+			{
+				if (_open.Count > 0)
+					_open.Peek().Name = value;
+			}
+		}
+
+		public void BeginUndoStep() => BeginUndoStep(null);
+		public void BeginUndoStep(string name) => _open.Push(new Step { Name = name });
+
+		public void CancelUndoStep(ABB.Robotics.RobotStudio.Environment.CancelUndoStepType type)
+		{
+			if (_open.Count == 0)
+				throw new InvalidOperationException("No undo step is open.");
+			_open.Peek().Cancelled = true;
+		}
+
+		public void EndUndoStep()
+		{
+			if (_open.Count == 0)
+				throw new InvalidOperationException("No undo step is open.");
+			Step step = _open.Pop();
+			if (_open.Count == 0 && !step.Cancelled)
+			{
+				_done.Add(step.Name);
+				_undone.Clear();
+			}
+		}
+
+		public void Clear()
+		{
+			_done.Clear();
+			_undone.Clear();
+		}
+
+		public bool Undo()
+		{
+			if (_done.Count == 0)
+				return false;
+			_undone.Add(_done[_done.Count - 1]);
+			_done.RemoveAt(_done.Count - 1);
+			Undone?.Invoke(this, EventArgs.Empty);
+			return true;
+		}
+
+		public bool Redo()
+		{
+			if (_undone.Count == 0)
+				return false;
+			_done.Add(_undone[_undone.Count - 1]);
+			_undone.RemoveAt(_undone.Count - 1);
+			Redone?.Invoke(this, EventArgs.Empty);
+			return true;
+		}
 	}
 
-	public partial class LogMessage
+	public class SelectedObjectEventArgs : EventArgs
 	{
-		public LogMessage(object p0) { }
-		public LogMessage(object p0, object p1) { }
-		public LogMessage(object p0, object p1, object p2) { }
-		public LogMessage(object p0, object p1, object p2, object p3) { }
-		public virtual bool CanActivate { get; set; }
-		public string Text { get; set; }
+		public SelectedObjectEventArgs(object selectedObject) { SelectedObject = selectedObject; }
+		public object SelectedObject { get; }
+	}
+
+	/// <summary>The objects selected in the host.</summary>
+	public class SelectionCollection : Collection<object>
+	{
+		public event EventHandler<SelectedObjectEventArgs> ObjectAdded;
+		public event EventHandler<SelectedObjectEventArgs> ObjectRemoved;
+
+		public object SingleSelectedObject => Count == 1 ? this[0] : null;
+
+		protected override void InsertItem(int index, object item)
+		{
+			base.InsertItem(index, item);
+			ObjectAdded?.Invoke(this, new SelectedObjectEventArgs(item));
+		}
+
+		protected override void RemoveItem(int index)
+		{
+			object item = this[index];
+			base.RemoveItem(index);
+			ObjectRemoved?.Invoke(this, new SelectedObjectEventArgs(item));
+		}
+
+		protected override void SetItem(int index, object item)
+		{
+			RemoveItem(index);
+			InsertItem(index, item);
+		}
+
+		protected override void ClearItems()
+		{
+			while (Count > 0)
+				RemoveItem(Count - 1);
+		}
+	}
+
+	public static class Selection
+	{
+		public static SelectionCollection SelectedObjects { get; } = new SelectionCollection();
+	}
+
+	/// <summary>Guards a station change; nested locks are counted.</summary>
+	public static class StationOperation
+	{
+		public static int LockCount { get; private set; }
+
+		public static IDisposable Lock() => Lock(true);
+
+		public static IDisposable Lock(bool lockUserInterface)
+		{
+			LockCount++;
+			return new Releaser();
+		}
+
+		sealed class Releaser : IDisposable
+		{
+			bool _disposed;
+
+			public void Dispose()
+			{
+				if (_disposed)
+					return;
+				_disposed = true;
+				LockCount--;
+			}
+		}
 	}
 
 	public enum LogMessageSeverity
 	{
-		Error, Information, Warning
+		Information, Warning, Error
 	}
 
-	public partial class Options
+	public class LogMessage
 	{
-		public static string GetValue(object p0, object p1) { return default; }
+		public LogMessage(string text) : this(text, null, LogMessageSeverity.Information) { }
+		public LogMessage(string text, LogMessageSeverity severity) : this(text, null, severity) { }
+		public LogMessage(string text, string category) : this(text, category, LogMessageSeverity.Information) { }
+
+		public LogMessage(string text, string category, LogMessageSeverity severity) : this(text, category, null, severity) { }
+
+		/// <summary>A message with a longer description shown on request.</summary>
+		public LogMessage(string text, string category, string description, LogMessageSeverity severity)
+		{
+			Text = text;
+			Category = category;
+			Description = description;
+			Severity = severity;
+			TimeStamp = DateTime.Now;
+		}
+
+		public string Text { get; }
+		public string Category { get; }
+		public string Description { get; }
+		public LogMessageSeverity Severity { get; }
+		public DateTime TimeStamp { get; }
+
+		/// <summary>Whether activating the message in the output window does something.</summary>
+		public virtual bool CanActivate => false;
+
+		public override string ToString() => Text;
+	}
+
+	/// <summary>The host's output window: AddMessage keeps every message in Messages.</summary>
+	public static class Logger
+	{
+		public static List<LogMessage> Messages { get; } = new List<LogMessage>();
+
+		public static event EventHandler LogMessageActivated;
+		public static event EventHandler<global::RobotStudio.UI.Controller.Commands.LogMessageActivatedEventArgs> MessageActivated;
+
+		public static void AddMessage(LogMessage message) => Messages.Add(message);
+		public static void AddMessage(string text) => AddMessage(new LogMessage(text));
+		public static void AddMessage(string text, LogMessageSeverity severity) => AddMessage(new LogMessage(text, severity));
+
+		/// <summary>What the output window does when the user activates a message: raises the activation events if the message can be activated.</summary>
+		public static bool ActivateMessage(LogMessage message)
+		{
+			if (message == null || !message.CanActivate)
+				return false;
+			LogMessageActivated?.Invoke(message, EventArgs.Empty);
+			var e = new global::RobotStudio.UI.Controller.Commands.LogMessageActivatedEventArgs { Message = message };
+			MessageActivated?.Invoke(message, e);
+			return e.Handled;
+		}
+	}
+
+	public class SectionChangedEventArgs : EventArgs
+	{
+		public SectionChangedEventArgs(string section) { Section = section; }
+		public string Section { get; }
+	}
+
+	/// <summary>The host's option store: values by section and name; SetValue raises SectionChanged.</summary>
+	public static class Options
+	{
+		static readonly Dictionary<string, object> s_values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+
 		public static event global::Interop.LgRobServices.SectionChangedEventHandler SectionChanged;
-		public static void SetValue(object p0, object p1, object p2) { }
+
+		public static object GetValue(string section, string name) =>
+			s_values.TryGetValue(section + "/" + name, out object value) ? value : null;
+
+		public static void SetValue(string section, string name, object value)
+		{
+			s_values[section + "/" + name] = value;
+			SectionChanged?.Invoke(null, new SectionChangedEventArgs(section));
+		}
 	}
 
-	public partial class Project
+	public enum BuiltinQuantity
 	{
-		public static global::ABB.Robotics.RobotStudio.Stations.Station ActiveProject { get; set; }
-		public static event global::System.EventHandler ActiveProjectChanged;
-		public dynamic FileInfo { get; set; }
-		// TODO operator ==
-		public static dynamic UndoContext { get; set; }
+		None, Length, Angle, Rotation, Time, TimeSec
 	}
 
-	public partial class Quantity
+	/// <summary>A physical quantity and the unit it is shown in.</summary>
+	public class Quantity
 	{
-		public dynamic ActiveMeasuringUnit { get; set; }
-		public static dynamic Angle { get; set; }
-		public static global::ABB.Robotics.RobotStudio.Quantity GetBuiltinQuantity(object p0) { return default; }
-		public static dynamic Length { get; set; }
-		public static dynamic None { get; set; }
+		static readonly Dictionary<BuiltinQuantity, Quantity> s_builtin = new Dictionary<BuiltinQuantity, Quantity>
+		{
+			{ BuiltinQuantity.None, new Quantity(new MeasuringUnit(string.Empty, 1, 2)) },
+			{ BuiltinQuantity.Length, new Quantity(new MeasuringUnit("mm", 1000, 2)) },
+			{ BuiltinQuantity.Angle, new Quantity(new MeasuringUnit("deg", 180 / System.Math.PI, 2)) },
+			{ BuiltinQuantity.Rotation, new Quantity(new MeasuringUnit("deg", 180 / System.Math.PI, 2)) },
+			{ BuiltinQuantity.Time, new Quantity(new MeasuringUnit("s", 1, 2)) },
+			{ BuiltinQuantity.TimeSec, new Quantity(new MeasuringUnit("s", 1, 1)) },
+		};
+
+		public Quantity(MeasuringUnit activeMeasuringUnit) { ActiveMeasuringUnit = activeMeasuringUnit; }
+
+		public MeasuringUnit ActiveMeasuringUnit { get; set; }
+
+		public static Quantity Angle => s_builtin[BuiltinQuantity.Angle];
+		public static Quantity Length => s_builtin[BuiltinQuantity.Length];
+		public static Quantity None => s_builtin[BuiltinQuantity.None];
+
+		public static Quantity GetBuiltinQuantity(BuiltinQuantity quantity) => s_builtin[quantity];
+	}
+
+	/// <summary>The controller configuration read through the virtual controller helper (COM class interface).</summary>
+	public interface LgVCConfiguration : ABB.Robotics.RobotStudio.Diagnostics.ILgVCConfiguration
+	{
+		ABB.Robotics.RobotStudio.Stations.Forms.CmMechUnitErrorType GetErrorType(string mechUnitName);
+		global::RobotStudio.API.Internal.MultiMoveType GetMultiMoveOption();
+		int GetNumTasks();
+		void GetTaskInfo(int index, out string taskName, out bool ignored);
 	}
 
 	public enum RobControllerInfoType
@@ -85,111 +471,121 @@ namespace ABB.Robotics.RobotStudio
 		SystemObject, SystemOptions
 	}
 
-	public partial class RobotStudioAPI
+	public static class RobotStudioAPI
 	{
-		public static string DataDirectory { get; set; }
+		public static string DataDirectory { get; set; } = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
 	}
 
-	public partial class RobotStudioServicesPackages
+	/// <summary>The online package service; this stand-in has no connection to it, so nothing is found.</summary>
+	public static class RobotStudioServicesPackages
 	{
-		public static global::System.Threading.Tasks.Task<global::RobotStudio.API.Internal.ExtensionManagement.InstallablePackageVersion> FindPackageByTitle(object p0, object p1) { return default; }
-		public static global::System.Threading.Tasks.Task<global::RobotStudio.API.Internal.ExtensionManagement.InstallablePackageVersion> FindPackageForComponent(object p0) { return default; }
+		public static Task<global::RobotStudio.API.Internal.ExtensionManagement.InstallablePackageVersion> FindPackageByTitle(string title, string version) =>
+			Task.FromResult<global::RobotStudio.API.Internal.ExtensionManagement.InstallablePackageVersion>(null);
+
+		public static Task<global::RobotStudio.API.Internal.ExtensionManagement.InstallablePackageVersion> FindPackageForComponent(ABB.Robotics.RobotStudio.Stations.PackageComponentInfo component) =>
+			Task.FromResult<global::RobotStudio.API.Internal.ExtensionManagement.InstallablePackageVersion>(null);
 	}
 
-	public partial class RsDataDeclaration : global::RobotStudio.API.Internal.ProjectObject
+	/// <summary>A RAPID data declaration of a task.</summary>
+	public class RsDataDeclaration : ProjectObject
 	{
+		/// <summary>The RAPID data type name (tooldata, wobjdata, robtarget, num, …).</summary>
+		public string DataType { get; set; }
 		public bool Local { get; set; }
 		public string ModuleName { get; set; }
 		public global::RobotStudio.Services.Rapid.RapidStorageType StorageType { get; set; }
 	}
 
-	public partial class RsToolData : global::RobotStudio.API.Internal.RsWorkObject
+	public class RsWorkObject : RsDataDeclaration
 	{
-		public dynamic Frame { get; set; }
+		public RsWorkObject() { DataType = "wobjdata"; }
+
 		public bool RobotHold { get; set; }
+		public Transform UserFrame { get; } = new Transform(null);
+		public bool UserFrameProgrammed { get; set; }
+		public string UserFrameMechanicalUnit { get; set; }
 	}
 
-	public partial class SectionChangedEventArgs
+	public class RsToolData : RsDataDeclaration
 	{
-		public string Section { get; set; }
+		public RsToolData() { DataType = "tooldata"; }
+
+		public bool RobotHold { get; set; }
+		public Transform Frame { get; } = new Transform(null);
 	}
 
-	public partial class Selection : global::System.Collections.Generic.List<object>
+	public class ConveyorLayout
 	{
-		public static dynamic SelectedObjects { get; set; }
+		public List<ABB.Robotics.RobotStudio.Stations.Forms.ConveyorConnection> ConveyorConnections { get; } = new List<ABB.Robotics.RobotStudio.Stations.Forms.ConveyorConnection>();
 	}
 
-	public partial class StationOperation
+	public class Conveyor : GraphicComponent
 	{
-		public static global::System.IDisposable Lock() { return default; }
-		public static global::System.IDisposable Lock(object p0) { return default; }
+		public ConveyorLayout Layout { get; } = new ConveyorLayout();
+
+		protected override GraphicComponent CreateCopy() => new Conveyor();
 	}
 
-	public partial class Conveyor_Layout
+	public interface IHasIOSignals
 	{
-		public global::System.Collections.Generic.IEnumerable<global::ABB.Robotics.RobotStudio.Stations.Forms.ConveyorConnection> ConveyorConnections { get; set; }
+		IOSignalCollection IOSignals { get; }
+		event IOSignalChangedEventHandler IOSignalChanged;
+		event IOSignalChangedEventHandler IOSignalValueChanged;
 	}
 
-	public partial class Conveyor_Transform
+	/// <summary>A wizard: shows one of its pages at a time; the buttons raise Next/Back/Finish/Cancel/Help.</summary>
+	public class AdvancedWizard : System.Windows.Forms.Control
 	{
-		public global::ABB.Robotics.Math.Matrix4 GlobalMatrix { get; set; }
-	}
+		int _current = -1;
 
-	public partial class IHasIOSignals_IOSignals : global::System.Collections.Generic.List<global::ABB.Robotics.RobotStudio.Stations.IOSignal>
-	{
-		// ?? Changed event ABB.Robotics.RobotStudio.Documents.CollectionChangedEventHandler
-		public global::ABB.Robotics.RobotStudio.Stations.IOSignal this[object key] { get => default; set { } }
-	}
+		public List<WizardPage> WizardPages { get; } = new List<WizardPage>();
+		public global::RobotStudio.Services.Systems.TemplateSystems.ButtonLayoutKind ButtonLayout { get; set; }
+		public System.Windows.Forms.FlatStyle FlatStyle { get; set; }
+		public bool BackButtonEnabled { get; set; }
+		public bool NextButtonEnabled { get; set; }
+		public bool CancelButtonEnabled { get; set; }
+		public bool FinishButtonEnabled { get; set; }
+		public bool FinishButton { get; set; }
+		public bool HelpButton { get; set; }
+		public bool ProcessKeys { get; set; }
+		public bool CurrentPageIsFinishPage { get; set; }
 
-	public partial class Project_FileInfo
-	{
-		public string FullName { get; set; }
-	}
+		public WizardPage CurrentPage => _current >= 0 && _current < WizardPages.Count ? WizardPages[_current] : null;
 
-	public partial class Project_UndoContext
-	{
-		public void BeginUndoStep() { }
-		public void CancelUndoStep() { }
-		public void Clear() { }
-		public dynamic CurrentUndoStepName { get; set; }
-		public void EndUndoStep() { }
-		// ?? Redone event System.EventHandler
-		// ?? Undone event System.EventHandler
-	}
+		public event EventHandler<WizardEventArgs> Next;
+		public event EventHandler<WizardEventArgs> Back;
+		public event EventHandler Cancel;
+		public event EventHandler Finish;
+		public event EventHandler Help;
+		public event EventHandler<PageChangedEventArgs> PageChanged;
 
-	public partial class Quantity_ActiveMeasuringUnit
-	{
-		public int DisplayDecimals { get; set; }
-		public dynamic DisplayName { get; set; }
-	}
+		public void GoToPage(int index)
+		{
+			if (index < 0 || index >= WizardPages.Count)
+				throw new ArgumentOutOfRangeException(nameof(index));
+			int old = _current;
+			_current = index;
+			for (int i = 0; i < WizardPages.Count; i++)
+				WizardPages[i].Visible = i == index;
+			PageChanged?.Invoke(this, new PageChangedEventArgs { OldTabIndex = old, TabIndex = index });
+		}
 
-	public partial class Quantity_Angle
-	{
-		public global::ABB.Robotics.Math.MeasuringUnit ActiveMeasuringUnit { get; set; }
-	}
+		public void PerformNext()
+		{
+			Next?.Invoke(this, new WizardEventArgs());
+			if (_current + 1 < WizardPages.Count)
+				GoToPage(_current + 1);
+		}
 
-	public partial class Quantity_Length
-	{
-		public global::ABB.Robotics.Math.MeasuringUnit ActiveMeasuringUnit { get; set; }
-	}
+		public void PerformBack()
+		{
+			Back?.Invoke(this, new WizardEventArgs());
+			if (_current > 0)
+				GoToPage(_current - 1);
+		}
 
-	public partial class Quantity_None
-	{
-		public global::ABB.Robotics.Math.MeasuringUnit ActiveMeasuringUnit { get; set; }
+		public void PerformFinish() => Finish?.Invoke(this, EventArgs.Empty);
+		public void PerformCancel() => Cancel?.Invoke(this, EventArgs.Empty);
+		public void PerformHelp() => Help?.Invoke(this, EventArgs.Empty);
 	}
-
-	public partial class RsToolData_Frame
-	{
-		public global::ABB.Robotics.Math.Matrix4 GlobalMatrix { get; set; }
-	}
-
-	public partial class Selection_SelectedObjects
-	{
-		public void Clear() { }
-		public bool Contains() => default;
-		// ?? ObjectAdded event System.Action<object, __Syn.Selection_SelectedObjects_ObjectAdded_Args>
-		// ?? ObjectRemoved event System.Action<object, __Syn.Selection_SelectedObjects_ObjectRemoved_Args>
-		public global::ABB.Robotics.RobotStudio.Stations.Mechanism SingleSelectedObject { get; set; }
-	}
-
 }

@@ -1,11 +1,12 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: process timer events.
 using System;
 
 namespace ABB.Robotics
 {
-	public partial class ProcessTimerEnableChangedEventArgs : global::System.EventArgs
+	public class ProcessTimerEnableChangedEventArgs : EventArgs
 	{
-		public bool Enabled { get; set; }
-	}
+		public ProcessTimerEnableChangedEventArgs(bool enabled) { Enabled = enabled; }
 
+		public bool Enabled { get; }
+	}
 }

@@ -1,16 +1,13 @@
-// Stand-in for the host program's API (draft)
-using System;
-
+// Stand-in for the host program's API: text editor enums (controller reference kinds, tree display order).
 namespace ActiproSoftware.Text
 {
 	public enum ControllerType
 	{
-		Directory
+		Directory, Controller
 	}
 
 	public enum DisplayOrder
 	{
-		Chronological
+		Alphabetical, Chronological
 	}
-
 }

@@ -1,12 +1,6 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: options section events of the controller services.
 
 namespace Interop.LgRobServices
 {
-	public partial class _ILgVCHelperEvents_Event
-	{
-	}
-
 	public delegate void SectionChangedEventHandler(object sender, global::ABB.Robotics.RobotStudio.SectionChangedEventArgs e);
-
 }

@@ -1,74 +1,38 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: controller services (controller events and mapping, simulation, system states).
 using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using ABB.Robotics;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Controllers;
+using ABB.Robotics.RobotStudio.Environment;
+using ABB.Robotics.RobotStudio.Stations;
+using RobotStudio.Services.RobApi;
 
 namespace RobotStudio.Services.Controller
 {
-	public partial class ControllerReferenceChangedEventArgs
+	/// <summary>
+	/// A station controller's system state. The plug-in also uses older names: the not-running ones (NotStarted,
+	/// Inactive, NotRunning) are Stopped, the running ones (Active, Auto) are Started.
+	/// </summary>
+	public enum SystemState
 	{
-		public dynamic Controller { get; set; }
+		Stopped, Initialized, Starting, Connecting, Started, Restarting, Stopping,
+		NotStarted = Stopped, Inactive = Stopped, NotRunning = Stopped, Active = Started, Auto = Started
 	}
 
-	public delegate void ControllerReferenceChangedEventHandler(object sender, global::RobotStudio.Services.Controller.ControllerReferenceChangedEventArgs e);
-
-	public partial class ControllerService
-	{
-		public static event global::System.Action<global::ABB.Robotics.RobotStudio.Stations.RsIrc5Controller> Irc5ControllerAdded;
-		public static event global::System.Action<global::ABB.Robotics.RobotStudio.Stations.RsIrc5Controller> Irc5ControllerRemoved;
-		public static dynamic MapControllerAsync { get; set; }
-		public static dynamic SynchronizeConnections(object p0) { return default; }
-	}
-
-	public partial class ControllerWindowServices
-	{
-		public static void CloseControllerWindows(object p0) { }
-	}
-
-	public interface IIsInputOk
-	{
-	}
-
-	public interface ILgRobController
-	{
-		void InitializeControllerConnection();
-		int IsControllerInitialized();
-	}
-
-	public partial class InstructionTemplates
-	{
-		public static dynamic InstructionDefinitionDocument { get; set; }
-	}
-
-	public partial class MapControllerArgs
-	{
-		public bool CheckBaseFrame { get; set; }
-		public global::ABB.Robotics.RobotStudio.Stations.RsIrc5Controller Ctrl { get; set; }
-		public bool IgnoreLibraryCheck { get; set; }
-		public dynamic Mechs { get; set; }
-		public bool RestartNeeded { get; set; }
-	}
-
-	public enum RobCfgLoadMode
-	{
-		Add, Replace, ReplaceAll
-	}
-
+	/// <summary>Running is 0: RsIrc5Controller.GetExecutionState() reports this value as an int.</summary>
 	public enum RobControllerExecutionState
 	{
-		Running, Unknown
+		Running, Stopped, Unknown
 	}
 
 	public enum RobControllerOperatingMode
 	{
-		Auto, AutoChange, ManFullSpeed, ManReduced, ManReducedChange, Unknown
-	}
-
-	public partial class RobInstallProgramInfo
-	{
-		public dynamic bstrTitle { get; set; }
-		public dynamic wBuild { get; set; }
-		public int wMajor { get; set; }
-		public int wMinor { get; set; }
-		public dynamic wRevision { get; set; }
+		Unknown, Auto, AutoChange, ManReduced, ManReducedChange, ManFullSpeed
 	}
 
 	public enum RobTaskState
@@ -76,208 +40,172 @@ namespace RobotStudio.Services.Controller
 		Ready, Started
 	}
 
-	public partial class Simulator
+	public enum RobCfgLoadMode
 	{
-		public static dynamic ActiveConfiguration { get; set; }
-		public static event global::System.Action<object, global::System.EventArgs> ProcessTimerEnableChanged;
-		public static bool ProcessTimerEnabled { get; set; }
-		public static event global::System.Action<object, global::System.EventArgs> ProcessTimerReset;
-		public static void ResetProcessTimer() { }
-		public static global::ABB.Robotics.RobotStudio.Stations.SimulationState State { get; set; }
+		Add, Replace, ReplaceAll
 	}
 
-	public partial class StationsHelper
+	public struct RobInstallProgramInfo
 	{
-		public static void MoveControllerDataToStation(object p0, object p1) { }
-		public static void ResetDirtyFlag(object p0) { }
+		public string bstrTitle;
+		public ushort wMajor, wMinor, wRevision, wBuild;
 	}
 
-	public enum SystemState
+	public interface IIsInputOk
 	{
-		Active, Auto, Connecting, Inactive, Initialized, NotRunning, NotStarted, Restarting, Started, Starting, Stopped, Stopping
+		bool IsInputOk { get; }
 	}
 
-	public partial class TrackCommandBarControlEventArgs
+	public interface ILgRobController
 	{
-		public string DisabledReason { get; set; }
+		int IsControllerInitialized();
+		void InitializeControllerConnection();
 	}
 
-	public partial class VcConfigurationData
+	public delegate void ControllerReferenceChangedEventHandler(object sender, ControllerReferenceChangedEventArgs e);
+
+	public class ControllerReferenceChangedEventArgs : EventArgs
 	{
-		public dynamic Arms { get; set; }
-		public global::System.Collections.Generic.Dictionary<string, global::RobotStudio.Services.Controller.VcConfigurationData.CfgConnectedMechUnits> ConnectedMechUnits { get; set; }
-		public dynamic Conveyors { get; set; }
-		public global::ABB.Robotics.Math.Matrix4 GetArmPosition(object p0, object p1) { return default; }
-		public void GetJointLimits(object p0, object p1, out double p2, out double p3, out double p4) { p2 = default; p3 = default; p4 = default; }
-		public string[] GetMechUnitArms(object p0) { return default; }
-		public global::ABB.Robotics.RobotStudio.Stations.RobBaseFrameType GetMechUnitBaseFrameType(object p0) { return default; }
-		public string[] GetMechUnitJointNames(object p0) { return default; }
-		public global::RobotStudio.Services.Controller.VcConfigurationData_GetMechUnitNames GetMechUnitNames(object p0) { return default; }
-		public int GetMechUnitNumJoints(object p0) { return default; }
-		public global::ABB.Robotics.RobotStudio.Stations.Quaternion GetMechUnitOrientation(object p0) { return default; }
-		public global::ABB.Robotics.Math.Vector3 GetMechUnitPosition(object p0) { return default; }
-		public global::ABB.Robotics.RobotStudio.Stations.RobMechUnitType GetMechUnitType(object p0) { return default; }
-		public string GetRobotOrSingleName(object p0) { return default; }
-		public dynamic GetSingleNames(object p0) { return default; }
-		public bool IsMultiSingle(object p0) { return default; }
-		public dynamic MechanismData { get; set; }
-		public dynamic MechUnits { get; set; }
-		public static dynamic MultiMoveOptionType { get; set; }
-		public dynamic MultiMoveType { get; set; }
-		public global::RobotStudio.Services.Controller.VcConfigurationData_Options Options { get; set; }
-		public dynamic Tasks { get; set; }
-		public bool UseArmPose(object p0) { return default; }
-		public class CfgConnectedMechUnits
+		public ControllerReference Controller { get; set; }
+	}
+
+	/// <summary>A station controller's link to its running virtual controller.</summary>
+	public class ControllerConnection
+	{
+		public ControllerConnection(RobControllerConnection robConnection) { RobConnection = robConnection; }
+
+		public RobControllerConnection RobConnection { get; }
+	}
+
+	/// <summary>A virtual controller the host knows but has not started (e.g. media missing).</summary>
+	public class VirtualControllerReference
+	{
+		public VirtualControllerReference(string systemPath, string missingMedia)
 		{
-			public dynamic MechUnits { get; set; }
+			SystemPath = systemPath;
+			MissingMedia = missingMedia;
 		}
-		public class CfgConveyor
-		{
-		}
-		public class CfgTask
-		{
-			public bool IsMotionTask { get; set; }
-			public dynamic MechUnitGroup { get; set; }
-			public string Name { get; set; }
-		}
-	}
 
-	public partial class VcManager
-	{
-		public static void AddController(object p0) { }
-		public static void AddMechInstance_MechUnitMapping(object p0, object p1, object p2, object p3) { }
-		public static void AddMechInstanceMechUnitMapping(object p0, object p1, object p2, object p3) { }
-		public static void AddNullMechMechUnitMapping(object p0, object p1) { }
-		public static bool AreEqual(object p0, object p1, object p2, object p3, object p4) { return default; }
-		public static global::ABB.Robotics.Math.Matrix4 CalculateMechanismPosition(object p0, object p1) { return default; }
-		public static global::ABB.Robotics.Math.Matrix4 CalculateMechPosition(object p0, object p1) { return default; }
-		public static void ChangeJointIndexInMechUnit(object p0, object p1, object p2) { }
-		public static void ChangeMechanismInMechUnits(object p0, object p1, object p2) { }
-		public static event global::System.Action<global::ABB.Robotics.RobotStudio.Stations.RsIrc5Controller, global::Interop.LgVCHelper.LgVCExecutionState> ExecutionStateChanged;
-		public static global::RobotStudio.Services.Controller.VcConfigurationData GetConfigData(object p0) { return default; }
-		public static void GetCurrentMechUnitCalibPosition(object p0, out global::ABB.Robotics.Math.Matrix4 p1) { p1 = default; }
-		public static global::Interop.LgVCHelper.ILgVCHelper GetVCHelper(object p0) { return default; }
-		public static void Init() { }
-		public static bool IsBaseFrameUpdated(object p0, object p1) { return default; }
-		public static global::System.Threading.Tasks.Task<bool> RemoveAbsAcc(object p0) { return default; }
-		public static void RemoveController(object p0) { }
-		public static void RemoveMechUnit(object p0) { }
-		public static void Restart(object p0, object p1) { }
-		public static global::System.Threading.Tasks.Task ShutdownController(object p0) { return default; }
-		public static bool UpdateConveyorParameters(object p0) { return default; }
-	}
-
-	public partial class VirtualControllerReference
-	{
-		public VirtualControllerReference(object p0, object p1) { }
+		public string SystemPath { get; }
+		public string MissingMedia { get; }
 		public bool IsStationController { get; set; }
-		public string SystemPath { get; set; }
 	}
 
-	public partial class CfgConnectedMechUnits_MechUnits
+	/// <summary>What the host passes to the plug-in's mapping callback after a controller has started.</summary>
+	public class MapControllerArgs
 	{
-		public string this[object key] { get => default; set { } }
+		public RsIrc5Controller Ctrl { get; set; }
+		public IEnumerable<Mechanism> Mechs { get; set; }
+		public bool CheckBaseFrame { get; set; }
+		public bool IgnoreLibraryCheck { get; set; }
+		/// <summary>Set by the callback when the controller must restart to take the mapping.</summary>
+		public bool RestartNeeded { get; set; }
 	}
 
-	public partial class ControllerReferenceChangedEventArgs_Controller
+	public static class ControllerService
 	{
-		public global::RobotStudio.Services.RobApi.RobControllerConnection RobControllerConnection { get; set; }
+		/// <summary>Raised when a controller is added to a station.</summary>
+		public static event Action<RsIrc5Controller> Irc5ControllerAdded;
+
+		/// <summary>Raised when a controller is removed from a station.</summary>
+		public static event Action<RsIrc5Controller> Irc5ControllerRemoved;
+
+		/// <summary>Called after a virtual controller has started so that the station's mechanisms are mapped to it (set by the plug-in).</summary>
+		public static Func<MapControllerArgs, Task> MapControllerAsync { get; set; }
+
+		internal static void OnIrc5ControllerAdded(RsIrc5Controller ctrl) => Irc5ControllerAdded?.Invoke(ctrl);
+
+		internal static void OnIrc5ControllerRemoved(RsIrc5Controller ctrl) => Irc5ControllerRemoved?.Invoke(ctrl);
+
+		/// <summary>
+		/// Brings the station's conveyor connections in line with a started controller. The stand-in tracks no conveyor
+		/// encoders, so there is nothing to bring over; it only requires the controller to be connected.
+		/// </summary>
+		public static Task SynchronizeConnections(RsIrc5Controller ctrl)
+		{
+			if (ctrl.GetControllerConnection() == null)
+				throw new InvalidOperationException("The controller is not started.");
+			return Task.CompletedTask;
+		}
 	}
 
-	public partial class InstructionTemplates_InstructionDefinitionDocument
+	public static class ControllerWindowServices
 	{
-		public dynamic FromXml() => default;
+		/// <summary>Closes the host windows of a controller (windows whose id names the system id).</summary>
+		public static void CloseControllerWindows(string systemId)
+		{
+			if (string.IsNullOrEmpty(systemId))
+				return;
+			foreach (var window in UIEnvironment.Windows.Where(w => w.Id != null && w.Id.IndexOf(systemId, StringComparison.OrdinalIgnoreCase) >= 0).ToList())
+				window.Close();
+		}
 	}
 
-	public partial class InstructionTemplates_InstructionDefinitionDocument_FromXml
+	public static class StationsHelper
 	{
-		public dynamic Apply() => default;
+		public static void ResetDirtyFlag(Station station) => station.IsDirty = false;
+
+		/// <summary>
+		/// A controller whose move to disk was interrupted is left in a "RsTempController" folder in the solution folder:
+		/// its folder is moved to the controller's system path.
+		/// </summary>
+		public static void MoveControllerDataToStation(Station station, RsIrc5Controller ctrl)
+		{
+			if (station == null || string.IsNullOrEmpty(global::RobotStudio.UI.Controller.Solution.ActiveSolutionFolder))
+				return;
+			var temp = Path.Combine(global::RobotStudio.UI.Controller.Solution.ActiveSolutionFolder, "RsTempController", Path.GetFileName(ctrl.SystemPath));
+			if (Directory.Exists(temp) && !Directory.Exists(ctrl.SystemPath))
+			{
+				Directory.CreateDirectory(Path.GetDirectoryName(ctrl.SystemPath));
+				Directory.Move(temp, ctrl.SystemPath);
+			}
+		}
 	}
 
-	public partial class InstructionTemplates_InstructionDefinitionDocument_FromXml_Apply
+	/// <summary>The simulation: its state, what it simulates and the process timer.</summary>
+	public static class Simulator
 	{
-		public global::System.Collections.Generic.IEnumerable<dynamic> MissingSymbols { get; set; }
+		static bool _processTimerEnabled;
+
+		public static SimulationConfiguration ActiveConfiguration { get; } = new SimulationConfiguration();
+
+		public static SimulationState State { get; private set; } = SimulationState.Stopped;
+
+		public static event EventHandler ProcessTimerEnableChanged;
+		public static event EventHandler ProcessTimerReset;
+
+		public static bool ProcessTimerEnabled
+		{
+			get => _processTimerEnabled;
+			set
+			{
+				if (value == _processTimerEnabled)
+					return;
+				_processTimerEnabled = value;
+				ProcessTimerEnableChanged?.Invoke(null, new ProcessTimerEnableChangedEventArgs(value));
+			}
+		}
+
+		public static void ResetProcessTimer() => ProcessTimerReset?.Invoke(null, EventArgs.Empty);
+
+		/// <summary>Starts the simulation: the programs of the simulated controllers that are running start executing.</summary>
+		public static void Start()
+		{
+			State = SimulationState.Running;
+			foreach (var ctrl in ActiveConfiguration.SimulatedObjects.OfType<RsIrc5Controller>())
+				VcManager.SetExecutionState(ctrl, Interop.LgVCHelper.LgVCExecutionState.LgVCExecution_Resume);
+		}
+
+		public static void Stop()
+		{
+			State = SimulationState.Stopped;
+			foreach (var ctrl in ActiveConfiguration.SimulatedObjects.OfType<RsIrc5Controller>())
+				VcManager.SetExecutionState(ctrl, Interop.LgVCHelper.LgVCExecutionState.LgVCExecution_Stopped);
+		}
 	}
 
-	public partial class Simulator_ActiveConfiguration
+	public class SimulationConfiguration
 	{
-		public dynamic SimulatedObjects { get; set; }
+		public Collection<ProjectObject> SimulatedObjects { get; } = new Collection<ProjectObject>();
 	}
-
-	public partial class Simulator_ActiveConfiguration_SimulatedObjects
-	{
-		public void Add() { }
-		public bool Contains() => default;
-		public void Remove() { }
-	}
-
-	public partial class VcConfigurationData_Arms
-	{
-		public dynamic this[object key] { get => default; set { } }
-	}
-
-	public partial class VcConfigurationData_Arms_Item
-	{
-		public string CustomLoad { get; set; }
-	}
-
-	public partial class VcConfigurationData_Conveyors
-	{
-		public bool TryGetValue() => default;
-	}
-
-	public partial class VcConfigurationData_GetMechUnitNames : global::System.Collections.Generic.List<string>
-	{
-	}
-
-	public partial class VcConfigurationData_MechanismData
-	{
-		public void GetTrackType() { }
-		public dynamic Manipulators { get; set; }
-	}
-
-	public partial class VcConfigurationData_MechanismData_Manipulators : global::System.Collections.Generic.List<dynamic>
-	{
-	}
-
-	public partial class VcConfigurationData_MechanismData_Manipulators_Item
-	{
-		public string LibraryType { get; set; }
-		public dynamic MechUnitNames { get; set; }
-		public string MovedByMechUnitName { get; set; }
-		public int NumAxis { get; set; }
-	}
-
-	public partial class VcConfigurationData_MechanismData_Manipulators_Item_MechUnitNames
-	{
-		public string this[object key] { get => default; set { } }
-	}
-
-	public partial class VcConfigurationData_MechUnits
-	{
-		public global::System.Collections.ICollection Keys { get; set; }
-	}
-
-	public partial class VcConfigurationData_MultiMoveOptionType
-	{
-		public dynamic MultiMove { get; set; }
-		public dynamic MultiTask { get; set; }
-	}
-
-	public partial class VcConfigurationData_Options : global::System.Collections.Generic.List<string>
-	{
-	}
-
-	public partial class VcConfigurationData_Tasks : global::System.Collections.Generic.List<global::RobotStudio.Services.Controller.VcConfigurationData.CfgTask>
-	{
-		public int Count { get; set; }
-		public dynamic this[object key] { get => default; set { } }
-	}
-
-	public partial class VcConfigurationData_Tasks_Item
-	{
-		public bool IsMotionTask { get; set; }
-		public string Name { get; set; }
-	}
-
 }

@@ -1,11 +1,17 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: WPF helpers.
+using System.Windows;
+using System.Windows.Interop;
 
 namespace RobotStudio.Services.Parameters
 {
-	public partial class WpfUtils
+	public static class WpfUtils
 	{
-		public static bool ShowDialog(object p0, object p1) { return default; }
+		/// <summary>Shows the WPF window modally over a WinForms owner.</summary>
+		public static bool? ShowDialog(Window window, System.Windows.Forms.IWin32Window owner)
+		{
+			if (owner != null)
+				new WindowInteropHelper(window).Owner = owner.Handle;
+			return window.ShowDialog();
+		}
 	}
-
 }

@@ -1,14 +1,13 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: RAPID data declarations of a station task.
+using ABB.Robotics.RobotStudio;
 
 namespace RobotStudio.Services.RapidLanguage.Symbols
 {
-	public partial class RsJointTarget : global::RobotStudio.API.Internal.RsWorkObject
+	/// <summary>A jointtarget declaration; an inline one is written into the instructions that use it.</summary>
+	public class RsJointTarget : RsDataDeclaration
 	{
-		public RsJointTarget() { }
-		public bool IsInline { get; set; }
-		public string ModuleName { get; set; }
-		public string Name { get; set; }
-	}
+		public RsJointTarget() { DataType = "jointtarget"; }
 
+		public bool IsInline { get; set; }
+	}
 }

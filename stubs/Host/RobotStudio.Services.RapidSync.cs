@@ -1,20 +1,21 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: RAPID instruction series.
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using ABB.Robotics.RobotStudio.Stations;
 
 namespace RobotStudio.Services.RapidSync
 {
 	public interface IRasSeries
 	{
-		dynamic GetSentencesAsync();
+		Task<List<RasSentence>> GetSentencesAsync();
 	}
 
-	public partial class IRasSeries_GetSentencesAsync
+	public class RasSeries : IRasSeries
 	{
-		public global::RobotStudio.Services.RapidSync.IRasSeries_GetSentencesAsync_PumpingResult PumpingResult() => default;
-	}
+		readonly List<RasSentence> _sentences;
 
-	public partial class IRasSeries_GetSentencesAsync_PumpingResult : global::System.Collections.Generic.List<global::ABB.Robotics.RobotStudio.Stations.RasSentence>
-	{
-	}
+		public RasSeries(IEnumerable<RasSentence> sentences) { _sentences = new List<RasSentence>(sentences); }
 
+		public Task<List<RasSentence>> GetSentencesAsync() => Task.FromResult(new List<RasSentence>(_sentences));
+	}
 }

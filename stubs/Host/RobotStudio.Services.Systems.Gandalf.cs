@@ -1,11 +1,13 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: features of system templates.
 
 namespace RobotStudio.Services.Systems.Gandalf
 {
-	public partial class Feature
+	public class Feature
 	{
-		public dynamic FeatureId { get; set; }
-	}
+		public Feature(string featureId) { FeatureId = featureId; }
 
+		public string FeatureId { get; }
+
+		public override string ToString() => FeatureId;
+	}
 }

@@ -1,17 +1,39 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: the progress dialog of long controller operations.
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+using System.Windows.Forms;
 
 namespace RobotStudio.Services.Systems.ReplaceRobotOptions
 {
-	public partial class ProgressDialog
+	/// <summary>A progress dialog on its own thread; the stand-in shows nothing and keeps the states and progress it was given.</summary>
+	public class ProgressDialog
 	{
-		public global::System.Threading.CancellationToken CancellationToken { get; set; }
-		public dynamic Close() { return default; }
-		public void SetProgress(object p0) { }
-		public void SetState(object p0) { }
-		public static global::System.Threading.Tasks.Task<global::RobotStudio.Services.Systems.ReplaceRobotOptions.ProgressDialog> ShowThreaded(object p0) { return default; }
-		public bool SupportsCancel { get; set; }
-		public bool SupportsProgress { get; set; }
-	}
+		readonly CancellationTokenSource _cancel = new CancellationTokenSource();
 
+		ProgressDialog(IWin32Window owner) { Owner = owner; }
+
+		public IWin32Window Owner { get; }
+		public bool SupportsProgress { get; set; }
+		public bool SupportsCancel { get; set; }
+		public CancellationToken CancellationToken => _cancel.Token;
+		public List<string> States { get; } = new List<string>();
+		public double Progress { get; private set; }
+		public bool IsOpen { get; private set; } = true;
+
+		public static Task<ProgressDialog> ShowThreaded(IWin32Window owner) => Task.FromResult(new ProgressDialog(owner));
+
+		public void SetState(string state) => States.Add(state);
+
+		public void SetProgress(double progress) => Progress = progress;
+
+		/// <summary>What the dialog's Cancel button does (only when SupportsCancel).</summary>
+		public void Cancel()
+		{
+			if (SupportsCancel)
+				_cancel.Cancel();
+		}
+
+		public void Close() => IsOpen = false;
+	}
 }

@@ -1,39 +1,94 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: building virtual controller systems from RPK products and options.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using ABB.Robotics.RIM;
+using ABB.Robotics.RobotStudio.Stations;
+using RobotStudio.API.Internal;
+using RobotStudio.Services.RobApi;
+using RobotStudio.UI.Controller.SystemBuilder;
+using RobotStudio.UI.Packages;
+using ValleTia.RAPIDSync.Services;
 
 namespace RobotStudio.Services.Systems.SystemBuilder
 {
-	public partial class LicenseHelper
+	public static class LicenseHelper
 	{
-		public static global::RobotStudio.UI.Controller.SystemBuilder.LicenseInformation GetVirtualLicense(object p0) { return default; }
+		/// <summary>The virtual (simulation) licence of a product.</summary>
+		public static LicenseInformation GetVirtualLicense(RpkInfo product) => new LicenseInformation(product.ProductInformation?.ProductIdentity?.Id, true);
 	}
 
-	public partial class SystemBuilderFactory
+	public static class SystemBuilderFactory
 	{
-		public static dynamic GetSystemBuilder(object p0) { return default; }
+		public static SystemBuilderRpkBase GetSystemBuilder(RobotWareInfo robotWare) =>
+			robotWare.Version != null && robotWare.Version.Major >= 7 ? (SystemBuilderRpkBase)new SystemBuilderRW7() : new SystemBuilderRW6();
 	}
 
-	public partial class SystemBuilderRpkBase
+	/// <summary>Puts a system together (products, options) and writes it to a system folder (its system.xml).</summary>
+	public abstract class SystemBuilderRpkBase
 	{
-		public static void AddOptions(object p0, object p1) { }
-		public static void AddProduct(object p0, object p1) { }
-		public global::System.Threading.Tasks.Task CreateVirtualController(object p0, object p1, object p2) { return default; }
-		public static global::System.Threading.Tasks.Task<string> UnpackRequiredProductsAsync(object p0) { return default; }
+		/// <summary>Adds RobotWare, the required products and the options to the system.</summary>
+		public Task PrepareSystem(ControllerSystem2 system, RpkInfo robotWare, List<ProductInfo> products, List<OptionInfo> features)
+		{
+			if (robotWare != null)
+				AddProduct(system, robotWare.ProductInformation);
+			foreach (var p in products)
+			{
+				RobMediaVersion.TryParse(p.Version, out var version);
+				AddProduct(system, new ProductInformation { ProductIdentity = new ProductIdentity { Id = p.Id, Version = version } });
+			}
+			AddOptions(system, features);
+			return Task.CompletedTask;
+		}
+
+		public static void AddProduct(ControllerSystem2 system, ProductInformation product)
+		{
+			if (!system.GetProducts().Contains(product))
+				system.GetProducts().Add(product);
+		}
+
+		/// <summary>Adds the options the system does not have yet.</summary>
+		public static void AddOptions(ControllerSystem2 system, IEnumerable<OptionInfo> options)
+		{
+			var selected = system.SelectedSettings2.Options;
+			foreach (var o in options.Where(o => !selected.Any(s => string.Equals(s.OptionID, o.OptionID, StringComparison.OrdinalIgnoreCase))).ToList())
+				selected.Add(new OptionManager.Option(o.OptionID, o.OptionID));
+		}
+
+		/// <summary>The folder the system's products are unpacked to (the RobotWare product's unpacked folder's parent), or null.</summary>
+		public static Task<string> UnpackRequiredProductsAsync(ControllerSystem2 system)
+		{
+			var robotWare = RpkInfo.KnownProducts.FirstOrDefault(k => k.IsRobotWare && system.GetProducts().Contains(k.ProductInformation));
+			return Task.FromResult(robotWare?.UnpackedDirectory?.Parent?.FullName);
+		}
+
+		/// <summary>Creates the system folder and its system.xml (new id, RobotWare version, products, options).</summary>
+		public Task CreateVirtualController(ControllerSystem2 system, string systemPath, string unpackedProductsPath)
+		{
+			if (Directory.Exists(systemPath) && Directory.EnumerateFileSystemEntries(systemPath).Any())
+				throw new IOException("The system folder is not empty: " + systemPath);
+			var robotWare = RpkInfo.KnownProducts.FirstOrDefault(k => k.IsRobotWare && system.GetProducts().Contains(k.ProductInformation));
+			var info = new SystemInfo
+			{
+				SystemId = Guid.NewGuid().ToString(),
+				SystemName = system.SystemName,
+				RobotWareVersion = robotWare?.ProductInformation?.ProductIdentity?.Version,
+			};
+			info.Products.AddRange(system.GetProducts().Select(p => new MediaProduct { Id = p.ProductIdentity?.Id, Version = p.ProductIdentity?.Version?.ToString() }));
+			info.Options.AddRange(system.SelectedSettings2.Options.Select(o => o.OptionID));
+			info.Save(systemPath);
+			SystemHelper.Systems[systemPath] = info;
+			return Task.CompletedTask;
+		}
 	}
 
-	public partial class SystemBuilderRW6 : global::RobotStudio.Services.Systems.SystemBuilder.SystemBuilderRpkBase
+	public class SystemBuilderRW6 : SystemBuilderRpkBase
 	{
-		public SystemBuilderRW6() { }
 	}
 
-	public partial class SystemBuilderRW7 : global::RobotStudio.Services.Systems.SystemBuilder.SystemBuilderRpkBase
+	public class SystemBuilderRW7 : SystemBuilderRpkBase
 	{
-		public SystemBuilderRW7() { }
 	}
-
-	public partial class SystemBuilderFactory_GetSystemBuilder
-	{
-		public global::System.Threading.Tasks.Task PrepareSystem() => default;
-	}
-
 }

@@ -1,74 +1,158 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: controller systems (system information, used media) and RobotWare installations.
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using System.Xml.Linq;
+using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio.Controllers;
+using ABB.Robotics.RobotStudio.Stations;
+using RobotStudio.Services.RobApi;
 
 namespace RobotStudio.Services.Systems
 {
-	public partial class AfterFreehandEventArgs
-	{
-		public bool JogMode { get; set; }
-		public global::ABB.Robotics.RobotStudio.Stations.Mechanism Object { get; set; }
-		public global::ABB.Robotics.Math.Matrix4 OriginalGlobalMatrix { get; set; }
-		public bool ResetFreehand { get; set; }
-	}
-
 	public enum DetailLevels
 	{
 		LowDetail
 	}
 
-	public enum Matrix3
+	/// <summary>What the host reports when a freehand move in the graphics ends.</summary>
+	public class AfterFreehandEventArgs : EventArgs
 	{
-		Identity
+		public GraphicComponent Object { get; set; }
+		public Matrix4 OriginalGlobalMatrix { get; set; }
+		public bool JogMode { get; set; }
+		/// <summary>Set by a handler to put the object back where it was.</summary>
+		public bool ResetFreehand { get; set; }
 	}
 
-	public partial class PackageComponent
+	/// <summary>A component (e.g. a robot library) of an installed distribution package.</summary>
+	public class PackageComponent
 	{
-		public string FullPath { get; set; }
-		public dynamic Package { get; set; }
+		public PackageComponent(DistributionPackage package, string fullPath)
+		{
+			Package = package;
+			FullPath = fullPath;
+		}
+
+		public DistributionPackage Package { get; }
+		public string FullPath { get; }
 	}
 
-	public partial class RobotWareInfo
+	/// <summary>An installed RobotWare: an RPK product (RobotWare 6 and later) or an installation media.</summary>
+	public class RobotWareInfo
 	{
-		public bool IsRpkBased { get; set; }
-		public global::ABB.Robotics.RobotStudio.Stations.RobInstallMedia RobInstallMedia { get; set; }
-		public global::ABB.Robotics.RobotStudio.Stations.RpkInfo RpkInfo { get; set; }
-		public global::RobotStudio.Services.RobApi.RobMediaVersion Version { get; set; }
+		public RobMediaVersion Version { get; set; }
+		public RpkInfo RpkInfo { get; set; }
+		public RobInstallMedia RobInstallMedia { get; set; }
+		public bool IsRpkBased => RpkInfo != null;
+
+		public override string ToString() => "RobotWare " + Version;
 	}
 
-	public partial class SystemHelper
+	/// <summary>A controller system as stored in its folder (system.xml): id, name, RobotWare version, products and options.</summary>
+	public class SystemInfo
 	{
-		public static global::System.Threading.Tasks.Task AddMainModule(object p0) { return default; }
-		public static global::System.Threading.Tasks.Task<dynamic> EnsureUsedMedia(object p0) { return default; }
-		public static dynamic GetMissingMedia(object p0) { return default; }
-		public static dynamic GetSystemInfo(object p0) { return default; }
+		public const string FileName = "system.xml";
+
+		public string SystemId { get; set; }
+		public string SystemName { get; set; }
+		public RobMediaVersion RobotWareVersion { get; set; }
+		public List<MediaProduct> Products { get; } = new List<MediaProduct>();
+		public List<string> Options { get; } = new List<string>();
+
+		public void Save(string systemPath)
+		{
+			Directory.CreateDirectory(systemPath);
+			new XElement("System",
+				new XAttribute("id", SystemId ?? string.Empty),
+				new XAttribute("name", SystemName ?? Path.GetFileName(systemPath)),
+				new XAttribute("robotWare", RobotWareVersion?.ToString() ?? string.Empty),
+				Products.Select(p => new XElement("Product", new XAttribute("id", p.Id ?? string.Empty), new XAttribute("version", p.Version ?? string.Empty))),
+				Options.Select(o => new XElement("Option", new XAttribute("id", o))))
+				.Save(Path.Combine(systemPath, FileName));
+		}
+
+		public static SystemInfo Load(string systemPath)
+		{
+			var file = Path.Combine(systemPath, FileName);
+			if (!File.Exists(file))
+				return null;
+			var root = XElement.Load(file);
+			RobMediaVersion.TryParse((string)root.Attribute("robotWare"), out var version);
+			var info = new SystemInfo { SystemId = (string)root.Attribute("id"), SystemName = (string)root.Attribute("name"), RobotWareVersion = version };
+			info.Products.AddRange(root.Elements("Product").Select(p => new MediaProduct { Id = (string)p.Attribute("id"), Version = (string)p.Attribute("version") }));
+			info.Options.AddRange(root.Elements("Option").Select(o => (string)o.Attribute("id")));
+			return info;
+		}
 	}
 
-	public partial class SystemHelper_EnsureUsedMedia_Result_Item
+	/// <summary>A product (media) a system uses; DistTitle/DistVersion name the distribution package that holds it, when known.</summary>
+	public class MediaProduct
 	{
-		public dynamic Product { get; set; }
+		public string Id { get; set; }
+		public string Version { get; set; }
+		public string DistTitle { get; set; }
+		public string DistVersion { get; set; }
+
+		public override string ToString() => Id + " " + Version;
 	}
 
-	public partial class SystemHelper_EnsureUsedMedia_Result_Item_Product
+	public class MissingMedia
 	{
-		public dynamic DistTitle { get; set; }
-		public dynamic DistVersion { get; set; }
-		public dynamic Id { get; set; }
-		public dynamic Version { get; set; }
+		public MissingMedia(MediaProduct product) { Product = product; }
+
+		public MediaProduct Product { get; }
+
+		public override string ToString() => Product?.ToString();
 	}
 
-	public partial class SystemHelper_GetSystemInfo
+	public static class SystemHelper
 	{
-		public global::RobotStudio.Services.RobApi.RobMediaVersion RobotWareVersion { get; set; }
-	}
+		/// <summary>The system information read so far, by system folder.</summary>
+		public static Dictionary<string, SystemInfo> Systems { get; } = new Dictionary<string, SystemInfo>(StringComparer.OrdinalIgnoreCase);
 
-	public partial class TemplateSystems_TemplateStore
-	{
-		public dynamic GetCompatibleTemplates() => default;
-	}
+		/// <summary>The system's information (from its system.xml), or null when the folder holds no system.</summary>
+		public static SystemInfo GetSystemInfo(string systemPath)
+		{
+			if (string.IsNullOrEmpty(systemPath))
+				return null;
+			if (!Systems.TryGetValue(systemPath, out var info))
+			{
+				info = SystemInfo.Load(systemPath);
+				if (info != null)
+					Systems[systemPath] = info;
+			}
+			return info;
+		}
 
-	public partial class TemplateSystems_TemplateStoreRpk
-	{
-		public global::System.Collections.Generic.IEnumerable<global::RobotStudio.API.Internal.OptionInfo> GetFeaturesFromTemplate() => default;
-	}
+		/// <summary>The products the system uses that are not installed (no known product with that id and version).</summary>
+		public static IEnumerable<MissingMedia> GetMissingMedia(string systemPath)
+		{
+			var info = GetSystemInfo(systemPath);
+			if (info == null)
+				return Enumerable.Empty<MissingMedia>();
+			return info.Products
+				.Where(p => !RpkInfo.KnownProducts.Any(k => string.Equals(k.ProductInformation?.ProductIdentity?.Id, p.Id, StringComparison.OrdinalIgnoreCase) &&
+					(p.Version == null || string.Equals(k.ProductInformation?.ProductIdentity?.Version?.ToString(), p.Version))))
+				.Select(p => new MissingMedia(p))
+				.ToList();
+		}
 
+		public static Task<MissingMedia[]> EnsureUsedMedia(string systemPath) => Task.FromResult(GetMissingMedia(systemPath).ToArray());
+
+		/// <summary>Adds a main module (MainModule, with an empty main procedure) to every motion task of the controller.</summary>
+		public static Task AddMainModule(RobControllerConnection connection)
+		{
+			foreach (var task in connection.ConfigData.Tasks.Where(t => t.IsMotionTask))
+			{
+				if (!connection.Rapid.Modules.TryGetValue(task.Name, out var modules))
+					connection.Rapid.Modules[task.Name] = modules = new List<RobModuleInfo>();
+				if (!modules.Any(m => string.Equals(m.Name, "MainModule", StringComparison.OrdinalIgnoreCase)))
+					modules.Add(new RobModuleInfo { Name = "MainModule", IsSystemModule = false });
+			}
+			return Task.CompletedTask;
+		}
+	}
 }

@@ -1,12 +1,13 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: activation of a message in the output window.
 using System;
+using ABB.Robotics.RobotStudio;
 
 namespace RobotStudio.UI.Controller.Commands
 {
-	public partial class LogMessageActivatedEventArgs
+	/// <summary>A message the user activated; a handler that shows it sets Handled.</summary>
+	public class LogMessageActivatedEventArgs : EventArgs
 	{
+		public LogMessage Message { get; set; }
 		public bool Handled { get; set; }
-		public dynamic Message { get; set; }
 	}
-
 }

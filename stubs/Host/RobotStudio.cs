@@ -1,11 +1,17 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: the developer log.
+using System.Collections.Generic;
+using ABB.Robotics.RobotStudio;
 
 namespace RobotStudio
 {
-	public partial class InternalLogger
+	public static class InternalLogger
 	{
-		public static void AddDeveloperMessage(object p0, object p1) { }
-	}
+		/// <summary>The developer messages, in order.</summary>
+		public static List<LogMessage> Messages { get; } = new List<LogMessage>();
 
+		public static void AddDeveloperMessage(string text, LogMessageSeverity severity)
+		{
+			Messages.Add(new LogMessage(text, severity));
+		}
+	}
 }

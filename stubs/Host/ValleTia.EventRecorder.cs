@@ -1,22 +1,53 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: a RAPID task context over one controller file.
+using System.Collections.Generic;
+using System.Threading.Tasks;
+using RobotStudio.Services.Rapid;
+using RobotStudio.Services.RobApi;
 
 namespace ValleTia.EventRecorder
 {
-	public partial class IsolatedRapidTaskContext
+	/// <summary>A task context that works on one RAPID file of the controller, apart from the task's loaded modules.</summary>
+	public class IsolatedRapidTaskContext : RapidTaskContext
 	{
-		public static dynamic GetRapidTaskContext(object p0, object p1, object p2) { return default; }
+		private IsolatedRapidTaskContext(RobControllerConnection connection, RapidTaskContext taskContext, string filePath)
+		{
+			Connection = connection;
+			TaskContext = taskContext;
+			FilePath = filePath;
+		}
+
+		public RobControllerConnection Connection { get; }
+		public RapidTaskContext TaskContext { get; }
+		public string FilePath { get; }
+
+		/// <summary>Documents opened and not yet released.</summary>
+		public List<IsolatedRapidDocument> OpenDocuments { get; } = new List<IsolatedRapidDocument>();
+
+		/// <summary>A context for the file, or null without a connection, task context or file.</summary>
+		public static IsolatedRapidTaskContext GetRapidTaskContext(RobControllerConnection connection, RapidTaskContext taskContext, string filePath) =>
+			connection == null || taskContext == null || string.IsNullOrEmpty(filePath) ? null : new IsolatedRapidTaskContext(connection, taskContext, filePath);
+
+		public Task<IsolatedRapidDocument> OpenDocumentFromControllerFileItem(string filePath)
+		{
+			var document = new IsolatedRapidDocument(filePath);
+			OpenDocuments.Add(document);
+			return Task.FromResult(document);
+		}
+
+		public void ReleaseDocument(IsolatedRapidDocument document) => OpenDocuments.Remove(document);
 	}
 
-	public partial class IsolatedRapidTaskContext_GetRapidTaskContext
+	/// <summary>A RAPID module file opened in an isolated context.</summary>
+	public class IsolatedRapidDocument
 	{
-		public global::System.Threading.Tasks.Task<global::ValleTia.EventRecorder.IsolatedRapidTaskContext_GetRapidTaskContext_OpenDocumentFromControllerFileItem_Result> OpenDocumentFromControllerFileItem() => default;
-		public void ReleaseDocument() { }
-	}
+		public IsolatedRapidDocument(string filePath)
+		{
+			FilePath = filePath;
+		}
 
-	public partial class IsolatedRapidTaskContext_GetRapidTaskContext_OpenDocumentFromControllerFileItem_Result
-	{
-		public dynamic GetDocumentId() => default;
-	}
+		public string FilePath { get; }
 
+		/// <summary>The name the document is shown under: its file name.</summary>
+		public string GetDocumentId() => System.IO.Path.GetFileName(FilePath);
+	}
 }

@@ -1,11 +1,9 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: controller restart modes.
 
 namespace ValleTia.Framework
 {
 	public enum RobRestartMode
 	{
-		ShutdownStart
+		WarmStart, ShutdownStart
 	}
-
 }

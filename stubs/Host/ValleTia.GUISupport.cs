@@ -1,31 +1,101 @@
-// Stand-in for the host program's API (draft)
+// Stand-in for the host program's API: application settings, dialogs, message boxes, progress pane and a few station types.
 using System;
+using System.Collections.Generic;
+using System.Drawing;
+using System.Globalization;
+using System.IO;
+using System.Threading.Tasks;
+using System.Windows.Forms;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Stations;
+using RobotStudio.UI.Controller;
 
 namespace ValleTia.GUISupport
 {
-	public partial class AppConfiguration
+	public static class AppConfiguration
 	{
-		public static string ABBLibraryDirectory { get; set; }
-		public static string ApplicationName { get; set; }
-		public static string DataDirectory { get; set; }
-		public static global::ABB.Robotics.RobotStudio.Stations.FeatureLevel FeatureLevel { get; set; }
-		public static string FindLocalizedFile(object p0) { return default; }
-		public static string FindLocalizedFile(object p0, object p1) { return default; }
-		public static string GetDocumentFolder(object p0, object p1) { return default; }
-		public static string UserProjectDirectory { get; set; }
-		public static dynamic UserRobotStudioDirectory { get; set; }
-		public static string UserSystemsDirectory { get; set; }
+		private static readonly string Root = Path.Combine(Path.GetTempPath(), "HostStandIn");
+
+		public static string ApplicationName { get; set; } = "Host";
+
+		/// <summary>The edition running; the basic level unless set.</summary>
+		public static FeatureLevel FeatureLevel { get; set; } = FeatureLevel.Basic;
+
+		public static string ABBLibraryDirectory { get; set; } = Path.Combine(Root, "Libraries");
+		public static string DataDirectory { get; set; } = Path.Combine(Root, "Data");
+		public static string UserRobotStudioDirectory { get; set; } = Path.Combine(Root, "User");
+		public static string UserProjectDirectory { get; set; } = Path.Combine(Root, "User", "Projects");
+		public static string UserSystemsDirectory { get; set; } = Path.Combine(Root, "User", "Systems");
+
+		/// <summary>The file in the current UI culture's sub-folder of its folder if that exists, else the file itself.</summary>
+		public static string FindLocalizedFile(string fileName) =>
+			FindLocalizedFile(Path.GetDirectoryName(fileName), Path.GetFileName(fileName));
+
+		public static string FindLocalizedFile(string directory, string fileName)
+		{
+			var localized = Path.Combine(directory ?? string.Empty, CultureInfo.CurrentUICulture.Name, fileName);
+			return File.Exists(localized) ? localized : Path.Combine(directory ?? string.Empty, fileName);
+		}
+
+		/// <summary>The user's folder for that kind of document, created when create is set.</summary>
+		public static string GetDocumentFolder(FolderType folderType, bool create)
+		{
+			var folder = folderType == FolderType.Systems ? UserSystemsDirectory : Path.Combine(UserRobotStudioDirectory, "Virtual Systems");
+			if (create)
+				Directory.CreateDirectory(folder);
+			return folder;
+		}
 	}
 
-	public partial class CommonException : global::System.Exception
+	public class CommonException : Exception
 	{
-		public CommonException(object p0) { }
+		public CommonException(string message) : base(message) { }
 	}
 
-	public partial class DialogBox
+	/// <summary>
+	/// Stands in for the user at the host's dialogs and message boxes: each one shown is recorded in Shown,
+	/// and its answer is taken from Answers (file dialogs: from FileNames); with nothing queued the dialog is dismissed.
+	/// </summary>
+	public static class HostDialogs
 	{
-		public static global::System.Windows.Forms.DialogResult Show(object p0) { return default; }
-		public static global::System.Windows.Forms.DialogResult Show(object p0, object p1) { return default; }
+		public static List<string> Shown { get; } = new List<string>();
+		public static Queue<DialogResult> Answers { get; } = new Queue<DialogResult>();
+		public static Queue<string> FileNames { get; } = new Queue<string>();
+
+		public static DialogResult Answer(string kind, string text, DialogResult dismissed)
+		{
+			Shown.Add(kind + ": " + text);
+			return Answers.Count > 0 ? Answers.Dequeue() : dismissed;
+		}
+	}
+
+	/// <summary>Shows a page in a dialog with OK and Cancel. On OK an IDialogPage is applied (a page that cannot apply gives Cancel) and a ListSystemsCtrl's ApplyFunc is started (ApplyTask).</summary>
+	public static class DialogBox
+	{
+		/// <summary>The apply work started by the last OK, if any.</summary>
+		public static Task ApplyTask { get; private set; }
+
+		public static DialogResult Show(Control page) => Show(null, page, page.Text);
+
+		public static DialogResult Show(IWin32Window owner, Control page) => Show(owner, page, page.Text);
+
+		public static DialogResult Show(Control page, string caption) => Show(null, page, caption);
+
+		private static DialogResult Show(IWin32Window owner, Control page, string caption)
+		{
+			if (page is IDialogPage dialogPage)
+				caption = dialogPage.Caption;
+			else if (page is ListSystemsCtrl systems)
+				caption = systems.Caption;
+			var result = HostDialogs.Answer("Dialog", caption, DialogResult.Cancel);
+			if (result != DialogResult.OK)
+				return result;
+			if (page is IDialogPage p && (!p.CanApply || !p.Apply()))
+				return DialogResult.Cancel;
+			if (page is ListSystemsCtrl list && list.ApplyFunc != null)
+				ApplyTask = list.ApplyFunc();
+			return result;
+		}
 	}
 
 	public enum FolderType
@@ -33,88 +103,148 @@ namespace ValleTia.GUISupport
 		Systems, VirtualSystems
 	}
 
+	/// <summary>A page shown by DialogBox.</summary>
 	public interface IDialogPage
 	{
+		string Caption { get; }
+		Bitmap Icon { get; }
+		bool CanApply { get; }
+		bool Apply();
+		event EventHandler CanApplyChanged;
+		event EventHandler Activated;
 	}
 
 	public enum JointType
 	{
-		Angular, External, Linear, Rotational
+		Angular, Linear, External,
+		/// <summary>A rotational joint is an angular one.</summary>
+		Rotational = Angular
 	}
 
-	public partial class Messages
+	public static class Messages
 	{
-		public static void MessageBoxError(object p0) { }
-		public static void MessageBoxInformation(object p0) { }
-		public static global::System.Windows.Forms.DialogResult MessageBoxQuestion(object p0) { return default; }
-		public static global::System.Windows.Forms.DialogResult MessageBoxWarningYesNo(object p0) { return default; }
+		public static void MessageBoxError(string text) => HostDialogs.Answer("Error", text, DialogResult.OK);
+		public static void MessageBoxInformation(string text) => HostDialogs.Answer("Information", text, DialogResult.OK);
+		public static DialogResult MessageBoxQuestion(string text) => HostDialogs.Answer("Question", text, DialogResult.No);
+		public static DialogResult MessageBoxWarningYesNo(string text) => HostDialogs.Answer("Warning", text, DialogResult.No);
 	}
 
-	public partial class ProgressPane
+	/// <summary>The status bar's progress bar: its state, and a History of every change.</summary>
+	public static class ProgressPane
 	{
-		public static void OnProgress(object p0) { }
-		public static void RemoveProgressBar() { }
-		public static void SetText(object p0) { }
-		public static void SetupProgressBar(object p0, object p1) { }
+		public static bool Visible { get; private set; }
+		public static bool Marquee { get; private set; }
+		public static string Text { get; private set; }
+		public static double Progress { get; private set; }
+		public static List<string> History { get; } = new List<string>();
+
+		public static void SetupProgressBar(string text, bool marquee)
+		{
+			Visible = true;
+			Marquee = marquee;
+			Text = text;
+			Progress = 0;
+			History.Add("Setup: " + text + (marquee ? " (marquee)" : string.Empty));
+		}
+
+		/// <summary>Progress from 0 to 1.</summary>
+		public static void OnProgress(double progress)
+		{
+			Progress = progress;
+			History.Add("Progress: " + progress.ToString("0.###", CultureInfo.InvariantCulture));
+		}
+
+		public static void SetText(string text)
+		{
+			Text = text;
+			History.Add("Text: " + text);
+		}
+
+		public static void RemoveProgressBar()
+		{
+			Visible = false;
+			History.Add("Removed");
+		}
 	}
 
 	public enum ProjectFileTypes
 	{
-		Libraries, Library, RobotStudioStationPackedFiles
+		Library, Libraries, RobotStudioStationPackedFiles
 	}
 
-	public partial class RsRobTarget : global::RobotStudio.API.Internal.RsWorkObject
+	public class RsRobTarget : RsDataDeclaration
 	{
-		public RsRobTarget() { }
+		public RsRobTarget()
+		{
+			DataType = "robtarget";
+		}
+
 		public bool IsInline { get; set; }
-		public string ModuleName { get; set; }
-		public string Name { get; set; }
+		public ConfigurationStatus ConfigurationStatus { get; set; }
 	}
 
-	public partial class ShellOpenFileDialog
+	/// <summary>A file dialog: the file name comes from HostDialogs.FileNames (none queued: Cancel).</summary>
+	public class ShellFileDialog
 	{
-		public ShellOpenFileDialog() { }
-		public void AddPlaces(object p0, object p1) { }
-		public dynamic FileName { get; set; }
-		public string InitialDirectory { get; set; }
-		public void SetFilter(object p0) { }
-		public global::System.Windows.Forms.DialogResult ShowDialog(object p0) { return default; }
-	}
-
-	public partial class ShellOpenProjectDialog : global::ABB.Robotics.RobotStudio.Stations.ShellFileDialog
-	{
-		public ShellOpenProjectDialog(object p0) { }
-		public string DefaultFileName { get; set; }
-		public string FileName { get; set; }
-		public bool MultiSelect { get; set; }
-		public global::System.Windows.Forms.DialogResult ShowDialog(object p0) { return default; }
 		public string Title { get; set; }
+		public string FileName { get; set; }
+		public string InitialDirectory { get; set; }
+		public string DefaultFileName { get; set; }
+		public bool MultiSelect { get; set; }
+
+		public DialogResult ShowDialog(IWin32Window owner)
+		{
+			HostDialogs.Shown.Add("File: " + Title);
+			if (HostDialogs.FileNames.Count == 0)
+				return DialogResult.Cancel;
+			FileName = HostDialogs.FileNames.Dequeue();
+			return DialogResult.OK;
+		}
 	}
 
-	public partial class ShellTaskDialog
+	public class ShellOpenFileDialog : ShellFileDialog
 	{
-		public static void ShowErrorMessage(object p0) { }
-		public static void ShowInfoMessage(object p0) { }
-		public static global::System.Windows.Forms.DialogResult ShowMessage(object p0, object p1, object p2) { return default; }
-		public static global::System.Windows.Forms.DialogResult ShowMessage(object p0, object p1, object p2, object p3) { return default; }
-		public static global::System.Windows.Forms.DialogResult ShowQuestionYesNo(object p0) { return default; }
-		public static global::System.Windows.Forms.DialogResult ShowQuestionYesNoCancel(object p0) { return default; }
+		public string Filter { get; private set; }
+		public List<string> Places { get; } = new List<string>();
+
+		public void SetFilter(string filter) => Filter = filter;
+		public void AddPlaces(params string[] places) => Places.AddRange(places);
 	}
 
-	public partial class SmartComponent : global::ABB.Robotics.RobotStudio.Stations.GraphicComponent
+	/// <summary>Opens station files of one kind.</summary>
+	public class ShellOpenProjectDialog : ShellFileDialog
 	{
-		public dynamic IOSignals { get; set; }
-		public global::ABB.Robotics.RobotStudio.Stations.Mechanism RoleObject { get; set; }
+		public ShellOpenProjectDialog(ProjectFileTypes fileType)
+		{
+			FileType = fileType;
+		}
+
+		public ProjectFileTypes FileType { get; }
 	}
 
-	public partial class TaskHelper
+	public static class ShellTaskDialog
 	{
-		public static global::ABB.Robotics.RobotStudio.Stations.Mechanism GetMechanismMovingTaskFrame(object p0) { return default; }
+		public static void ShowErrorMessage(string text) => HostDialogs.Answer("Error", text, DialogResult.OK);
+		public static void ShowInfoMessage(string text) => HostDialogs.Answer("Information", text, DialogResult.OK);
+		public static DialogResult ShowQuestionYesNo(string text) => HostDialogs.Answer("Question", text, DialogResult.No);
+		public static DialogResult ShowQuestionYesNoCancel(string text) => HostDialogs.Answer("Question", text, DialogResult.Cancel);
+
+		public static DialogResult ShowMessage(string text, MessageBoxButtons buttons, MessageBoxIcon icon) =>
+			ShowMessage(text, AppConfiguration.ApplicationName, buttons, icon);
+
+		public static DialogResult ShowMessage(string text, string caption, MessageBoxButtons buttons, MessageBoxIcon icon)
+		{
+			var dismissed = buttons == MessageBoxButtons.OK ? DialogResult.OK : buttons == MessageBoxButtons.YesNo ? DialogResult.No : DialogResult.Cancel;
+			return HostDialogs.Answer(icon + " (" + caption + ")", text, dismissed);
+		}
 	}
 
-	public partial class SmartComponent_IOSignals
+	public static class TaskHelper
 	{
-		public int Count { get; set; }
-	}
+		/// <summary>The mechanism that carries each task's task frame (set when a task frame is attached).</summary>
+		public static Dictionary<RsTask, Mechanism> TaskFrameMechanisms { get; } = new Dictionary<RsTask, Mechanism>();
 
+		public static Mechanism GetMechanismMovingTaskFrame(RsTask task) =>
+			task != null && TaskFrameMechanisms.TryGetValue(task, out var mechanism) ? mechanism : null;
+	}
 }

@@ -1,10 +1,12 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: events of a virtual controller's external-axis object.
 
 namespace ValleTia.RapidSync
 {
-	public partial class _ILgVCExternalAxisEvents_Event
-	{
-	}
+	public delegate void _ILgVCExternalAxisEvents_ActiveMechUnitChangedEventHandler();
 
+	/// <summary>Implemented by the external-axis object of a controller helper (ILgVCHelper.ExternalAxis).</summary>
+	public interface _ILgVCExternalAxisEvents_Event
+	{
+		event _ILgVCExternalAxisEvents_ActiveMechUnitChangedEventHandler ActiveMechUnitChanged;
+	}
 }

@@ -1,21 +1,44 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: importing library components into the active station.
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using ABB.Robotics.RobotStudio.Controllers;
+using ABB.Robotics.RobotStudio.Stations;
+using RobotStudio.API.Internal;
 
 namespace ValleTia.StationLogic
 {
 	public enum CommandBarPopupEnableMode
 	{
-		AlwaysDisabled, EnabledIfObject
+		EnabledIfObject, AlwaysDisabled
 	}
 
-	public partial class ComponentServices
+	/// <summary>Imports copies of the libraries known to GraphicComponentLibrary (library files are not read here).</summary>
+	public static class ComponentServices
 	{
-		public static void CanImport(object p0, object p1) { }
-		public static global::System.Threading.Tasks.Task<global::ABB.Robotics.RobotStudio.Stations.GraphicComponent> ImportComponent(object p0) { return default; }
-		public static global::System.Threading.Tasks.Task<global::ABB.Robotics.RobotStudio.Stations.GraphicComponent> ImportComponent(object p0, object p1) { return default; }
-		public static global::System.Threading.Tasks.Task<global::ABB.Robotics.RobotStudio.Stations.GraphicComponent> ImportComponent(object p0, object p1, object p2, object p3) { return default; }
-		public static global::System.Threading.Tasks.Task<dynamic> ImportComponents(object p0) { return default; }
-		public static global::System.Threading.Tasks.Task<dynamic> ImportComponents(object p0, object p1) { return default; }
-	}
+		/// <summary>Whether the document is a library that can be imported.</summary>
+		public static bool CanImport(DocumentInfo document, bool checkFileType) =>
+			document?.Provider is FileSystemDocumentProvider provider && GraphicComponentLibrary.Files.ContainsKey(Path.Combine(provider.Url, document.Url));
 
+		/// <summary>A copy of the library's root component, added to the active station with addToStation; null when the file is not a known library.</summary>
+		public static GraphicComponent ImportComponent(string fileName, bool addToStation, string name, Station station)
+		{
+			if (fileName == null || !GraphicComponentLibrary.Files.TryGetValue(fileName, out var root))
+				return null;
+			var component = root.CopyInstance();
+			if (name != null)
+				component.Name = name;
+			station = station ?? Station.ActiveStation;
+			if (addToStation && station != null)
+				station.GraphicComponents.Add(component);
+			return component;
+		}
+
+		public static Task<GraphicComponent> ImportComponent(string fileName, bool addToStation = true) =>
+			Task.FromResult(ImportComponent(fileName, addToStation, null, null));
+
+		public static Task<IEnumerable<GraphicComponent>> ImportComponents(IEnumerable<string> fileNames, bool addToStation = true) =>
+			Task.FromResult<IEnumerable<GraphicComponent>>(fileNames.Select(f => ImportComponent(f, addToStation, null, null)).Where(c => c != null).ToList());
+	}
 }

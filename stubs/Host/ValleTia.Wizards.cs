@@ -1,13 +1,13 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: items of the extended list view.
+using System.Windows.Forms;
 
 namespace ValleTia.Wizards
 {
-	public partial class ExtendedListViewItem
+	public class ExtendedListViewItem : ListViewItem
 	{
-		public ExtendedListViewItem(object p0, object p1, object p2) { }
-		public bool Checked { get; set; }
-		public dynamic Tag { get; set; }
+		public ExtendedListViewItem(string text, int imageIndex, object tag) : base(text, imageIndex)
+		{
+			Tag = tag;
+		}
 	}
-
 }

@@ -1,11 +1,9 @@
-// Stand-in for the host program's API (draft)
-using System;
+// Stand-in for the host program's API: controller resources that mastership is requested for.
 
 namespace ValleTia
 {
 	public enum RobMastershipResource
 	{
-		CfgFileWrite, Configuration, Edit, FileSystem, Motions, MotionTasks
+		Edit, Motions, MotionTasks, Configuration, CfgFileWrite, FileSystem
 	}
-
 }

@@ -1,5 +1,5 @@
-// Stand-in for the host program's "new virtual controller" control (the plug-in's XAML names this
-// assembly). It asks for a system name and folder and creates the system folder.
+// Stand-in for the host program's API: the "new virtual controller" control (its assembly is named by the plug-in's XAML).
+// It asks for a system name and folder and creates the system folder.
 using System;
 using System.ComponentModel;
 using System.IO;

@@ -1,5 +1,4 @@
-// Stand-in for the host program's GUISupport assembly: the resource keys of its styles and skin
-// (the plug-in's XAML names this assembly).
+// Stand-in for the host program's API: the resource keys of the shell styles and skin (GUISupport assembly, named by the plug-in's XAML).
 using System.Windows;
 
 namespace RobotStudio.API.Internal

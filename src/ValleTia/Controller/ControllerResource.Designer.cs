@@ -105,6 +105,12 @@ namespace ValleTia.Controller {
             }
         }
         
+        public static string CANCEL {
+            get {
+                return ResourceManager.GetString("CANCEL", resourceCulture);
+            }
+        }
+        
         public static string CANT_FIND_SYSTEM_AT_LOCATION_PLEASE_INDICATE_THE_NEW_DIRECTORY {
             get {
                 return ResourceManager.GetString("CANT_FIND_SYSTEM_AT_LOCATION_PLEASE_INDICATE_THE_NEW_DIRECTORY", resourceCulture);
@@ -453,6 +459,12 @@ namespace ValleTia.Controller {
             }
         }
         
+        public static string EDIT_MECHUNIT_MAPPING {
+            get {
+                return ResourceManager.GetString("EDIT_MECHUNIT_MAPPING", resourceCulture);
+            }
+        }
+        
         public static string EDIT_MECH_MODEL {
             get {
                 return ResourceManager.GetString("EDIT_MECH_MODEL", resourceCulture);
@@ -588,6 +600,18 @@ namespace ValleTia.Controller {
         public static string IOSIM_FILTER_USERLIST {
             get {
                 return ResourceManager.GetString("IOSIM_FILTER_USERLIST", resourceCulture);
+            }
+        }
+        
+        public static string IOSIM_LIST_ADD {
+            get {
+                return ResourceManager.GetString("IOSIM_LIST_ADD", resourceCulture);
+            }
+        }
+        
+        public static string IOSIM_LIST_REMOVE {
+            get {
+                return ResourceManager.GetString("IOSIM_LIST_REMOVE", resourceCulture);
             }
         }
         
@@ -1029,9 +1053,39 @@ namespace ValleTia.Controller {
             }
         }
         
+        public static string SELECT_TASK {
+            get {
+                return ResourceManager.GetString("SELECT_TASK", resourceCulture);
+            }
+        }
+        
+        public static string SELECT_TASK_FOR_MECHUNIT {
+            get {
+                return ResourceManager.GetString("SELECT_TASK_FOR_MECHUNIT", resourceCulture);
+            }
+        }
+        
         public static string STATE {
             get {
                 return ResourceManager.GetString("STATE", resourceCulture);
+            }
+        }
+        
+        public static string SYNCH_RAPID_ERRORS {
+            get {
+                return ResourceManager.GetString("SYNCH_RAPID_ERRORS", resourceCulture);
+            }
+        }
+        
+        public static string SYNCH_TO_STATION_TITLE {
+            get {
+                return ResourceManager.GetString("SYNCH_TO_STATION_TITLE", resourceCulture);
+            }
+        }
+        
+        public static string SYNCH_TO_VC_TITLE {
+            get {
+                return ResourceManager.GetString("SYNCH_TO_VC_TITLE", resourceCulture);
             }
         }
         

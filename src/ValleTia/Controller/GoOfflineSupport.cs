@@ -40,7 +40,7 @@ namespace ValleTia.Controller
             // Null-conditional yields null when no station is active, so a missing station or an
             // unmatched system id both skip the sync silently instead of throwing.
             var controller = Station.ActiveStation?.Irc5Controllers.FirstOrDefault(c => c.SystemId == systemId);
-            if (controller != null) await SynchHelper.SyncAll(controller);
+            if (controller != null) await SynchHelper.SyncAll(controller, SyncDirection.ToStation);
         }
     }
 }

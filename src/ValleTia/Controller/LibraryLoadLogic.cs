@@ -6,6 +6,7 @@ using Interop.LgVCHelper;
 using Interop.LgRobServices;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio.Diagnostics;
+using RobotStudio.API.Internal;
 
 namespace ValleTia.Controller
 {
@@ -125,11 +126,37 @@ namespace ValleTia.Controller
 		}
 
 		/// <summary>
-		/// Returns the state of the VC when this object was initialized
+		/// Returns the state of the VC when this object was initialized, or the latest state the VC
+		/// reported after StartController
 		/// </summary>
 		public LgVCHelperState GetVCState()
 		{
 			return m_currentState;
+		}
+
+		/// <summary>
+		/// Follows the state changes of the VC and starts it when forceStart is set. Once the start
+		/// is complete, a subscriber of LibrariesFoundEventHandler gets the libraries searched for
+		/// and is told when that succeeded.
+		/// </summary>
+		public void StartController(ControllerRestartMode restartMode, bool forceStart)
+		{
+			m_vcHelperEvents.HelperStateChanged -= m_vcHelperEvents_HelperStateChanged;
+			m_vcHelperEvents.HelperStateChanged += m_vcHelperEvents_HelperStateChanged;
+			if (forceStart)
+			{
+				StationVCManager.StartController(m_systemPath, restartMode);
+			}
+		}
+
+		private void m_vcHelperEvents_HelperStateChanged(LgVCHelperState controllerState)
+		{
+			m_currentState = controllerState;
+			if (controllerState == LgVCHelperState.STATE_STARTUP_COMPLETE_NO_PATCHES && LibrariesFoundEventHandler != null
+				&& SetupMechunitsAndLibrariesMapping())
+			{
+				LibrariesFoundEventHandler(m_vcHelper.SystemID);
+			}
 		}
 
 		/// <summary>
@@ -263,10 +290,10 @@ namespace ValleTia.Controller
 						// allowed range.
 						const double minLength = -4.1;
                         const double maxLength = 4.1;
-                        BuildMechanismDialog dlg = new BuildMechanismDialog(mechUnitInfo.LibraryType, minLength, maxLength,
-                            mechUnitInfo.MechanicalUnitName[0], m_vcHelper, m_systemPath);
+                        BuildMechanismDialog dlg = BuildMechanismDialog.Create(mechUnitInfo.LibraryType, minLength, maxLength, false,
+                            mechUnitInfo.MechanicalUnitName[0], StationVCManager.GetControllerFromSystemPath(m_systemPath));
 
-                         if (DialogResult.OK == dlg.ShowDialog())
+                         if (dlg != null && DialogResult.OK == dlg.ShowDialog())
                          {
                              mechUnitInfo.mech = dlg.GetMechanism();
                              mechUnitInfo.LibraryName = mechUnitInfo.mech.ModelName;

@@ -22,7 +22,7 @@ namespace ValleTia.Controller {
 				// The resource key is built from the enum name, e.g. SYNCLOGMSG_<Id>.
 				// IdentifierTooLong is redirected to a differently named resource.
 				var resId = string.Format("SYNCLOGMSG_{0}", Enum.GetName(typeof(SyncLogMessageId), message.Id));
-				if (message.Id == SyncLogMessageId.IdentifierTooLong)
+				if (message.Id == (int)SyncLogMessageId.IdentifierTooLong)
 					resId = "SYNCLOGMSG_IdentifierTooLong2";
 
 				var resMessage = CR.ResourceManager.GetString(resId);

@@ -5,6 +5,7 @@ using ABB.Robotics.Math;
 using System.Diagnostics.CodeAnalysis;
 using System.Linq;
 using System.Collections.Generic;
+using ValleTia.Controller.SystemFromLayout;
 
 namespace ValleTia.Controller
 {

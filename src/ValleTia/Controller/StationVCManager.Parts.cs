@@ -48,7 +48,7 @@ namespace ValleTia.Controller
                     m_helperEvents.ToolDataChanged += m_HelperEvents_ToolDataChanged;
                     m_helperEvents.WorkObjectChanged += m_helperEvents_WorkObjectChanged;
                 }
-                if (m_vcHelper != null && m_vcHelper.State == LgVCHelperState.LgVCHelperStateRunning)
+                if (m_vcHelper != null && m_vcHelper.ControllerState == LgVCHelperState.LgVCHelperStateRunning)
                 {
                     StartEaxSubscription();
                 }

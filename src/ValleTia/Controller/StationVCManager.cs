@@ -64,7 +64,8 @@ namespace ValleTia.Controller
         {
             Add,
             Restart,
-            Load
+            Load,
+            StartAll
         } ;
 
         public class VirtualControllerLogMessage : LogMessage
@@ -194,7 +195,7 @@ namespace ValleTia.Controller
             }
             localUserClientId = registeredLocalUserClientId;
             ControllerStatusBarPane.Init();
-            ControllerCommandHandler.Register();
+            ControllerCommandHandler.InitializeFree();
             MoveMechanismCommands.Register();
             TaskFrameServices.Init();
 
@@ -411,9 +412,9 @@ namespace ValleTia.Controller
                     {
                         if (bShowDialog)
                         {
-                            MechanicalUnitPropertiesDialog muProperties = new MechanicalUnitPropertiesDialog(systemPath); //show
+                            MechanicalUnitPropertiesDialog muProperties = new MechanicalUnitPropertiesDialog(systemPath, true); //show
                             muProperties.ShowDialog(UIEnvironment.MainWindow);
-                            bRestarted = muProperties.Restarted;
+                            bRestarted = muProperties.RestartRequired;
                             if (bRestarted)
                             {
                                 // The dialog already restarted the controller, and that restart
@@ -543,11 +544,11 @@ namespace ValleTia.Controller
                         DialogResult dlgRes = MessageBox.Show(str, AppConfiguration.ApplicationName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
                         if (dlgRes == DialogResult.OK)
                         {
-                            MechanicalUnitPropertiesDialog muProperties = new MechanicalUnitPropertiesDialog(irc5Controller.SystemPath); //show
+                            MechanicalUnitPropertiesDialog muProperties = new MechanicalUnitPropertiesDialog(irc5Controller.SystemPath, true); //show
                             dlgRes = muProperties.ShowDialog(UIEnvironment.MainWindow);
                             Cursor.Current = Cursors.WaitCursor;
                             bRes = (DialogResult.OK == dlgRes);
-                            restarted = muProperties.Restarted;
+                            restarted = muProperties.RestartRequired;
                             // The dialog restarted the controller, and that restart runs its own
                             // post-restart handling, so the rest of this pass is skipped.
                             if (restarted)
@@ -1498,7 +1499,7 @@ namespace ValleTia.Controller
             bool isMotionTask = false;
             for (int i = 0; i < vcCfg.GetNumTasks(); i++)
             {
-                vcCfg.GetTaskInfo(i, ref strTaskName, ref isMotionTask);
+                vcCfg.GetTaskInfo(i, out strTaskName, out isMotionTask);
 
                 if(isMotionTask)
                 {
@@ -1550,7 +1551,7 @@ namespace ValleTia.Controller
                         RsTask offlineTask = null;
                         if (availOfflineTasks.Count > 0)
                         {
-                            TaskMappingDialog dialog = new TaskMappingDialog(tmpName, availOfflineTasks);
+                            TaskMappingDialog dialog = new TaskMappingDialog(tmpName, (RsTask[])availOfflineTasks.ToArray(typeof(RsTask)));
                             dialog.ShowDialog(UIEnvironment.MainWindow);
                             offlineTask = dialog.SelectedTask;
                         }

@@ -455,6 +455,56 @@ namespace ValleTia.Controller
         }
 
         /// <summary>
+        /// Fills a path node with its targets when it is first expanded. A station procedure lists
+        /// the targets that the arguments of its move instructions name; a controller procedure
+        /// lists the targets found in its RAPID code.
+        /// </summary>
+        public Task PopulatePathTargets(SynchTreeNode pathNode)
+        {
+            if (pathNode == null)
+            {
+                return Task.CompletedTask;
+            }
+
+            if (pathNode.Tag is RsPathProcedure path)
+            {
+                var task = path.Parent as RsTask;
+                foreach (var instruction in path.Instructions.OfType<RsMoveInstruction>())
+                {
+                    foreach (var arg in instruction.InstructionArguments)
+                    {
+                        AddTarget(task, path, pathNode, arg);
+                    }
+                }
+            }
+            else
+            {
+                // The target symbols are picked once from the symbols read for the controller
+                // tasks, with the same storage and local values the data rows show.
+                if (_allRobTargets == null)
+                {
+                    _allRobTargets = GetTargetSymbols("robtarget");
+                    _allJointTargets = GetTargetSymbols("jointtarget");
+                }
+
+                AddProcedureRobTargets(pathNode);
+            }
+
+            return Task.CompletedTask;
+        }
+
+        private List<SymbolInfo> GetTargetSymbols(string dataType)
+        {
+            return (_allSymbols ?? new List<SymbolInfo>())
+                .Select(s => s.Symbol)
+                .OfType<RapidSymbolDataDeclaration>()
+                .Where(d => d.Kind != RapidSymbolDataDeclarationKind.Alias && d.NumDimensions == 0)
+                .Where(d => d.DataType.Equals(dataType, StringComparison.OrdinalIgnoreCase))
+                .Select(d => new SymbolInfo { Symbol = d, Local = d.Local, Storage = GetSymbolStorageType(d) })
+                .ToList();
+        }
+
+        /// <summary>
         /// One sync operation is kept per task and reused across calls; all of them are disposed
         /// together with this helper.
         /// </summary>

@@ -44,6 +44,19 @@ namespace ValleTia.Controller
             this.BackColor = Colors.GetColor("Form_ControlPanelFill");
         }
 
+        /// <summary>
+        /// Creates an instance that handles the TP instructions of the controller's virtual
+        /// controller helper
+        /// </summary>
+        public TPControl(RsIrc5Controller ctrl)
+            : this()
+        {
+            this.ctrl = ctrl;
+            _vch = (LgVCHelper)StationVCManager.GetVCHelper(ctrl);
+            if (_vch != null)
+                _vch.TPInstruction += TPControl_TPInstruction;
+        }
+
         void TPControl_TPInstruction(TPEventType type, string instruction, string args, string url)
         {
             TabPage page = null;
@@ -248,6 +261,8 @@ namespace ValleTia.Controller
             {
                 components.Dispose();
             }
+            if (disposing && _vch != null)
+                _vch.TPInstruction -= TPControl_TPInstruction;
             base.Dispose(disposing);
         }       
 

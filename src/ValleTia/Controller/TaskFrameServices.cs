@@ -250,7 +250,7 @@ namespace ValleTia.Controller
 				tasks.Add(StationVirtualControllerManager.RestartController(
 					irc5Controller,
 					VirtualControllerRestartMode.Warm,
-					progressLogger: null));
+					null, false));
 			}
 			
 			await Task.WhenAll(tasks);
@@ -314,7 +314,7 @@ namespace ValleTia.Controller
 				if (restartController)
 				{
 					await VfpLauncher.CloseVFP(ctrl.SystemId, true);
-					await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, progressLogger: null);
+					await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, null, false);
 				}
 			}
 			return controllerUpdated;
@@ -392,7 +392,7 @@ namespace ValleTia.Controller
 			if (controllerUpdated && restartController)
 			{
 				await VfpLauncher.CloseVFP(ctrl.SystemId, true);
-				await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, progressLogger: null);
+				await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, null, false);
 			}
 			return controllerUpdated;
 		}
@@ -613,7 +613,7 @@ namespace ValleTia.Controller
 			await ApplyNewBaseFramesAsync(ctrl, updatedTasks);
 
 			await VfpLauncher.CloseVFP(ctrl.SystemId, true);
-			await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, progressLogger: null, preserveVCVariables: true);
+			await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, null, false);
 		}
 
 		private static async Task ApplyNewCnvBaseFramesAsync(RsIrc5Controller ctrl, List<ConveyorConnection> connectionsToUpdate, bool silentAction)
@@ -636,7 +636,7 @@ namespace ValleTia.Controller
 			if (!silentAction)
 			{
 				await VfpLauncher.CloseVFP(ctrl.SystemId, true);
-				await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, progressLogger: null, preserveVCVariables: true);
+				await StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, null, false);
 			}
 		}
 

@@ -140,7 +140,7 @@ namespace ValleTia.Controller
         {
             // Uses the selected controller, else the station's first one; without either the
             // command does nothing.
-            RsIrc5Controller Controller = StationVCManager.GetSelectedController();
+            RsIrc5Controller Controller = VcUtils.GetSelectedController();
 
             if (Controller == null)
             {

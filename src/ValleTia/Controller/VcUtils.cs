@@ -3,7 +3,10 @@ using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.Services.Controller;
 using RobotStudio.Services.RobApi;
+using System;
 using System.IO;
+using System.Threading;
+using System.Threading.Tasks;
 
 namespace ValleTia.Controller
 {
@@ -13,6 +16,41 @@ namespace ValleTia.Controller
     /// </summary>
     public class VcUtils
     {
+        /// <summary>
+        /// Set by the station controller manager; turns its post-restart handling off (true) and on
+        /// again (false) for code that restarts a controller by itself.
+        /// </summary>
+        public static Action<bool> SetSuspendPostRestartHandling { get; set; }
+
+        /// <summary>
+        /// Gives the system a new name: the controller is stopped, its system folder is moved to a
+        /// sibling folder of that name and the controller is started again from there. The start is
+        /// not followed by post-restart handling.
+        /// </summary>
+        public static async Task RenameController(RsIrc5Controller controller, string newName, CancellationToken ct)
+        {
+            string oldPath = controller.SystemPath;
+            string newPath = Path.Combine(Path.GetDirectoryName(oldPath), newName);
+            if (string.Equals(oldPath, newPath, StringComparison.OrdinalIgnoreCase))
+            {
+                return;
+            }
+
+            SetSuspendPostRestartHandling?.Invoke(true);
+            try
+            {
+                await RobVcFactory.StopVCKindlyAndThenHard(controller.SystemId, true);
+                ct.ThrowIfCancellationRequested();
+                Directory.Move(oldPath, newPath);
+                controller.SystemPath = newPath;
+                await controller.StartAsync(VirtualControllerRestartMode.Warm);
+            }
+            finally
+            {
+                SetSuspendPostRestartHandling?.Invoke(false);
+            }
+        }
+
         /// <summary>
         /// Matches the system path exactly and case-sensitively, returning the first controller
         /// that matches or null.

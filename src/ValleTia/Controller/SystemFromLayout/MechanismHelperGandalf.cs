@@ -8,60 +8,69 @@ using RobotStudio.Services.Systems.TemplateSystems;
 namespace ValleTia.Controller.SystemFromLayout
 {
     /// <summary>
-    /// Sorts mechanisms by feature IDs from their template, always read for media 6.0.
+    /// Sorts mechanisms by the feature IDs of their templates, read for the RobotWare version the
+    /// helper was made for.
     /// </summary>
     internal class MechanismHelperGandalf
     {
-        public bool IsRobot(MechanismFacade m)
+        public MechanismHelperGandalf(RobMediaVersion rwVersion)
+        {
+            RwVersion = rwVersion;
+        }
+
+        public RobMediaVersion RwVersion { get; }
+
+        public bool IsRobot(string modelName)
         {            
             // Paint external axes also carry the robots feature, so they are left out here.
-            return HasFeature(m, @"abb.robotics.robotware.robots") && !HasFeature(m, @"abb.robotics.robotware.robots.paintexternalaxis");
+            return HasOption(modelName, @"abb.robotics.robotware.robots") && !HasOption(modelName, @"abb.robotics.robotware.robots.paintexternalaxis");
         }
 
-        public bool IsYuMi(MechanismFacade m)
+        public bool IsMultiArmRobot(string modelName)
         {
-            return HasFeature(m, @"abb.robotics.robotware.robots.irb14000.0_5-0_5");
+            return HasOption(modelName, @"abb.robotics.robotware.robots.irb14000.0_5-0_5");
         }
 
-        public bool IsDynamicTrack(MechanismFacade m)
+        public bool IsDynamicTrack(string modelName)
         {
             // Either track family counts as dynamic, which is the family AddTrack handles by
             // parsing the model name.
-            return HasFeature(m, @"abb.robotics.trackmotion.x004.tracks.irbt") || HasFeature(m, @"abb.robotics.trackmotion.x005");
+            return HasOption(modelName, @"abb.robotics.trackmotion.x004.tracks.irbt") || HasOption(modelName, @"abb.robotics.trackmotion.x005");
         }
 
-        public bool IsPaintRobot(MechanismFacade m)
+        public bool IsPaintRobot(string modelName)
         {
             // An "IRB5" prefix in the model name counts as paint even when the paint feature is
             // missing.
-            return IsRobot(m) && (m.ModelName.StartsWith("IRB5") || HasFeature(m, "abb.robotics.robotware.applications.paint"));
+            return IsRobot(modelName) && (modelName.StartsWith("IRB5") || HasOption(modelName, "abb.robotics.robotware.applications.paint"));
         }
 
-        public bool IsPositioner(MechanismFacade m)
+        public bool IsPositioner(string modelName)
         {
-            return HasFeature(m, "abb.robotics.positioner.mtd");
+            return HasOption(modelName, "abb.robotics.positioner.mtd");
         }
 
-        public bool IsGearUnit(MechanismFacade mechanismFacade)
+        public bool IsGearUnit(string modelName)
         {
-            var groupChildType = TemplateSystemsGandalf.GetGroupChildType(mechanismFacade.ModelName);
+            var groupChildType = TemplateSystemsGandalf.GetGroupChildType(modelName);
             return groupChildType == "motorUnit" || groupChildType == "gearUnit";
         }
 
-        public bool IsTrack(MechanismFacade m)
+        public bool IsTrack(string modelName)
         {
-            return TemplateSystemsGandalf.GetGroupChildType(m.ModelName) == "rttBobin";
+            return TemplateSystemsGandalf.GetGroupChildType(modelName) == "rttBobin";
         }
 
         /// <summary>
-        /// Throws for any mechanism that is not a positioner; a positioner of none of the three
-        /// known families returns "unknown".
+        /// A positioner gives its family, or "unknown" for none of the three known families. A
+        /// dynamic track gives "transfer" when its model is a transfer track (a "_TRF" model),
+        /// otherwise "standard". Throws for any other mechanism.
         /// </summary>
-        public string GetTypeString(MechanismFacade mech)
+        public string GetTypeString(string modelName)
         {
-            if (IsPositioner(mech))
+            if (IsPositioner(modelName))
             {
-                var features = TemplateSystemsGandalf.GetFeaturesFromTemplate(new RobMediaVersion(6, 0), mech.ModelName, true, 1);
+                var features = TemplateSystemsGandalf.GetFeaturesFromTemplate(RwVersion, modelName, true, 1);
                 // The order of the checks decides the result when several families match; L is
                 // checked first.
                 if (features.Any(feature => feature.FeatureId.Contains("positioners.irbp_l")))
@@ -78,13 +87,35 @@ namespace ValleTia.Controller.SystemFromLayout
                 }
                 return "unknown";
             }
-            throw new ArgumentException("The mechanism is not a positioner.");
+            if (IsDynamicTrack(modelName))
+            {
+                return modelName.Contains("_TRF") ? "transfer" : "standard";
+            }
+            throw new ArgumentException("The mechanism is not a positioner or a dynamic track.");
         }
 
-        private bool HasFeature(MechanismFacade m, string featureName)
+        /// <summary>
+        /// A robot supports MultiMove at a position when its template has features for that robot
+        /// number.
+        /// </summary>
+        public bool IsMultiMoveSupported(string modelName, int robotNumber)
         {
-            var modelName = m.ModelName;
-            var features = TemplateSystemsGandalf.GetFeaturesFromTemplate(new RobMediaVersion(6, 0), modelName, true, 1);
+            return TemplateSystemsGandalf.GetFeaturesFromTemplate(RwVersion, modelName, true, robotNumber).Any();
+        }
+
+        /// <summary>
+        /// The additional drive units that the template of the mechanism at this task number
+        /// brings.
+        /// </summary>
+        public int GetAdditionalDriveCount(string modelName, int taskNo)
+        {
+            var features = TemplateSystemsGandalf.GetFeaturesFromTemplate(RwVersion, modelName, true, taskNo);
+            return features.Count(feature => feature.FeatureId.StartsWith("abb.robotics.robotcontrol.drivesystems.powerunits.adu"));
+        }
+
+        public bool HasOption(string modelName, string featureName)
+        {
+            var features = TemplateSystemsGandalf.GetFeaturesFromTemplate(RwVersion, modelName, true, 1);
             // Uses a prefix match, so a feature name also matches every more specific feature
             // beneath it.
             return features.Any(feature => feature.FeatureId.StartsWith(featureName));

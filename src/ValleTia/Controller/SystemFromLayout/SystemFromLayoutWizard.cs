@@ -416,7 +416,7 @@ namespace ValleTia.Controller.SystemFromLayout {
             if (e.Item.Checked) {
                 _systemFromLayoutController.AddMechanism(e.Item.Tag as MechanismFacade);
             } else {
-                _systemFromLayoutController.RemoveMechanism(e.Item.Tag as MechanismFacade, removeTask: true);
+                _systemFromLayoutController.RemoveMechanism(e.Item.Tag as MechanismFacade, relayout: true);
             }
 
             SelectRobotWare();

@@ -215,7 +215,7 @@ namespace ValleTia.Controller.SystemFromLayout.SystemBuilder
             //Start controller.
             RsIrc5Controller controller = await StationVirtualControllerManager.StartNewController(
                 model.SystemPath.FullName, Mode.Initialize,
-                _featuredMechanisms.Select(m => m.Mechanism), vcMapper: mapper);
+                _featuredMechanisms.Select(m => m.Mechanism), false, mapper);
             // A controller that failed to start ends configuration here, leaving the created
             // system on disk.
             if (controller == null)
@@ -254,7 +254,7 @@ namespace ValleTia.Controller.SystemFromLayout.SystemBuilder
             if (restart)
             {
                 //Config file can have changet the joint limits and should then be restarted before setting other values in order for them not to get overwritten.
-                await StationVirtualControllerManager.RestartController(controller, mechanisms: mechanisms, vcMapper: mapper);
+                await StationVirtualControllerManager.RestartController(controller, Mode.Restart, mechanisms, false, mapper);
             }
             // The first restart flag is reset so the second restart only happens when joint
             // limits, arm load or frames actually changed.
@@ -281,7 +281,7 @@ namespace ValleTia.Controller.SystemFromLayout.SystemBuilder
                 // Fixed half-second wait before the final restart; it is a delay, not a check that
                 // the file was written.
                 await Task.Delay(500); //To ensure that the controller has time to have saved the EIO file.
-                await StationVirtualControllerManager.RestartController(controller, mechanisms: mechanisms, restartAsForeground: true, vcMapper: mapper);
+                await StationVirtualControllerManager.RestartController(controller, Mode.Restart, mechanisms, true, mapper);
             }
 
             await SystemHelper.AddMainModule(controller.GetControllerConnection());
