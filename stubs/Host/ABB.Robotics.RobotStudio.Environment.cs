@@ -374,6 +374,9 @@ namespace ABB.Robotics.RobotStudio.Environment
 
 		public event TrackCommandBarControlEventHandler TrackCommandBarControl;
 
+		/// <summary>Whether a plug-in has attached a handler to the command.</summary>
+		public bool IsHandled => ExecuteCommand != null || UpdateCommandUI != null;
+
 		/// <summary>Raises UpdateCommandUI with fresh arguments (enabled, unchecked, visible) and returns them.</summary>
 		public UpdateCommandUIEventArgs UpdateUI()
 		{

@@ -52,6 +52,17 @@ namespace ValleTia.Controller
             Slps.Engine.Execution.Internal.ExecutionServices.ExecuteMethod(null, "5849CDAA1B5C45D2A43F7B95D8C38797", "EC5E69116CE4285906A2F3131519245E", args, paramTypes, typeArgs);
 		}
 
+		/// <summary>
+		/// Registers the commands of the free edition and, at the Pro feature level, those of the
+		/// full one. Both run protected code that needs a licence.
+		/// </summary>
+		public static void Register()
+		{
+			InitializeFree();
+			if (AppConfiguration.FeatureLevel == FeatureLevel.Pro)
+				InitializeFull();
+		}
+
 		static void RegisterCommand(string id)
 		{
 			var cmd = CommandBarButton.FromID(id);

@@ -195,7 +195,7 @@ namespace ValleTia.Controller
             }
             localUserClientId = registeredLocalUserClientId;
             ControllerStatusBarPane.Init();
-            ControllerCommandHandler.InitializeFree();
+            ControllerCommandHandler.Register();
             MoveMechanismCommands.Register();
             TaskFrameServices.Init();
 
