@@ -15,7 +15,14 @@ namespace ABB.Robotics.RobotStudio.Environment
 	{
 		private static readonly Dictionary<string, CommandBarPopup> _contextMenus = new Dictionary<string, CommandBarPopup>();
 
-		public static IWin32Window MainWindow { get; set; }
+		static IWin32Window _mainWindow;
+
+		/// <summary>The host's main window; once it is set, the user (ValleTia.GUISupport.HostDialogs) answers the dialogs shown.</summary>
+		public static IWin32Window MainWindow
+		{
+			get => _mainWindow;
+			set { _mainWindow = value; ValleTia.GUISupport.HostDialogs.Shown.GetType(); }
+		}
 
 		public static WindowCollection Windows { get; } = new WindowCollection();
 

@@ -360,7 +360,6 @@ namespace ABB.Robotics.RobotStudio.Stations
 			if (!_images.TryGetValue(name, out ImageSource image))
 			{
 				image = BitmapSource.Create(16, 16, 96, 96, PixelFormats.Bgra32, null, new byte[16 * 16 * 4], 16 * 4);
-				image.Freeze();
 				_images.Add(name, image);
 			}
 			return image;

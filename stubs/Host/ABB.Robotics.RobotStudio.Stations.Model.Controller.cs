@@ -58,6 +58,7 @@ namespace ABB.Robotics.RobotStudio.Stations
 			// The system's folder name, with either path separator.
 			Name = systemPath?.TrimEnd('\\', '/').Split('\\', '/').Last();
 			Tasks = new TaskCollection(this);
+			NonMotionTasks = new TaskCollection(this);
 			MechanicalUnits = new MechanicalUnitCollection(this);
 		}
 
@@ -73,16 +74,17 @@ namespace ABB.Robotics.RobotStudio.Stations
 		/// <summary>Process time of the running program in seconds.</summary>
 		public double ProcessTime => (VcManager.GetVCHelper(this)?.GetProcessTime() ?? 0) / 1000.0;
 
-		public IEnumerable<RsTask> NonMotionTasks => Tasks.Where(t => !t.IsMotionTask);
+		/// <summary>The tasks that move no mechanical unit; Tasks holds the motion tasks.</summary>
+		public TaskCollection NonMotionTasks { get; }
 		public Station ContainingProject => GetInternalParentOfType<Station>();
 
 		public SystemState SystemState => _systemState;
 		public event EventHandler SystemStateChanged;
 
-		protected internal override IEnumerable<ProjectObject> Children => Tasks.Cast<ProjectObject>().Concat(MechanicalUnits);
+		protected internal override IEnumerable<ProjectObject> Children => Tasks.Cast<ProjectObject>().Concat(NonMotionTasks).Concat(MechanicalUnits);
 
 		protected internal override bool RemoveChild(ProjectObject child) =>
-			(child is RsTask t && Tasks.Remove(t)) || (child is RsMechanicalUnit u && MechanicalUnits.Remove(u));
+			(child is RsTask t && (Tasks.Remove(t) || NonMotionTasks.Remove(t))) || (child is RsMechanicalUnit u && MechanicalUnits.Remove(u));
 
 		public void SetSystemState(SystemState state)
 		{
@@ -123,7 +125,9 @@ namespace ABB.Robotics.RobotStudio.Stations
 		public IEnumerable<RsTask> SetTaskFrameTransform(RsTask task, Matrix4 frame, bool updateBaseFrames = true) =>
 			SetTaskFrameTransform(new[] { task }, frame, updateBaseFrames);
 
-		/// <summary>Moves the task frames; with updateBaseFrames the units' base frames follow so their mechanisms stay where they are.</summary>
+		/// <summary>Moves the task frames; with updateBaseFrames the base frames move along (the units' mechanisms keep their
+		/// place relative to the task frame), without it the mechanisms stay where they are in the station (the base frames the
+		/// controller holds then no longer match until they are written: TaskFrameServices does that).</summary>
 		public IEnumerable<RsTask> SetTaskFrameTransform(IEnumerable<RsTask> tasks, Matrix4 frame, bool updateBaseFrames = true)
 		{
 			var changed = new List<RsTask>();
@@ -131,11 +135,12 @@ namespace ABB.Robotics.RobotStudio.Stations
 			{
 				if (task.Frame.AlmostEquals(frame))
 					continue;
+				var moveBy = frame * task.Frame.Inverse();
 				task.Frame = frame;
 				changed.Add(task);
 				if (updateBaseFrames)
-					foreach (var unit in task.GetMechanicalUnits().Where(u => u.Mechanism != null))
-						unit.SetBaseFrame(frame.Inverse() * unit.Mechanism.Transform.GlobalMatrix);
+					foreach (var mechanism in task.GetMechanicalUnits().Select(u => u.Mechanism).Where(m => m != null).Distinct())
+						mechanism.Transform.GlobalMatrix = moveBy * mechanism.Transform.GlobalMatrix;
 			}
 			return changed;
 		}
@@ -173,9 +178,11 @@ namespace ABB.Robotics.RobotStudio.Stations
 
 		public string GetRobotSingleName() => Name;
 
-		public int[] GetMechanismJointIndex() => MechanismJointIndex ?? Mechanism?.GetActiveJoints() ?? new int[0];
+		/// <summary>The 0-based indexes of the mechanism joints the unit drives.</summary>
+		public int[] GetMechanismJointIndex() => MechanismJointIndex ?? Mechanism?.GetActiveJoints().Select(j => j - 1).ToArray() ?? new int[0];
 
-		public int[] GetActiveJoints() => GetMechanismJointIndex();
+		/// <summary>The numbers (1-based, as Mechanism.GetActiveJoints) of the joints the unit drives.</summary>
+		public int[] GetActiveJoints() => GetMechanismJointIndex().Select(i => i + 1).ToArray();
 
 		/// <summary>Logical axis number of each driven joint, in order.</summary>
 		public int[] GetLogicalAxis() => Enumerable.Range(1, GetMechanismJointIndex().Length).ToArray();
@@ -193,10 +200,13 @@ namespace ABB.Robotics.RobotStudio.Stations
 
 		public Matrix4 GetMechUnitOldBaseFrame() => _oldBaseFrame;
 
+		/// <summary>Writes the base frame; the controller's configuration of the unit (if it has one) takes it too.</summary>
 		internal void SetBaseFrame(Matrix4 baseFrame)
 		{
 			_oldBaseFrame = BaseFrame.Matrix;
 			BaseFrame.Matrix = baseFrame;
+			if (Controller != null && VcManager.GetConfigData(Controller).MechUnits.TryGetValue(Name, out var configured))
+				configured.BaseFrame = baseFrame;
 		}
 
 		public void SetBaseFrame(Transform baseFrame, bool restartController) => SetBaseFrame(baseFrame.Matrix);
@@ -461,16 +471,20 @@ namespace ABB.Robotics.RobotStudio.Stations
 		public static RsTask CreateTask(bool isMotionTask, RsIrc5Controller controller)
 		{
 			string name = "T_ROB1";
-			for (int i = 2; controller != null && controller.Tasks.Contains(name); i++)
+			for (int i = 2; controller != null && (controller.Tasks.Contains(name) || controller.NonMotionTasks.Contains(name)); i++)
 				name = "T_ROB" + i;
 			return new RsTask { Name = name, IsMotionTask = isMotionTask };
 		}
 
-		public static void AddTaskToController(RsIrc5Controller controller, RsTask task) => controller.Tasks.Add(task);
+		public static void AddTaskToController(RsIrc5Controller controller, RsTask task) => (task.IsMotionTask ? controller.Tasks : controller.NonMotionTasks).Add(task);
 
 		public static void AddTaskToStation(Station station, RsTask task) => station.Tasks.Add(task);
 
-		public static void RemoveTaskFromController(RsTask task) => (task.Parent as RsIrc5Controller)?.Tasks.Remove(task);
+		public static void RemoveTaskFromController(RsTask task)
+		{
+			if (task.Parent is RsIrc5Controller controller && !controller.Tasks.Remove(task))
+				controller.NonMotionTasks.Remove(task);
+		}
 
 		public static void RemoveIrc5ControllerFromStation(RsIrc5Controller controller) => controller.ContainingProject?.Irc5Controllers.Remove(controller);
 

@@ -492,7 +492,9 @@ namespace ABB.Robotics.RobotStudio.Stations
 			return copy;
 		}
 
-		public int[] GetActiveJoints() => Enumerable.Range(0, Joints.Count).Where(i => Joints[i].Active).ToArray();
+		/// <summary>The numbers of the active joints, 1-based (EditMechanismModel.cs:248, EditMechUnitMapping show joint j + 1
+		/// of a unit's 0-based joint index j).</summary>
+		public int[] GetActiveJoints() => Enumerable.Range(0, Joints.Count).Where(i => Joints[i].Active).Select(i => i + 1).ToArray();
 
 		public JointType[] GetJointTypes() => ActiveJoints.Select(j => j.Type).ToArray();
 
@@ -552,22 +554,44 @@ namespace ABB.Robotics.RobotStudio.Stations
 
 		public ConfigurationData GetConfiguration() => new ConfigurationData(GetJointValues());
 
-		/// <summary>The configurations that reach the current tool pose. Without a kinematics solver only the current one is known.</summary>
-		public Task<IEnumerable<ConfigurationData>> GetAllConfigurationsAsync(bool includeOutsideLimits) =>
-			System.Threading.Tasks.Task.FromResult<IEnumerable<ConfigurationData>>(new[] { GetConfiguration() });
+		/// <summary>
+		/// The configurations that reach the current tool pose: the current one and, for a six-joint arm, its wrist flips
+		/// (joint 4 ± π, joint 5 negated, joint 6 ± π); outside the joint limits only with includeOutsideLimits.
+		/// </summary>
+		public Task<IEnumerable<ConfigurationData>> GetAllConfigurationsAsync(bool includeOutsideLimits)
+		{
+			var configurations = new List<ConfigurationData> { GetConfiguration() };
+			var active = ActiveJoints;
+			if (active.Count == 6)
+			{
+				double[] v = GetJointValues();
+				foreach (double turn4 in new[] { System.Math.PI, -System.Math.PI })
+					foreach (double turn6 in new[] { System.Math.PI, -System.Math.PI })
+					{
+						var flip = (double[])v.Clone();
+						flip[3] += turn4;
+						flip[4] = -flip[4];
+						flip[5] += turn6;
+						if (includeOutsideLimits || Enumerable.Range(0, 6).All(i => flip[i] >= active[i].Lower && flip[i] <= active[i].Upper))
+							configurations.Add(new ConfigurationData(flip));
+					}
+			}
+			return System.Threading.Tasks.Task.FromResult<IEnumerable<ConfigurationData>>(configurations);
+		}
 
 		public Flange[] GetFlanges() => Flanges.ToArray();
 
 		public Flange GetFlange(int index) => Flanges[index];
 
-		public void GetStaticJointLimits(out double[] lowerLimits, out double[] upperLimits)
+		/// <summary>The limits of the active joints, upper first (as the plug-in's callers read them: StationVCManager.cs:1065, StationVcMapper.cs:1566-1599).</summary>
+		public void GetStaticJointLimits(out double[] upperLimits, out double[] lowerLimits)
 		{
 			lowerLimits = ActiveJoints.Select(j => j.Lower).ToArray();
 			upperLimits = ActiveJoints.Select(j => j.Upper).ToArray();
 		}
 
-		/// <summary>Sets the limits of an active joint; true if they changed.</summary>
-		public bool SetJointLimits(int joint, double lowerLimit, double upperLimit)
+		/// <summary>Sets the limits of an active joint, upper first; true if they changed.</summary>
+		public bool SetJointLimits(int joint, double upperLimit, double lowerLimit)
 		{
 			var j = ActiveJoints[joint];
 			if (j.Lower == lowerLimit && j.Upper == upperLimit)
@@ -597,16 +621,17 @@ namespace ABB.Robotics.RobotStudio.Stations
 			return joint >= 0;
 		}
 
-		/// <summary>Other mechanisms of the station loaded from the same library (one model made of several mechanisms).</summary>
+		/// <summary>The mechanisms of its group: itself and the station's other mechanisms loaded from the same library (one
+		/// model made of several mechanisms). TaskFrameServices.GetRobotsToMove finds a lone robot's own task through it.</summary>
 		public IEnumerable<ProjectObject> GetGroupPeers() => GetGroupPeers(false);
 
 		public IEnumerable<ProjectObject> GetGroupPeers(bool withoutQueryingStation)
 		{
 			var station = ContainingProject;
 			if (station == null || Library?.FileInfo == null)
-				return Enumerable.Empty<ProjectObject>();
+				return new ProjectObject[] { this };
 			return station.GraphicComponents.OfType<Mechanism>()
-				.Where(m => m != this && m.Library?.FileInfo != null &&
+				.Where(m => m == this || m.Library?.FileInfo != null &&
 					string.Equals(m.Library.FileInfo.FullName, Library.FileInfo.FullName, StringComparison.OrdinalIgnoreCase))
 				.ToList();
 		}

@@ -277,6 +277,21 @@ namespace ABB.Robotics.RobotStudio.Stations
 	{
 		/// <summary>Set by the plug-in: starts the station controller of a virtual controller reference (reference, whether the user asked).</summary>
 		public static Func<global::RobotStudio.Services.Controller.VirtualControllerReference, bool, Task> DoStartStationController { get; set; }
+
+		/// <summary>Set by the plug-in: whether the station controller a controller reference names can be restarted in that mode.</summary>
+		public static Func<global::RobotStudio.Services.RobApi.ControllerObjectReference, global::ValleTia.Framework.RobRestartMode, bool> CanRestartStationController { get; set; }
+
+		/// <summary>Set by the plug-in: restarts (or, ShutdownStart, shuts down) the station controller a controller reference names.</summary>
+		public static Func<global::RobotStudio.Services.RobApi.ControllerObjectReference, global::ValleTia.Framework.RobRestartMode, Task> RestartStationController { get; set; }
+
+		/// <summary>What the host's restart command does for a station controller: false when the plug-in does not allow it, else restarts it.</summary>
+		public static async Task<bool> RestartAsync(global::RobotStudio.Services.RobApi.ControllerObjectReference ctrlRef, global::ValleTia.Framework.RobRestartMode mode)
+		{
+			if (CanRestartStationController == null || RestartStationController == null || !CanRestartStationController(ctrlRef, mode))
+				return false;
+			await RestartStationController(ctrlRef, mode);
+			return true;
+		}
 	}
 
 	/// <summary>Virtual teach pendant windows, by system id.</summary>

@@ -411,10 +411,21 @@ namespace ABB.Robotics.RobotStudio
 		public string Section { get; }
 	}
 
-	/// <summary>The host's option store: values by section and name; SetValue raises SectionChanged.</summary>
+	/// <summary>The host's option store: values by section and name, starting from the host's defaults for its own
+	/// switches (off); SetValue raises SectionChanged.</summary>
 	public static class Options
 	{
-		static readonly Dictionary<string, object> s_values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
+		static readonly Dictionary<string, object> s_values = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase)
+		{
+			{ "RobotStudio/Controller.VIRCPanel", false },
+			{ "RobotStudio/Rapid.ShowOperatorWindow", false },
+			{ "RobotStudio/VFP.AlwaysOnTop", false },
+			{ "RobotStudio/VFP.EnableTransperancy", false },
+			{ "RobotStudio/SyncDataPath.ModuleName", "Module1" },
+			{ "RobotStudio/SyncDataTarget.ModuleName", "Module1" },
+			{ "RobotStudio/SyncDataToolData.ModuleName", "Module1" },
+			{ "RobotStudio/SyncDataWorkObject.ModuleName", "Module1" },
+		};
 
 		public static event global::Interop.LgRobServices.SectionChangedEventHandler SectionChanged;
 
@@ -582,6 +593,14 @@ namespace ABB.Robotics.RobotStudio
 			Back?.Invoke(this, new WizardEventArgs());
 			if (_current > 0)
 				GoToPage(_current - 1);
+		}
+
+		/// <summary>Once shown, the wizard is on its first page.</summary>
+		protected override void OnCreateControl()
+		{
+			base.OnCreateControl();
+			if (_current < 0 && WizardPages.Count > 0)
+				GoToPage(0);
 		}
 
 		public void PerformFinish() => Finish?.Invoke(this, EventArgs.Empty);

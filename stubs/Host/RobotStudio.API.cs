@@ -12,4 +12,10 @@ namespace RobotStudio.API
 		IDisposable LockStation();
 		Task SyncToStation(string systemId);
 	}
+
+	/// <summary>Where the host's go-offline command finds the plug-in's support, handed on when the plug-in starts.</summary>
+	public static class GoOffline
+	{
+		public static IGoOfflineToStation StationSupport { get; set; }
+	}
 }

@@ -52,9 +52,9 @@ namespace RobotStudio.Services.Controller
 			public Vector3 Position { get; set; }
 			public Quaternion Orientation { get; set; }
 			/// <summary>The unit's base frame in the station, used as its mechanism position.</summary>
-			public Matrix4 BaseFrame { get; set; }
+			public Matrix4 BaseFrame { get; set; } = Matrix4.Identity;
 			/// <summary>The unit's calibration position.</summary>
-			public Matrix4 CalibrationPosition { get; set; }
+			public Matrix4 CalibrationPosition { get; set; } = Matrix4.Identity;
 			public bool UseArmPose { get; set; }
 			/// <summary>Joint limits by joint index: lower, upper, offset.</summary>
 			public Dictionary<int, double[]> JointLimits { get; } = new Dictionary<int, double[]>();

@@ -136,8 +136,7 @@ namespace RobotStudio.Services.Controller
 				ctrl.SystemId = SystemHelper.GetSystemInfo(ctrl.SystemPath)?.SystemId ?? Guid.NewGuid().ToString();
 			vc = new VirtualController { Ctrl = ctrl };
 			var info = SystemHelper.GetSystemInfo(ctrl.SystemPath);
-			if (info != null)
-				vc.Config.Options.AddRange(info.Options);
+			info?.ApplyConfiguration(vc.Config);
 			vc.Helper = new LgVCHelperClass(ctrl.SystemPath, ctrl.SystemId, _nextClientId++, vc.Config, vc.Configuration);
 			vc.Helper.HelperStateChanged += state => OnHelperStateChanged(vc, state);
 			vc.Helper.StateChanged += state => OnStateChanged(vc, state);

@@ -37,7 +37,9 @@ namespace RobotStudio.Services.Controller
 
 	public enum RobTaskState
 	{
-		Ready, Started
+		Ready, Started,
+		/// <summary>The program is loaded but not linked (it has errors).</summary>
+		Loaded
 	}
 
 	public enum RobCfgLoadMode

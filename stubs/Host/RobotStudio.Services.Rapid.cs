@@ -13,7 +13,7 @@ namespace RobotStudio.Services.Rapid
 {
 	public enum ControllerObjectType
 	{
-		Task
+		Task, Controller
 	}
 
 	public enum RapidStorageType
@@ -123,7 +123,7 @@ namespace RobotStudio.Services.Rapid
 		public Task BaseSymbolTableComplete { get; } = Task.CompletedTask;
 
 		/// <summary>One document per module the task has on the controller.</summary>
-		public IEnumerable<RapidCodeDocument> GetCodeDocuments()
+		public virtual IEnumerable<RapidCodeDocument> GetCodeDocuments()
 		{
 			if (RobControllerConnection == null || TaskUrl?.TaskName == null || !RobControllerConnection.Rapid.Modules.TryGetValue(TaskUrl.TaskName, out var modules))
 				return Enumerable.Empty<RapidCodeDocument>();
@@ -132,12 +132,15 @@ namespace RobotStudio.Services.Rapid
 	}
 
 	/// <summary>
-	/// Synchronises data and procedures of one task in one direction. The stand-in has no RAPID text to rewrite: it keeps
-	/// what was synchronised (module/name) and, toward the controller, what was committed.
+	/// Synchronises data and procedures ("module/name") of one task in one direction. Toward the controller the station
+	/// task's declaration or procedure becomes a symbol of the task context (in that module) when the module changes are
+	/// committed; toward the station the context's symbol becomes (or updates) the station task's declaration or procedure.
+	/// Synced lists what was synchronised, Committed what was committed to the controller.
 	/// </summary>
 	public class RapidSyncOperation : IDisposable
 	{
 		readonly List<string> _pending = new List<string>();
+		readonly List<RapidSymbol> _pendingSymbols = new List<RapidSymbol>();
 
 		public RapidSyncOperation(RapidTaskContext context, SyncDirection direction)
 		{
@@ -154,26 +157,68 @@ namespace RobotStudio.Services.Rapid
 		public Task SyncDataAsync(RsTask task, string id, List<SyncLogMessage> logMessages)
 		{
 			Record(id);
+			Split(id, out var module, out var name);
+			if (Direction == SyncDirection.ToController)
+			{
+				var decl = task.DataDeclarations.FirstOrDefault(d => Is(d.Name, name) && Is(d.ModuleName, module));
+				if (decl != null)
+					_pendingSymbols.Add(new RapidSymbolDataDeclaration(name, Url(task, module), decl.DataType, ToKind(decl.StorageType)) { Local = decl.Local });
+				return Task.CompletedTask;
+			}
+			var symbol = FindSymbol<RapidSymbolDataDeclaration>(task, module, name);
+			if (symbol != null)
+			{
+				var decl = task.DataDeclarations.FirstOrDefault(d => Is(d.Name, name) && Is(d.ModuleName, module));
+				if (decl == null)
+				{
+					decl = NewDeclaration(symbol.DataType);
+					decl.Name = symbol.Name;
+					task.DataDeclarations.Add(decl);
+				}
+				decl.ModuleName = module;
+				decl.Local = symbol.Local == true;
+				decl.StorageType = ToStorage(symbol.Kind);
+			}
 			return Task.CompletedTask;
 		}
 
-		/// <summary>Synchronises a path procedure; progress goes from progressFrom to progressTo. False when the procedure is not in the station task.</summary>
+		/// <summary>Synchronises a path procedure; progress goes from progressFrom to progressTo. False when the procedure is missing on the side it is read from.</summary>
 		public Task<bool> SyncPathProcedureAsync(RsTask task, string id, List<SyncLogMessage> logMessages, Action<double> progress, double progressFrom, double progressTo)
 		{
-			var parts = id.Split('/');
-			var name = parts[parts.Length - 1];
-			if (Direction == SyncDirection.ToController && !task.PathProcedures.Any(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)))
+			Split(id, out var module, out var name);
+			var path = task.PathProcedures.FirstOrDefault(p => Is(p.Name, name) && Is(p.ModuleName, module));
+			var symbol = FindSymbol<RapidSymbolProcedure>(task, module, name);
+			if (Direction == SyncDirection.ToController ? path == null : symbol == null)
 				return Task.FromResult(false);
 			progress?.Invoke(progressFrom);
 			Record(id);
+			if (Direction == SyncDirection.ToController)
+				_pendingSymbols.Add(new RapidSymbolProcedure(path.Name, Url(task, module)) { Local = path.Local });
+			else if (path == null)
+				task.PathProcedures.Add(new RsPathProcedure(symbol.Name) { ModuleName = module, Local = symbol.Local == true });
 			progress?.Invoke(progressTo);
 			return Task.FromResult(true);
 		}
 
+		/// <summary>Toward the controller: the pending symbols replace those of the same module and name, and their modules are loaded in the task.</summary>
 		public Task CommitModuleChangesAsync()
 		{
 			Committed.AddRange(_pending);
 			_pending.Clear();
+			foreach (var symbol in _pendingSymbols)
+			{
+				Context.SymbolTable.Symbols.RemoveAll(s => Is(s.Name, symbol.Name) && Is(s.Url?.TaskName, symbol.Url.TaskName) && Is(s.Url?.ModuleName, symbol.Url.ModuleName));
+				Context.SymbolTable.Symbols.Add(symbol);
+				// A file's context writes the file only; the task's loaded modules stay as they are.
+				var modules = Context.RobControllerConnection?.Rapid.Modules;
+				if (modules == null || Context is global::ValleTia.EventRecorder.IsolatedRapidTaskContext)
+					continue;
+				if (!modules.TryGetValue(symbol.Url.TaskName, out var list))
+					modules[symbol.Url.TaskName] = list = new List<RobModuleInfo>();
+				if (!list.Any(m => Is(m.Name, symbol.Url.ModuleName)))
+					list.Add(new RobModuleInfo { Name = symbol.Url.ModuleName });
+			}
+			_pendingSymbols.Clear();
 			return Task.CompletedTask;
 		}
 
@@ -185,6 +230,54 @@ namespace RobotStudio.Services.Rapid
 				throw new ObjectDisposedException(nameof(RapidSyncOperation));
 			Synced.Add(id);
 			_pending.Add(id);
+		}
+
+		T FindSymbol<T>(RsTask task, string module, string name) where T : RapidSymbol =>
+			Context.SymbolTable.Symbols.OfType<T>().FirstOrDefault(s => Is(s.Name, name) && Is(s.Url?.TaskName, task.Name) && Is(s.Url?.ModuleName, module));
+
+		static bool Is(string a, string b) => string.Equals(a, b, StringComparison.OrdinalIgnoreCase);
+
+		static void Split(string id, out string module, out string name)
+		{
+			int slash = id.IndexOf('/');
+			module = slash < 0 ? null : id.Substring(0, slash);
+			name = id.Substring(slash + 1);
+		}
+
+		static RapidUrl Url(RsTask task, string module) => new RapidUrl(new[] { "RAPID", task.Name, module });
+
+		static ABB.Robotics.RobotStudio.RsDataDeclaration NewDeclaration(string dataType)
+		{
+			switch (dataType?.ToLowerInvariant())
+			{
+				case "tooldata": return new ABB.Robotics.RobotStudio.RsToolData();
+				case "wobjdata": return new ABB.Robotics.RobotStudio.RsWorkObject();
+				case "robtarget": return new global::ValleTia.GUISupport.RsRobTarget();
+				case "jointtarget": return new global::RobotStudio.Services.RapidLanguage.Symbols.RsJointTarget();
+				default: return new ABB.Robotics.RobotStudio.RsDataDeclaration { DataType = dataType };
+			}
+		}
+
+		static RapidSymbolDataDeclarationKind ToKind(RapidStorageType storage)
+		{
+			switch (storage)
+			{
+				case RapidStorageType.Const: return RapidSymbolDataDeclarationKind.Constant;
+				case RapidStorageType.Var: return RapidSymbolDataDeclarationKind.Variable;
+				case RapidStorageType.TaskPers: return RapidSymbolDataDeclarationKind.TaskPersistent;
+				default: return RapidSymbolDataDeclarationKind.Persistent;
+			}
+		}
+
+		static RapidStorageType ToStorage(RapidSymbolDataDeclarationKind kind)
+		{
+			switch (kind)
+			{
+				case RapidSymbolDataDeclarationKind.Constant: return RapidStorageType.Const;
+				case RapidSymbolDataDeclarationKind.TaskPersistent: return RapidStorageType.TaskPers;
+				case RapidSymbolDataDeclarationKind.Persistent: return RapidStorageType.Pers;
+				default: return RapidStorageType.Var;
+			}
 		}
 	}
 

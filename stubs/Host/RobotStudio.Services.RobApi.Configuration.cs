@@ -72,8 +72,8 @@ namespace RobotStudio.Services.RobApi.Configuration
 		}
 
 		/// <summary>
-		/// Add puts the file's instances in (an instance of the same name is replaced), Replace replaces the types the file
-		/// holds, ReplaceAll replaces the whole domain.
+		/// Add and Replace put the file's instances in (an instance of the same name is replaced, the others stay),
+		/// ReplaceAll replaces the whole domain.
 		/// </summary>
 		public void LoadFile(string filePath, RobCfgLoadMode mode)
 		{
@@ -92,8 +92,6 @@ namespace RobotStudio.Services.RobApi.Configuration
 					file.Types.Add(type);
 					continue;
 				}
-				if (mode == RobCfgLoadMode.Replace)
-					mine.Instances.Clear();
 				foreach (var inst in type.Instances)
 				{
 					mine.Instances.RemoveAll(i => i.Name != null && string.Equals(i.Name, inst.Name, StringComparison.OrdinalIgnoreCase));

@@ -354,10 +354,16 @@ namespace RobotStudio.Services.RobApi
 			return Task.FromResult(module.IsSystemModule ? RobModuleAttributes.SysModule : RobModuleAttributes.None);
 		}
 
+		/// <summary>Errors of the program loaded in each task, by task name (none when a task is not listed).</summary>
+		public Dictionary<string, RobRapidError> ProgramErrors { get; } = new Dictionary<string, RobRapidError>(StringComparer.OrdinalIgnoreCase);
+
+		/// <summary>Started while the program runs; a program with errors is only Loaded; else Ready.</summary>
 		public Task<RobTaskState> GetTaskState(string taskName)
 		{
 			RequireTask(taskName);
-			return Task.FromResult(ExecutionState == RobControllerExecutionState.Running ? RobTaskState.Started : RobTaskState.Ready);
+			if (ExecutionState == RobControllerExecutionState.Running)
+				return Task.FromResult(RobTaskState.Started);
+			return Task.FromResult(ProgramErrors.TryGetValue(taskName, out var errors) && (errors.SyntaxError || errors.SemanticError) ? RobTaskState.Loaded : RobTaskState.Ready);
 		}
 
 		public Task<RobExecutionState> GetTaskExecutionState(string taskName)
@@ -366,11 +372,11 @@ namespace RobotStudio.Services.RobApi
 			return Task.FromResult(ExecutionState == RobControllerExecutionState.Running ? RobExecutionState.Running : RobExecutionState.Stopped);
 		}
 
-		/// <summary>The stand-in does not parse RAPID: a build reports no errors.</summary>
+		/// <summary>The stand-in does not parse RAPID: a build reports the errors held in ProgramErrors.</summary>
 		public Task<RobRapidError> Build(string taskName)
 		{
 			RequireTask(taskName);
-			return Task.FromResult(new RobRapidError());
+			return Task.FromResult(ProgramErrors.TryGetValue(taskName, out var errors) ? errors : new RobRapidError());
 		}
 
 		public Task TrySyncPers(string taskName, string moduleName)
@@ -502,7 +508,7 @@ namespace RobotStudio.Services.RobApi
 		}
 	}
 
-	/// <summary>Backup and restore of the controller: its system folder plus its configuration as SYSPAR/&lt;domain&gt;.cfg.</summary>
+	/// <summary>Backup and restore of the controller: its system folder plus its configuration as SYSPAR/&lt;domain&gt;.cfg and the backup information (BACKINFO).</summary>
 	public class RobBackupServices
 	{
 		readonly RobControllerConnection _conn;
@@ -518,6 +524,12 @@ namespace RobotStudio.Services.RobApi
 			Directory.CreateDirectory(syspar);
 			foreach (var domain in _conn.Configuration.Domains)
 				File.WriteAllText(Path.Combine(syspar, domain + ".cfg"), _conn.Configuration.Serialize(domain));
+			// The backup's information: the controller's identity, and for RobotWare before 7 the system description.
+			var backinfo = Path.Combine(backupPath, "BACKINFO");
+			Directory.CreateDirectory(backinfo);
+			File.WriteAllText(Path.Combine(backinfo, "controller.rsf"), "SystemId=" + _conn.ControllerInfo.SystemId + "\nSystemName=" + _conn.ControllerInfo.SystemName + "\n");
+			if (!_conn.CheckVersion(7, 0, 0))
+				File.WriteAllText(Path.Combine(backinfo, "rw6system.xml"), "<System id=\"" + _conn.ControllerInfo.SystemId + "\" name=\"" + _conn.ControllerInfo.SystemName + "\" />");
 			return Task.CompletedTask;
 		}
 

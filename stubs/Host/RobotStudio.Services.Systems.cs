@@ -8,6 +8,7 @@ using System.Xml.Linq;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Stations;
+using RobotStudio.Services.Controller;
 using RobotStudio.Services.RobApi;
 
 namespace RobotStudio.Services.Systems
@@ -51,7 +52,7 @@ namespace RobotStudio.Services.Systems
 		public override string ToString() => "RobotWare " + Version;
 	}
 
-	/// <summary>A controller system as stored in its folder (system.xml): id, name, RobotWare version, products and options.</summary>
+	/// <summary>A controller system as stored in its folder (system.xml): id, name, RobotWare version, products, options and the configuration its virtual controller starts with.</summary>
 	public class SystemInfo
 	{
 		public const string FileName = "system.xml";
@@ -62,16 +63,45 @@ namespace RobotStudio.Services.Systems
 		public List<MediaProduct> Products { get; } = new List<MediaProduct>();
 		public List<string> Options { get; } = new List<string>();
 
+		/// <summary>Tasks, mechanical unit groups, mechanical units (type, joints) and manipulators (units, library type, axes).</summary>
+		public VcConfigurationData Configuration { get; } = new VcConfigurationData();
+
 		public void Save(string systemPath)
 		{
 			Directory.CreateDirectory(systemPath);
+			var cfg = Configuration;
 			new XElement("System",
 				new XAttribute("id", SystemId ?? string.Empty),
 				new XAttribute("name", SystemName ?? Path.GetFileName(systemPath)),
 				new XAttribute("robotWare", RobotWareVersion?.ToString() ?? string.Empty),
 				Products.Select(p => new XElement("Product", new XAttribute("id", p.Id ?? string.Empty), new XAttribute("version", p.Version ?? string.Empty))),
-				Options.Select(o => new XElement("Option", new XAttribute("id", o))))
+				Options.Select(o => new XElement("Option", new XAttribute("id", o))),
+				cfg.Tasks.Select(t => new XElement("Task", new XAttribute("name", t.Name), new XAttribute("motion", t.IsMotionTask), new XAttribute("group", t.MechUnitGroup ?? string.Empty))),
+				cfg.MechUnitGroups.Select(g => new XElement("MechUnitGroup", new XAttribute("name", g.Key), new XAttribute("units", string.Join(",", g.Value)))),
+				cfg.MechUnits.Values.Select(u => new XElement("MechUnit", new XAttribute("name", u.Name), new XAttribute("type", u.Type), new XAttribute("joints", string.Join(",", u.JointNames)))),
+				cfg.MechanismData.Manipulators.Select(m => new XElement("Manipulator", new XAttribute("units", string.Join(",", m.MechUnitNames)), new XAttribute("libraryType", m.LibraryType ?? string.Empty), new XAttribute("axes", m.NumAxis))))
 				.Save(Path.Combine(systemPath, FileName));
+		}
+
+		/// <summary>Copies the configuration into a virtual controller's (which starts empty).</summary>
+		public void ApplyConfiguration(VcConfigurationData target)
+		{
+			target.Options.AddRange(Options);
+			target.Tasks.AddRange(Configuration.Tasks.Select(t => new VcConfigurationData.CfgTask { Name = t.Name, IsMotionTask = t.IsMotionTask, MechUnitGroup = t.MechUnitGroup }));
+			foreach (var g in Configuration.MechUnitGroups)
+				target.MechUnitGroups[g.Key] = g.Value.ToList();
+			foreach (var u in Configuration.MechUnits.Values)
+			{
+				var unit = new VcConfigurationData.CfgMechUnit(u.Name) { Type = u.Type };
+				unit.JointNames.AddRange(u.JointNames);
+				target.MechUnits[u.Name] = unit;
+			}
+			foreach (var m in Configuration.MechanismData.Manipulators)
+			{
+				var manipulator = new VcConfigurationData.CfgManipulator { LibraryType = m.LibraryType, NumAxis = m.NumAxis };
+				manipulator.MechUnitNames.AddRange(m.MechUnitNames);
+				target.MechanismData.Manipulators.Add(manipulator);
+			}
 		}
 
 		public static SystemInfo Load(string systemPath)
@@ -84,8 +114,28 @@ namespace RobotStudio.Services.Systems
 			var info = new SystemInfo { SystemId = (string)root.Attribute("id"), SystemName = (string)root.Attribute("name"), RobotWareVersion = version };
 			info.Products.AddRange(root.Elements("Product").Select(p => new MediaProduct { Id = (string)p.Attribute("id"), Version = (string)p.Attribute("version") }));
 			info.Options.AddRange(root.Elements("Option").Select(o => (string)o.Attribute("id")));
+			var cfg = info.Configuration;
+			cfg.Tasks.AddRange(root.Elements("Task").Select(t => new VcConfigurationData.CfgTask { Name = (string)t.Attribute("name"), IsMotionTask = (bool)t.Attribute("motion"), MechUnitGroup = NullIfEmpty((string)t.Attribute("group")) }));
+			foreach (var g in root.Elements("MechUnitGroup"))
+				cfg.MechUnitGroups[(string)g.Attribute("name")] = Split((string)g.Attribute("units")).ToList();
+			foreach (var u in root.Elements("MechUnit"))
+			{
+				var unit = new VcConfigurationData.CfgMechUnit((string)u.Attribute("name")) { Type = (RobMechUnitType)Enum.Parse(typeof(RobMechUnitType), (string)u.Attribute("type")) };
+				unit.JointNames.AddRange(Split((string)u.Attribute("joints")));
+				cfg.MechUnits[unit.Name] = unit;
+			}
+			foreach (var m in root.Elements("Manipulator"))
+			{
+				var manipulator = new VcConfigurationData.CfgManipulator { LibraryType = (string)m.Attribute("libraryType"), NumAxis = (int)m.Attribute("axes") };
+				manipulator.MechUnitNames.AddRange(Split((string)m.Attribute("units")));
+				cfg.MechanismData.Manipulators.Add(manipulator);
+			}
 			return info;
 		}
+
+		static string NullIfEmpty(string s) => string.IsNullOrEmpty(s) ? null : s;
+
+		static IEnumerable<string> Split(string list) => (list ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries);
 	}
 
 	/// <summary>A product (media) a system uses; DistTitle/DistVersion name the distribution package that holds it, when known.</summary>

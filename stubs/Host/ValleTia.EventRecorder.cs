@@ -10,6 +10,7 @@ namespace ValleTia.EventRecorder
 	public class IsolatedRapidTaskContext : RapidTaskContext
 	{
 		private IsolatedRapidTaskContext(RobControllerConnection connection, RapidTaskContext taskContext, string filePath)
+			: base(connection, taskContext.TaskUrl.TaskName)
 		{
 			Connection = connection;
 			TaskContext = taskContext;
@@ -35,6 +36,10 @@ namespace ValleTia.EventRecorder
 		}
 
 		public void ReleaseDocument(IsolatedRapidDocument document) => OpenDocuments.Remove(document);
+
+		/// <summary>The file is one module: the document named by the file.</summary>
+		public override IEnumerable<RapidCodeDocument> GetCodeDocuments() =>
+			new[] { new RapidCodeDocument(System.IO.Path.GetFileNameWithoutExtension(FilePath)) };
 	}
 
 	/// <summary>A RAPID module file opened in an isolated context.</summary>

@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Globalization;
 using System.IO;
+using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using System.Windows.Forms;
 using ABB.Robotics.RobotStudio;
@@ -22,7 +24,8 @@ namespace ValleTia.GUISupport
 		public static FeatureLevel FeatureLevel { get; set; } = FeatureLevel.Basic;
 
 		public static string ABBLibraryDirectory { get; set; } = Path.Combine(Root, "Libraries");
-		public static string DataDirectory { get; set; } = Path.Combine(Root, "Data");
+		/// <summary>The host's data folder: Data beside the assemblies (stubs/Host/Data).</summary>
+		public static string DataDirectory { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
 		public static string UserRobotStudioDirectory { get; set; } = Path.Combine(Root, "User");
 		public static string UserProjectDirectory { get; set; } = Path.Combine(Root, "User", "Projects");
 		public static string UserSystemsDirectory { get; set; } = Path.Combine(Root, "User", "Systems");
@@ -62,6 +65,27 @@ namespace ValleTia.GUISupport
 		public static Queue<DialogResult> Answers { get; } = new Queue<DialogResult>();
 		public static Queue<string> FileNames { get; } = new Queue<string>();
 
+		/// <summary>What the user does on the next dialog page (DialogBox) before answering: each page shown takes the next one.</summary>
+		public static Queue<Action<Control>> PageInput { get; } = new Queue<Action<Control>>();
+
+		/// <summary>The plug-in also shows the framework's own modal message boxes (MessageBox.Show): they are answered the same way, from the message loop's idle time.</summary>
+		static HostDialogs()
+		{
+			Application.Idle += AnswerMessageBoxes;
+		}
+
+		static void AnswerMessageBoxes(object sender, EventArgs e)
+		{
+			foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.GetType().Name == "MessageBoxForm").ToList())
+			{
+				const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
+				var text = box.GetType().GetField("msgbox_text", field)?.GetValue(box) as string;
+				var buttons = box.GetType().GetField("msgbox_buttons", field)?.GetValue(box) as MessageBoxButtons? ?? MessageBoxButtons.OK;
+				var dismissed = buttons == MessageBoxButtons.OK ? DialogResult.OK : buttons == MessageBoxButtons.YesNo ? DialogResult.No : DialogResult.Cancel;
+				box.DialogResult = Answer("MessageBox", text, dismissed);
+			}
+		}
+
 		public static DialogResult Answer(string kind, string text, DialogResult dismissed)
 		{
 			Shown.Add(kind + ": " + text);
@@ -69,7 +93,7 @@ namespace ValleTia.GUISupport
 		}
 	}
 
-	/// <summary>Shows a page in a dialog with OK and Cancel. On OK an IDialogPage is applied (a page that cannot apply gives Cancel) and a ListSystemsCtrl's ApplyFunc is started (ApplyTask).</summary>
+	/// <summary>Shows a page in a dialog with OK and Cancel. On OK an IDialogPage is applied (a page that cannot apply gives Cancel), a ListSystemsCtrl takes the system picked (next of HostDialogs.FileNames) and its ApplyFunc is started (ApplyTask).</summary>
 	public static class DialogBox
 	{
 		/// <summary>The apply work started by the last OK, if any.</summary>
@@ -87,11 +111,16 @@ namespace ValleTia.GUISupport
 				caption = dialogPage.Caption;
 			else if (page is ListSystemsCtrl systems)
 				caption = systems.Caption;
+			if (HostDialogs.PageInput.Count > 0)
+				HostDialogs.PageInput.Dequeue()(page);
 			var result = HostDialogs.Answer("Dialog", caption, DialogResult.Cancel);
 			if (result != DialogResult.OK)
 				return result;
 			if (page is IDialogPage p && (!p.CanApply || !p.Apply()))
 				return DialogResult.Cancel;
+			// The system the user picked in the list: the next queued file name, if any.
+			if (page is ListSystemsCtrl picked && HostDialogs.FileNames.Count > 0)
+				picked.SelectedSystem = HostDialogs.FileNames.Dequeue();
 			if (page is ListSystemsCtrl list && list.ApplyFunc != null)
 				ApplyTask = list.ApplyFunc();
 			return result;

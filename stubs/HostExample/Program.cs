@@ -12,6 +12,9 @@ using System.Xml.Linq;
 using ABB.Robotics.RobotStudio;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
+using RobotStudio.Services.Controller;
+using RobotStudio.Services.RobApi;
+using RobotStudio.Services.Systems;
 using ValleTia.GUISupport;
 
 static class Program
@@ -28,7 +31,7 @@ static class Program
 		UIEnvironment.MainWindow = mainWindow;
 		// Host parts the plug-in places its own controls into.
 		UIEnvironment.CommandBarControls.Add(new CommandBarCustomControl("ProcessTimerReference"));
-		UIEnvironment.GetContextMenu(typeof(RsIrc5Controller)).Controls.Add(new CommandBarPopup("MenuControllerRestart"));
+		UIEnvironment.GetContextMenu(typeof(RsIrc5Controller)).Controls.Add(CommandBarPopup.FromID("MenuControllerRestart"));
 		UIEnvironment.Windows.Add(new Window("Output"));
 
 		string plugin = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Controller.exe");
@@ -80,7 +83,8 @@ static class Program
 	}
 
 	/// <summary>&lt;Station Name&gt; with &lt;Controller SystemPath&gt;, its &lt;Task Name&gt;s and their
-	/// &lt;MechanicalUnit Name Mechanism&gt;s; each unit's robot is a station mechanism of that name.</summary>
+	/// &lt;MechanicalUnit Name Mechanism&gt;s; each unit's robot is a station mechanism of that name.
+	/// A system folder that does not exist yet is made with that configuration.</summary>
 	static Station LoadStation(string file)
 	{
 		var xml = XDocument.Load(file).Root;
@@ -88,7 +92,8 @@ static class Program
 		foreach (var c in xml.Elements("Controller"))
 		{
 			string systemPath = Path.Combine(Path.GetDirectoryName(file), (string)c.Attribute("SystemPath"));
-			Directory.CreateDirectory(systemPath);
+			if (!File.Exists(Path.Combine(systemPath, SystemInfo.FileName)))
+				NewSystem(c, systemPath);
 			var controller = ControllerHelper.CreateController(station, systemPath);
 			controller.Name = Path.GetFileName(systemPath);
 			foreach (var t in c.Elements("Task"))
@@ -104,5 +109,25 @@ static class Program
 			}
 		}
 		return station;
+	}
+
+	static void NewSystem(XElement c, string systemPath)
+	{
+		var system = new SystemInfo { SystemId = Guid.NewGuid().ToString(), SystemName = Path.GetFileName(systemPath) };
+		foreach (var t in c.Elements("Task"))
+		{
+			string task = (string)t.Attribute("Name"), group = task.ToLowerInvariant();
+			system.Configuration.Tasks.Add(new VcConfigurationData.CfgTask { Name = task, IsMotionTask = true, MechUnitGroup = group });
+			system.Configuration.MechUnitGroups[group] = t.Elements("MechanicalUnit").Select(u => (string)u.Attribute("Name")).ToList();
+			foreach (var u in t.Elements("MechanicalUnit"))
+			{
+				string unit = (string)u.Attribute("Name");
+				system.Configuration.MechUnits[unit] = new VcConfigurationData.CfgMechUnit(unit) { Type = RobMechUnitType.Robot };
+				var arm = new VcConfigurationData.CfgManipulator { LibraryType = (string)u.Attribute("Mechanism") };
+				arm.MechUnitNames.Add(unit);
+				system.Configuration.MechanismData.Manipulators.Add(arm);
+			}
+		}
+		system.Save(systemPath);
 	}
 }

@@ -15,7 +15,7 @@ namespace Controller.Tests
 		public void Start_registers_the_unprotected_commands_and_the_licence_refuses_the_protected_ones()
 		{
 			Assert.IsType<NotLicensedException>(Host.StartRefusal);
-			var handled = UIEnvironment.CommandBarControls.OfType<CommandBarButton>().Where(b => b.IsHandled).Select(b => b.Id).ToList();
+			var handled = Host.HandledAtStart;
 			Assert.Contains("ReplaceRobot", handled);
 			Assert.Contains("ProcessTimerStartStop", handled);
 			Assert.Contains("ControllerControlPanel", handled);

@@ -14,6 +14,7 @@ namespace ValleTia.Controller
 			ProcessTimerCommands.Register();
 			VCPanelWindow.Init();
 			OperatorWindow.Init();
+			global::RobotStudio.API.GoOffline.StationSupport = new GoOfflineSupport();
 			StationVCManager.Init(localUserClientId);
 		}
 	}

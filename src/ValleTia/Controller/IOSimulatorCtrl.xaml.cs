@@ -426,7 +426,7 @@ namespace ValleTia.Controller
                 switch (this._cboFilterType.SelectedIndex)
                 {
                     case 0: // Unit
-                        return rs != null || rs.Unit == selItem;
+                        return rs != null && rs.Unit == selItem;
                     // The Unit Mapping and Access level choices do not narrow the rows.
                     case 1: // Unit Mapping
                         return true;

@@ -139,9 +139,9 @@ namespace ValleTia.Controller
 
                 progressDialog.SetProgress(1.0);
 
-                // A controller left in Motors Off after the process is treated as failed, and the
-                // user is asked whether to revert.
-                if (conn.GetRetained().State.ControllerState == RobControllerState.Motoroff)
+                // A controller left in system failure after the process is treated as failed, and
+                // the user is asked whether to revert.
+                if (conn.GetRetained().State.ControllerState == RobControllerState.SysFail)
                 {
                     Logger.AddMessage(ControllerResource.ReplaceRobotFailed, LogMessageSeverity.Error);
                     doRevert = PromptRevert();

@@ -97,7 +97,7 @@ namespace ValleTia.Controller.SystemFromLayout.SystemBuilder
                             configData = VcManager.GetConfigData(ctrl);
                         // Only the first mechanical unit name of each mapped unit is used.
                         var arms = configData.GetMechUnitArms(info.MechanicalUnitName[0]);
-                        info.mech.GetStaticJointLimits(out var min, out var max);
+                        info.mech.GetStaticJointLimits(out var max, out var min);
                         // Limits are paired by index with arms; extra arms or extra limits are
                         // ignored.
                         for (var i = 0; i < arms.Length && i < min.Length; i++)

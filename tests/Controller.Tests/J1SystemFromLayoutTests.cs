@@ -1,0 +1,247 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Windows.Forms;
+using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio;
+using ABB.Robotics.RobotStudio.Stations;
+using ABB.Robotics.RobotStudio.UI;
+using RobotStudio.API.Internal;
+using RobotStudio.Services.Controller;
+using RobotStudio.Services.RobApi;
+using RobotStudio.Services.RobApi.Configuration;
+using RobotStudio.Services.Systems;
+using RobotStudio.Services.Systems.TemplateSystems;
+using ValleTia.Controller.SystemFromLayout;
+using ValleTia.Controller.SystemFromLayout.Model;
+using ValleTia.Controller;
+using ValleTia.GUISupport;
+using Xunit;
+
+namespace Controller.Tests
+{
+	/// <summary>P3: a system from the station layout (ControllerConfigurationWizard → SystemFromLayoutWizard and SystemFromLayout/**).</summary>
+	public class J1SystemFromLayoutTests : IDisposable
+	{
+		const string RobotOption = "abb.robotics.robotware.robots.irb1600";
+		readonly RobotWareInfo _robotWare;
+		readonly string _systemsDirectory = AppConfiguration.UserSystemsDirectory;
+
+		/// <summary>Installs a RobotWare 7.3 and the template of the IRB1600 (a robot option), as the host's installation would.</summary>
+		public J1SystemFromLayoutTests()
+		{
+			var rpk = new RpkInfo { IsRobotWare = true };
+			rpk.ProductInformation.ProductIdentity = new ProductIdentity { Id = "RobotWare", Version = new RobMediaVersion(7, 3) };
+			RpkInfo.KnownProducts.Add(rpk);
+			_robotWare = new RobotWareInfo { Version = new RobMediaVersion(7, 3), RpkInfo = rpk };
+			RobotWareHelper.InstalledRobotWares.Add(_robotWare);
+			var template = new ModelTemplate();
+			template.Items.Add(new TemplateOption(new OptionInfo(RobotOption)));
+			template.Items.Add(new TemplateOption(new OptionInfo("abb.robotics.robotcontrol.drivesystems.powerunits.adu")));
+			TemplateStoreRpk.ModelTemplates["IRB1600"] = template;
+			AppConfiguration.UserSystemsDirectory = Path.Combine(Path.GetTempPath(), "ctrl-tests", Guid.NewGuid().ToString("N"), "Systems");
+		}
+
+		public void Dispose()
+		{
+			RpkInfo.KnownProducts.Remove(_robotWare.RpkInfo);
+			RobotWareHelper.InstalledRobotWares.Remove(_robotWare);
+			TemplateStoreRpk.ModelTemplates.Remove("IRB1600");
+			AppConfiguration.UserSystemsDirectory = _systemsDirectory;
+		}
+
+		/// <summary>A station with a free IRB1600 (six rotational joints, no controller).</summary>
+		static Station StationWithFreeRobot(out Mechanism robot)
+		{
+			var station = J1Commands.NewStation(out RsIrc5Controller first);
+			robot = NewMechanism(MechanismType.Robot, "IRB1600", "Robot");
+			station.GraphicComponents.Add(robot);
+			return station;
+		}
+
+		static Mechanism NewMechanism(MechanismType type, string model, string name, int joints = 6)
+		{
+			var builder = new MechanismBuilder(type) { ModelName = model, BaseLink = "L0" };
+			builder.AddLink("L0", null);
+			for (int i = 1; i <= joints; i++)
+			{
+				builder.AddLink("L" + i, null);
+				builder.AddJoint("J" + i, "L" + (i - 1), "L" + i, Vector3.ZeroVector, new Vector3(0, 0, 1), JointType.Rotational);
+				builder.SetJointLimit("J" + i, -i, i);
+			}
+			var mechanism = builder.CompileMechanism();
+			mechanism.Name = name;
+			return mechanism;
+		}
+
+		/// <summary>A layout model on the installed RobotWare, laid out by its controller.</summary>
+		SystemFromLayoutController Layout(params Mechanism[] mechanisms)
+		{
+			var controller = new SystemFromLayoutController(new SystemFromLayoutModel());
+			controller.SetSystemParentPath(AppConfiguration.UserSystemsDirectory);
+			controller.SetSystemName("Layout");
+			controller.SetRobotWareInfo(_robotWare);
+			controller.SetMechanismsAndTasks(mechanisms.Select(m => new MechanismFacade(m)));
+			return controller;
+		}
+
+		/// <summary>Runs the wizard command as a user who presses Next while it is enabled, then Finish (else Cancel); onPage sees each page first and may hold the user back (false).</summary>
+		static void RunWizard(Func<AdvancedWizard, bool> onPage = null)
+		{
+			void Drive(object sender, EventArgs e)
+			{
+				var wizard = Application.OpenForms.OfType<SystemFromLayoutWizard>().FirstOrDefault();
+				var buttons = wizard?.Controls.OfType<AdvancedWizard>().Single();
+				if (buttons == null || !wizard.Visible || (onPage != null && !onPage(buttons)))
+					return;
+				if (buttons.NextButtonEnabled && buttons.CurrentPage != buttons.WizardPages.Last())
+					buttons.PerformNext();
+				else if (buttons.FinishButtonEnabled)
+					buttons.PerformFinish();
+				else
+					buttons.PerformCancel();
+			}
+			Application.Idle += Drive;
+			try
+			{
+				Assert.True(J1Commands.Run("ControllerConfigurationWizard"));
+				var watch = Stopwatch.StartNew();
+				while (SystemFromLayoutWizard.Working && watch.Elapsed < TimeSpan.FromSeconds(20))
+					Application.DoEvents();
+				Assert.False(SystemFromLayoutWizard.Working);
+			}
+			finally
+			{
+				Application.Idle -= Drive;
+			}
+		}
+
+		[Fact]
+		public void Wizard_creates_and_starts_a_system_for_the_free_robot()
+		{
+			var station = StationWithFreeRobot(out Mechanism robot);
+
+			RunWizard();
+
+			var added = station.Irc5Controllers.Skip(1).Single();
+			Assert.Equal(SystemState.Started, added.SystemState);
+			var system = SystemInfo.Load(added.SystemPath);
+			Assert.Contains(RobotOption, system.Options);
+			Assert.Equal(new RobMediaVersion(7, 3), system.RobotWareVersion);
+		}
+		[Fact]
+		public void Wizard_is_offered_only_while_a_mechanism_with_joints_has_no_controller()
+		{
+			var station = StationWithFreeRobot(out Mechanism robot);
+			var button = J1Commands.Register("ControllerConfigurationWizard");
+			Assert.True(button.UpdateUI().Enabled);
+
+			var first = station.Irc5Controllers.Single();
+			first.Tasks.Single().Mechanism = robot;
+
+			Assert.False(button.UpdateUI().Enabled);
+		}
+
+		[Fact]
+		public void Each_robot_gets_a_task_with_the_positioner_it_stands_on_and_from_RobotWare_7_a_free_one()
+		{
+			var station = J1Commands.NewStation(out RsIrc5Controller first);
+			var left = NewMechanism(MechanismType.Robot, "IRB1600_L", "Left");
+			var right = NewMechanism(MechanismType.Robot, "IRB1600_R", "Right");
+			var under = NewMechanism(MechanismType.IndependentMovable, "IRBP_A250", "Under");
+			var spare = NewMechanism(MechanismType.IndependentMovable, "IRBP_L300", "Spare");
+			foreach (var m in new[] { left, right, under, spare })
+				station.GraphicComponents.Add(m);
+			ValleTia.AttachmentManager.AttachHandler.DoAttach(new object[] { right }, under);
+
+			var tasks = Layout(spare, left, under, right).Model.Tasks;
+
+			Assert.Equal(new[] { "Right", "Under" }, tasks[0].Select(m => m.Name));
+			Assert.Equal(new[] { "Left", "Spare" }, tasks[1].Select(m => m.Name));
+			Assert.Equal(2, tasks.Count);
+		}
+
+		[Fact]
+		public void A_model_without_a_template_is_not_supported()
+		{
+			J1Commands.NewStation(out RsIrc5Controller first);
+
+			var model = Layout(NewMechanism(MechanismType.Robot, "IRB9999", "Unknown")).Model;
+
+			Assert.False(model.Validate());
+			Assert.Contains(ControllerResource.CFG_WIZ_MECHANISM_NOT_SUPPORTED, model.ErrorInfo.Mechanisms);
+		}
+
+		[Fact]
+		public void Two_robots_need_the_MultiMove_base_template()
+		{
+			J1Commands.NewStation(out RsIrc5Controller first);
+
+			var model = Layout(NewMechanism(MechanismType.Robot, "IRB1600", "A"), NewMechanism(MechanismType.Robot, "IRB1600", "B")).Model;
+
+			Assert.False(model.Validate());
+			Assert.Contains(string.Format(ControllerResource.CFG_WIZ_MULTIMOVE_NOT_SUPPORTED, _robotWare), model.ErrorInfo.Mechanisms);
+		}
+
+		[Fact]
+		public void A_task_with_only_a_positioner_must_be_the_last()
+		{
+			J1Commands.NewStation(out RsIrc5Controller first);
+			TemplateStoreRpk.ModelTemplates["IRBP_A250"] = new ModelTemplate { Items = { new TemplateOption(new OptionInfo("abb.robotics.positioner.mtd.positioners.irbp_a")) } };
+			TemplateStoreRpk.BaseTemplates["Multimove"] = new System.Collections.Generic.List<ITemplateItem>();
+			try
+			{
+				var robot = NewMechanism(MechanismType.Robot, "IRB1600", "Robot");
+				var layout = Layout(robot, NewMechanism(MechanismType.IndependentMovable, "IRBP_A250", "Positioner", 1));
+				Assert.True(layout.Model.Validate());
+
+				layout.MoveMechanism(layout.Model.GetMechanisms().Single(m => m.Mechanism == robot), layout.AddTask());
+
+				Assert.Contains(ControllerResource.CFG_WIZ_COMBINATION_NOT_SUPPORTED, layout.Model.ErrorInfo.Tasks);
+			}
+			finally
+			{
+				TemplateStoreRpk.ModelTemplates.Remove("IRBP_A250");
+				TemplateStoreRpk.BaseTemplates.Remove("Multimove");
+			}
+		}
+
+		[Fact]
+		public void A_loaded_external_axis_that_clashes_moves_to_a_free_logical_axis_and_drive_unit()
+		{
+			J1Commands.NewStation(out RsIrc5Controller first);
+			var conn = first.GetControllerConnection();
+			conn.RobotWareVersion = new RobMediaVersion(7, 3);
+			var cfg = conn.Configuration;
+			cfg.SetAttributeValue("MOC", "JOINT", "M7", "logical_axis", 7).Wait();
+			cfg.SetAttributeValue("MOC", "JOINT", "M7", "use_drive_system", "DS_M7").Wait();
+			cfg.SetAttributeValue("MOC", "DRIVE_SYSTEM", "DS_M7", "use_drive_unit", "M7DM1").Wait();
+			string file = Path.Combine(Path.GetDirectoryName(first.SystemPath), "axis.cfg");
+			File.WriteAllText(file, "MOC:CFG_1.0::\n#\nJOINT:\n\n -name \"M7B\" -logical_axis 7 -use_drive_system \"DS_M7B\"\n#\nDRIVE_SYSTEM:\n\n -name \"DS_M7B\" -use_drive_unit \"M7DM1\"\n");
+
+			new ExtAxisUncollider(conn).ResolveExtAxisCollisionsAsync(() =>
+				ValleTia.Controller.SystemFromLayout.SystemBuilder.VirtualSystemBuilderHelper.LoadCfgFileAsync(conn, file, RobCfgLoadMode.Replace)).Wait();
+
+			Assert.Equal("8", cfg.GetAttributeValue("MOC", "JOINT", "M7B", "logical_axis", false).Result);
+			Assert.Equal("M8DM1", cfg.GetAttributeValue("MOC", "DRIVE_SYSTEM", "DS_M7B", "use_drive_unit", false).Result);
+			Assert.Equal("7", cfg.GetAttributeValue("MOC", "JOINT", "M7", "logical_axis", false).Result);
+		}
+
+		[Fact]
+		public void Joint_limits_of_a_track_that_overrides_them_are_written_to_its_arms()
+		{
+			J1Commands.NewStation(out RsIrc5Controller first);
+			var track = NewMechanism(MechanismType.ExternalAxis, "IRBT2005", "Track", 1);
+			VcManager.GetConfigData(first).MechUnits["ROB_1"].Arms.Add("rob1_1");
+			var mapper = new StationVcMapper();
+			mapper.MechunitsToLibraryList.Add(new StationVcMapper.MechUnitInfo { MechanicalUnitName = new[] { "ROB_1" }, mech = track });
+
+			Assert.True(ValleTia.Controller.SystemFromLayout.SystemBuilder.VirtualSystemBuilderHelper.UpdateJointLimits(first, mapper).Result);
+
+			var cfg = first.GetControllerConnection().Configuration;
+			Assert.Equal("-1", cfg.GetAttributeValue("MOC", "ARM", "rob1_1", "lower_joint_bound", false).Result);
+			Assert.Equal("1", cfg.GetAttributeValue("MOC", "ARM", "rob1_1", "upper_joint_bound", false).Result);
+		}
+	}
+}
