@@ -136,12 +136,6 @@ namespace ABB.Robotics.RobotStudio.Environment
 		{
 			_tabVisibility[ribbonTabId] = visible;
 		}
-
-		/// <summary>Whether the window shows on the given ribbon tab (shown unless hidden by SetTabVisibility).</summary>
-		public bool GetTabVisibility(string ribbonTabId)
-		{
-			return !_tabVisibility.TryGetValue(ribbonTabId, out bool visible) || visible;
-		}
 	}
 
 	public class WindowCollection : Collection<Window>

@@ -392,17 +392,6 @@ namespace ABB.Robotics.RobotStudio
 		public static void AddMessage(LogMessage message) => Messages.Add(message);
 		public static void AddMessage(string text) => AddMessage(new LogMessage(text));
 		public static void AddMessage(string text, LogMessageSeverity severity) => AddMessage(new LogMessage(text, severity));
-
-		/// <summary>What the output window does when the user activates a message: raises the activation events if the message can be activated.</summary>
-		public static bool ActivateMessage(LogMessage message)
-		{
-			if (message == null || !message.CanActivate)
-				return false;
-			LogMessageActivated?.Invoke(message, EventArgs.Empty);
-			var e = new global::RobotStudio.UI.Controller.Commands.LogMessageActivatedEventArgs { Message = message };
-			MessageActivated?.Invoke(message, e);
-			return e.Handled;
-		}
 	}
 
 	public class SectionChangedEventArgs : EventArgs
@@ -588,13 +577,6 @@ namespace ABB.Robotics.RobotStudio
 				GoToPage(_current + 1);
 		}
 
-		public void PerformBack()
-		{
-			Back?.Invoke(this, new WizardEventArgs());
-			if (_current > 0)
-				GoToPage(_current - 1);
-		}
-
 		/// <summary>Once shown, the wizard is on its first page.</summary>
 		protected override void OnCreateControl()
 		{
@@ -605,6 +587,5 @@ namespace ABB.Robotics.RobotStudio
 
 		public void PerformFinish() => Finish?.Invoke(this, EventArgs.Empty);
 		public void PerformCancel() => Cancel?.Invoke(this, EventArgs.Empty);
-		public void PerformHelp() => Help?.Invoke(this, EventArgs.Empty);
 	}
 }

@@ -311,12 +311,8 @@ namespace Interop.LgVCHelper
 			ExecutionChanged?.Invoke(state);
 		}
 
-		/// <summary>What the controller reports while its program runs: a TP instruction, an error, an event log entry, a changed tool or work object.</summary>
+		/// <summary>A TP instruction the controller's program runs.</summary>
 		public void OnTPInstruction(TPEventType type, string instruction, string args, string url) => TPInstruction?.Invoke(type, instruction, args, url);
-		public void OnControllerError(string error) => ControllerError?.Invoke(error);
-		public void OnLogEvent(VCElogType elogType, string error, string htmlText) => LogEvent?.Invoke(elogType, error, htmlText);
-		public void OnToolDataChanged(string mechUnit, string tooldata) => ToolDataChanged?.Invoke(mechUnit, tooldata);
-		public void OnWorkObjectChanged(string mechUnit, string wobj) => WorkObjectChanged?.Invoke(mechUnit, wobj);
 
 		/// <summary>A system failure: the controller state becomes SystemFailure and execution stops.</summary>
 		public void OnSystemFailure()
@@ -404,24 +400,10 @@ namespace Interop.LgVCHelper
 	public class LgVCExternalAxisClass : ILgVCExternalAxis, _ILgVCExternalAxisEvents_Event
 	{
 		readonly VcConfigurationData _data;
-		string _activeMechUnit;
 
 		public LgVCExternalAxisClass(VcConfigurationData data) { _data = data; }
 
 		public event _ILgVCExternalAxisEvents_ActiveMechUnitChangedEventHandler ActiveMechUnitChanged;
-
-		/// <summary>The mechanical unit the controller has active; setting another raises ActiveMechUnitChanged.</summary>
-		public string ActiveMechUnit
-		{
-			get => _activeMechUnit;
-			set
-			{
-				if (value == _activeMechUnit)
-					return;
-				_activeMechUnit = value;
-				ActiveMechUnitChanged?.Invoke();
-			}
-		}
 
 		public int GetNumOfManipulators() => _data.MechanismData.Manipulators.Count;
 

@@ -75,7 +75,6 @@ namespace RobotStudio.UI.Controller
 	{
 		private readonly ListBox _systems = new ListBox { Dock = DockStyle.Fill };
 		private readonly FlowLayoutPanel _options = new FlowLayoutPanel { Dock = DockStyle.Bottom, AutoSize = true, FlowDirection = FlowDirection.TopDown };
-		private string _folder;
 
 		public ListSystemsCtrl()
 		{
@@ -93,19 +92,6 @@ namespace RobotStudio.UI.Controller
 
 		/// <summary>The system folder chosen in the list.</summary>
 		public string SelectedSystem { get; set; }
-
-		/// <summary>The folder whose sub-folders are listed as systems.</summary>
-		public string SystemsFolder
-		{
-			get => _folder;
-			set
-			{
-				_folder = value;
-				_systems.Items.Clear();
-				if (Directory.Exists(value))
-					_systems.Items.AddRange(Directory.GetDirectories(value).OrderBy(d => d).Cast<object>().ToArray());
-			}
-		}
 
 		public void AddControls(Control[] controls) => _options.Controls.AddRange(controls);
 
