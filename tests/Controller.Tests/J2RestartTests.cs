@@ -45,6 +45,8 @@ namespace Controller.Tests
 			Assert.Equal(SystemState.Stopped, ctrl.SystemState);
 			Assert.Null(ctrl.GetControllerConnection());
 			Assert.DoesNotContain(ctrl.SystemId, VfpLauncher.OpenSystems);
+			// The restart menu of a controller that does not run answers without a connection.
+			Assert.True(RestartHandler.CanRestartStationController(Reference(ctrl), RobRestartMode.WarmStart));
 		}
 
 		[Fact]

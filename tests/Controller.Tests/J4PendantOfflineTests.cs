@@ -86,6 +86,8 @@ namespace Controller.Tests
 			Host.NewStation(out RsIrc5Controller c);
 			var vc = J4.StartVc(c);
 			string log = c.SystemPath + "\\HOME\\spy.log";
+			// The spy needs RobotWare 5.14 or later; the station's system is a 7.10.
+			Assert.True(RAPIDProfilerOffLine.RapidSpyActivationAvailable(c));
 			RAPIDProfilerOffLine.Activate(c);
 			Assert.Equal("ctrl:spy.log", vc.RapidSpyFile);
 			Assert.True(RAPIDProfilerOffLine.Activated(c.SystemId));

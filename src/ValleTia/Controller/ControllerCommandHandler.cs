@@ -370,7 +370,7 @@ namespace ValleTia.Controller
 			if (vcCtrl == null)
 				return false;
 			// A connected controller whose execution state is still Unknown cannot be restarted.
-			if (vcCtrl.GetControllerConnection().IsConnected && vcCtrl.GetControllerConnection().GetRetained().Rapid.ControllerExecutionState == RobControllerExecutionState.Unknown)
+			if (vcCtrl.GetControllerConnection()?.IsConnected == true && vcCtrl.GetControllerConnection().GetRetained().Rapid.ControllerExecutionState == RobControllerExecutionState.Unknown)
 				return false;
 			// Shutdown requires an Active system. Other modes require the system folder to exist
 			// on disk.

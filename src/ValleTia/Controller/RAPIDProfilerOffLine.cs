@@ -41,9 +41,7 @@ namespace ValleTia.Controller
                 uint major, minor;
                 helper.GetRobotWareVersion(out major, out minor);
 
-                // Both the major and the minor number are tested, so a version such as 6.0 gives
-                // false.
-                return (major >= 5) && (minor >= 0xE);
+                return (major > 5) || ((major == 5) && (minor >= 0xE));
             }
             catch
             {

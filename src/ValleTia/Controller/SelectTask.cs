@@ -44,7 +44,6 @@ namespace ValleTia.Controller
 			// 
 			this.listBoxTasks.Location = new Point(8, 44);
 			this.listBoxTasks.Size = new Size(264, 108);
-			this.listBoxTasks.DoubleClick += new System.EventHandler(this.listBoxTasks_DoubleClick);
 			// 
 			// buttonOK
 			// 
@@ -77,14 +76,6 @@ namespace ValleTia.Controller
 			this.StartPosition = FormStartPosition.CenterParent;
 			this.Text = ControllerResource.SELECT_TASK;
 			this.ResumeLayout(false);
-		}
-
-		private void listBoxTasks_DoubleClick(object sender, System.EventArgs e)
-		{
-			if (listBoxTasks.SelectedItem != null)
-			{
-				DialogResult = DialogResult.OK;
-			}
 		}
 
 		/// <summary>

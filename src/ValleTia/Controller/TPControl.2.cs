@@ -261,8 +261,6 @@ namespace ValleTia.Controller
             {
                 components.Dispose();
             }
-            if (disposing && _vch != null)
-                _vch.TPInstruction -= TPControl_TPInstruction;
             base.Dispose(disposing);
         }       
 

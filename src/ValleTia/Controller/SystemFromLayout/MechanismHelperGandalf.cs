@@ -63,7 +63,7 @@ namespace ValleTia.Controller.SystemFromLayout
 
         /// <summary>
         /// A positioner gives its family, or "unknown" for none of the three known families. A
-        /// dynamic track gives "transfer" when its model is a transfer track (a "_TRF" model),
+        /// dynamic track gives "transfer" when its model is a transfer track,
         /// otherwise "standard". Throws for any other mechanism.
         /// </summary>
         public string GetTypeString(string modelName)
@@ -89,7 +89,7 @@ namespace ValleTia.Controller.SystemFromLayout
             }
             if (IsDynamicTrack(modelName))
             {
-                return modelName.Contains("_TRF") ? "transfer" : "standard";
+                return Model.SystemFromLayoutController.IsTransferTrackModel(modelName) ? "transfer" : "standard";
             }
             throw new ArgumentException("The mechanism is not a positioner or a dynamic track.");
         }

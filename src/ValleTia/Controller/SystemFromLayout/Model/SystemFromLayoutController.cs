@@ -143,8 +143,12 @@ namespace ValleTia.Controller.SystemFromLayout.Model
 
         internal static bool IsTransferTrack(MechanismFacade m)
         {
-            return m.MechanismType == MechanismType.IndependentMovable &&
-                   (m.ModelName.StartsWith("IRT710_STD_TRF_") || m.ModelName.StartsWith("IRT710_MIR_TRF_"));
+            return m.MechanismType == MechanismType.IndependentMovable && IsTransferTrackModel(m.ModelName);
+        }
+
+        internal static bool IsTransferTrackModel(string modelName)
+        {
+            return modelName.StartsWith("IRT710_STD_TRF_") || modelName.StartsWith("IRT710_MIR_TRF_");
         }
 
         private bool IsPositioner(MechanismFacade m)

@@ -281,7 +281,7 @@ namespace ValleTia.Controller.SystemFromLayout.SystemBuilder
                 // Fixed half-second wait before the final restart; it is a delay, not a check that
                 // the file was written.
                 await Task.Delay(500); //To ensure that the controller has time to have saved the EIO file.
-                await StationVirtualControllerManager.RestartController(controller, Mode.Restart, mechanisms, true, mapper);
+                await StationVirtualControllerManager.RestartController(controller, Mode.Restart, mechanisms, false, mapper);
             }
 
             await SystemHelper.AddMainModule(controller.GetControllerConnection());
