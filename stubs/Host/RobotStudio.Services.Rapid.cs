@@ -162,7 +162,7 @@ namespace RobotStudio.Services.Rapid
 			{
 				var decl = task.DataDeclarations.FirstOrDefault(d => Is(d.Name, name) && Is(d.ModuleName, module));
 				if (decl != null)
-					_pendingSymbols.Add(new RapidSymbolDataDeclaration(name, Url(task, module), decl.DataType, ToKind(decl.StorageType)) { Local = decl.Local });
+					AddPending(task, decl);
 				return Task.CompletedTask;
 			}
 			var symbol = FindSymbol<RapidSymbolDataDeclaration>(task, module, name);
@@ -193,7 +193,17 @@ namespace RobotStudio.Services.Rapid
 			progress?.Invoke(progressFrom);
 			Record(id);
 			if (Direction == SyncDirection.ToController)
+			{
 				_pendingSymbols.Add(new RapidSymbolProcedure(path.Name, Url(task, module)) { Local = path.Local });
+				// The targets its move instructions name go with the path.
+				foreach (var arg in path.Instructions.OfType<RsMoveInstruction>().SelectMany(m => m.InstructionArguments))
+				{
+					var target = task.FindDataDeclarationFromModuleScope(arg.Value, path.ModuleName);
+					if ((target is global::ValleTia.GUISupport.RsRobTarget || target is global::RobotStudio.Services.RapidLanguage.Symbols.RsJointTarget) &&
+						!_pendingSymbols.Any(p => Is(p.Name, target.Name) && Is(p.Url.ModuleName, target.ModuleName)))
+						AddPending(task, target);
+				}
+			}
 			else if (path == null)
 				task.PathProcedures.Add(new RsPathProcedure(symbol.Name) { ModuleName = module, Local = symbol.Local == true });
 			progress?.Invoke(progressTo);
@@ -231,6 +241,9 @@ namespace RobotStudio.Services.Rapid
 			Synced.Add(id);
 			_pending.Add(id);
 		}
+
+		void AddPending(RsTask task, ABB.Robotics.RobotStudio.RsDataDeclaration decl) =>
+			_pendingSymbols.Add(new RapidSymbolDataDeclaration(decl.Name, Url(task, decl.ModuleName), decl.DataType, ToKind(decl.StorageType)) { Local = decl.Local });
 
 		T FindSymbol<T>(RsTask task, string module, string name) where T : RapidSymbol =>
 			Context.SymbolTable.Symbols.OfType<T>().FirstOrDefault(s => Is(s.Name, name) && Is(s.Url?.TaskName, task.Name) && Is(s.Url?.ModuleName, module));

@@ -85,16 +85,20 @@ namespace Controller.Tests
 		}
 
 		[Fact]
-		public void Sync_of_a_selected_path_writes_only_that_path()
+		public void Sync_of_a_selected_path_writes_only_that_path_with_its_targets()
 		{
 			var task = NewTask(out RsIrc5Controller ctrl, out RapidTaskContext controllerTask);
 			var path = task.PathProcedures.Single();
+			task.DataDeclarations.Add(new ValleTia.GUISupport.RsRobTarget { Name = "Target_10", ModuleName = "Module1", StorageType = RapidStorageType.Const });
+			var move = new RsMoveInstruction { Name = "MoveL" };
+			move.InstructionArguments.Add(new RsInstructionArgument("ToPoint", "Target_10"));
+			path.Instructions.Add(move);
 			Selection.SelectedObjects.Add(path);
 
 			using (var helper = new SynchHelper(path, SyncDirection.ToController))
 				Assert.True(J3.Run(helper.SynchronizeAsync(Populate(helper))));
 
-			Assert.Equal(new[] { "Module1/Path_10" }, Symbols(controllerTask));
+			Assert.Equal(new[] { "Module1/Path_10", "Module1/Target_10" }, Symbols(controllerTask));
 		}
 
 		[Fact]
