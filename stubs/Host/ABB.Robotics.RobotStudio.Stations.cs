@@ -11,6 +11,7 @@ using ABB.Robotics.RobotStudio.Controllers;
 using RobotStudio.API.Internal;
 using RobotStudio.API.Internal.ExtensionManagement;
 using RobotStudio.Services.RobApi;
+using RobotStudio.Services.Systems;
 
 namespace ABB.Robotics.RobotStudio.Stations
 {
@@ -658,12 +659,23 @@ namespace ABB.Robotics.RobotStudio.Stations
 			None, AddedVirtualLicense
 		}
 
-		/// <summary>The robot options of each system path after a replace.</summary>
-		public static Dictionary<string, List<string>> RobotOptions { get; } = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
-
+		/// <summary>
+		/// The system (its system.xml) takes the new robot's options in place of its robot options, and the manipulators that
+		/// drove an old robot option's model drive the new robot option's model.
+		/// </summary>
 		public static Task<InfoMessage> Replace(string systemPath, RobMediaVersion robotWareVersion, IEnumerable<OptionInfo> newRobotFeatures)
 		{
-			RobotOptions[systemPath] = newRobotFeatures.Select(f => f.OptionID).ToList();
+			var system = SystemHelper.GetSystemInfo(systemPath) ?? throw new DirectoryNotFoundException(systemPath);
+			var features = newRobotFeatures.Select(f => f.OptionID).ToList();
+			string newModel = features.Select(SystemInfo.RobotModel).FirstOrDefault(m => m != null);
+			foreach (var option in system.Options.Where(o => newModel != null && SystemInfo.RobotModel(o) != null).ToList())
+			{
+				system.Options.Remove(option);
+				foreach (var manipulator in system.Configuration.MechanismData.Manipulators.Where(m => m.LibraryType == SystemInfo.RobotModel(option)))
+					manipulator.LibraryType = newModel;
+			}
+			system.Options.AddRange(features.Except(system.Options));
+			system.Save(systemPath);
 			return Task.FromResult(InfoMessage.None);
 		}
 	}

@@ -135,8 +135,7 @@ namespace RobotStudio.Services.Controller
 			if (string.IsNullOrEmpty(ctrl.SystemId))
 				ctrl.SystemId = SystemHelper.GetSystemInfo(ctrl.SystemPath)?.SystemId ?? Guid.NewGuid().ToString();
 			vc = new VirtualController { Ctrl = ctrl };
-			var info = SystemHelper.GetSystemInfo(ctrl.SystemPath);
-			info?.ApplyConfiguration(vc.Config);
+			Load(vc);
 			vc.Helper = new LgVCHelperClass(ctrl.SystemPath, ctrl.SystemId, _nextClientId++, vc.Config, vc.Configuration);
 			vc.Helper.HelperStateChanged += state => OnHelperStateChanged(vc, state);
 			vc.Helper.StateChanged += state => OnStateChanged(vc, state);
@@ -145,6 +144,51 @@ namespace RobotStudio.Services.Controller
 			vc.Helper.StartFailed += message => vc.StartFailure = message;
 			_controllers.Add(ctrl, vc);
 			return vc;
+		}
+
+		/// <summary>
+		/// Takes the system's configuration (its system folder's system.xml) into the controller: its configuration data, and in
+		/// its configuration database the tasks and mechanical unit groups (SYS), the mechanical units, robots and arms (MOC).
+		/// </summary>
+		static void Load(VirtualController vc)
+		{
+			var config = vc.Config;
+			SystemHelper.GetSystemInfo(vc.Ctrl.SystemPath)?.ApplyConfiguration(config);
+			var db = vc.Configuration;
+			foreach (var task in config.Tasks)
+			{
+				db.SetAttributeValue("SYS", "CAB_TASKS", task.Name, "name", task.Name);
+				if (task.MechUnitGroup != null)
+					db.SetAttributeValue("SYS", "CAB_TASKS", task.Name, "UseMechanicalUnitGroup", task.MechUnitGroup);
+			}
+			foreach (var group in config.MechUnitGroups)
+			{
+				var robot = group.Value.FirstOrDefault(u => config.MechUnits.TryGetValue(u, out var cfg) && cfg.Type == RobMechUnitType.Robot);
+				db.SetAttributeValue("SYS", "MECHANICAL_UNIT_GROUP", group.Key, "name", group.Key);
+				if (robot != null)
+					db.SetAttributeValue("SYS", "MECHANICAL_UNIT_GROUP", group.Key, "Robot", robot);
+				var units = group.Value.Where(u => u != robot).ToList();
+				for (int i = 0; i < units.Count; i++)
+					db.SetAttributeValue("SYS", "MECHANICAL_UNIT_GROUP", group.Key, "MechanicalUnit_" + (i + 1), units[i]);
+			}
+			foreach (var unit in config.MechUnits.Values)
+			{
+				db.SetAttributeValue("MOC", "MECHANICAL_UNIT", unit.Name, "name", unit.Name);
+				if (unit.Type == RobMechUnitType.Robot)
+					db.SetAttributeValue("MOC", "ROBOT", unit.Name, "name", unit.Name);
+				foreach (var arm in unit.Arms)
+					db.SetAttributeValue("MOC", "ARM", arm, "name", arm);
+			}
+		}
+
+		/// <summary>After a restore (its configuration is in the database, its system.xml in the system folder) the controller
+		/// restarts with the restored system, and the station is mapped to it again.</summary>
+		internal static Task RestartRestored(RobControllerConnection connection)
+		{
+			var vc = _controllers.Values.Single(v => v.Connection == connection);
+			SystemHelper.Systems.Remove(vc.Ctrl.SystemPath);
+			Load(vc);
+			return StartAsync(vc.Ctrl, VirtualControllerRestartMode.Warm);
 		}
 
 		static void OnHelperStateChanged(VirtualController vc, LgVCHelperState state)
@@ -293,6 +337,9 @@ namespace RobotStudio.Services.Controller
 			{
 				if (!ctrl.MechanicalUnits.TryGetMechanicalUnit(name, out var unit))
 					throw new KeyNotFoundException(name);
+				// The task that drove the unit's mechanism drives the new one.
+				if (unit.Task != null && unit.Task.Mechanism == unit.Mechanism)
+					unit.Task.Mechanism = mechanism;
 				unit.Mechanism = mechanism;
 			}
 		}

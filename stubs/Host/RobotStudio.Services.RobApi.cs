@@ -533,7 +533,8 @@ namespace RobotStudio.Services.RobApi
 			return Task.CompletedTask;
 		}
 
-		/// <summary>Loads every SYSPAR/*.cfg of the backup, replacing the configuration.</summary>
+		/// <summary>Loads every SYSPAR/*.cfg of the backup, replacing the configuration, puts the backup's system.xml in the
+		/// system folder and restarts the controller with the restored system.</summary>
 		public Task RestoreAsync(string backupPath)
 		{
 			_conn.RequireConnected();
@@ -542,7 +543,10 @@ namespace RobotStudio.Services.RobApi
 				throw new DirectoryNotFoundException(syspar);
 			foreach (var file in Directory.GetFiles(syspar, "*.cfg"))
 				_conn.Configuration.LoadFile(file, RobCfgLoadMode.ReplaceAll);
-			return Task.CompletedTask;
+			var system = Path.Combine(backupPath, RobotStudio.Services.Systems.SystemInfo.FileName);
+			if (File.Exists(system))
+				File.Copy(system, Path.Combine(_conn.SystemPath, RobotStudio.Services.Systems.SystemInfo.FileName), true);
+			return VcManager.RestartRestored(_conn);
 		}
 
 		static void CopyDirectory(string source, string target, CancellationToken ct)

@@ -7,6 +7,7 @@ using System.Threading.Tasks;
 using ABB.Robotics.RIM;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
+using RobotStudio.Services.Controller;
 using RobotStudio.Services.RobApi;
 using RobotStudio.UI.Controller.SystemBuilder;
 using RobotStudio.UI.Packages;
@@ -64,7 +65,8 @@ namespace RobotStudio.Services.Systems.SystemBuilder
 			return Task.FromResult(robotWare?.UnpackedDirectory?.Parent?.FullName);
 		}
 
-		/// <summary>Creates the system folder and its system.xml (new id, RobotWare version, products, options).</summary>
+		/// <summary>Creates the system folder and its system.xml (new id, RobotWare version, products, options) with one motion
+		/// task and one robot unit per robot option, in their order (T_ROB1 drives ROB_1, …), each driving the option's model.</summary>
 		public Task CreateVirtualController(ControllerSystem2 system, string systemPath, string unpackedProductsPath)
 		{
 			if (Directory.Exists(systemPath) && Directory.EnumerateFileSystemEntries(systemPath).Any())
@@ -78,6 +80,17 @@ namespace RobotStudio.Services.Systems.SystemBuilder
 			};
 			info.Products.AddRange(system.GetProducts().Select(p => new MediaProduct { Id = p.ProductIdentity?.Id, Version = p.ProductIdentity?.Version?.ToString() }));
 			info.Options.AddRange(system.SelectedSettings2.Options.Select(o => o.OptionID));
+			var cfg = info.Configuration;
+			foreach (var model in info.Options.Select(SystemInfo.RobotModel).Where(m => m != null))
+			{
+				string n = (cfg.Tasks.Count + 1).ToString(), unit = "ROB_" + n;
+				cfg.Tasks.Add(new VcConfigurationData.CfgTask { Name = "T_ROB" + n, IsMotionTask = true, MechUnitGroup = "rob" + n });
+				cfg.MechUnitGroups["rob" + n] = new List<string> { unit };
+				cfg.MechUnits[unit] = new VcConfigurationData.CfgMechUnit(unit) { Type = RobMechUnitType.Robot };
+				var manipulator = new VcConfigurationData.CfgManipulator { LibraryType = model };
+				manipulator.MechUnitNames.Add(unit);
+				cfg.MechanismData.Manipulators.Add(manipulator);
+			}
 			info.Save(systemPath);
 			SystemHelper.Systems[systemPath] = info;
 			return Task.CompletedTask;

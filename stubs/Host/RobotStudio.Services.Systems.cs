@@ -78,14 +78,19 @@ namespace RobotStudio.Services.Systems
 				Options.Select(o => new XElement("Option", new XAttribute("id", o))),
 				cfg.Tasks.Select(t => new XElement("Task", new XAttribute("name", t.Name), new XAttribute("motion", t.IsMotionTask), new XAttribute("group", t.MechUnitGroup ?? string.Empty))),
 				cfg.MechUnitGroups.Select(g => new XElement("MechUnitGroup", new XAttribute("name", g.Key), new XAttribute("units", string.Join(",", g.Value)))),
-				cfg.MechUnits.Values.Select(u => new XElement("MechUnit", new XAttribute("name", u.Name), new XAttribute("type", u.Type), new XAttribute("joints", string.Join(",", u.JointNames)))),
+				cfg.MechUnits.Values.Select(u => new XElement("MechUnit", new XAttribute("name", u.Name), new XAttribute("type", u.Type), new XAttribute("joints", string.Join(",", u.JointNames)), new XAttribute("arms", string.Join(",", u.Arms)))),
 				cfg.MechanismData.Manipulators.Select(m => new XElement("Manipulator", new XAttribute("units", string.Join(",", m.MechUnitNames)), new XAttribute("libraryType", m.LibraryType ?? string.Empty), new XAttribute("axes", m.NumAxis))))
 				.Save(Path.Combine(systemPath, FileName));
 		}
 
-		/// <summary>Copies the configuration into a virtual controller's (which starts empty).</summary>
+		/// <summary>Copies the configuration into a virtual controller's, replacing what it held.</summary>
 		public void ApplyConfiguration(VcConfigurationData target)
 		{
+			target.Options.Clear();
+			target.Tasks.Clear();
+			target.MechUnitGroups.Clear();
+			target.MechUnits.Clear();
+			target.MechanismData.Manipulators.Clear();
 			target.Options.AddRange(Options);
 			target.Tasks.AddRange(Configuration.Tasks.Select(t => new VcConfigurationData.CfgTask { Name = t.Name, IsMotionTask = t.IsMotionTask, MechUnitGroup = t.MechUnitGroup }));
 			foreach (var g in Configuration.MechUnitGroups)
@@ -94,6 +99,7 @@ namespace RobotStudio.Services.Systems
 			{
 				var unit = new VcConfigurationData.CfgMechUnit(u.Name) { Type = u.Type };
 				unit.JointNames.AddRange(u.JointNames);
+				unit.Arms.AddRange(u.Arms);
 				target.MechUnits[u.Name] = unit;
 			}
 			foreach (var m in Configuration.MechanismData.Manipulators)
@@ -122,6 +128,7 @@ namespace RobotStudio.Services.Systems
 			{
 				var unit = new VcConfigurationData.CfgMechUnit((string)u.Attribute("name")) { Type = (RobMechUnitType)Enum.Parse(typeof(RobMechUnitType), (string)u.Attribute("type")) };
 				unit.JointNames.AddRange(Split((string)u.Attribute("joints")));
+				unit.Arms.AddRange(Split((string)u.Attribute("arms")));
 				cfg.MechUnits[unit.Name] = unit;
 			}
 			foreach (var m in root.Elements("Manipulator"))
@@ -132,6 +139,14 @@ namespace RobotStudio.Services.Systems
 			}
 			return info;
 		}
+
+		/// <summary>The model a robot option (abb.robotics.robotware.robots.…) drives: the installed model whose template brings
+		/// the option; null for any other option.</summary>
+		internal static string RobotModel(string option) =>
+			option.StartsWith("abb.robotics.robotware.robots.", StringComparison.OrdinalIgnoreCase)
+				? TemplateSystems.TemplateStoreRpk.ModelTemplates.FirstOrDefault(t => TemplateSystems.TemplateStoreRpk.GetFeatures(t.Value.Items)
+					.Any(f => string.Equals(f.OptionID, option, StringComparison.OrdinalIgnoreCase))).Key
+				: null;
 
 		static string NullIfEmpty(string s) => string.IsNullOrEmpty(s) ? null : s;
 

@@ -118,14 +118,30 @@ namespace Controller.Tests
 		}
 
 		[Fact]
-		public void Wizard_creates_and_starts_a_system_for_the_free_robot()
+		public void Wizard_creates_a_MultiMove_system_for_two_free_robots_and_maps_them_to_it()
 		{
 			var station = StationWithFreeRobot(out Mechanism robot);
-
-			RunWizard();
+			var second = NewMechanism(MechanismType.Robot, "IRB2600", "Robot2");
+			station.GraphicComponents.Add(second);
+			TemplateStoreRpk.ModelTemplates["IRB2600"] = new ModelTemplate { Items = { new TemplateOption(new OptionInfo("abb.robotics.robotware.robots.irb2600")) } };
+			TemplateStoreRpk.BaseTemplates["Multimove"] = new System.Collections.Generic.List<ITemplateItem>();
+			try
+			{
+				RunWizard();
+			}
+			finally
+			{
+				TemplateStoreRpk.ModelTemplates.Remove("IRB2600");
+				TemplateStoreRpk.BaseTemplates.Remove("Multimove");
+			}
 
 			var added = station.Irc5Controllers.Skip(1).Single();
 			Assert.Equal(SystemState.Started, added.SystemState);
+			Assert.Equal(ABB.Robotics.RobotStudio.UI.ControllerMappingState.Mapped, added.MappingState);
+			Assert.Equal(new[] { "T_ROB1", "T_ROB2" }, added.Tasks.Select(t => t.Name));
+			Assert.Equal(new[] { "ROB_1", "ROB_2" }, added.MechanicalUnits.Select(u => u.Name));
+			Assert.Same(robot, added.MechanicalUnits["ROB_1"].Mechanism);
+			Assert.Same(second, added.Tasks["T_ROB2"].Mechanism);
 			var system = SystemInfo.Load(added.SystemPath);
 			Assert.Contains(RobotOption, system.Options);
 			Assert.Equal(new RobMediaVersion(7, 3), system.RobotWareVersion);
@@ -231,9 +247,8 @@ namespace Controller.Tests
 		[Fact]
 		public void Joint_limits_of_a_track_that_overrides_them_are_written_to_its_arms()
 		{
-			J1Commands.NewStation(out RsIrc5Controller first);
+			Host.NewStation(out RsIrc5Controller first, (system, c) => system.Configuration.MechUnits["ROB_1"].Arms.Add("rob1_1"));
 			var track = NewMechanism(MechanismType.ExternalAxis, "IRBT2005", "Track", 1);
-			VcManager.GetConfigData(first).MechUnits["ROB_1"].Arms.Add("rob1_1");
 			var mapper = new StationVcMapper();
 			mapper.MechunitsToLibraryList.Add(new StationVcMapper.MechUnitInfo { MechanicalUnitName = new[] { "ROB_1" }, mech = track });
 

@@ -141,12 +141,10 @@ namespace Controller.Tests
 			J3.NewStation(out RsIrc5Controller ctrl, configure: (system, c) =>
 			{
 				system.Configuration.Tasks.Add(new VcConfigurationData.CfgTask { Name = "T_ROB2", IsMotionTask = true, MechUnitGroup = "rob2" });
-				system.Configuration.MechUnitGroups["rob2"] = new List<string>();
+				system.Configuration.MechUnitGroups["rob2"] = new List<string> { "TRACK_1" };
 				ControllerHelper.AddTaskToController(c, new RsTask { Name = "T_ROB2" });
 			});
 			var configuration = ctrl.GetControllerConnection().Configuration;
-			configuration.SetAttributeValue("MOC", "MECHANICAL_UNIT", "ROB_1", "use_robot", "ROB_1").Wait();
-			configuration.SetAttributeValue("SYS", "MECHANICAL_UNIT_GROUP", "rob2", "MechanicalUnit_1", "TRACK_1").Wait();
 			string file = Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), "positioner.cfg");
 			File.WriteAllText(file, "MOC:CFG_1.0::\n#\nMECHANICAL_UNIT:\n\n      -name \"ROB_1\"\n\n      -name \"STN_1\"\n");
 			HostDialogs.FileNames.Enqueue(file);

@@ -8,6 +8,8 @@ using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
+using RobotStudio.Services.Systems;
+using RobotStudio.Services.Systems.TemplateSystems;
 using ValleTia.Controller;
 using ValleTia.GUISupport;
 using Xunit;
@@ -17,12 +19,30 @@ namespace Controller.Tests
 	/// <summary>P12: replace a robot (the ReplaceRobot command; its window ReplaceRobotWindow is WPF, so the tests
 	/// drive what the command does with the window's choice: RobotReplacer, with BackupMerger and RobotMechanismReplacer;
 	/// and the library reading behind the window's list: RobotModelHelper, RobotInfo).</summary>
-	public class J3ReplaceTests
+	public class J3ReplaceTests : IDisposable
 	{
-		/// <summary>A saved station whose controller drives a six-joint robot arm (ROB_1 in T_ROB1) carrying a gripper.</summary>
+		static readonly string[] Models = { "IRB1600", "IRB2600" };
+
+		/// <summary>Installs the templates of the two robot models (each brings its robot option), as the host's installation would.</summary>
+		public J3ReplaceTests()
+		{
+			foreach (var model in Models)
+				TemplateStoreRpk.ModelTemplates[model] = new ModelTemplate { Items = { new TemplateOption(new OptionInfo(RobotOption(model))) } };
+		}
+
+		public void Dispose()
+		{
+			foreach (var model in Models)
+				TemplateStoreRpk.ModelTemplates.Remove(model);
+		}
+
+		static string RobotOption(string model) => "abb.robotics.robotware.robots." + model.ToLowerInvariant();
+
+		/// <summary>A saved station whose controller (a system with the IRB1600's robot option) drives a six-joint robot arm
+		/// (ROB_1 in T_ROB1) carrying a gripper.</summary>
 		static Mechanism NewCell(out RsIrc5Controller ctrl, out Part gripper)
 		{
-			var station = J3.NewStation(out ctrl, J3.Robot("IRB1600", MechanismType.RobotArm));
+			var station = J3.NewStation(out ctrl, J3.Robot("IRB1600", MechanismType.RobotArm), (system, c) => system.Options.Add(RobotOption("IRB1600")));
 			string file = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(ctrl.SystemPath)), "Cell.rsstn");
 			File.WriteAllText(file, "station");
 			station.FileInfo = new FileInfo(file);
@@ -43,25 +63,32 @@ namespace Controller.Tests
 			return robot;
 		}
 
-		[Fact]
-		public void Replace_puts_the_new_robot_in_the_old_ones_place_with_its_tool_and_keeps_the_unit_and_its_base_frame()
+		/// <summary>What the command does once the window returns the chosen model's library and the options its template
+		/// brings for the robot; the library is filled in here until the stand-in loads mapped libraries.</summary>
+		static void Replace(RsIrc5Controller ctrl, Mechanism oldRobot, string model)
 		{
-			var oldRobot = NewCell(out RsIrc5Controller ctrl, out Part gripper);
-			var station = Station.ActiveStation;
-			string library = Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), "IRB2600.rslib");
-			GraphicComponentLibrary.Files[library] = J3.Robot("IRB2600", MechanismType.RobotArm);
-			Selection.SelectedObjects.Add(oldRobot);
-			Assert.True(CommandBarButton.FromID("ReplaceRobot").UpdateUI().Enabled);
-
+			string library = Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), model + ".rslib");
+			GraphicComponentLibrary.Files[library] = J3.Robot(model, MechanismType.RobotArm);
 			try
 			{
-				// What the command does once the window returns the chosen variant and its options.
-				J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, new[] { new OptionInfo("IRB2600-12/1.65") }));
+				var features = TemplateSystems.TemplateStoreRpk.GetFeaturesFromTemplate(new RobMediaVersion(7, 10), model, 1);
+				J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, features));
 			}
 			finally
 			{
 				GraphicComponentLibrary.Files.Remove(library);
 			}
+		}
+
+		[Fact]
+		public void Replace_puts_the_new_robot_in_the_old_ones_place_with_its_tool_and_keeps_the_unit_and_its_base_frame()
+		{
+			var oldRobot = NewCell(out RsIrc5Controller ctrl, out Part gripper);
+			var station = Station.ActiveStation;
+			Selection.SelectedObjects.Add(oldRobot);
+			Assert.True(CommandBarButton.FromID("ReplaceRobot").UpdateUI().Enabled);
+
+			Replace(ctrl, oldRobot, "IRB2600");
 
 			var newRobot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 			Assert.Equal("IRB2600", newRobot.ModelName);
@@ -69,10 +96,26 @@ namespace Controller.Tests
 			Assert.Equal(new Vector3(1, 2, 0), newRobot.Transform.GlobalMatrix.Translation);
 			Assert.Contains(gripper, newRobot.GetAttachedChildren(false));
 			Assert.Equal("wobj0", station.ActiveTask.ActiveWorkObject.Name);
-			Assert.Equal(new[] { "IRB2600-12/1.65" }, RobotOptionReplacer.RobotOptions[ctrl.SystemPath]);
+			Assert.Same(newRobot, ctrl.Tasks["T_ROB1"].Mechanism);
+			var system = SystemInfo.Load(ctrl.SystemPath);
+			Assert.Equal(new[] { RobotOption("IRB2600") }, system.Options);
+			Assert.Equal("IRB2600", system.Configuration.MechanismData.Manipulators.Single().LibraryType);
 			Assert.Equal("1", ctrl.GetControllerConnection().Configuration.GetAttributeValue("MOC", "ROBOT", "ROB_1", "base_frame_pos_x", false).Result);
 			Assert.Contains(Logger.Messages, m => m.Text == string.Format(ControllerResource.RobotReplacedDone, "IRB1600", "IRB2600"));
 			Assert.Empty(HostDialogs.Shown);
+		}
+
+		[Fact]
+		public void A_replaced_robot_is_replaced_again()
+		{
+			var oldRobot = NewCell(out RsIrc5Controller ctrl, out _);
+			Replace(ctrl, oldRobot, "IRB2600");
+
+			Replace(ctrl, ctrl.MechanicalUnits["ROB_1"].Mechanism, "IRB1600");
+
+			Assert.Equal("IRB1600", ctrl.Tasks["T_ROB1"].Mechanism.ModelName);
+			Assert.Equal("IRB1600", SystemInfo.Load(ctrl.SystemPath).Configuration.MechanismData.Manipulators.Single().LibraryType);
+			Assert.Contains(Logger.Messages, m => m.Text == string.Format(ControllerResource.RobotReplacedDone, "IRB2600", "IRB1600"));
 		}
 
 		[Fact]
