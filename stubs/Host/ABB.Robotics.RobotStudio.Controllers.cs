@@ -1,8 +1,12 @@
 // Stand-in for the host program's API: controller references, installed packages and library loading.
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.IO;
+using System.IO.Compression;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
+using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal.ExtensionManagement;
 using RobotStudio.Services.Controller;
@@ -76,8 +80,7 @@ namespace ABB.Robotics.RobotStudio.Controllers
 	/// <summary>A library file's root component.</summary>
 	public class GraphicComponentLibrary
 	{
-		/// <summary>The libraries that can be loaded, per file path (library files are not read here).</summary>
-		public static Dictionary<string, GraphicComponent> Files { get; } = new Dictionary<string, GraphicComponent>(System.StringComparer.OrdinalIgnoreCase);
+		static readonly Dictionary<string, GraphicComponent> _loaded = new Dictionary<string, GraphicComponent>(System.StringComparer.OrdinalIgnoreCase);
 
 		public GraphicComponentLibrary(string fileName, GraphicComponent rootComponent)
 		{
@@ -88,9 +91,59 @@ namespace ABB.Robotics.RobotStudio.Controllers
 		public string FileName { get; }
 		public GraphicComponent RootComponent { get; }
 
-		/// <summary>The library, or null when the file is not known.</summary>
-		public static Task<GraphicComponentLibrary> LoadAsync(string fileName) =>
-			Task.FromResult(fileName != null && Files.TryGetValue(fileName, out var root) ? new GraphicComponentLibrary(fileName, root) : null);
+		/// <summary>The library, or null when the file is no robot library.</summary>
+		public static Task<GraphicComponentLibrary> LoadAsync(string fileName)
+		{
+			var root = Load(fileName);
+			return Task.FromResult(root == null ? null : new GraphicComponentLibrary(fileName, root));
+		}
+
+		/// <summary>
+		/// The root component of the library file, read once: a zip whose PIM.xml describes a robot mechanism (MechanismType 2)
+		/// by its model name, kinematics flags and number of joints, which becomes a robot of that model with as many rotational
+		/// joints and a flange tool0 (library files hold no geometry here). Null when the file is missing or holds no robot.
+		/// </summary>
+		internal static GraphicComponent Load(string fileName)
+		{
+			if (fileName == null || !File.Exists(fileName))
+				return null;
+			if (_loaded.TryGetValue(fileName, out var root))
+				return root;
+			XElement pim;
+			try
+			{
+				using (var zip = ZipFile.OpenRead(fileName))
+				using (var stream = zip.GetEntry("PIM.xml")?.Open())
+					pim = stream == null ? null : XElement.Load(stream);
+			}
+			catch (InvalidDataException)
+			{
+				return null;
+			}
+			string Value(XElement parent, string name)
+			{
+				var e = parent?.Descendants().FirstOrDefault(d => d.Name.LocalName == name);
+				return e == null ? null : (string)e.Attribute("Value") ?? e.Value;
+			}
+			var def = pim?.Descendants().FirstOrDefault(e => e.Name.LocalName == "MechanismDef" && Value(e, "MechanismType") == "2");
+			if (def == null)
+				return null;
+			string fk = (string)def.Descendants().FirstOrDefault(e => e.Name.LocalName == "ForwardKinematics")?.Attribute("ID");
+			var dh = pim.Descendants().FirstOrDefault(e => e.Name.LocalName == "ForwardKinematicsDH" && (string)e.Attribute("ID") == fk);
+			int.TryParse(Value(dh, "NumActiveKJoints"), out int joints);
+			int.TryParse(Value(def, "KinFlags"), out int flags);
+			var builder = new MechanismBuilder(MechanismType.Robot) { ModelName = Value(def, "ModelName"), KinematicsFlags = (KinematicsFlags)flags, BaseLink = "L0" };
+			builder.AddLink("L0", null);
+			for (int i = 1; i <= joints; i++)
+			{
+				builder.AddLink("L" + i, null);
+				builder.AddJoint("J" + i, "L" + (i - 1), "L" + i, Vector3.ZeroVector, new Vector3(0, 0, 1), ValleTia.GUISupport.JointType.Rotational);
+			}
+			builder.AddFlange("tool0", "L" + joints, Matrix4.Identity, false);
+			var robot = builder.CompileMechanism();
+			robot.Library = new Project { Name = robot.ModelName, FileInfo = new FileInfo(fileName) };
+			return _loaded[fileName] = robot;
+		}
 	}
 
 	public interface IRobInstallMedia3

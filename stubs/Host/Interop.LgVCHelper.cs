@@ -215,8 +215,15 @@ namespace Interop.LgVCHelper
 			SetHelperState(LgVCHelperState.LgVCHelperStateInitializing);
 			if (!Directory.Exists(systemPath))
 			{
-				StartFailed?.Invoke("System not found: " + systemPath);
-				SetHelperState(LgVCHelperState.LgVCHelperStateDead);
+				// The controller process reports its failed start after this call has returned, through this thread's message loop.
+				var report = new System.Windows.Forms.Control();
+				report.CreateControl();
+				report.BeginInvoke((Action)(() =>
+				{
+					report.Dispose();
+					StartFailed?.Invoke("System not found: " + systemPath);
+					SetHelperState(LgVCHelperState.LgVCHelperStateDead);
+				}));
 				return;
 			}
 			if (warmStart == 0)

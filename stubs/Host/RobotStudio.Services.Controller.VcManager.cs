@@ -248,7 +248,7 @@ namespace RobotStudio.Services.Controller
 		#region Mechanical unit mapping
 
 		/// <summary>
-		/// Maps the named mechanical units of the controller to the mechanism (creating the units that are missing) and
+		/// Maps the named mechanical units of the controller to the mechanism (a new unit for each that drove another) and
 		/// puts each into the task whose mechanical unit group holds it. A new mechanism is checked first: its active
 		/// joints must match the units' configured joints.
 		/// </summary>
@@ -264,8 +264,7 @@ namespace RobotStudio.Services.Controller
 			}
 			foreach (var name in mechUnitNames)
 			{
-				var unit = GetOrAddUnit(vc, name);
-				unit.Mechanism = mechanism;
+				var unit = MapUnit(vc, name, mechanism);
 				var task = FindTask(vc, name);
 				if (task != null)
 				{
@@ -284,7 +283,7 @@ namespace RobotStudio.Services.Controller
 		{
 			var vc = Get(ctrl);
 			foreach (var name in mechUnitNames)
-				GetOrAddUnit(vc, name).Mechanism = null;
+				MapUnit(vc, name, null);
 		}
 
 		public static void ChangeMechanismInMechUnits(RsIrc5Controller ctrl, Mechanism mechanism, string[] mechUnitNames)
@@ -370,17 +369,25 @@ namespace RobotStudio.Services.Controller
 			return Task.FromResult(removed > 0);
 		}
 
-		static RsMechanicalUnit GetOrAddUnit(VirtualController vc, string name)
+		/// <summary>
+		/// The unit of that name when it already drives the mechanism; else a new unit driving it, in the place of the unit of
+		/// that name (which the mapping leaves to its caller, StationVcMapper's old units) or added.
+		/// </summary>
+		static RsMechanicalUnit MapUnit(VirtualController vc, string name, Mechanism mechanism)
 		{
-			if (vc.Ctrl.MechanicalUnits.TryGetMechanicalUnit(name, out var unit))
-				return unit;
-			unit = new RsMechanicalUnit { Name = name };
+			var units = vc.Ctrl.MechanicalUnits;
+			if (units.TryGetMechanicalUnit(name, out var old) && mechanism != null && old.Mechanism == mechanism)
+				return old;
+			var unit = new RsMechanicalUnit { Name = name, Mechanism = mechanism };
 			if (vc.Config.MechUnits.TryGetValue(name, out var cfg))
 			{
 				unit.MechanicalUnitType = ToMechanicalUnitType(cfg.Type);
 				unit.BaseFrameMovedBy = cfg.BaseFrameMovedBy;
 			}
-			vc.Ctrl.MechanicalUnits.Add(unit);
+			if (old != null)
+				units[units.IndexOf(old)] = unit;
+			else
+				units.Add(unit);
 			return unit;
 		}
 

@@ -23,7 +23,8 @@ namespace ValleTia.GUISupport
 		/// <summary>The edition running; the basic level unless set.</summary>
 		public static FeatureLevel FeatureLevel { get; set; } = FeatureLevel.Basic;
 
-		public static string ABBLibraryDirectory { get; set; } = Path.Combine(Root, "Libraries");
+		/// <summary>The host's installed libraries: Data/Libraries beside the assemblies (stubs/Host/Data/Libraries).</summary>
+		public static string ABBLibraryDirectory { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data", "Libraries");
 		/// <summary>The host's data folder: Data beside the assemblies (stubs/Host/Data).</summary>
 		public static string DataDirectory { get; set; } = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Data");
 		public static string UserRobotStudioDirectory { get; set; } = Path.Combine(Root, "User");
@@ -68,15 +69,26 @@ namespace ValleTia.GUISupport
 		/// <summary>What the user does on the next dialog page (DialogBox) before answering: each page shown takes the next one.</summary>
 		public static Queue<Action<Control>> PageInput { get; } = new Queue<Action<Control>>();
 
-		/// <summary>The plug-in also shows the framework's own modal message boxes (MessageBox.Show): they are answered the same way, from the message loop's idle time.</summary>
+		/// <summary>The plug-in also shows the framework's own modal message boxes (MessageBox.Show): they are answered the same way, from the
+		/// message loop's idle time, or (Mono raises no idle time while Application.DoEvents runs) from the box's own message loop.</summary>
 		static HostDialogs()
 		{
 			Application.Idle += AnswerMessageBoxes;
+			Application.AddMessageFilter(new MessageBoxAnswers());
+		}
+
+		sealed class MessageBoxAnswers : IMessageFilter
+		{
+			public bool PreFilterMessage(ref Message m)
+			{
+				AnswerMessageBoxes(null, EventArgs.Empty);
+				return false;
+			}
 		}
 
 		static void AnswerMessageBoxes(object sender, EventArgs e)
 		{
-			foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.GetType().Name == "MessageBoxForm").ToList())
+			foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.Modal && f.DialogResult == DialogResult.None && f.GetType().Name == "MessageBoxForm").ToList())
 			{
 				const BindingFlags field = BindingFlags.NonPublic | BindingFlags.Instance;
 				var text = box.GetType().GetField("msgbox_text", field)?.GetValue(box) as string;

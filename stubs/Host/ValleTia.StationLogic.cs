@@ -14,17 +14,18 @@ namespace ValleTia.StationLogic
 		EnabledIfObject, AlwaysDisabled
 	}
 
-	/// <summary>Imports copies of the libraries known to GraphicComponentLibrary (library files are not read here).</summary>
+	/// <summary>Imports copies of the root components of library files (GraphicComponentLibrary.Load).</summary>
 	public static class ComponentServices
 	{
 		/// <summary>Whether the document is a library that can be imported.</summary>
 		public static bool CanImport(DocumentInfo document, bool checkFileType) =>
-			document?.Provider is FileSystemDocumentProvider provider && GraphicComponentLibrary.Files.ContainsKey(Path.Combine(provider.Url, document.Url));
+			document?.Provider is FileSystemDocumentProvider provider && GraphicComponentLibrary.Load(Path.Combine(provider.Url, document.Url)) != null;
 
-		/// <summary>A copy of the library's root component, added to the active station with addToStation; null when the file is not a known library.</summary>
+		/// <summary>A copy of the library's root component, added to the active station with addToStation; null when the file is no library.</summary>
 		public static GraphicComponent ImportComponent(string fileName, bool addToStation, string name, Station station)
 		{
-			if (fileName == null || !GraphicComponentLibrary.Files.TryGetValue(fileName, out var root))
+			var root = GraphicComponentLibrary.Load(fileName);
+			if (root == null)
 				return null;
 			var component = root.CopyInstance();
 			if (name != null)

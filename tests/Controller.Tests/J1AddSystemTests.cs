@@ -88,6 +88,8 @@ namespace Controller.Tests
 			Assert.NotNull(added);
 			Assert.Equal(SystemState.Started, added.SystemState);
 			Assert.Equal("T_ROB1", added.Tasks.Single().Name);
+			// Its IRB1600 comes from the host's installed library that the library map names.
+			Assert.Equal(Path.Combine(RobotStudio.API.Internal.ApiConfiguration.ABBLibraryDirectory, "IRB1600.rslib"), added.MechanicalUnits["ROB_1"].Mechanism.Library.FileInfo.FullName);
 		}
 
 		[Fact]

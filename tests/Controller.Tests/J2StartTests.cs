@@ -256,6 +256,36 @@ namespace Controller.Tests
 		}
 
 		[Fact]
+		public void A_unit_left_without_robot_gets_the_library_the_user_picks_at_the_next_start()
+		{
+			// ROB_2 (T_ROB2) is of a model the library map lacks: at the first start the user declines to pick a library.
+			var station = J2.NewStation(out RsIrc5Controller ctrl, (system, c) => Host.AddRobot(system, "T_ROB2", "rob2", "ROB_2", "IRB4600"));
+			Assert.Null(ctrl.MechanicalUnits["ROB_2"].Mechanism);
+			HostDialogs.Answers.Enqueue(DialogResult.OK);
+			HostDialogs.FileNames.Enqueue(Path.Combine(ApiConfiguration.ABBLibraryDirectory, "IRB2600.rslib"));
+
+			StationVirtualControllerManager.RestartController(ctrl, VirtualControllerRestartMode.Warm, null, false).Wait();
+
+			var robot = ctrl.MechanicalUnits["ROB_2"].Mechanism;
+			Assert.Equal("IRB2600", robot?.ModelName);
+			Assert.Contains(robot, station.GraphicComponents);
+			Assert.Same(ctrl.Tasks["T_ROB2"], ctrl.MechanicalUnits["ROB_2"].Task);
+		}
+
+		[Fact]
+		public void Older_manager_adding_a_missing_system_folder_answered_Cancel_adds_nothing()
+		{
+			var station = J2.NewStation(out RsIrc5Controller ctrl);
+			HostDialogs.Answers.Enqueue(DialogResult.Cancel);
+
+			Assert.False(StationVCManager.StartController(StationVCManager.SystemStartMode.Add, Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), "Gone"),
+				ControllerRestartMode.Warm, false, null, false, null));
+
+			Assert.Contains(HostDialogs.Shown, d => d.StartsWith("MessageBox: " + ControllerResource.VC_INIT_ERROR));
+			Assert.Equal(new[] { ctrl }, station.Irc5Controllers);
+		}
+
+		[Fact]
 		public void Older_manager_behind_the_licence_follows_the_station_controllers_and_maps_them()
 		{
 			// StationVCManager.Init hooks this after the licensed registration; the test begins behind it.

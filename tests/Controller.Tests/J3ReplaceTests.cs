@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
@@ -48,20 +47,12 @@ namespace Controller.Tests
 		{
 			var oldRobot = NewCell(out RsIrc5Controller ctrl, out Part gripper);
 			var station = Station.ActiveStation;
-			string library = Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), "IRB2600.rslib");
-			GraphicComponentLibrary.Files[library] = J3.Robot("IRB2600", MechanismType.RobotArm);
+			string library = Path.Combine(ApiConfiguration.ABBLibraryDirectory, "IRB2600.rslib");
 			Selection.SelectedObjects.Add(oldRobot);
 			Assert.True(CommandBarButton.FromID("ReplaceRobot").UpdateUI().Enabled);
 
-			try
-			{
-				// What the command does once the window returns the chosen variant and its options.
-				J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, new[] { new OptionInfo("IRB2600-12/1.65") }));
-			}
-			finally
-			{
-				GraphicComponentLibrary.Files.Remove(library);
-			}
+			// What the command does once the window returns the chosen variant and its options.
+			J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, new[] { new OptionInfo("IRB2600-12/1.65") }));
 
 			var newRobot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 			Assert.Equal("IRB2600", newRobot.ModelName);
