@@ -3,7 +3,6 @@ using System.IO;
 using System.Linq;
 using ABB.Robotics.Math;
 using ABB.Robotics.RobotStudio;
-using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RobotStudio.Environment;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
@@ -64,20 +63,12 @@ namespace Controller.Tests
 		}
 
 		/// <summary>What the command does once the window returns the chosen model's library and the options its template
-		/// brings for the robot; the library is filled in here until the stand-in loads mapped libraries.</summary>
+		/// brings for the robot.</summary>
 		static void Replace(RsIrc5Controller ctrl, Mechanism oldRobot, string model)
 		{
-			string library = Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), model + ".rslib");
-			GraphicComponentLibrary.Files[library] = J3.Robot(model, MechanismType.RobotArm);
-			try
-			{
-				var features = TemplateSystems.TemplateStoreRpk.GetFeaturesFromTemplate(new RobMediaVersion(7, 10), model, 1);
-				J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, features));
-			}
-			finally
-			{
-				GraphicComponentLibrary.Files.Remove(library);
-			}
+			string library = Path.Combine(ApiConfiguration.ABBLibraryDirectory, model + ".rslib");
+			var features = TemplateSystems.TemplateStoreRpk.GetFeaturesFromTemplate(new RobMediaVersion(7, 10), model, 1);
+			J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, features));
 		}
 
 		[Fact]
