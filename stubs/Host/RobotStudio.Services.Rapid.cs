@@ -199,8 +199,7 @@ namespace RobotStudio.Services.Rapid
 				foreach (var arg in path.Instructions.OfType<RsMoveInstruction>().SelectMany(m => m.InstructionArguments))
 				{
 					var target = task.FindDataDeclarationFromModuleScope(arg.Value, path.ModuleName);
-					if ((target is global::ValleTia.GUISupport.RsRobTarget || target is global::RobotStudio.Services.RapidLanguage.Symbols.RsJointTarget) &&
-						!_pendingSymbols.Any(p => Is(p.Name, target.Name) && Is(p.Url.ModuleName, target.ModuleName)))
+					if (target is global::ValleTia.GUISupport.RsRobTarget || target is global::RobotStudio.Services.RapidLanguage.Symbols.RsJointTarget)
 						AddPending(task, target);
 				}
 			}
