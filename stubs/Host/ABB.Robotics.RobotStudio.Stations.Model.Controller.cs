@@ -150,7 +150,9 @@ namespace ABB.Robotics.RobotStudio.Stations
 
 	public enum MechanicalUnitType
 	{
-		Robot, RobotArm, RobotArmSingle, RobotSingle, TcpRobot, GantryRobot, ExternalAxis, External, Positioner, Mech, Mechanical, SingleMover, Workobject
+		Robot, RobotArm, RobotArmSingle, RobotSingle, TcpRobot, GantryRobot, ExternalAxis, External, Positioner, Mechanical, SingleMover, Workobject,
+		/// <summary>Another name of the robot unit.</summary>
+		Mech = Robot
 	}
 
 	/// <summary>A mechanical unit of a controller and the station mechanism it drives.</summary>

@@ -271,8 +271,10 @@ namespace ABB.Robotics.RobotStudio.Stations
 
 	public enum MechanismType
 	{
-		Robot, RobotArm, ExternalAxis, ExternalAxes, ExternalMechanicalUnit, Positioner, TrackMotion, Tool, ConstantTransformation,
-		IndependentJointRobot, IndependentMovable, Meca, MechanicalDevice, RigidBody, TaskFrame
+		Robot, ExternalAxis, ExternalAxes, ExternalMechanicalUnit, Positioner, TrackMotion, Tool, ConstantTransformation,
+		IndependentJointRobot, IndependentMovable, Meca, MechanicalDevice, RigidBody, TaskFrame,
+		/// <summary>Another name of the robot mechanism.</summary>
+		RobotArm = Robot
 	}
 
 	/// <summary>A link of a mechanism: holds the link's parts; its Matrix places it in the mechanism.</summary>

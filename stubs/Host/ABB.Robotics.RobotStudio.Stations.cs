@@ -532,8 +532,8 @@ namespace ABB.Robotics.RobotStudio.Stations
 	/// <summary>An unpacked controller software or add-in product package and the features (option ids) it provides.</summary>
 	public class RpkInfo
 	{
-		/// <summary>The products the host knows (what RpkFinder searches).</summary>
-		public static List<RpkInfo> KnownProducts { get; } = new List<RpkInfo>();
+		/// <summary>The products the host knows (what RpkFinder searches): its installed controller software first.</summary>
+		public static List<RpkInfo> KnownProducts { get; } = new List<RpkInfo> { global::RobotStudio.Services.Systems.TemplateSystems.Installation.RobotWare() };
 
 		public ProductInformation ProductInformation { get; set; } = new ProductInformation();
 
@@ -660,21 +660,30 @@ namespace ABB.Robotics.RobotStudio.Stations
 		}
 
 		/// <summary>
-		/// The system (its system.xml) takes the new robot's options in place of its robot options, and the manipulators that
-		/// drove an old robot option's model drive the new robot option's model.
+		/// The system (its system.xml) takes the new robot's robot option in place of the robot option of its robot (the n-th
+		/// robot option for robot n), the manipulator of its n-th robot unit drives the new model, and the other new options
+		/// are added.
 		/// </summary>
 		public static Task<InfoMessage> Replace(string systemPath, RobMediaVersion robotWareVersion, IEnumerable<OptionInfo> newRobotFeatures)
 		{
 			var system = SystemHelper.GetSystemInfo(systemPath) ?? throw new DirectoryNotFoundException(systemPath);
-			var features = newRobotFeatures.Select(f => f.OptionID).ToList();
-			string newModel = features.Select(SystemInfo.RobotModel).FirstOrDefault(m => m != null);
-			foreach (var option in system.Options.Where(o => newModel != null && SystemInfo.RobotModel(o) != null).ToList())
+			var features = newRobotFeatures.ToList();
+			var robot = features.FirstOrDefault(f => SystemInfo.RobotModel(f.OptionID) != null);
+			if (robot != null)
 			{
-				system.Options.Remove(option);
-				foreach (var manipulator in system.Configuration.MechanismData.Manipulators.Where(m => m.LibraryType == SystemInfo.RobotModel(option)))
-					manipulator.LibraryType = newModel;
+				int number = System.Math.Max(robot.RobotNumber, 1);
+				var robotOptions = Enumerable.Range(0, system.Options.Count).Where(i => SystemInfo.IsRobotOption(system.Options[i])).ToList();
+				if (number <= robotOptions.Count)
+					system.Options[robotOptions[number - 1]] = robot.OptionID;
+				else
+					system.Options.Add(robot.OptionID);
+				var cfg = system.Configuration;
+				var manipulator = cfg.MechanismData.Manipulators
+					.Where(m => m.MechUnitNames.Any(u => cfg.MechUnits.TryGetValue(u, out var unit) && unit.Type == RobMechUnitType.Robot)).ElementAtOrDefault(number - 1);
+				if (manipulator != null)
+					manipulator.LibraryType = SystemInfo.RobotModel(robot.OptionID);
 			}
-			system.Options.AddRange(features.Except(system.Options));
+			system.Options.AddRange(features.Where(f => f != robot).Select(f => f.OptionID).Except(system.Options));
 			system.Save(systemPath);
 			return Task.FromResult(InfoMessage.None);
 		}

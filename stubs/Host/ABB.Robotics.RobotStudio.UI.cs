@@ -28,7 +28,8 @@ namespace ABB.Robotics.RobotStudio.UI
 	/// <summary>The RobotWare versions installed on this machine.</summary>
 	public static class RobotWareHelper
 	{
-		public static List<RobotWareInfo> InstalledRobotWares { get; } = new List<RobotWareInfo>();
+		public static List<RobotWareInfo> InstalledRobotWares { get; } = ABB.Robotics.RobotStudio.Stations.RpkInfo.KnownProducts.Where(p => p.IsRobotWare)
+			.Select(p => new RobotWareInfo { Version = p.ProductInformation.ProductIdentity.Version, RpkInfo = p }).ToList();
 
 		public static Task<List<RobotWareInfo>> GetRobotWaresAsync() => Task.FromResult(InstalledRobotWares.ToList());
 

@@ -167,7 +167,11 @@ namespace RobotStudio.API.Internal
 
 	public static class DocumentManager
 	{
-		public static List<DocumentProvider> Providers { get; } = new List<DocumentProvider>();
+		/// <summary>The host's document providers: its "Robots" gallery over the installed robot libraries.</summary>
+		public static List<DocumentProvider> Providers { get; } = new List<DocumentProvider>
+		{
+			new FileSystemDocumentProvider { Url = ApiConfiguration.ABBLibraryDirectory, GalleryMenu = "Robots", GalleryStyle = GalleryStyle.Flat, DisplayName = "Robots" }
+		};
 
 		/// <summary>Lists the folder named by the spec: one callback per sub-folder, one per file.</summary>
 		public static void BrowseSync(ABB.Robotics.RobotStudio.Documents.BrowseSpec spec, Action<FolderInfo> folderFound, Action<DocumentInfo> documentFound)
@@ -362,6 +366,9 @@ namespace RobotStudio.API.Internal
 		}
 
 		public string OptionID { get; }
+
+		/// <summary>The robot (1, 2, …) a robot option is for; 0 for an option of the whole system.</summary>
+		public int RobotNumber { get; set; }
 		public override string ToString() => OptionID;
 	}
 

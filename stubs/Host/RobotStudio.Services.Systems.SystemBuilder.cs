@@ -4,6 +4,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
+using System.Xml.Linq;
+using ABB.Robotics.RobotStudio.Controllers;
 using ABB.Robotics.RIM;
 using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
@@ -50,12 +52,12 @@ namespace RobotStudio.Services.Systems.SystemBuilder
 				system.GetProducts().Add(product);
 		}
 
-		/// <summary>Adds the options the system does not have yet.</summary>
+		/// <summary>Adds the options the system does not have yet (a robot option once per robot).</summary>
 		public static void AddOptions(ControllerSystem2 system, IEnumerable<OptionInfo> options)
 		{
 			var selected = system.SelectedSettings2.Options;
-			foreach (var o in options.Where(o => !selected.Any(s => string.Equals(s.OptionID, o.OptionID, StringComparison.OrdinalIgnoreCase))).ToList())
-				selected.Add(new OptionManager.Option(o.OptionID, o.OptionID));
+			foreach (var o in options.Where(o => !selected.Any(s => string.Equals(s.OptionID, o.OptionID, StringComparison.OrdinalIgnoreCase) && s.RobotNumber == o.RobotNumber)).ToList())
+				selected.Add(new OptionManager.Option(o.OptionID, o.OptionID) { RobotNumber = o.RobotNumber });
 		}
 
 		/// <summary>The folder the system's products are unpacked to (the RobotWare product's unpacked folder's parent), or null.</summary>
@@ -66,7 +68,8 @@ namespace RobotStudio.Services.Systems.SystemBuilder
 		}
 
 		/// <summary>Creates the system folder and its system.xml (new id, RobotWare version, products, options) with one motion
-		/// task and one robot unit per robot option, in their order (T_ROB1 drives ROB_1, …), each driving the option's model.</summary>
+		/// task and one robot unit per robot option, in the order of their robots (T_ROB1 drives ROB_1, …), each driving the
+		/// option's model with the joints of its installed robot (rob1_1, …).</summary>
 		public Task CreateVirtualController(ControllerSystem2 system, string systemPath, string unpackedProductsPath)
 		{
 			if (Directory.Exists(systemPath) && Directory.EnumerateFileSystemEntries(systemPath).Any())
@@ -79,21 +82,32 @@ namespace RobotStudio.Services.Systems.SystemBuilder
 				RobotWareVersion = robotWare?.ProductInformation?.ProductIdentity?.Version,
 			};
 			info.Products.AddRange(system.GetProducts().Select(p => new MediaProduct { Id = p.ProductIdentity?.Id, Version = p.ProductIdentity?.Version?.ToString() }));
-			info.Options.AddRange(system.SelectedSettings2.Options.Select(o => o.OptionID));
+			info.Options.AddRange(system.SelectedSettings2.Options.OrderBy(o => o.RobotNumber).Select(o => o.OptionID));
 			var cfg = info.Configuration;
 			foreach (var model in info.Options.Select(SystemInfo.RobotModel).Where(m => m != null))
 			{
 				string n = (cfg.Tasks.Count + 1).ToString(), unit = "ROB_" + n;
 				cfg.Tasks.Add(new VcConfigurationData.CfgTask { Name = "T_ROB" + n, IsMotionTask = true, MechUnitGroup = "rob" + n });
 				cfg.MechUnitGroups["rob" + n] = new List<string> { unit };
-				cfg.MechUnits[unit] = new VcConfigurationData.CfgMechUnit(unit) { Type = RobMechUnitType.Robot };
-				var manipulator = new VcConfigurationData.CfgManipulator { LibraryType = model };
+				var mechUnit = cfg.MechUnits[unit] = new VcConfigurationData.CfgMechUnit(unit) { Type = RobMechUnitType.Robot };
+				int joints = (GraphicComponentLibrary.Load(LibraryOf(model)) as Mechanism)?.NumActiveJoints ?? 0;
+				mechUnit.JointNames.AddRange(Enumerable.Range(1, joints).Select(i => "rob" + n + "_" + i));
+				mechUnit.Arms.AddRange(mechUnit.JointNames);
+				var manipulator = new VcConfigurationData.CfgManipulator { LibraryType = model, NumAxis = joints };
 				manipulator.MechUnitNames.Add(unit);
 				cfg.MechanismData.Manipulators.Add(manipulator);
 			}
 			info.Save(systemPath);
 			SystemHelper.Systems[systemPath] = info;
 			return Task.CompletedTask;
+		}
+
+		/// <summary>The library file the host's library map names for the model, or null.</summary>
+		static string LibraryOf(string model)
+		{
+			var map = XElement.Load(Path.Combine(ValleTia.GUISupport.AppConfiguration.DataDirectory, "LibraryMapping", "MechunitLibraryMap.xml"));
+			string library = (string)map.Elements().FirstOrDefault(e => string.Equals((string)e.Attribute("type"), model, StringComparison.OrdinalIgnoreCase))?.Attribute("library");
+			return library == null ? null : Path.Combine(ValleTia.GUISupport.AppConfiguration.ABBLibraryDirectory, library);
 		}
 	}
 

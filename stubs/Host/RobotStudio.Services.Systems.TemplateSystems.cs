@@ -1,8 +1,11 @@
 // Stand-in for the host program's API: the system template stores (what options, selectors, products and configuration a robot model brings).
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
+using System.Xml.Linq;
 using ABB.Robotics.Math;
+using ABB.Robotics.RobotStudio.Stations;
 using ABB.Robotics.RobotStudio.Stations.Forms;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
@@ -34,19 +37,52 @@ namespace RobotStudio.Services.Systems.TemplateSystems
 		public List<string> ConfigurationFiles { get; } = new List<string>();
 	}
 
-	/// <summary>The RPK template store; the templates are held in ModelTemplates and BaseTemplates (filled by whoever installs them).</summary>
+	/// <summary>The host's installed controller software and its templates (Data/RobotWare/Installed.xml), read when first asked.</summary>
+	internal static class Installation
+	{
+		internal static XElement Root { get; } = XElement.Load(Path.Combine(ValleTia.GUISupport.AppConfiguration.DataDirectory, "RobotWare", "Installed.xml"));
+
+		internal static RobMediaVersion Version => RobMediaVersion.TryParse((string)Root.Attribute("version"), out var version) ? version : null;
+
+		/// <summary>The installed controller software as a known product.</summary>
+		internal static RpkInfo RobotWare()
+		{
+			var rpk = new RpkInfo { IsRobotWare = true };
+			rpk.ProductInformation.ProductIdentity = new ProductIdentity { Id = (string)Root.Attribute("id"), Version = Version };
+			return rpk;
+		}
+
+		/// <summary>The options of a template element.</summary>
+		internal static List<ITemplateItem> Options(XElement template) =>
+			template.Elements("Option").Select(o => (ITemplateItem)new TemplateOption(new OptionInfo((string)o.Attribute("id")))).ToList();
+
+		internal static Dictionary<string, ModelTemplate> ModelTemplates()
+		{
+			var templates = new Dictionary<string, ModelTemplate>(StringComparer.OrdinalIgnoreCase);
+			foreach (var element in Root.Elements("ModelTemplate"))
+			{
+				var template = templates[(string)element.Attribute("model")] = new ModelTemplate { MinRobotWareVersion = Version };
+				template.Items.AddRange(Options(element));
+			}
+			return templates;
+		}
+	}
+
+	/// <summary>The RPK template store: the installed templates (ModelTemplates and BaseTemplates).</summary>
 	public static class TemplateStoreRpk
 	{
-		public static Dictionary<string, ModelTemplate> ModelTemplates { get; } = new Dictionary<string, ModelTemplate>(StringComparer.OrdinalIgnoreCase);
+		public static Dictionary<string, ModelTemplate> ModelTemplates { get; } = Installation.ModelTemplates();
 
 		/// <summary>Base templates by name (e.g. "Multimove").</summary>
-		public static Dictionary<string, List<ITemplateItem>> BaseTemplates { get; } = new Dictionary<string, List<ITemplateItem>>(StringComparer.OrdinalIgnoreCase);
+		public static Dictionary<string, List<ITemplateItem>> BaseTemplates { get; } =
+			Installation.Root.Elements("BaseTemplate").ToDictionary(b => (string)b.Attribute("name"), Installation.Options, StringComparer.OrdinalIgnoreCase);
 
 		public static bool ModelHasTemplate(RobMediaVersion robotWareVersion, string modelName) => Find(robotWareVersion, modelName) != null;
 
 		/// <summary>
-		/// Adds the template items of the models to items (and their products to products); true when every model had a
-		/// template. The helper (the caller's mechanism classification) and the rotation do not change the stored items.
+		/// Adds the template items of the models to items (and their products to products), robot options for the robot
+		/// robotNumber; true when every model had a template. The helper (the caller's mechanism classification) and the
+		/// rotation do not change the stored items.
 		/// </summary>
 		public static bool GetTemplateItems(RobMediaVersion robotWareVersion, object mechanismHelper, int robotNumber, IEnumerable<string> modelNames, Vector3 rotation,
 			List<ITemplateItem> items, List<ProductInfo> products = null)
@@ -60,7 +96,8 @@ namespace RobotStudio.Services.Systems.TemplateSystems
 					all = false;
 					continue;
 				}
-				items.AddRange(template.Items);
+				items.AddRange(template.Items.Select(i => i is TemplateOption o && SystemInfo.IsRobotOption(o.Option.OptionID)
+					? new TemplateOption(new OptionInfo(o.Option.OptionID) { RobotNumber = robotNumber }) : i));
 				products?.AddRange(template.Products.Where(p => !products.Any(q => q.Id == p.Id && q.Version == p.Version)));
 			}
 			return all;

@@ -143,10 +143,13 @@ namespace RobotStudio.Services.Systems
 		/// <summary>The model a robot option (abb.robotics.robotware.robots.…) drives: the installed model whose template brings
 		/// the option; null for any other option.</summary>
 		internal static string RobotModel(string option) =>
-			option.StartsWith("abb.robotics.robotware.robots.", StringComparison.OrdinalIgnoreCase)
+			IsRobotOption(option)
 				? TemplateSystems.TemplateStoreRpk.ModelTemplates.FirstOrDefault(t => TemplateSystems.TemplateStoreRpk.GetFeatures(t.Value.Items)
 					.Any(f => string.Equals(f.OptionID, option, StringComparison.OrdinalIgnoreCase))).Key
 				: null;
+
+		/// <summary>Whether the option is a robot option (abb.robotics.robotware.robots.…); the n-th robot option of a system is robot n's.</summary>
+		internal static bool IsRobotOption(string option) => option.StartsWith("abb.robotics.robotware.robots.", StringComparison.OrdinalIgnoreCase);
 
 		static string NullIfEmpty(string s) => string.IsNullOrEmpty(s) ? null : s;
 

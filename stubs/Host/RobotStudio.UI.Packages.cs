@@ -19,6 +19,9 @@ namespace RobotStudio.UI.Packages
 
 			public string OptionID { get; }
 			public string OptionDisplayName { get; }
+
+			/// <summary>The robot a robot option is for; 0 for an option of the whole system.</summary>
+			public int RobotNumber { get; set; }
 		}
 	}
 
