@@ -537,16 +537,35 @@ namespace ABB.Robotics.RobotStudio
 	public class AdvancedWizard : System.Windows.Forms.Control
 	{
 		int _current = -1;
+		bool _backEnabled = true, _nextEnabled = true, _cancelEnabled = true, _finishEnabled = true, _helpButton;
+		readonly System.Windows.Forms.Button _back = new System.Windows.Forms.Button { Text = "< Back" };
+		readonly System.Windows.Forms.Button _next = new System.Windows.Forms.Button { Text = "Next >" };
+		readonly System.Windows.Forms.Button _finish = new System.Windows.Forms.Button { Text = "Finish" };
+		readonly System.Windows.Forms.Button _cancel = new System.Windows.Forms.Button { Text = "Cancel" };
+		readonly System.Windows.Forms.Button _help = new System.Windows.Forms.Button { Text = "Help", Visible = false };
+
+		/// <summary>The buttons sit in a row along the bottom, below the pages.</summary>
+		public AdvancedWizard()
+		{
+			var row = new System.Windows.Forms.FlowLayoutPanel { Dock = System.Windows.Forms.DockStyle.Bottom, Height = 48, FlowDirection = System.Windows.Forms.FlowDirection.RightToLeft, Padding = new System.Windows.Forms.Padding(6, 9, 6, 0) };
+			row.Controls.AddRange(new System.Windows.Forms.Control[] { _help, _cancel, _finish, _next, _back });
+			Controls.Add(row);
+			_back.Click += (s, e) => PerformBack();
+			_next.Click += (s, e) => PerformNext();
+			_finish.Click += (s, e) => PerformFinish();
+			_cancel.Click += (s, e) => PerformCancel();
+			_help.Click += (s, e) => Help?.Invoke(this, EventArgs.Empty);
+		}
 
 		public List<WizardPage> WizardPages { get; } = new List<WizardPage>();
 		public global::RobotStudio.Services.Systems.TemplateSystems.ButtonLayoutKind ButtonLayout { get; set; }
 		public System.Windows.Forms.FlatStyle FlatStyle { get; set; }
-		public bool BackButtonEnabled { get; set; }
-		public bool NextButtonEnabled { get; set; }
-		public bool CancelButtonEnabled { get; set; }
-		public bool FinishButtonEnabled { get; set; }
+		public bool BackButtonEnabled { get => _backEnabled; set => _back.Enabled = _backEnabled = value; }
+		public bool NextButtonEnabled { get => _nextEnabled; set => _next.Enabled = _nextEnabled = value; }
+		public bool CancelButtonEnabled { get => _cancelEnabled; set => _cancel.Enabled = _cancelEnabled = value; }
+		public bool FinishButtonEnabled { get => _finishEnabled; set => _finish.Enabled = _finishEnabled = value; }
 		public bool FinishButton { get; set; }
-		public bool HelpButton { get; set; }
+		public bool HelpButton { get => _helpButton; set => _help.Visible = _helpButton = value; }
 		public bool ProcessKeys { get; set; }
 		public bool CurrentPageIsFinishPage { get; set; }
 
@@ -575,6 +594,14 @@ namespace ABB.Robotics.RobotStudio
 			Next?.Invoke(this, new WizardEventArgs());
 			if (_current + 1 < WizardPages.Count)
 				GoToPage(_current + 1);
+		}
+
+		/// <summary>Raises Back, then shows the current page's PreviousPage.</summary>
+		public void PerformBack()
+		{
+			Back?.Invoke(this, new WizardEventArgs());
+			if (CurrentPage != null)
+				GoToPage(CurrentPage.PreviousPage);
 		}
 
 		/// <summary>Once shown, the wizard is on its first page.</summary>
