@@ -28,26 +28,15 @@ namespace Controller.Tests
 		readonly RobotWareInfo _robotWare;
 		readonly string _systemsDirectory = AppConfiguration.UserSystemsDirectory;
 
-		/// <summary>Installs a RobotWare 7.3 and the template of the IRB1600 (a robot option), as the host's installation would.</summary>
+		/// <summary>Uses the host's installed RobotWare.</summary>
 		public J1SystemFromLayoutTests()
 		{
-			var rpk = new RpkInfo { IsRobotWare = true };
-			rpk.ProductInformation.ProductIdentity = new ProductIdentity { Id = "RobotWare", Version = new RobMediaVersion(7, 3) };
-			RpkInfo.KnownProducts.Add(rpk);
-			_robotWare = new RobotWareInfo { Version = new RobMediaVersion(7, 3), RpkInfo = rpk };
-			RobotWareHelper.InstalledRobotWares.Add(_robotWare);
-			var template = new ModelTemplate();
-			template.Items.Add(new TemplateOption(new OptionInfo(RobotOption)));
-			template.Items.Add(new TemplateOption(new OptionInfo("abb.robotics.robotcontrol.drivesystems.powerunits.adu")));
-			TemplateStoreRpk.ModelTemplates["IRB1600"] = template;
+			_robotWare = RobotWareHelper.InstalledRobotWares.Single();
 			AppConfiguration.UserSystemsDirectory = Path.Combine(Path.GetTempPath(), "ctrl-tests", Guid.NewGuid().ToString("N"), "Systems");
 		}
 
 		public void Dispose()
 		{
-			RpkInfo.KnownProducts.Remove(_robotWare.RpkInfo);
-			RobotWareHelper.InstalledRobotWares.Remove(_robotWare);
-			TemplateStoreRpk.ModelTemplates.Remove("IRB1600");
 			AppConfiguration.UserSystemsDirectory = _systemsDirectory;
 		}
 
@@ -86,21 +75,22 @@ namespace Controller.Tests
 			return controller;
 		}
 
-		/// <summary>Runs the wizard command as a user who presses Next while it is enabled, then Finish (else Cancel); onPage sees each page first and may hold the user back (false).</summary>
+		/// <summary>Runs the wizard command as a user who clicks Next while it is enabled, then Finish (else Cancel); onPage sees each page first and may hold the user back (false).</summary>
 		static void RunWizard(Func<AdvancedWizard, bool> onPage = null)
 		{
 			void Drive(object sender, EventArgs e)
 			{
 				var wizard = Application.OpenForms.OfType<SystemFromLayoutWizard>().FirstOrDefault();
-				var buttons = wizard?.Controls.OfType<AdvancedWizard>().Single();
-				if (buttons == null || !wizard.Visible || (onPage != null && !onPage(buttons)))
+				var pages = wizard?.Controls.OfType<AdvancedWizard>().Single();
+				if (pages == null || !wizard.Visible || (onPage != null && !onPage(pages)))
 					return;
-				if (buttons.NextButtonEnabled && buttons.CurrentPage != buttons.WizardPages.Last())
-					buttons.PerformNext();
-				else if (buttons.FinishButtonEnabled)
-					buttons.PerformFinish();
+				Button Find(string text) => pages.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>()).Single(b => b.Text == text);
+				if (Find("Next >").Enabled && pages.CurrentPage != pages.WizardPages.Last())
+					Find("Next >").PerformClick();
+				else if (Find("Finish").Enabled)
+					Find("Finish").PerformClick();
 				else
-					buttons.PerformCancel();
+					Find("Cancel").PerformClick();
 			}
 			Application.Idle += Drive;
 			try
@@ -118,22 +108,13 @@ namespace Controller.Tests
 		}
 
 		[Fact]
-		public void Wizard_creates_a_MultiMove_system_for_two_free_robots_and_maps_them_to_it()
+		public void Wizard_creates_a_MultiMove_system_for_two_free_robots_of_one_model_and_maps_each_to_its_task()
 		{
 			var station = StationWithFreeRobot(out Mechanism robot);
-			var second = NewMechanism(MechanismType.Robot, "IRB2600", "Robot2");
+			var second = NewMechanism(MechanismType.Robot, "IRB1600", "Robot2");
 			station.GraphicComponents.Add(second);
-			TemplateStoreRpk.ModelTemplates["IRB2600"] = new ModelTemplate { Items = { new TemplateOption(new OptionInfo("abb.robotics.robotware.robots.irb2600")) } };
-			TemplateStoreRpk.BaseTemplates["Multimove"] = new System.Collections.Generic.List<ITemplateItem>();
-			try
-			{
-				RunWizard();
-			}
-			finally
-			{
-				TemplateStoreRpk.ModelTemplates.Remove("IRB2600");
-				TemplateStoreRpk.BaseTemplates.Remove("Multimove");
-			}
+
+			RunWizard();
 
 			var added = station.Irc5Controllers.Skip(1).Single();
 			Assert.Equal(SystemState.Started, added.SystemState);
@@ -143,9 +124,11 @@ namespace Controller.Tests
 			Assert.Same(robot, added.MechanicalUnits["ROB_1"].Mechanism);
 			Assert.Same(second, added.Tasks["T_ROB2"].Mechanism);
 			var system = SystemInfo.Load(added.SystemPath);
-			Assert.Contains(RobotOption, system.Options);
-			Assert.Equal(new RobMediaVersion(7, 3), system.RobotWareVersion);
+			Assert.Equal(new[] { RobotOption, RobotOption }, system.Options.Where(o => o.StartsWith("abb.robotics.robotware.robots.")));
+			Assert.Equal(new RobMediaVersion(7, 10), system.RobotWareVersion);
+			Assert.Equal(6, system.Configuration.MechUnits["ROB_2"].JointNames.Count);
 		}
+
 		[Fact]
 		public void Wizard_is_offered_only_while_a_mechanism_with_joints_has_no_controller()
 		{
@@ -193,11 +176,19 @@ namespace Controller.Tests
 		public void Two_robots_need_the_MultiMove_base_template()
 		{
 			J1Commands.NewStation(out RsIrc5Controller first);
+			var multiMove = TemplateStoreRpk.BaseTemplates["Multimove"];
+			TemplateStoreRpk.BaseTemplates.Remove("Multimove");
+			try
+			{
+				var model = Layout(NewMechanism(MechanismType.Robot, "IRB1600", "A"), NewMechanism(MechanismType.Robot, "IRB1600", "B")).Model;
 
-			var model = Layout(NewMechanism(MechanismType.Robot, "IRB1600", "A"), NewMechanism(MechanismType.Robot, "IRB1600", "B")).Model;
-
-			Assert.False(model.Validate());
-			Assert.Contains(string.Format(ControllerResource.CFG_WIZ_MULTIMOVE_NOT_SUPPORTED, _robotWare), model.ErrorInfo.Mechanisms);
+				Assert.False(model.Validate());
+				Assert.Contains(string.Format(ControllerResource.CFG_WIZ_MULTIMOVE_NOT_SUPPORTED, _robotWare), model.ErrorInfo.Mechanisms);
+			}
+			finally
+			{
+				TemplateStoreRpk.BaseTemplates["Multimove"] = multiMove;
+			}
 		}
 
 		[Fact]
@@ -205,7 +196,6 @@ namespace Controller.Tests
 		{
 			J1Commands.NewStation(out RsIrc5Controller first);
 			TemplateStoreRpk.ModelTemplates["IRBP_A250"] = new ModelTemplate { Items = { new TemplateOption(new OptionInfo("abb.robotics.positioner.mtd.positioners.irbp_a")) } };
-			TemplateStoreRpk.BaseTemplates["Multimove"] = new System.Collections.Generic.List<ITemplateItem>();
 			try
 			{
 				var robot = NewMechanism(MechanismType.Robot, "IRB1600", "Robot");
@@ -219,7 +209,6 @@ namespace Controller.Tests
 			finally
 			{
 				TemplateStoreRpk.ModelTemplates.Remove("IRBP_A250");
-				TemplateStoreRpk.BaseTemplates.Remove("Multimove");
 			}
 		}
 

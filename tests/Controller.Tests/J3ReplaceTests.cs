@@ -18,30 +18,15 @@ namespace Controller.Tests
 	/// <summary>P12: replace a robot (the ReplaceRobot command; its window ReplaceRobotWindow is WPF, so the tests
 	/// drive what the command does with the window's choice: RobotReplacer, with BackupMerger and RobotMechanismReplacer;
 	/// and the library reading behind the window's list: RobotModelHelper, RobotInfo).</summary>
-	public class J3ReplaceTests : IDisposable
+	public class J3ReplaceTests
 	{
-		static readonly string[] Models = { "IRB1600", "IRB2600" };
-
-		/// <summary>Installs the templates of the two robot models (each brings its robot option), as the host's installation would.</summary>
-		public J3ReplaceTests()
-		{
-			foreach (var model in Models)
-				TemplateStoreRpk.ModelTemplates[model] = new ModelTemplate { Items = { new TemplateOption(new OptionInfo(RobotOption(model))) } };
-		}
-
-		public void Dispose()
-		{
-			foreach (var model in Models)
-				TemplateStoreRpk.ModelTemplates.Remove(model);
-		}
-
 		static string RobotOption(string model) => "abb.robotics.robotware.robots." + model.ToLowerInvariant();
 
-		/// <summary>A saved station whose controller (a system with the IRB1600's robot option) drives a six-joint robot arm
-		/// (ROB_1 in T_ROB1) carrying a gripper.</summary>
-		static Mechanism NewCell(out RsIrc5Controller ctrl, out Part gripper)
+		/// <summary>A saved station whose controller (a system with the IRB1600's robot option) drives a six-joint robot
+		/// (ROB_1 in T_ROB1) carrying a gripper; configure may add to the system.</summary>
+		static Mechanism NewCell(out RsIrc5Controller ctrl, out Part gripper, Action<SystemInfo, RsIrc5Controller> configure = null)
 		{
-			var station = J3.NewStation(out ctrl, J3.Robot("IRB1600", MechanismType.RobotArm), (system, c) => system.Options.Add(RobotOption("IRB1600")));
+			var station = J3.NewStation(out ctrl, J3.Robot("IRB1600"), (system, c) => { system.Options.Add(RobotOption("IRB1600")); configure?.Invoke(system, c); });
 			string file = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(ctrl.SystemPath)), "Cell.rsstn");
 			File.WriteAllText(file, "station");
 			station.FileInfo = new FileInfo(file);
@@ -63,11 +48,11 @@ namespace Controller.Tests
 		}
 
 		/// <summary>What the command does once the window returns the chosen model's library and the options its template
-		/// brings for the robot.</summary>
-		static void Replace(RsIrc5Controller ctrl, Mechanism oldRobot, string model)
+		/// brings for the robot (the robot number the command hands the window).</summary>
+		static void Replace(RsIrc5Controller ctrl, Mechanism oldRobot, string model, int robotNumber = 1)
 		{
 			string library = Path.Combine(ApiConfiguration.ABBLibraryDirectory, model + ".rslib");
-			var features = TemplateSystems.TemplateStoreRpk.GetFeaturesFromTemplate(new RobMediaVersion(7, 10), model, 1);
+			var features = TemplateSystems.TemplateStoreRpk.GetFeaturesFromTemplate(new RobMediaVersion(7, 10), model, robotNumber);
 			J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, features));
 		}
 
@@ -89,7 +74,7 @@ namespace Controller.Tests
 			Assert.Equal("wobj0", station.ActiveTask.ActiveWorkObject.Name);
 			Assert.Same(newRobot, ctrl.Tasks["T_ROB1"].Mechanism);
 			var system = SystemInfo.Load(ctrl.SystemPath);
-			Assert.Equal(new[] { RobotOption("IRB2600") }, system.Options);
+			Assert.Equal(new[] { RobotOption("IRB2600") }, system.Options.Where(o => o.StartsWith(RobotOption(""))));
 			Assert.Equal("IRB2600", system.Configuration.MechanismData.Manipulators.Single().LibraryType);
 			Assert.Equal("1", ctrl.GetControllerConnection().Configuration.GetAttributeValue("MOC", "ROBOT", "ROB_1", "base_frame_pos_x", false).Result);
 			Assert.Contains(Logger.Messages, m => m.Text == string.Format(ControllerResource.RobotReplacedDone, "IRB1600", "IRB2600"));
@@ -110,6 +95,27 @@ namespace Controller.Tests
 		}
 
 		[Fact]
+		public void Replacing_the_second_robot_of_a_MultiMove_system_leaves_the_first_as_it_was()
+		{
+			var first = NewCell(out RsIrc5Controller ctrl, out _, (system, c) =>
+			{
+				system.Options.Add(RobotOption("IRB1600"));
+				Host.AddRobot(system, "T_ROB2", "rob2", "ROB_2", "IRB1600");
+				ControllerHelper.AddTaskToController(c, new RsTask { Name = "T_ROB2" });
+			});
+			var second = ctrl.MechanicalUnits["ROB_2"].Mechanism;
+			Assert.NotNull(second);
+
+			Replace(ctrl, second, "IRB2600", 2);
+
+			Assert.Equal("IRB2600", ctrl.MechanicalUnits["ROB_2"].Mechanism.ModelName);
+			Assert.Same(first, ctrl.MechanicalUnits["ROB_1"].Mechanism);
+			var system = SystemInfo.Load(ctrl.SystemPath);
+			Assert.Equal(new[] { RobotOption("IRB1600"), RobotOption("IRB2600") }, system.Options.Where(o => o.StartsWith(RobotOption(""))));
+			Assert.Equal(new[] { "IRB1600", "IRB2600" }, system.Configuration.MechanismData.Manipulators.Select(m => m.LibraryType));
+		}
+
+		[Fact]
 		public void A_failure_after_the_copies_are_made_reverts_to_the_saved_station_and_lifts_the_suspensions()
 		{
 			var oldRobot = NewCell(out RsIrc5Controller ctrl, out _);
@@ -127,7 +133,7 @@ namespace Controller.Tests
 		}
 
 		[Fact]
-		public void Replace_is_offered_only_for_a_robot_arm_of_a_saved_station_on_RobotWare_6_1_or_later()
+		public void Replace_is_offered_only_for_a_robot_of_a_saved_station_on_RobotWare_6_1_or_later()
 		{
 			var robot = NewCell(out RsIrc5Controller ctrl, out _);
 			var station = Station.ActiveStation;
@@ -141,9 +147,9 @@ namespace Controller.Tests
 			ctrl.GetControllerConnection().RobotWareVersion = new RobMediaVersion(6, 0);
 			Assert.False(replace.UpdateUI().Enabled);
 			ctrl.GetControllerConnection().RobotWareVersion = new RobMediaVersion(6, 1);
-			robot.MechanismType = MechanismType.Robot;
+			robot.MechanismType = MechanismType.Positioner;
 			Assert.Equal(ControllerResource.RobotNotSelected, replace.Track().DisabledReason);
-			robot.MechanismType = MechanismType.RobotArm;
+			robot.MechanismType = MechanismType.Robot;
 			station.FileInfo = null;
 			Assert.Equal(ControllerResource.StationNeverSaved, replace.Track().DisabledReason);
 		}
@@ -158,7 +164,7 @@ namespace Controller.Tests
 		}
 
 		[Fact]
-		public void The_robot_list_reads_the_robot_gallerys_library_types_without_excluded_or_repeated_libraries()
+		public void The_robot_list_offers_the_installed_libraries_and_reads_a_gallerys_library_types_without_excluded_or_repeated_libraries()
 		{
 			string dir = Path.Combine(Path.GetTempPath(), "ctrl-tests", Guid.NewGuid().ToString("N"), "Robots");
 			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRB2600_12_165.rslib"), "IRB2600");
@@ -174,11 +180,12 @@ namespace Controller.Tests
 				"</Group><Include source=\"Paint.xml\"/></LibraryTypes>");
 			File.WriteAllText(Path.Combine(dir, "Paint.xml"),
 				"<LibraryTypes xmlns=\"" + ns + "\"><Group><LibraryType caption=\"IRB 5500\"><Variant>IRB5500.rslib</Variant></LibraryType></Group></LibraryTypes>");
+			Assert.Equal(new[] { "IRB1600", "IRB2600" }, RobotModelHelper.GetRobotFamilies().Select(f => f.DisplayName));
 			var provider = new FileSystemDocumentProvider { Url = dir, GalleryMenu = "Robots", GalleryStyle = GalleryStyle.Flat, DisplayName = "Robots" };
 			DocumentManager.Providers.Add(provider);
 			try
 			{
-				var families = RobotModelHelper.GetRobotFamilies().ToList();
+				var families = RobotModelHelper.GetRobotFamilies().Skip(2).ToList();
 
 				Assert.Equal(new[] { "IRB 2600", "IRB4600_40_255", "IRB 5500" }, families.Select(f => f.DisplayName));
 				Assert.Equal(new[] { "IRB2600" }, families[0].Variants.Single().ModelNames);
@@ -199,6 +206,7 @@ namespace Controller.Tests
 			template.Items.Add(load);
 			template.Items.Add(new SelectorInfo("ArmLoad", "Arm load again", new SelectorItem[0]));
 			template.Items.Add(new SelectorInfo("Base", "Base", new SelectorItem[0]));
+			var installed = RobotStudio.Services.Systems.TemplateSystems.TemplateStoreRpk.ModelTemplates["IRB2600"];
 			RobotStudio.Services.Systems.TemplateSystems.TemplateStoreRpk.ModelTemplates["IRB2600"] = template;
 			try
 			{
@@ -210,7 +218,7 @@ namespace Controller.Tests
 			}
 			finally
 			{
-				RobotStudio.Services.Systems.TemplateSystems.TemplateStoreRpk.ModelTemplates.Remove("IRB2600");
+				RobotStudio.Services.Systems.TemplateSystems.TemplateStoreRpk.ModelTemplates["IRB2600"] = installed;
 			}
 		}
 	}
