@@ -597,7 +597,7 @@ namespace ABB.Robotics.RobotStudio
 		}
 
 		/// <summary>Raises Back, then shows the current page's PreviousPage.</summary>
-		public void PerformBack()
+		void PerformBack()
 		{
 			Back?.Invoke(this, new WizardEventArgs());
 			if (CurrentPage != null)

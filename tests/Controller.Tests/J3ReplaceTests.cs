@@ -8,7 +8,6 @@ using ABB.Robotics.RobotStudio.Stations;
 using RobotStudio.API.Internal;
 using RobotStudio.Services.RobApi;
 using RobotStudio.Services.Systems;
-using RobotStudio.Services.Systems.TemplateSystems;
 using ValleTia.Controller;
 using ValleTia.GUISupport;
 using Xunit;
