@@ -26,6 +26,11 @@ namespace Controller.Tests
 			Selection.SelectedObjects.Add(ctrl);
 			var cmd = Host.RegisterCommand("MechanicalUnitProperties");
 			Assert.True(cmd.UpdateUI().Enabled);
+			// Mono's web browser without an engine: finalizing any earlier browser turns off each browser not yet
+			// drawn, and this dialog's browser then throws once a second dialog disables this one. Earlier dialogs
+			// are finalized before this one is made.
+			GC.Collect();
+			GC.WaitForPendingFinalizers();
 			bool used = false;
 			using (J3.Answer<MechanicalUnitPropertiesDialog>(dlg =>
 			{
