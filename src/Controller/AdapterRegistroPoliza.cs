@@ -128,14 +128,13 @@ namespace Controller
                 //Valor total en moneda nacional de los pagos
                 var totalInMXN = (poliza.TotalAmount * (double?) poliza.ExchangeRate);
                 // Adds only lines whose own rate differs from 1, because getExpenseFrom sets
-                // IsCuentaNacional true for those. The flag is tested for false, so only lines at
-                // rate 1 are summed.
+                // IsCuentaNacional false for those. The flag is tested for false, so only lines at
+                // a rate other than 1 are summed.
                 var SumatoriaNacional = expenses.Where(e => e.IsCuentaNacional == false).Sum(e => e.Amount);
 
                 // The exchange difference is the converted total minus that sum; with 1850 against
-                // 1800 it is 50. When both are equal the full converted total is kept instead of
-                // zero.
-                expense.Amount = totalInMXN.Equals(SumatoriaNacional) ? totalInMXN??0 : ((totalInMXN??0) - SumatoriaNacional);
+                // 1800 it is 50. When both are equal the difference is zero.
+                expense.Amount = totalInMXN.Equals(SumatoriaNacional) ? 0.0 : ((totalInMXN??0) - SumatoriaNacional);
                 expenses.Add(expense);
             }
             return expenses;
@@ -150,9 +149,9 @@ namespace Controller
             expense.Memo = poliza.Memo;
             // Line amount is in national currency: 500 at rate 18 gives 9000.
             expense.Amount = item.Amount * item.ExchangeRate;
-            // True when the line's rate is not 1. The total in getExpensesFrom sums only the lines
+            // True when the line's rate is 1. The total in getExpensesFrom sums only the lines
             // where this is false.
-            expense.IsCuentaNacional = !(item.ExchangeRate == 1);
+            expense.IsCuentaNacional = item.ExchangeRate == 1;
             return expense;
         }
 
@@ -214,15 +213,16 @@ namespace Controller
                 Rfc = Session.EmpresaSeleccionada.Rfc
             };
             // Checks look up the payee, not a deposit account, and need a selected company. Name
-            // and number are read without a null check, so an unknown payee throws.
+            // and number are left empty when the payee is not found.
             QBAccount account = repository.getAccountBy(cuentaAgrupada);
             poliza.Tipo = "1";
             // Checks are labelled with the deposit document and poliza types.
             poliza.TipoDocumento = "RECORDSDEPOSIT";
             poliza.TipoPoliza = "Ingreso";
+            poliza.TxnId = qbCheck.TxnID;
             poliza.ListId = qbCheck.PayeeRefId;
-            poliza.NombreCuenta = account.Nombre;
-            poliza.NumeroCuenta = account.AccountQB;
+            poliza.NombreCuenta = account?.Nombre ?? "";
+            poliza.NumeroCuenta = account?.AccountQB ?? "";
             poliza.TotalAmount = qbCheck.TotalAmount;
             poliza.ExchangeRate = qbCheck.ExchangeRate;
             poliza.CurrencyRef = qbCheck.CurrencyRef;
@@ -258,9 +258,10 @@ namespace Controller
             poliza.Tipo = "1";
             poliza.TipoDocumento = "RECORDSDEPOSIT";
             poliza.TipoPoliza = "Ingreso";
+            poliza.TxnId = qbBillPaymentCheck.TxnID;
             poliza.ListId = qbBillPaymentCheck.PayeeRefId;
-            poliza.NombreCuenta = account.Nombre;
-            poliza.NumeroCuenta = account.AccountQB;
+            poliza.NombreCuenta = account?.Nombre ?? "";
+            poliza.NumeroCuenta = account?.AccountQB ?? "";
             poliza.TotalAmount = qbBillPaymentCheck.TotalAmount;
             poliza.ExchangeRate = qbBillPaymentCheck.ExchangeRate;
             poliza.CurrencyRef = qbBillPaymentCheck.CurrencyRef;
