@@ -77,14 +77,13 @@ namespace Controller
         }
 
         /// <summary>
-        /// With updateClave, the next number is the stored counter plus one, but only in automatic
-        /// mode; in manual mode it stays 0. Without updateClave the customer's own CLAVE is parsed,
-        /// and text that is not a number also gives 0.
+        /// With updateClave in automatic mode, the next number is the stored counter plus one.
+        /// Otherwise the customer's own CLAVE is parsed, and text that is not a number gives 0.
         /// </summary>
         public int getClave(ClienteErp cliente, bool updateClave)
         {
             int clave = 0;
-            if (updateClave)
+            if (updateClave && this.IsAutomatico)
             {
                 if (this.IsAutomatico)
                 {
@@ -109,8 +108,8 @@ namespace Controller
 
         /// <summary>
         /// Steps run in order and stop at the first failure because of the &amp;&amp; chain:
-        /// counter, CLIB row, then both customer stores. Any failure or exception rolls back all of
-        /// them together.
+        /// counter (only with automatic numbering), CLIB row, then both customer stores. Any failure
+        /// or exception rolls back all of them together.
         /// </summary>
         public bool save(ClienteErp cliente, bool updateClave = true)
         {
@@ -125,7 +124,10 @@ namespace Controller
                 cliente.CLAVE = clave.ToString();
                 ClienteSae clienteSae = ClienteSae.From(cliente);
 
-                success = success && this.tblControlRepository.update(clave);
+                if (this.IsAutomatico)
+                {
+                    success = success && this.tblControlRepository.update(clave);
+                }
                 success = success && this.cliClibRepository.save(cLIE_CLIB);
                 success = success && this.clienteRepository.save(clienteSae);
                 success = success && this.clienteErpRepository.save(cliente);
@@ -174,7 +176,11 @@ namespace Controller
 
                 if(this.IsAutomatico)
                 {
-                    success = success && this.tblControlRepository.update(clave);
+                    // The kept key moves the counter only forward.
+                    if (clave > this.tblControlRepository.getTblControl().Clave)
+                    {
+                        success = success && this.tblControlRepository.update(clave);
+                    }
                     success = success && this.cliClibRepository.save(cLIE_CLIB);
                 }
                 success = success && this.clienteRepository.save(clienteSae);
@@ -241,9 +247,9 @@ namespace Controller
                                 // retried.
                                 if (notExistNombreInRepository(documento, clienteErp.NOMBRESAE))
                                 {
-                                    // save renumbers the customer, so the history entry records
-                                    // the new CLAVE rather than the one read from the file.
-                                    bool success = save(clienteErp);
+                                    // In automatic mode save renumbers the customer, so the history
+                                    // entry records the new CLAVE rather than the one read from the file.
+                                    bool success = save(clienteErp, this.IsAutomatico);
 
                                     if (success)
                                     {
@@ -428,11 +434,11 @@ namespace Controller
         {
             string relativePath = "ErpClientesXmls";
             string prefix = isCreate ? "I" : "U";
-            // The existence check and creation use a relative path, which resolves against the
-            // current directory, while the returned path is built from the base directory.
-            if (!System.IO.Directory.Exists(relativePath))
+            // The existence check, creation and returned path are all built from the base directory.
+            string folder = System.IO.Path.Combine(AppDomain.CurrentDomain.BaseDirectory, relativePath);
+            if (!System.IO.Directory.Exists(folder))
             {
-                System.IO.Directory.CreateDirectory(relativePath);
+                System.IO.Directory.CreateDirectory(folder);
             }
             string path = string.Format("{0}\\{1}\\{2}_{3}.xml", AppDomain.CurrentDomain.BaseDirectory, relativePath, clave.Trim(), prefix);
             // Collapses the double separator that appears when BaseDirectory already ends in a
