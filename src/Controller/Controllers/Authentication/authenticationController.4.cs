@@ -138,14 +138,14 @@ namespace Controller.Controllers.Authentication
                 ru => ru.role_id,
                 r => r.role_id,
                 (ru, r) => new { r.role_name, r.role_id })
+            .OrderByDescending(x => x.role_id == 2)
             .FirstOrDefaultAsync();
 
                 //Check whether a User is Superadmin or not
                 if (rolesByUser != null && rolesByUser.role_id == 2)
                 {
-                    // Only the first joined role row is checked, and the query has no ordering. A
-                    // user with several roles is refused only if role id 2 is the row the database
-                    // returns first.
+                    // Only the first joined role row is checked. The query orders role id 2
+                    // first, so a user holding that role among several is always refused.
                     response.Response = new ResponseInfo { ResponseCode = "403", ResponseMessage = "User is not authorized to log in." };
                     return NotFound(response);
                 }
