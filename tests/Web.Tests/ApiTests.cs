@@ -43,8 +43,9 @@ namespace Web.Tests
             return work(scope.ServiceProvider.GetRequiredService<TruckDbContext>());
         }
 
-        // Registers a new company (W4) and gives back its domain, the contact's e-mail and the mailed password.
-        public async Task<(string Domain, string Email, string Password, JsonElement Answer)> Register()
+        // Registers a new company (W4), on the plan on sale unless another is given, and gives back its domain, the
+        // contact's e-mail and the mailed password.
+        public async Task<(string Domain, string Email, string Password, JsonElement Answer)> Register(int? planId = null)
         {
             var name = "wt" + Guid.NewGuid().ToString("N").Substring(0, 12);
             var email = "contact@" + name + ".test";
@@ -54,7 +55,7 @@ namespace Web.Tests
                 { new StringContent("office@" + name + ".test"), "company_email" }, { new StringContent("5550100"), "company_phone" },
                 { new StringContent("1 Main Road"), "address" }, { new StringContent("Ann"), "contact_person_name" },
                 { new StringContent(email), "contact_person_email" }, { new StringContent("5550101"), "contact_person_phone" },
-                { new StringContent(PlanId.ToString()), "PlanId" }, { new StringContent("1"), "Plan_month" }
+                { new StringContent((planId ?? PlanId).ToString()), "PlanId" }, { new StringContent("1"), "Plan_month" }
             };
             var answer = await Client.PostAsync("/customer_registration", form);
             var body = JsonDocument.Parse(await answer.Content.ReadAsStringAsync()).RootElement;
@@ -107,6 +108,7 @@ namespace Web.Tests
             var (domain, email, password, answer) = await _api.Register();
 
             Assert.Equal("Tenant created successfully.", Message(answer));
+            Assert.False(answer.GetProperty("data").GetProperty("currentCompany").TryGetProperty("password", out _));
             Assert.NotNull(password);
             var (status, connection, planMonths) = _api.InDb(db =>
             {
@@ -117,6 +119,15 @@ namespace Web.Tests
             Assert.Equal(Status.Approved, status);
             Assert.Contains("Server=127.0.0.1", connection);
             Assert.InRange(planMonths, 28, 31);
+        }
+
+        [Fact]
+        public async Task W4_RegisterCompany_RefusesAnUnknownPlanBeforeStoringTheCompany()
+        {
+            var (domain, _, _, answer) = await _api.Register(_api.PlanId + 1000000);
+
+            Assert.Equal("Invalid plan.", Message(answer));
+            Assert.False(_api.InDb(db => db.company.Any(c => c.domain_name == domain + ".mom")));
         }
 
         [Fact]

@@ -75,6 +75,16 @@ namespace Controller.Controllers.Authentication
                 };
                 return BadRequest(response);
             }
+            var plans = await _truckDbContext.pricing_plans.FirstOrDefaultAsync(c => c.plan_id == companyModel.PlanId);
+            if (plans == null)
+            {
+                response.Response = new ResponseInfo
+                {
+                    ResponseCode = "400",
+                    ResponseMessage = "Invalid plan."
+                };
+                return BadRequest(response);
+            }
             string companyImagePath = null;
             if (companyModel.company_image != null && companyModel.company_image.Length > 0)
             {
@@ -91,8 +101,21 @@ namespace Controller.Controllers.Authentication
                     });
                 }
 
+                var imageExtension = Path.GetExtension(companyModel.company_image.FileName).ToLowerInvariant();
+                if (!new[] { ".jpg", ".jpeg", ".png", ".gif", ".bmp", ".webp" }.Contains(imageExtension))
+                {
+                    return BadRequest(new
+                    {
+                        error = new
+                        {
+                            code = "400",
+                            message = "Company image must be a JPG, JPEG, PNG, GIF, BMP or WEBP file."
+                        }
+                    });
+                }
+
                 var directoryPath = Path.Combine(Directory.GetCurrentDirectory(), "wwwroot", "Images");
-                var uniqueFileName = Guid.NewGuid().ToString() + Path.GetExtension(companyModel.company_image.FileName);
+                var uniqueFileName = Guid.NewGuid().ToString() + imageExtension;
                 var fullPath = Path.Combine(directoryPath, uniqueFileName);
 
                 // Ensure the directory exists
@@ -166,7 +189,6 @@ namespace Controller.Controllers.Authentication
                     c.contact_person_name,
                     c.contact_person_email,
                     c.contact_person_phone,
-                    c.password,
                     c.company_image_Path,
                     c.status,
                     c.created_by,
@@ -184,8 +206,6 @@ namespace Controller.Controllers.Authentication
             }
             confirm_Mail(companyModel.company_name, companyModel.company_email, companyModel.contact_person_name, companyModel.contact_person_email, rawPassword, companyModel.domain_name);
    
-            var plans = await _truckDbContext.pricing_plans.FirstOrDefaultAsync(c => c.plan_id == companyModel.PlanId);
-
             await company_plans(_truckDbContext, company.id, companyModel.PlanId, companyModel.Plan_month, plans.drivers, plans.fleet_manager, plans.service_manager, plans.vehicle);
             await CreateSubDatabase(currentCompany.company_name);
             var superAdmin = await _truckDbContext.superadmin.FirstOrDefaultAsync(sa => sa.id == 1);
