@@ -75,9 +75,11 @@ namespace Controller.FaseII
                 compraSae.Observacion.Content = getObservacion(compraSae?.Observacion?.Clave ?? 0);
                 foreach (IDocumentoBaseCompra_Partida partida in compraSae.Partidas)
                 {
-                    // Each line's Observacion must be non-null here, because Content is assigned
-                    // directly even though Clave is read null-safely.
-                    partida.Observacion.Content = getObservacion(partida?.Observacion?.Clave ?? 0);
+                    // Lines without an Observacion are skipped.
+                    if (partida?.Observacion != null)
+                    {
+                        partida.Observacion.Content = getObservacion(partida?.Observacion?.Clave ?? 0);
+                    }
                 }
             }
         }
