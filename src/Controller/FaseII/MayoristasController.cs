@@ -42,9 +42,8 @@ namespace Controller.FaseII
                     }
                     else
                     {
-                        // After one failed insert, && skips every later insert, though updates
-                        // still run.
-                        result = result && this.productosRepository.save(producto);
+                        // Every insert runs; any failed insert makes the import return false.
+                        result = this.productosRepository.save(producto) && result;
                     }
                 }
             }
