@@ -31,8 +31,7 @@ namespace Controller.FaseII
             foreach (var ordenSae in ordenesSae)
             {
                 var separador = new DivisorOrdenCompra();
-                // These per-order results are never added to the list, so callers always get an
-                // empty list back.
+                // Each order's results are added to the list returned to callers.
                 var prueba = new ResultSaveOrdenCompra() { };
                 AltaOrdenCompraSae ordenConIva = null;
                 AltaOrdenCompraSae ordenSinIva = null;
@@ -59,6 +58,7 @@ namespace Controller.FaseII
                         prueba.OrdenSinIva = ordenSinIva;
                     }
                 }
+                result.Add(prueba);
             }
 
             // Runs once after the loop, so all orders are committed or discarded together.
