@@ -81,8 +81,8 @@ namespace Controller.FaseII
                     registrosConsolidados.Add(registroConsolidado);
                 }
 
-                // Writes into SucCM, the same slot used for warehouse 16.
-                this.copiarDatosSucursal(registroConsolidado.SucCM, rSuc);
+                // Writes into SucCB, the slot for warehouse 23.
+                this.copiarDatosSucursal(registroConsolidado.SucCB, rSuc);
             }
 
             procesador.Registros = registrosFM.ToList();
@@ -98,9 +98,8 @@ namespace Controller.FaseII
                     registrosConsolidados.Add(registroConsolidado);
                 }
 
-                // Also writes into SucCM, so a code present in more than one warehouse keeps the
-                // values of the last warehouse processed.
-                this.copiarDatosSucursal(registroConsolidado.SucCM, rSuc);
+                // Writes into SucFM, the slot for warehouse 26.
+                this.copiarDatosSucursal(registroConsolidado.SucFM, rSuc);
             }
 
             return registrosConsolidados;
