@@ -148,17 +148,27 @@ namespace Controller
                 // encoding yields one byte per character, so the byte count matches Length.
                 b[3] = (byte)GroupName.Length;
                 Array.Copy(Encoding.ASCII.GetBytes(GroupName), 0, b, 4, GroupName.Length);
-                stream.Write(b, 0, b.Length);
-
                 int nbread = 0;
                 int total = 0;
-                // A read can return fewer bytes than asked, so reading continues until all 3 reply
-                // bytes are in the buffer.
-                while (total < 3)
+                try
                 {
-                    nbread = await stream.ReadAsync(b, total, 3 - total);
-                    total += nbread;
-                    System.Threading.Thread.Sleep(10);
+                    stream.Write(b, 0, b.Length);
+                    // A read can return fewer bytes than asked, so reading continues until all 3 reply
+                    // bytes are in the buffer.
+                    while (total < 3)
+                    {
+                        nbread = await stream.ReadAsync(b, total, 3 - total);
+                        if (nbread == 0)
+                            throw new System.IO.IOException();
+                        total += nbread;
+                        System.Threading.Thread.Sleep(10);
+                    }
+                }
+                catch
+                {
+                    client.Close();
+                    ConnexionStatus = "Non connecté";
+                    continue;
                 }
                 // The server must answer OK to the registration; otherwise the connection is
                 // closed and a new one is tried.
@@ -179,6 +189,8 @@ namespace Controller
                         while (total < 3)
                         {
                             nbread = await stream.ReadAsync(b, total, 3 - total);
+                            if (nbread == 0)
+                                throw new System.IO.IOException();
                             total += nbread;
                             System.Threading.Thread.Sleep(10);
                         }
@@ -201,6 +213,8 @@ namespace Controller
                         while (total < 4)
                         {
                             nbread = await stream.ReadAsync(b, total, 4 - total);
+                            if (nbread == 0)
+                                throw new System.IO.IOException();
                             total += nbread;
                             System.Threading.Thread.Sleep(10);
                         }
@@ -225,8 +239,17 @@ namespace Controller
                     {
                         // A launch failure is reported as ERR, and the loop then waits for the
                         // next GO on the same connection.
-                        stream.Write(Encoding.ASCII.GetBytes(ControlProtocol.ERR_COMMAND), 0, ControlProtocol.ERR_COMMAND.Length);
                         DisplayMessage(ex.Message);
+                        try
+                        {
+                            stream.Write(Encoding.ASCII.GetBytes(ControlProtocol.ERR_COMMAND), 0, ControlProtocol.ERR_COMMAND.Length);
+                        }
+                        catch
+                        {
+                            client.Close();
+                            ConnexionStatus = "Non connecté";
+                            break;
+                        }
                         continue;
                     }
 
@@ -237,20 +260,31 @@ namespace Controller
                     var waittask = WaitForProcessAsync(process, 2000);
                     if (await waittask)
                     {
-                        stream.Write(Encoding.ASCII.GetBytes(ControlProtocol.ERR_COMMAND), 0, ControlProtocol.ERR_COMMAND.Length);
                         DisplayMessage("Crash de votre application");
+                        try
+                        {
+                            stream.Write(Encoding.ASCII.GetBytes(ControlProtocol.ERR_COMMAND), 0, ControlProtocol.ERR_COMMAND.Length);
+                        }
+                        catch
+                        {
+                            client.Close();
+                            ConnexionStatus = "Non connecté";
+                            break;
+                        }
                         continue;
                     }
                     else
                     {
-                        stream.Write(Encoding.ASCII.GetBytes(ControlProtocol.OK_COMMAND), 0, ControlProtocol.OK_COMMAND.Length);
                         DisplayMessage("Exécution en cours");
                         total = 0;
                         try
                         {
+                            stream.Write(Encoding.ASCII.GetBytes(ControlProtocol.OK_COMMAND), 0, ControlProtocol.OK_COMMAND.Length);
                             while (total < 3)
                             {
                                 nbread = await stream.ReadAsync(b, total, 3 - total);
+                                if (nbread == 0)
+                                    throw new System.IO.IOException();
                                 total += nbread;
                                 System.Threading.Thread.Sleep(10);
                             }
@@ -318,7 +352,15 @@ namespace Controller
                     return;
                 }
                 Process process;
-                process = Process.Start(new ProcessStartInfo(_executable, String.Format("{0} {1} {2}", _parameters, IP, port)));
+                try
+                {
+                    process = Process.Start(new ProcessStartInfo(_executable, String.Format("{0} {1} {2}", _parameters, IP, port)));
+                }
+                catch (Exception ex)
+                {
+                    DisplayMessage(ex.Message);
+                    return;
+                }
                 process.StartInfo.ErrorDialog = true;
                 DisplayMessage(String.Format("Ligne de commande {0} {1} {2} {3}", _executable, _parameters, IP, port));
 
