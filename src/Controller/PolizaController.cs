@@ -32,9 +32,8 @@ namespace Controller
         {
             List<RegistroPoliza> polizas = new List<RegistroPoliza>();
 
-            // If a repository or the adapter throws, the exception is only written to the console.
-            // The caller then receives whatever entries were added before the failure, possibly
-            // none, and cannot tell this apart from a range with no activity.
+            // If a repository or the adapter throws, the exception is written to the console and
+            // rethrown, so the caller never receives a partial list.
             try
             {
                 // Any other TipoPoliza value adds nothing, so the caller gets an empty list rather
@@ -59,6 +58,7 @@ namespace Controller
             catch (Exception e)
             {
                 Console.WriteLine(e);
+                throw;
             }
 
             return polizas;
