@@ -60,12 +60,11 @@ namespace Controller {
         }
 
         /// <summary>
-        /// Returns 0 when updateClave is set but numbering is not automatic, or when the current
-        /// CLAVE is not a number.
+        /// Returns 0 when the current CLAVE is not a number and a new automatic key is not taken.
         /// </summary>
         public int getClave(ProveedorErp proveedor,bool updateClave) {
             int clave = 0;
-            if (updateClave) {  //Actualiza clave de proveedor
+            if (updateClave && IsAutomatico) {  //Actualiza clave de proveedor
                 if (IsAutomatico) {
                     var tblControl = tblControlRepository.getTblControl();
                     // Increments the control counter in memory; it is only written back by
@@ -122,9 +121,12 @@ namespace Controller {
 
                 var provSae = ProveedorErp.From(proveedorErp);
 
-                // The control table and PROV_CLIB are written only with automatic numbering.
+                // The control table and PROV_CLIB are written only with automatic numbering; a kept
+                // key moves the control counter only forward.
                 if (IsAutomatico) {
-                    saveCorrecto = saveCorrecto && tblControlRepository.update(clave);
+                    if (updateClave || clave > tblControlRepository.getTblControl().Clave) {
+                        saveCorrecto = saveCorrecto && tblControlRepository.update(clave);
+                    }
                     saveCorrecto = saveCorrecto && provClibRepository.save(provClib);
                 }
 
@@ -162,7 +164,9 @@ namespace Controller {
 
                 var provSae = ProveedorErp.From(proveedorErp);
 
-                saveCorrecto = saveCorrecto && tblControlRepository.update(clave);
+                if (clave > tblControlRepository.getTblControl().Clave) {
+                    saveCorrecto = saveCorrecto && tblControlRepository.update(clave);
+                }
                 saveCorrecto = saveCorrecto && provClibRepository.save(provClib);
                 saveCorrecto = saveCorrecto && proveedorSaeRepository.save(provSae);
                 saveCorrecto = saveCorrecto && proveedorErpRepository.save(proveedorErp);
@@ -339,10 +343,10 @@ namespace Controller {
         public string getPath(string clave,bool isCreate = true) {
            string  currentFolder  = "ErpProveedoresXmls";
             string suffix = isCreate ? "I": "U";
-            // Relative path, so the folder is created under the current directory, which can
-            // differ from BaseDirectory used below.
-            if (!Directory.Exists(currentFolder)) {
-                Directory.CreateDirectory(currentFolder);
+            // The folder is created under BaseDirectory, the same place used below.
+            string folderPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, currentFolder);
+            if (!Directory.Exists(folderPath)) {
+                Directory.CreateDirectory(folderPath);
             }
             string fileNameXml = string.Format("{0}\\{1}\\{2}_{3}.xml",AppDomain.CurrentDomain.BaseDirectory, currentFolder,clave.Trim(),suffix);
             return fileNameXml;
