@@ -226,8 +226,8 @@ namespace D3Simulator.Controller
                 + "sta: " + Convert.ToInt32(CharacterData.SteadyAim) + "\r\n"
                 + "arc: " + Convert.ToInt32(CharacterData.Archery) + "\r\n"
                 + "shs: " + Convert.ToInt32(CharacterData.FullCri) + "\r\n"
-                + "mis: " + Convert.ToInt32(CharacterData.MainIAS) + "\r\n"
-                + "ois: " + Convert.ToInt32(CharacterData.OffIAS) + "\r\n"
+                + "mis: " + CharacterData.MainIAS + "\r\n"
+                + "ois: " + CharacterData.OffIAS + "\r\n"
                 + "grf: " + Model.Global.GearPath + "\r\n";
                
             sw.Write(data);
