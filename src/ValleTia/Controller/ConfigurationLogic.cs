@@ -2374,7 +2374,7 @@ namespace ValleTia.Controller
 										"-use_drive_module \"drive_module_1\"");
 									// "-use_trafo "trafo_dmX""
 									cfgcontent = cfgcontent.Replace(
-										string.Format("use_trafo \"trafo_dm{0}\"", nDM),
+										string.Format("-use_trafo \"trafo_dm{0}\"", nDM),
 										"-use_trafo \"trafo_dm1\"");
 									// "-use_dc_link "dc_link_dmX""
 									cfgcontent = cfgcontent.Replace(
@@ -2396,7 +2396,7 @@ namespace ValleTia.Controller
 										"-use_drive_module \"drive_module_1\"");
 									// "-use_trafo "trafo_dmX""
 									cfgcontent = cfgcontent.Replace(
-										string.Format("use_trafo \"trafo_dm{0}\"", nDM),
+										string.Format("-use_trafo \"trafo_dm{0}\"", nDM),
 										"-use_trafo \"trafo_dm1\"");
 									// "-use_dc_link "dc_link_dmX""
 									cfgcontent = cfgcontent.Replace(
@@ -3189,12 +3189,12 @@ namespace ValleTia.Controller
 				itemCD.GetRevision(out new_revision);
 				ushort new_build;
 				itemCD.GetBuild(out new_build);
-				// The candidate replaces the kept one when any field, checked from major down to
-				// build, is greater than the kept one.
-				if (new_major > old_major) bPriority = true;
-				if (new_minor > old_minor && !bPriority) bPriority = true;
-				if (new_revision > old_revision && !bPriority) bPriority = true;
-				if (new_build > old_build && !bPriority) bPriority = true;
+				// The candidate replaces the kept one when its version, compared from major down
+				// to build, is greater than the kept one.
+				if (new_major != old_major) bPriority = new_major > old_major;
+				else if (new_minor != old_minor) bPriority = new_minor > old_minor;
+				else if (new_revision != old_revision) bPriority = new_revision > old_revision;
+				else bPriority = new_build > old_build;
 				if (bPriority)
 				{
 					old_major = new_major;
