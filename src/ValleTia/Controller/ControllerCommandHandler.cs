@@ -214,7 +214,8 @@ namespace ValleTia.Controller
 					}
 					break;
 				case "OfflineControllerBrowseSystemFolder":
-					Process.Start(ctrl.SystemPath);
+					if (ctrl != null)
+						Process.Start(ctrl.SystemPath);
 					break;
 				case "ControllerAddExisting":
 					{
