@@ -144,7 +144,7 @@ namespace ValleTia.Controller
             item.SubItems.Add(mode);
             // True places the item in the first group, the station controllers group created in
             // the constructor.
-            item.Group = m_listView.Groups[stationController ? 0 : 1];
+            item.Group = stationController ? m_listView.Groups[0] : null;
             m_listView.Items.Add(item);
         }
         #endregion
