@@ -182,6 +182,13 @@ namespace ValleTia.Controller
 
                     validName = (!Directory.Exists(newControllerDir) && ValidSystemName(basicSystemName));
 
+                    // A suffixed name that is rejected though no folder or file has it stays
+                    // rejected with longer suffixes.
+                    if (!validName && !Directory.Exists(newControllerDir) && !File.Exists(newControllerDir))
+                    {
+                        break;
+                    }
+
                     index++;
                 }
 
@@ -369,19 +376,22 @@ namespace ValleTia.Controller
             {
                 MessageBox.Show(ControllerResource.RW_MISSING, ControllerResource.ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Logger.AddMessage(new LogMessage(ControllerResource.RW_MISSING, LogMessageSeverity.Error));
+                return false;
             }
             catch (SystemNotCreatedException)
             {
                 MessageBox.Show(ControllerResource.NOT_CREATED, ControllerResource.ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Logger.AddMessage(new LogMessage(ControllerResource.NOT_CREATED, LogMessageSeverity.Error));
+                return false;
             }
             catch (SystemAlreadyInUseException ex)
             {
                 MessageBox.Show(ex.Message + ControllerResource.IN_USE_SEL_OTHER, ControllerResource.ERROR, MessageBoxButtons.OK, MessageBoxIcon.Error);
                 Logger.AddMessage(new LogMessage(ex.Message + ControllerResource.IN_USE_SEL_OTHER, LogMessageSeverity.Error));
+                return false;
             }
 
-            // Returns true even when one of the errors below was shown and logged.
+            // Returns true only when none of the errors above was shown and logged.
             return true;
         }
 
