@@ -258,9 +258,9 @@ namespace ValleTia.Controller
 
         private void UpdateValues()
         {
-            // With no tasks there is no frame to show, and the controls keep their previous
-            // values.
-            if (m_irc5ctrl.Tasks.Count == 0)
+            // With no controller or no tasks there is no frame to show, and the controls keep
+            // their previous values.
+            if (m_irc5ctrl == null || m_irc5ctrl.Tasks.Count == 0)
             {
                 return;
             }
