@@ -915,6 +915,7 @@ namespace ValleTia.Controller
                 radioButton1.Checked = true;
             UpdateBaseFrameMovedBy();
             SetBaseFrameCheckBox();
+            Modified = false;
         }
 
         /// <summary>
