@@ -366,7 +366,10 @@ namespace ValleTia.Controller
                     this._stationMechUsed = true;
                 }
 
-                _manipulator.LibraryId = linfo.LibraryId;
+                if (linfo != null)
+                {
+                    _manipulator.LibraryId = linfo.LibraryId;
+                }
                 // The new mechanism is mapped immediately so the controller can supply joint
                 // indices for preview. A mapping failure is only logged, and the selection is
                 // kept.
@@ -666,6 +669,7 @@ namespace ValleTia.Controller
                         if (_origManipulator.mech != null && _origManipulator.mech != mech
                             && stn.GraphicComponents.Contains(_origManipulator.mech))
                         {
+                            stn.GraphicComponents.Remove(_origManipulator.mech);
                             _origManipulator.mech = null;
                         }
                     }
