@@ -549,7 +549,7 @@ namespace ValleTia.Controller
           var or = await _conn.GetRetained().GetCfgType("EIO", "EIO_CROSS");
           // Cross connections are keyed by their resulting signal. The text shows how that signal
           // is produced.
-          Dictionary<string, string> crossConnDict = or != null ? or.Instances.ToDictionary(inst => inst["Res"], inst => ParseCrossConnection(inst)) : null;
+          Dictionary<string, string> crossConnDict = or != null ? or.Instances.ToDictionary(inst => inst["Res"], inst => ParseCrossConnection(inst)) : new Dictionary<string, string>();
 
           foreach (string s in names)
           {
