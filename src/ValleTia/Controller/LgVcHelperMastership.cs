@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 using ValleTia.RapidServices;
 using Interop.LgVCHelper;
@@ -41,6 +42,7 @@ namespace ValleTia.Controller
     {
         private ILgVCHelper _vcHelper;
         private RsIrc5Controller _ctrl;
+        private readonly HashSet<MastershipToken> _helperTokens = new HashSet<MastershipToken>();
 
         public ILgVCHelper VcHelper { get { return _vcHelper; } }
 
@@ -79,7 +81,12 @@ namespace ValleTia.Controller
                 VcHelper.RequestMastership(resource);
             }
             
-            return new MastershipToken(this, resource, granted);
+            MastershipToken token = new MastershipToken(this, resource, granted);
+            if (granted == false)
+            {
+                lock (_helperTokens) _helperTokens.Add(token);
+            }
+            return token;
         }
 
         public override bool CanTakeMastershipAutomatically
@@ -95,9 +102,12 @@ namespace ValleTia.Controller
             if (mastershipToken == null)
                 throw new ArgumentNullException("mastershipToken");
 
-            // Only the token's resource is passed on, so any token naming the resource releases it
-            // through the helper.
-            VcHelper.ReleaseMastership(mastershipToken.Resource);
+            bool requested;
+            lock (_helperTokens) requested = _helperTokens.Remove(mastershipToken);
+
+            // Only tokens whose request went through the helper release the resource there.
+            if (requested)
+                VcHelper.ReleaseMastership(mastershipToken.Resource);
         }
 
         public override void SetStopAtBreakpoints(bool value)
