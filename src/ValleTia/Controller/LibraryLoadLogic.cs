@@ -522,7 +522,7 @@ namespace ValleTia.Controller
 				// against 6.05 matches and 6.0 against 6.2 does not.
 				if (length > 0 && irbmodel != null)
 				{
-					if (irbmodel.IndexOf(li.irbcarried) > -1)
+					if (li.irbcarried != null && irbmodel.IndexOf(li.irbcarried) > -1)
 					{
 						if (Math.Abs(li.tracklength - length) < 0.1)
 						{
@@ -544,7 +544,7 @@ namespace ValleTia.Controller
 					for (int idx = 0; idx < libraries.Count; idx++)
 					{
 						LibInfo li = libraries[idx];
-						if (irbmodel.IndexOf(li.irbcarried) > -1)
+						if (li.irbcarried != null && irbmodel.IndexOf(li.irbcarried) > -1)
 						{
 							if (Math.Abs(li.tracklength - length) < 0.1)
 							{
