@@ -26,9 +26,9 @@ namespace ValleTia.Controller {
                 // The name is read before DeleteAttachments detaches the old mechanism, since
                 // detaching may clear what it reports.
                 string baseFrameMovedBy = mechUnit.GetBaseFrameMovedBy()?.Name;
-                // The result is a lazy iterator, so nothing is detached here; the detaching
-                // happens when AttachObjects enumerates it.
-                var attachedObjs = DeleteAttachments(oldMech);
+                // The result is materialized here, so all detaching is done before the new
+                // mechanism is set up.
+                var attachedObjs = DeleteAttachments(oldMech).ToList();
                 await ApiServices.Controller.ChangeMechanismInMechanicalUnits(ctrl, newMech, manipMechUnits);
                 if (!string.IsNullOrEmpty(baseFrameMovedBy)) {
                     AttachMechanism(ctrl, newMech, baseFrameMovedBy);
