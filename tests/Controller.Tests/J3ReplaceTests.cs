@@ -94,6 +94,17 @@ namespace Controller.Tests
 		}
 
 		[Fact]
+		public void A_robot_that_no_task_programs_is_replaced_through_the_unit_it_drives()
+		{
+			var oldRobot = NewCell(out RsIrc5Controller ctrl, out _);
+			oldRobot.Task = null;
+
+			Replace(ctrl, oldRobot, "IRB2600");
+
+			Assert.Equal("IRB2600", ctrl.MechanicalUnits["ROB_1"].Mechanism.ModelName);
+		}
+
+		[Fact]
 		public void Replacing_the_second_robot_of_a_MultiMove_system_leaves_the_first_as_it_was()
 		{
 			var first = NewCell(out RsIrc5Controller ctrl, out _, (system, c) =>

@@ -151,9 +151,8 @@ namespace ValleTia.Controller {
         }
 
         private static RobMediaVersion GetRobotWareVersion(Mechanism robot) {
-            // Returns null if the robot has no task, the task's parent is not an IRC5 controller,
-            // or no system info is found.
-            if (robot?.Task?.Parent is RsIrc5Controller controller) {
+            // Returns null if the robot has no controller or no system info is found.
+            if (GetController(robot) is RsIrc5Controller controller) {
                 return SystemHelper.GetSystemInfo(controller.SystemPath)?.RobotWareVersion;
             }
 
@@ -164,8 +163,9 @@ namespace ValleTia.Controller {
             return GetController(robot)?.Name ?? string.Empty;
         }
 
-        private static RsIrc5Controller GetController(Mechanism robot) {
-            return robot?.Task?.Parent as RsIrc5Controller;
+        internal static RsIrc5Controller GetController(Mechanism robot) {
+            return robot?.Task?.Parent as RsIrc5Controller
+                ?? Station.ActiveStation?.Irc5Controllers.FirstOrDefault(c => c.MechanicalUnits.Any(m => m.Mechanism == robot));
         }
 
         /// <summary>

@@ -41,9 +41,9 @@ namespace ValleTia.Controller
         /// </summary>
         public RobotReplacer(Mechanism oldRobot, string newRobotlibrary)
         {
-            // The old robot's task must belong to an IRC5 controller. Otherwise _controller is
-            // null and the next line throws.
-            _controller = oldRobot.Task.Parent as RsIrc5Controller;
+            // The controller is the old robot's task's, or for a robot that no task programs, the
+            // one whose mechanical unit it drives.
+            _controller = ReplaceRobotCommands.GetController(oldRobot);
             _robotMechanismReplacer = new RobotMechanismReplacer(_controller, oldRobot, newRobotlibrary);
             _backupDirectory = FileServices.GetTempDirectory();
             _backupMerger = new BackupMerger(_controller.GetControllerConnection(), _backupDirectory);
