@@ -312,7 +312,13 @@ namespace ValleTia.Controller
                 return;
             }
 
-            var newRobot = await LoadMechanism(_selectedRobotVariant.LibraryPath);
+            var variant = _selectedRobotVariant;
+            var newRobot = await LoadMechanism(variant.LibraryPath);
+            // A newer selection has started its own validation, so this result is discarded.
+            if (!ReferenceEquals(variant, _selectedRobotVariant))
+            {
+                return;
+            }
             if (newRobot == null)
             {
                 VariantErrorMessage = string.Format(ControllerResource.CouldNotLoadMechanism, SelectedRobotVariant.DisplayName);
