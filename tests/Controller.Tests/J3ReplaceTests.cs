@@ -164,13 +164,13 @@ namespace Controller.Tests
 			Assert.Equal(ControllerResource.StationNeverSaved, replace.Track().DisabledReason);
 		}
 
-		/// <summary>A robot library: a zip whose PIM.xml describes one robot mechanism (type 2) of the model.</summary>
-		static void WriteRobotLibrary(string file, string model)
+		/// <summary>A robot library: a zip whose PIM.xml describes one robot mechanism (type 2) of the model, or one of another type.</summary>
+		static void WriteRobotLibrary(string file, string model, string type = "2")
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			using (var zip = System.IO.Compression.ZipFile.Open(file, System.IO.Compression.ZipArchiveMode.Create))
 			using (var writer = new StreamWriter(zip.CreateEntry("PIM.xml").Open()))
-				writer.Write("<PIM xmlns=\"urn:pim\"><MechanismDef><MechanismType Value=\"2\"/><ModelName Value=\"" + model + "\"/></MechanismDef></PIM>");
+				writer.Write("<PIM xmlns=\"urn:pim\"><MechanismDef><MechanismType Value=\"" + type + "\"/><ModelName Value=\"" + model + "\"/></MechanismDef></PIM>");
 		}
 
 		[Fact]
@@ -180,6 +180,7 @@ namespace Controller.Tests
 			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRB2600_12_165.rslib"), "IRB2600");
 			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRB4600_40_255.rslib"), "IRB4600");
 			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRB4600_old.rslib"), "IRB4600");
+			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRBP_A250.rslib"), "IRBP_A250", "1");
 			WriteRobotLibrary(Path.Combine(dir, "Paint", "IRB5500.rslib"), "IRB5500");
 			string ns = "urn:host-standin:librarytypes";
 			File.WriteAllText(Path.Combine(dir, "LibraryTypes.xml"),

@@ -108,8 +108,11 @@ namespace ValleTia.Controller
                                 if (libInfo != null && !string.IsNullOrEmpty(libInfo.Caption))
                                 {
                                     var robotVariant = GetRobotVariant(file);
-                                    var robotFamily = new RobotFamily(libInfo.Caption, new List<RobotVariant>{robotVariant});
-                                    robotFamilies.Add(robotFamily);
+                                    if (robotVariant != null)
+                                    {
+                                        var robotFamily = new RobotFamily(libInfo.Caption, new List<RobotVariant>{robotVariant});
+                                        robotFamilies.Add(robotFamily);
+                                    }
                                 }
                             }
                         }
