@@ -967,7 +967,13 @@ namespace ValleTia.Controller
                 var task = _ctrl.Tasks.FirstOrDefault(t => t.Name.Equals(taskName, StringComparison.OrdinalIgnoreCase));
 
                 // In task context mode the station is expected to have a task of the same name; a
-                // missing one gives null here.
+                // missing one is reported and left out of the tree.
+                if (task == null)
+                {
+                    Logger.AddMessage(new LogMessage(String.Format(ControllerResource.TASK_EXISTS, taskName), LogMessageSeverity.Warning));
+                    return;
+                }
+
                 var taskItem = await CreateControllerTaskItem(task);
                 ctrlNode.Children.Add(taskItem);
             }
