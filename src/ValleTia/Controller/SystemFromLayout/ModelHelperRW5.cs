@@ -437,7 +437,7 @@ namespace ValleTia.Controller.SystemFromLayout
                     if (m.MechanismType == ABB.Robotics.RobotStudio.Stations.MechanismType.Robot)
                     {
                         var library = SystemBuildMap.GetRobotLibrary(m);
-                        if (string.IsNullOrEmpty(library.ExternalAxisKey))
+                        if (library == null || string.IsNullOrEmpty(library.ExternalAxisKey))
                             return false;
                     }
                 }
