@@ -176,6 +176,8 @@ namespace ValleTia.Controller.SystemFromLayout.SystemBuilder
         private static async Task<bool> UpdateBaseFrames(RsIrc5Controller irc5ctrl)
         {
             bool bRestartNeeded = false;
+            if (irc5ctrl == null)
+                return bRestartNeeded;
             VcConfigurationData configData = VcManager.GetConfigData(irc5ctrl);
             // OrderBy is stable and false sorts before true, so units not moved by another unit
             // are handled before the units they carry.
@@ -266,8 +268,8 @@ namespace ValleTia.Controller.SystemFromLayout.SystemBuilder
             bool bRestartNeeded = false;
             foreach (var mechUnitCarrier in irc5ctrl.MechanicalUnits)
             {
-                var attachedChildren = mechUnitCarrier.Mechanism.GetAttachedChildren(false);
-                if (attachedChildren.Length == 0)
+                var attachedChildren = mechUnitCarrier.Mechanism?.GetAttachedChildren(false);
+                if (attachedChildren == null || attachedChildren.Length == 0)
                     continue;
                 foreach (RsMechanicalUnit mech in irc5ctrl.MechanicalUnits)
                 {
