@@ -130,6 +130,38 @@ namespace Controller.Tests
 		}
 
 		[Fact]
+		public void Finish_after_going_back_from_the_options_page_builds_the_changed_layout()
+		{
+			var station = StationWithFreeRobot(out Mechanism robot);
+			station.GraphicComponents.Add(NewMechanism(MechanismType.Robot, "IRB1600", "Robot2"));
+			int step = 0;
+
+			// Once the options page is ready: back to the first page, on to the mechanisms, Robot2 left out, Finish.
+			RunWizard(pages =>
+			{
+				Button Find(string text) => pages.Controls.Cast<Control>().SelectMany(c => c.Controls.OfType<Button>()).Single(b => b.Text == text);
+				int page = pages.WizardPages.IndexOf(pages.CurrentPage);
+				if (step == 0 && page == 3 && Find("< Back").Enabled)
+					Find("< Back").PerformClick();
+				else if (step == 1 && page == 0)
+					Find("Next >").PerformClick();
+				else if (step == 2 && page == 1)
+				{
+					pages.CurrentPage.Controls.OfType<ListView>().Single().Items.Cast<ListViewItem>().Single(i => i.Text == "Robot2").Checked = false;
+					Find("Finish").PerformClick();
+				}
+				else
+					return step == 0;
+				step++;
+				return false;
+			});
+
+			var added = station.Irc5Controllers.Skip(1).Single();
+			Assert.Equal(new[] { "T_ROB1" }, added.Tasks.Select(t => t.Name));
+			Assert.Equal(new[] { RobotOption }, SystemInfo.Load(added.SystemPath).Options.Where(o => o.StartsWith("abb.robotics.robotware.robots.")));
+		}
+
+		[Fact]
 		public void Wizard_is_offered_only_while_a_mechanism_with_joints_has_no_controller()
 		{
 			var station = StationWithFreeRobot(out Mechanism robot);

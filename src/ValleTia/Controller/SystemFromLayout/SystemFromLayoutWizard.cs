@@ -294,6 +294,7 @@ namespace ValleTia.Controller.SystemFromLayout {
                 } catch (Exception ex) {
                     ApplicationLogger.LogException(ex);
                 }
+                _virtualSystemBuilder = null;
             }
         }
 
@@ -346,7 +347,7 @@ namespace ValleTia.Controller.SystemFromLayout {
         private void CheckSetDefaultTaskFrame() {
             // Skipped while the model has errors. With no error, a track takes priority over a
             // robot as task frame mechanism.
-            if (!_systemFromLayoutController.Model.ErrorInfo.HasErrors) {
+            if (!_systemFromLayoutController.Model.ErrorInfo.HasErrors && checkBoxMMCoordinated.Checked) {
                 GetMechs(out var robots, out var tracks);
                 var firstMech = tracks.FirstOrDefault() ?? robots.FirstOrDefault(); // Track takes priority
                 _systemFromLayoutController.SetTaskFrameMechanism(firstMech);
@@ -566,7 +567,13 @@ namespace ValleTia.Controller.SystemFromLayout {
                 buttonChangeOptions.Enabled = true;
                 advancedWizard1.CancelButtonEnabled = true;
             } catch (OperationCanceledException) {
-                // Preparation was cancelled, so the user returns to the task page.
+                // Preparation was cancelled, so the user returns to the task page, and Finish
+                // builds a fresh system.
+                _virtualSystemBuilder = null;
+                advancedWizard1.FinishButtonEnabled = finishButtonEnabled;
+                advancedWizard1.BackButtonEnabled = true;
+                buttonChangeOptions.Enabled = true;
+                advancedWizard1.CancelButtonEnabled = true;
                 advancedWizard1.GoToPage(TaskPage);
             } catch (Exception ex) {
                 ApplicationLogger.LogException(ex);
