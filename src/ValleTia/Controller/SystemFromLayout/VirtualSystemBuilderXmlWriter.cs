@@ -263,12 +263,14 @@ namespace ValleTia.Controller.SystemFromLayout
             // Clears the selection before one MultiMove mode is chosen, so that coordinated and
             // independent are never selected together.
             ResetValues(@"descendant::RW/SubGroups/Group[Title='Motion coordination part 1']");
+            ChangeValue(@"descendant::RW/MainGroups/Group[Title='Motion coordination part 1']/GroupItem[LineSelectionDescription='604-2 MultiMove Independent']", @"0");
             ChangeValue(@"descendant::RW/MainGroups/Group[Title='Motion coordination part 1']/GroupItem[LineSelectionDescription='604-1 MultiMove Coordinated']", @"1");
         }
 
         public void AddMultiMoveIndependentOptions()
         {
             ResetValues(@"descendant::RW/SubGroups/Group[Title='Motion coordination part 1']");
+            ChangeValue(@"descendant::RW/MainGroups/Group[Title='Motion coordination part 1']/GroupItem[LineSelectionDescription='604-1 MultiMove Coordinated']", @"0");
             ChangeValue(@"descendant::RW/MainGroups/Group[Title='Motion coordination part 1']/GroupItem[LineSelectionDescription='604-2 MultiMove Independent']", @"1");
         }
 
