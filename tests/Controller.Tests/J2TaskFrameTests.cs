@@ -131,6 +131,23 @@ namespace Controller.Tests
 		}
 
 		[Fact]
+		public void Aligning_the_layout_to_a_conveyor_connection_moves_the_task_frame_and_restarts()
+		{
+			J2.NewStation(out RsIrc5Controller ctrl);
+			var states = new System.Collections.Generic.List<SystemState>();
+			ctrl.SystemStateChanged += (s, e) => states.Add(ctrl.SystemState);
+			var connection = new ABB.Robotics.RobotStudio.Stations.Forms.ConveyorConnection { Irc5Controller = ctrl, MechanicalUnitName = "ROB_1" };
+			connection.Transform.GlobalMatrix = Target;
+
+			var aligned = TaskFrameServices.AlignSystemLayoutToConveyorConnection(connection, true);
+			J2.Pump(() => aligned.IsCompleted && states.Contains(SystemState.Started));
+
+			Assert.True(aligned.Result);
+			Assert.True(ctrl.Tasks[0].Frame.AlmostEquals(Target));
+			Assert.Contains(SystemState.Restarting, states);
+		}
+
+		[Fact]
 		public void Moving_a_controller_robot_warns_that_the_base_frame_changed_unless_it_is_attached()
 		{
 			using (new Hooked())

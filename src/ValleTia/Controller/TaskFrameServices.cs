@@ -288,6 +288,7 @@ namespace ValleTia.Controller
 			// Other conveyor units in the same task are affected by the task frame change.
 			var allConns = new List<ConveyorConnection>(tsk.GetMechanicalUnits().Select(mu => ConveyorHelper.GetConnection(ctrl, mu.Name)).Where(c => c != null && c != cnvConnection));
 			updatedTasks.AddRange(ctrl.SetTaskFrameTransform(tsk, newTFframe));
+			controllerUpdated = updatedTasks.Count > 0;
 
 			foreach (ConveyorConnection conn in allConns.Where(c => !ConveyorConfiguration.IsBaseFrameUpdated(c)))
 			{
@@ -304,8 +305,8 @@ namespace ValleTia.Controller
 				}
 			}
 
-			// Returns true only when secondary conveyor base frames were written; a task frame
-			// change alone does not trigger a restart.
+			// Returns true when the task frame or secondary conveyor base frames were written, and
+			// the controller is then restarted if requested.
 			await ApplyNewBaseFramesAsync(ctrl, updatedTasks);
 
 			Station.UpdateGraphics();
