@@ -236,13 +236,12 @@ namespace ValleTia.Controller
 
 
 		/// <summary>
-		/// Running and NotResponding show the start face and reset the local emergency stop flag.
+		/// NotResponding shows the start face and resets the local emergency stop flag.
 		/// Every other helper state shows the shutdown face.
 		/// </summary>
 		void UpdatePanelButtons()
 		{
-			if(m_VCHelperState == LgVCHelperState.lgVCHelperController_Running ||
-				m_VCHelperState == LgVCHelperState.lgVCHelperController_NotResponding)
+			if(m_VCHelperState == LgVCHelperState.lgVCHelperController_NotResponding)
 			{
 				this.panelOnOff.BackgroundImage = this.imageListOnOffPanel.Images[0];
 				this.btnOnOff.ImageIndex = 0;
@@ -259,7 +258,6 @@ namespace ValleTia.Controller
 			// The mode selector stays enabled only in helper states not listed here.
 			if(	m_VCHelperState == LgVCHelperState.lgVCHelperController_Other ||
 				m_VCHelperState == LgVCHelperState.lgVCHelperController_Starting ||
-				m_VCHelperState == LgVCHelperState.lgVCHelperController_Running ||
 				m_VCHelperState == LgVCHelperState.lgVCHelperController_NotResponding)
 			{
 				this.radioAuto.Enabled = false;
