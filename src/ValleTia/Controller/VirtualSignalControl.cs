@@ -129,7 +129,7 @@ namespace ValleTia.Controller
 				}
 				else if (!this.ShowRemoveButton)
 				{
-					this.InsertControl(this.buttonRemove, 2);
+					this.InsertControl(this.buttonRemove, this.DigitalOnly ? 1 : 2);
 				}
 			}
 		}
