@@ -82,8 +82,17 @@ namespace ValleTia.Controller
                 // Grid text is converted with the invariant culture to the signal's value type. If
                 // it cannot be set, the cached text is announced again so the cell shows the last
                 // known value.
-                object newValue = Convert.ChangeType(value, this.SignalObject.GetValueType(), System.Globalization.CultureInfo.InvariantCulture)
-                    ?? Convert.ChangeType(this.Value, this.SignalObject.GetValueType());
+                object newValue;
+                try
+                {
+                    newValue = Convert.ChangeType(value, this.SignalObject.GetValueType(), System.Globalization.CultureInfo.InvariantCulture)
+                        ?? Convert.ChangeType(this.Value, this.SignalObject.GetValueType());
+                }
+                catch (Exception ex) when (ex is FormatException || ex is InvalidCastException || ex is OverflowException)
+                {
+                    newValue = null;
+                }
+
                 if (newValue == null || !this.SignalObject.TrySetValue(newValue).Success)
                 {
                     this.SetValueInternal(this._value, true);
