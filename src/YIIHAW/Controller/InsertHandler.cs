@@ -197,9 +197,9 @@ namespace YIIHAW.Controller
         {
             List<String> insertedNamespaces = new List<string>();
             Boolean match = false;
-            // The target type list is walked directly here, and InsertType adds to that same list
+            // A copy of the target type list is walked here, because InsertType adds to that list
             // inside the loop.
-            foreach (TypeDefinition typeDef in _targetAssembly.MainModule.Types)
+            foreach (TypeDefinition typeDef in new System.Collections.ArrayList(_targetAssembly.MainModule.Types))
             {
                 // Types in the global namespace are skipped, so a namespace target never selects
                 // them.
@@ -268,7 +268,7 @@ namespace YIIHAW.Controller
             // Anything not marked Public, including the nested kinds, becomes NestedAssembly, so a
             // nested copy is never more visible than public, and a non-public source never becomes
             // public.
-            if ((typeAttributes & TypeAttributes.Public) == TypeAttributes.Public)
+            if ((typeAttributes & TypeAttributes.VisibilityMask) == TypeAttributes.Public)
                 return ((typeAttributes & ~TypeAttributes.VisibilityMask) | TypeAttributes.NestedPublic);
             else
                 return ((typeAttributes & ~TypeAttributes.VisibilityMask) | TypeAttributes.NestedAssembly);
