@@ -133,6 +133,10 @@ namespace wellavio.UI{
 		private void OnColumnChanged(object sender, System.Data.DataColumnChangeEventArgs e)
 		{
 			try{ 
+				if(myCurrencyManager!=null && myCurrencyManager.Count>0){
+					DataRowView cur = myCurrencyManager.Current as DataRowView;
+					if(cur==null || cur.Row!=e.Row) return;
+				}
 				// Text follows the value being proposed for this column, before the change is
 				// accepted.
 				if(column.Equals(e.Column.ColumnName) )  vc.Text=e.ProposedValue.ToString();
@@ -145,6 +149,10 @@ namespace wellavio.UI{
 		//修改行事件，后添加的代码
 		private void OnRowChanged(object sender, System.Data.DataRowChangeEventArgs e){
 			try{
+			if(myCurrencyManager!=null && myCurrencyManager.Count>0){
+				DataRowView cur = myCurrencyManager.Current as DataRowView;
+				if(cur==null || cur.Row!=e.Row) return;
+			}
 			vc.Text = e.Row[column].ToString();
 			}catch(Exception ex){
 				wellavio.Util.MessageBox.Show("Binding.OnRowChanged :"+ex.Message);  
