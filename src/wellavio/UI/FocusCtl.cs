@@ -49,19 +49,20 @@ namespace wellavio.UI
 		//移动聚焦索引
 		public delegate void NewRow();
 		/// <summary>
-		/// Reads the row at the binding position of vc's DataView table; any failure is swallowed.
+		/// Writes each registered control bound to vc's DataView into its current row; any failure
+		/// is swallowed.
 		/// </summary>
 		private void AcceptChanges(Control vc){
 			BindingManagerBase cm=vc.BindingContext[vc.DataBindings[0].DataSource];
-			int index = cm.Position;
  			try{ 
-				DataRow dr = ((DataView) vc.DataBindings[0].DataSource).Table.Rows[index];
+				DataRow dr = ((DataRowView) cm.Current).Row;
 				for(int i=0;i<arrControls.Count;i++){
 					Control c = (Control)arrControls[i];
 					if(c is TextBox || c is Label){
-						System.Windows.Forms.Binding bd = vc.DataBindings["Text"];
+						System.Windows.Forms.Binding bd = c.DataBindings["Text"];
+						if(bd==null || bd.DataSource!=vc.DataBindings[0].DataSource) continue;
 						String column=bd.BindingMemberInfo.BindingField;
-						dr[column]= vc.Text;
+						dr[column]= c.Text;
 					}
 				}
 			}catch{
