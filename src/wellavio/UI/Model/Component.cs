@@ -15,13 +15,13 @@ namespace wellavio.UI.Model
 		private Control vMainPanel;
 		private Control vSubPanel;
 		public string title;
-		private List[] _Lists;
+		private List[] _Lists = new List[0];
 		private FocusCtl vFocusCtl;
 		private Hashtable subComponent = new Hashtable();
 
 		/// <summary>
 		/// Create must run before the menu is read, because Lists depends on the panels it builds.
-		/// A form that is not an IForm leaves _Lists and _form null.
+		/// A form that is not an IForm leaves _Lists empty and _form null.
 		/// </summary>
 		public Component(Control vItSelf,string vTitle,System.Windows.Forms.Form vform){
 			vFocusCtl = new FocusCtl(vItSelf);
@@ -79,7 +79,7 @@ namespace wellavio.UI.Model
 		public void Run(List[] vLists){
 			Component[] subs = getSubComponents();
 			foreach(Component vc in subs) vc.Run(vLists);
-			_form.Run(this,vLists);
+			if(_form!=null) _form.Run(this,vLists);
 		}
 
 		public void Run(string vTitle){
