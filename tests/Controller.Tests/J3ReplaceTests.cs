@@ -94,6 +94,17 @@ namespace Controller.Tests
 		}
 
 		[Fact]
+		public void A_robot_that_no_task_programs_is_replaced_through_the_unit_it_drives()
+		{
+			var oldRobot = NewCell(out RsIrc5Controller ctrl, out _);
+			oldRobot.Task = null;
+
+			Replace(ctrl, oldRobot, "IRB2600");
+
+			Assert.Equal("IRB2600", ctrl.MechanicalUnits["ROB_1"].Mechanism.ModelName);
+		}
+
+		[Fact]
 		public void Replacing_the_second_robot_of_a_MultiMove_system_leaves_the_first_as_it_was()
 		{
 			var first = NewCell(out RsIrc5Controller ctrl, out _, (system, c) =>
@@ -153,13 +164,13 @@ namespace Controller.Tests
 			Assert.Equal(ControllerResource.StationNeverSaved, replace.Track().DisabledReason);
 		}
 
-		/// <summary>A robot library: a zip whose PIM.xml describes one robot mechanism (type 2) of the model.</summary>
-		static void WriteRobotLibrary(string file, string model)
+		/// <summary>A robot library: a zip whose PIM.xml describes one robot mechanism (type 2) of the model, or one of another type.</summary>
+		static void WriteRobotLibrary(string file, string model, string type = "2")
 		{
 			Directory.CreateDirectory(Path.GetDirectoryName(file));
 			using (var zip = System.IO.Compression.ZipFile.Open(file, System.IO.Compression.ZipArchiveMode.Create))
 			using (var writer = new StreamWriter(zip.CreateEntry("PIM.xml").Open()))
-				writer.Write("<PIM xmlns=\"urn:pim\"><MechanismDef><MechanismType Value=\"2\"/><ModelName Value=\"" + model + "\"/></MechanismDef></PIM>");
+				writer.Write("<PIM xmlns=\"urn:pim\"><MechanismDef><MechanismType Value=\"" + type + "\"/><ModelName Value=\"" + model + "\"/></MechanismDef></PIM>");
 		}
 
 		[Fact]
@@ -169,6 +180,7 @@ namespace Controller.Tests
 			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRB2600_12_165.rslib"), "IRB2600");
 			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRB4600_40_255.rslib"), "IRB4600");
 			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRB4600_old.rslib"), "IRB4600");
+			WriteRobotLibrary(Path.Combine(dir, "Arms", "IRBP_A250.rslib"), "IRBP_A250", "1");
 			WriteRobotLibrary(Path.Combine(dir, "Paint", "IRB5500.rslib"), "IRB5500");
 			string ns = "urn:host-standin:librarytypes";
 			File.WriteAllText(Path.Combine(dir, "LibraryTypes.xml"),
