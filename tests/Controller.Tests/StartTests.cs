@@ -8,7 +8,7 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>The plug-in's start (entry, licence refusal) and the controller status bar (P16, P19).</summary>
+	/// <summary>The plug-in's start (entry, licence refusal) and the controller status bar.</summary>
 	public class StartTests
 	{
 		[Fact]

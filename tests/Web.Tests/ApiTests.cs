@@ -43,7 +43,7 @@ namespace Web.Tests
             return work(scope.ServiceProvider.GetRequiredService<TruckDbContext>());
         }
 
-        // Registers a new company (W4), on the plan on sale unless another is given, and gives back its domain, the
+        // Registers a new company, on the plan on sale unless another is given, and gives back its domain, the
         // contact's e-mail and the mailed password.
         public async Task<(string Domain, string Email, string Password, JsonElement Answer)> Register(int? planId = null)
         {
@@ -103,7 +103,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public async Task W4_RegisterCompany_StoresCompanyAndPlanAndMailsPassword()
+        public async Task RegisterCompany_StoresCompanyAndPlanAndMailsPassword()
         {
             var (domain, email, password, answer) = await _api.Register();
 
@@ -122,7 +122,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public async Task W4_RegisterCompany_RefusesAnUnknownPlanBeforeStoringTheCompany()
+        public async Task RegisterCompany_RefusesAnUnknownPlanBeforeStoringTheCompany()
         {
             var (domain, _, _, answer) = await _api.Register(_api.PlanId + 1000000);
 
@@ -131,7 +131,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public async Task W3_Login_ReturnsTokenUserCompanyAndPlan_AndRefusesWrongPassword()
+        public async Task Login_ReturnsTokenUserCompanyAndPlan_AndRefusesWrongPassword()
         {
             var (domain, email, password, _) = await _api.Register();
 
@@ -149,7 +149,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public async Task W3_Login_RefusesDeletedCompany()
+        public async Task Login_RefusesDeletedCompany()
         {
             var (domain, email, password, _) = await _api.Register();
             _api.InDb(db => db.company.Where(c => c.domain_name == domain + ".mom").ExecuteUpdate(s => s.SetProperty(c => c.status, Status.Delete)));
@@ -161,7 +161,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public async Task W2_UpdateTermCondition_SetsTheFleetManagersFlag()
+        public async Task UpdateTermCondition_SetsTheFleetManagersFlag()
         {
             var (domain, email, password, _) = await _api.Register();
             var user = (await Json(await _api.Login(domain, email, password))).GetProperty("data").GetProperty("user");
@@ -176,7 +176,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public async Task W1_ResetPassword_ReplacesThePassword()
+        public async Task ResetPassword_ReplacesThePassword()
         {
             var (domain, email, password, _) = await _api.Register();
 
@@ -189,7 +189,7 @@ namespace Web.Tests
         }
 
         [Fact]
-        public async Task W1_ResetPassword_RefusesBadPatternSamePasswordAndUnknownEmail()
+        public async Task ResetPassword_RefusesBadPatternSamePasswordAndUnknownEmail()
         {
             var (domain, email, password, _) = await _api.Register();
             async Task<string> Reset(string mail, string old, string fresh)

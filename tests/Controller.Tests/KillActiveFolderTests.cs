@@ -8,9 +8,9 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P6: kill the virtual controllers, include a controller in simulation, open the system folder
+	/// <summary>Kill the virtual controllers, include a controller in simulation, open the system folder
 	/// (ControllerKill, ControllerActive, OfflineControllerBrowseSystemFolder; registered behind the licence).</summary>
-	public class J2KillActiveFolderTests
+	public class KillActiveFolderTests
 	{
 		static bool Run(string id)
 		{
@@ -18,7 +18,7 @@ namespace Controller.Tests
 			if (!button.UpdateUI().Enabled)
 				return false;
 			var done = button.Execute();
-			J2.Pump(() => done.IsCompleted);
+			ControllerStations.Pump(() => done.IsCompleted);
 			done.GetAwaiter().GetResult();
 			return true;
 		}
@@ -26,7 +26,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Active_command_includes_the_selected_controller_in_simulation_and_takes_it_out_again()
 		{
-			J2.NewStation(out RsIrc5Controller ctrl);
+			ControllerStations.NewStation(out RsIrc5Controller ctrl);
 			var simulated = Simulator.ActiveConfiguration.SimulatedObjects;
 			simulated.Remove(ctrl);
 			Selection.SelectedObjects.Clear();

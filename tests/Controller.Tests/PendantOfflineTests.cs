@@ -14,9 +14,9 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P18: the virtual teach pendant (VirtualFP behind StationVCManager's StartVFP/CloseVFP/CloseAllVFPs),
+	/// <summary>The virtual teach pendant (VirtualFP behind StationVCManager's StartVFP/CloseVFP/CloseAllVFPs),
 	/// the offline RAPID profiler and the go-offline support the entry hands on to the host.</summary>
-	public class J4PendantOfflineTests : IDisposable
+	public class PendantOfflineTests : IDisposable
 	{
 		static readonly string PendantLog = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Virtual FlexPendant.log");
 
@@ -84,7 +84,7 @@ namespace Controller.Tests
 		{
 			// Nothing in the plug-in calls RAPIDProfilerOffLine (an internal class): its logic alone is tested.
 			Host.NewStation(out RsIrc5Controller c);
-			var vc = J4.StartVc(c);
+			var vc = WindowSteps.StartVc(c);
 			string log = c.SystemPath + "\\HOME\\spy.log";
 			// The spy needs RobotWare 5.14 or later; the station's system is a 7.10.
 			Assert.True(RAPIDProfilerOffLine.RapidSpyActivationAvailable(c));

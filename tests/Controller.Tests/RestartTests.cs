@@ -12,9 +12,9 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P5: restart and shut down a station controller through the host's restart command
+	/// <summary>Restart and shut down a station controller through the host's restart command
 	/// (RestartHandler_* of ControllerCommandHandler, hooked by the protected InitializeFree).</summary>
-	public class J2RestartTests
+	public class RestartTests
 	{
 		/// <summary>Hooks the plug-in's restart handlers into the host as the protected InitializeFree would.</summary>
 		static void HookRestartHandlers()
@@ -32,7 +32,7 @@ namespace Controller.Tests
 		public void Restart_restarts_and_shutdown_stops_the_station_controller()
 		{
 			HookRestartHandlers();
-			J2.NewStation(out RsIrc5Controller ctrl);
+			ControllerStations.NewStation(out RsIrc5Controller ctrl);
 			var states = new System.Collections.Generic.List<SystemState>();
 			ctrl.SystemStateChanged += (s, e) => states.Add(ctrl.SystemState);
 			VfpLauncher.OpenSystems.Add(ctrl.SystemId);
@@ -53,7 +53,7 @@ namespace Controller.Tests
 		public void Restart_is_refused_for_an_unknown_system_and_without_the_system_folder_but_shutdown_is_not()
 		{
 			HookRestartHandlers();
-			J2.NewStation(out RsIrc5Controller ctrl);
+			ControllerStations.NewStation(out RsIrc5Controller ctrl);
 
 			Assert.False(RestartHandler.RestartAsync(new ControllerObjectReference(Guid.NewGuid().ToString(), ControllerObjectType.Controller, "Other"), RobRestartMode.WarmStart).Result);
 

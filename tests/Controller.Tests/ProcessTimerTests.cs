@@ -10,8 +10,8 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P13: the process timer commands and the clock the entry puts into the command bar.</summary>
-	public class J4ProcessTimerTests : IDisposable
+	/// <summary>The process timer commands and the clock the entry puts into the command bar.</summary>
+	public class ProcessTimerTests : IDisposable
 	{
 		static Control Clock => ((CommandBarCustomControl)UIEnvironment.CommandBarControls["ProcessTimerReference"]).Control;
 
@@ -34,10 +34,10 @@ namespace Controller.Tests
 		public void Start_stop_counts_the_running_controllers_time_and_reset_clears_it()
 		{
 			Host.NewStation(out RsIrc5Controller c);
-			J4.StartVc(c);
+			WindowSteps.StartVc(c);
 			Simulator.ActiveConfiguration.SimulatedObjects.Add(c);
 
-			J4.Run("ProcessTimerStartStop");
+			WindowSteps.Run("ProcessTimerStartStop");
 			Assert.True(Simulator.ProcessTimerEnabled);
 			Assert.True(CommandBarButton.FromID("ProcessTimerStartStop").UpdateUI().Checked);
 			Simulator.Start();
@@ -46,7 +46,7 @@ namespace Controller.Tests
 			double counted = Seconds();
 			Assert.InRange(counted, 0.2, 5);
 
-			J4.Run("ProcessTimerReset");
+			WindowSteps.Run("ProcessTimerReset");
 			Assert.Equal(0, Seconds());
 		}
 
@@ -54,16 +54,16 @@ namespace Controller.Tests
 		public void Only_time_run_while_the_timer_is_enabled_counts()
 		{
 			Host.NewStation(out RsIrc5Controller c);
-			J4.StartVc(c);
+			WindowSteps.StartVc(c);
 			Simulator.ActiveConfiguration.SimulatedObjects.Add(c);
 			Simulator.Start();
 			Thread.Sleep(1000);
 			Assert.Equal(0, Seconds());
 
-			J4.Run("ProcessTimerStartStop");
+			WindowSteps.Run("ProcessTimerStartStop");
 			Assert.InRange(Seconds(), 0, 0.1);
 			Thread.Sleep(300);
-			J4.Run("ProcessTimerStartStop");
+			WindowSteps.Run("ProcessTimerStartStop");
 			double counted = Seconds();
 			Assert.InRange(counted, 0.2, 1.0);
 			Thread.Sleep(300);
@@ -76,11 +76,11 @@ namespace Controller.Tests
 			var station = Host.NewStation(out RsIrc5Controller first);
 			var second = ControllerHelper.CreateController(station, first.SystemPath + "b");
 			System.IO.Directory.CreateDirectory(second.SystemPath);
-			var firstVc = J4.StartVc(first);
-			var secondVc = J4.StartVc(second);
+			var firstVc = WindowSteps.StartVc(first);
+			var secondVc = WindowSteps.StartVc(second);
 			Simulator.ActiveConfiguration.SimulatedObjects.Add(first);
 			Simulator.ActiveConfiguration.SimulatedObjects.Add(second);
-			J4.Run("ProcessTimerStartStop");
+			WindowSteps.Run("ProcessTimerStartStop");
 			Simulator.Start();
 			Thread.Sleep(300);
 
@@ -95,9 +95,9 @@ namespace Controller.Tests
 		public void A_new_project_starts_from_zero_and_no_longer_follows_the_old_controllers()
 		{
 			Host.NewStation(out RsIrc5Controller old);
-			J4.StartVc(old);
+			WindowSteps.StartVc(old);
 			Simulator.ActiveConfiguration.SimulatedObjects.Add(old);
-			J4.Run("ProcessTimerStartStop");
+			WindowSteps.Run("ProcessTimerStartStop");
 			Simulator.Start();
 			Thread.Sleep(300);
 			Assert.NotEqual(0, Seconds());

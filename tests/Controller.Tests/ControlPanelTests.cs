@@ -11,8 +11,8 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P14: the virtual control panel (command ControllerControlPanel, window VCPanelWindow, panels VCPanel and VCPanelSmall).</summary>
-	public class J4ControlPanelTests : IDisposable
+	/// <summary>The virtual control panel (command ControllerControlPanel, window VCPanelWindow, panels VCPanel and VCPanelSmall).</summary>
+	public class ControlPanelTests : IDisposable
 	{
 		static VCPanelWindow PanelWindow => UIEnvironment.Windows.OfType<VCPanelWindow>().SingleOrDefault();
 
@@ -28,18 +28,18 @@ namespace Controller.Tests
 		public void Command_opens_the_small_panel_on_the_controller_and_its_button_resets_an_emergency_stop()
 		{
 			Host.NewStation(out RsIrc5Controller c);
-			var vc = J4.StartVc(c);
-			J4.Subscribe(c);
+			var vc = WindowSteps.StartVc(c);
+			WindowSteps.Subscribe(c);
 
-			J4.Run("ControllerControlPanel");
+			WindowSteps.Run("ControllerControlPanel");
 			var window = PanelWindow;
 			Assert.Equal(ControllerResource.CONTROL_PANEL_CAPTION, window.Caption);
 			var panel = Assert.IsType<VCPanelSmall>(window.Control);
 			Assert.Same(c, panel.Controller);
-			using (J4.Show(window))
+			using (WindowSteps.Show(window))
 			{
 				vc.SetEmergencyStop(1);
-				var button = J4.Field<Button>(panel, "m_buttonMultiUse");
+				var button = WindowSteps.Field<Button>(panel, "m_buttonMultiUse");
 				Assert.Equal(ControllerResource.EmergencyStopReset, button.Text);
 				button.PerformClick();
 				Assert.Equal(LgVCState.lgVCState_MotorsOff, vc.GetControllerState());
@@ -50,18 +50,18 @@ namespace Controller.Tests
 		public void Mode_command_swaps_the_layout_keeps_the_controller_and_later_windows_open_in_it()
 		{
 			Host.NewStation(out RsIrc5Controller c);
-			J4.StartVc(c);
-			J4.Run("ControllerControlPanel");
-			J4.Run("ControllerControlPanel");
+			WindowSteps.StartVc(c);
+			WindowSteps.Run("ControllerControlPanel");
+			WindowSteps.Run("ControllerControlPanel");
 			var window = PanelWindow;
 
-			J4.Run("ControllerControlPanelMode");
+			WindowSteps.Run("ControllerControlPanelMode");
 			Assert.Equal(ControllerResource.CONTROL_PANEL_CAPTION_SHORT, window.Caption);
 			Assert.Same(c, Assert.IsType<VCPanel>(window.Control).Controller);
 			Assert.Equal(true, Options.GetValue("RobotStudio", "Controller.VIRCPanel"));
 
 			window.Close();
-			J4.Run("ControllerControlPanel");
+			WindowSteps.Run("ControllerControlPanel");
 			Assert.IsType<VCPanel>(PanelWindow.Control);
 		}
 
@@ -69,20 +69,20 @@ namespace Controller.Tests
 		public void Large_panel_buttons_stop_start_and_emergency_stop_the_controller()
 		{
 			Host.NewStation(out RsIrc5Controller c);
-			var vc = J4.StartVc(c);
-			J4.Subscribe(c);
+			var vc = WindowSteps.StartVc(c);
+			WindowSteps.Subscribe(c);
 			Options.SetValue("RobotStudio", "Controller.VIRCPanel", true);
-			J4.Run("ControllerControlPanel");
+			WindowSteps.Run("ControllerControlPanel");
 			var panel = Assert.IsType<VCPanel>(PanelWindow.Control);
-			using (J4.Show(PanelWindow))
+			using (WindowSteps.Show(PanelWindow))
 			{
-				J4.Field<Button>(panel, "btnEStop").PerformClick();
+				WindowSteps.Field<Button>(panel, "btnEStop").PerformClick();
 				Assert.Equal(LgVCState.lgVCState_EStop, vc.GetControllerState());
 				// In an emergency stop the motors button only releases it.
-				J4.Field<Button>(panel, "btnMotors").PerformClick();
+				WindowSteps.Field<Button>(panel, "btnMotors").PerformClick();
 				Assert.Equal(LgVCState.lgVCState_MotorsOff, vc.GetControllerState());
 
-				var onOff = J4.Field<Button>(panel, "btnOnOff");
+				var onOff = WindowSteps.Field<Button>(panel, "btnOnOff");
 				onOff.PerformClick();
 				Assert.Equal(SystemState.Stopped, c.SystemState);
 				onOff.PerformClick();
@@ -96,27 +96,27 @@ namespace Controller.Tests
 			var station = Host.NewStation(out RsIrc5Controller first);
 			var second = ControllerHelper.CreateController(station, first.SystemPath + "b");
 			System.IO.Directory.CreateDirectory(second.SystemPath);
-			var firstVc = J4.StartVc(first);
-			var secondVc = J4.StartVc(second);
-			J4.Subscribe(first);
-			J4.Subscribe(second);
+			var firstVc = WindowSteps.StartVc(first);
+			var secondVc = WindowSteps.StartVc(second);
+			WindowSteps.Subscribe(first);
+			WindowSteps.Subscribe(second);
 			Selection.SelectedObjects.Add(second);
 			Options.SetValue("RobotStudio", "Controller.VIRCPanel", true);
 
-			J4.Run("ControllerControlPanel");
+			WindowSteps.Run("ControllerControlPanel");
 			var panel = Assert.IsType<VCPanel>(PanelWindow.Control);
 			Assert.Same(second, panel.Controller);
-			using (J4.Show(PanelWindow))
+			using (WindowSteps.Show(PanelWindow))
 			{
 				// The other controller's emergency stop must not reach this panel: its motors
 				// button still switches the motors on instead of releasing a stop.
 				firstVc.SetEmergencyStop(1);
-				J4.Field<Button>(panel, "btnMotors").PerformClick();
+				WindowSteps.Field<Button>(panel, "btnMotors").PerformClick();
 				Assert.Equal(LgVCState.lgVCState_Running, secondVc.GetControllerState());
 
 				StationVCManager.RemoveControllerFromStation(second);
 				Assert.Null(panel.Controller);
-				Assert.False(J4.Field<Panel>(panel, "panelPanel").Enabled);
+				Assert.False(WindowSteps.Field<Panel>(panel, "panelPanel").Enabled);
 			}
 		}
 	}

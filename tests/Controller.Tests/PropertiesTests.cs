@@ -14,9 +14,9 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P9: mechanical-unit and system properties (the MechanicalUnitProperties command's dialog and its pages:
+	/// <summary>Mechanical-unit and system properties (the MechanicalUnitProperties command's dialog and its pages:
 	/// SystemProperties, EditMechanismModel, EditMechanicalUnit, EditCalibrationPosition, EditMechUnitMapping).</summary>
-	public class J3PropsTests
+	public class PropertiesTests
 	{
 		/// <summary>Runs the command with the controller selected; once the dialog shows its pages, use works in it
 		/// (from the message loop, as a user would) and must close it.</summary>
@@ -32,15 +32,15 @@ namespace Controller.Tests
 			GC.Collect();
 			GC.WaitForPendingFinalizers();
 			bool used = false;
-			using (J3.Answer<MechanicalUnitPropertiesDialog>(dlg =>
+			using (RobotStations.Answer<MechanicalUnitPropertiesDialog>(dlg =>
 			{
 				// The pages are built once the dialog shows; it selects the system page when they are there.
 				var tree = dlg.Controls.OfType<TreeView>().Single();
-				J3.Pump(() => tree.SelectedNode != null);
+				RobotStations.Pump(() => tree.SelectedNode != null);
 				used = true;
 				use(dlg, tree);
 			}))
-				J3.Run(cmd.Execute());
+				RobotStations.Run(cmd.Execute());
 			Assert.True(used);
 		}
 
@@ -59,13 +59,13 @@ namespace Controller.Tests
 				if (!putOff)
 					e.Cancel = putOff = true;
 			};
-			J3.Click(dlg, "buttonOk");
+			RobotStations.Click(dlg, "buttonOk");
 		}
 
 		[Fact]
 		public void Properties_command_lists_the_pages_and_OK_writes_a_changed_base_frame_then_restarts()
 		{
-			J3.NewStation(out RsIrc5Controller ctrl);
+			RobotStations.NewStation(out RsIrc5Controller ctrl);
 			var states = new List<SystemState>();
 			ctrl.SystemStateChanged += (s, e) => states.Add(ctrl.SystemState);
 			HostDialogs.Answers.Enqueue(DialogResult.Yes);
@@ -75,7 +75,7 @@ namespace Controller.Tests
 			{
 				pages = Flatten(tree.Nodes).Skip(1).Select(n => n.Text).ToArray();
 				var unit = (EditMechanicalUnit)Node(tree, "ROB_1").Tag;
-				J3.All(unit).OfType<PositionControl>().First().Value = new Vector3(0.5, 0, 0);
+				RobotStations.All(unit).OfType<PositionControl>().First().Value = new Vector3(0.5, 0, 0);
 				ClickOk(dlg);
 			});
 
@@ -89,12 +89,12 @@ namespace Controller.Tests
 		[Fact]
 		public void A_joint_mapping_changed_on_the_mechanism_page_is_written_to_the_unit_on_OK()
 		{
-			J3.NewStation(out RsIrc5Controller ctrl);
+			RobotStations.NewStation(out RsIrc5Controller ctrl);
 			string[] offered = null;
 
-			using (J3.Answer<EditMechUnitMapping>(mapping =>
+			using (RobotStations.Answer<EditMechUnitMapping>(mapping =>
 			{
-				var joints = J3.All(mapping).OfType<ComboBox>().ToList();
+				var joints = RobotStations.All(mapping).OfType<ComboBox>().ToList();
 				offered = joints[0].Items.Cast<string>().ToArray();
 				// The unit's first two joints change places on the mechanism.
 				joints[0].SelectedIndex = 1;
@@ -104,7 +104,7 @@ namespace Controller.Tests
 				RunCommand(ctrl, (dlg, tree) =>
 				{
 					tree.SelectedNode = Node(tree, "IRB1600");
-					J3.Click((Control)tree.SelectedNode.Tag, "buttonChangeMapping");
+					RobotStations.Click((Control)tree.SelectedNode.Tag, "buttonChangeMapping");
 					ClickOk(dlg);
 				});
 
@@ -116,23 +116,23 @@ namespace Controller.Tests
 		[Fact]
 		public void Calibration_moves_the_robot_home_while_open_and_sets_the_first_joints_calibration_frame()
 		{
-			var station = J3.NewStation(out RsIrc5Controller ctrl);
+			var station = RobotStations.NewStation(out RsIrc5Controller ctrl);
 			var robot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 			var pose = new[] { 0.1, 0.2, 0.3, 0.4, 0.5, 0.6 };
 			robot.SetJointValues(pose, false);
 			double[] whileOpen = null;
 
-			using (J3.Answer<EditCalibrationPosition>(calibration =>
+			using (RobotStations.Answer<EditCalibrationPosition>(calibration =>
 			{
 				whileOpen = robot.GetJointValues();
-				J3.All(calibration).OfType<PositionControl>().Single().Value = new Vector3(0, 0, 0.25);
-				J3.Click(calibration, "buttonApply");
+				RobotStations.All(calibration).OfType<PositionControl>().Single().Value = new Vector3(0, 0, 0.25);
+				RobotStations.Click(calibration, "buttonApply");
 			}))
 				RunCommand(ctrl, (dlg, tree) =>
 				{
 					tree.SelectedNode = Node(tree, "ROB_1");
-					J3.Click((Control)tree.SelectedNode.Tag, "buttonCalibrate");
-					J3.Click(dlg, "buttonCancel");
+					RobotStations.Click((Control)tree.SelectedNode.Tag, "buttonCalibrate");
+					RobotStations.Click(dlg, "buttonCancel");
 				});
 
 			Assert.Equal(robot.GetHomePosition(), whileOpen);
@@ -143,7 +143,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Added_parameters_put_a_new_unit_into_the_chosen_task_and_ask_for_a_restart()
 		{
-			J3.NewStation(out RsIrc5Controller ctrl, configure: (system, c) =>
+			RobotStations.NewStation(out RsIrc5Controller ctrl, configure: (system, c) =>
 			{
 				system.Configuration.Tasks.Add(new VcConfigurationData.CfgTask { Name = "T_ROB2", IsMotionTask = true, MechUnitGroup = "rob2" });
 				system.Configuration.MechUnitGroups["rob2"] = new List<string> { "TRACK_1" };
@@ -156,14 +156,14 @@ namespace Controller.Tests
 			var states = new List<SystemState>();
 			ctrl.SystemStateChanged += (s, e) => states.Add(ctrl.SystemState);
 
-			using (J3.Answer<SelectTask>(select =>
+			using (RobotStations.Answer<SelectTask>(select =>
 			{
-				J3.All(select).OfType<ListBox>().Single().SelectedItem = "T_ROB2";
+				RobotStations.All(select).OfType<ListBox>().Single().SelectedItem = "T_ROB2";
 				select.DialogResult = DialogResult.OK;
 			}))
 				RunCommand(ctrl, (dlg, tree) =>
 				{
-					J3.Click((Control)tree.Nodes[0].Tag, "buttonAddParams");
+					RobotStations.Click((Control)tree.Nodes[0].Tag, "buttonAddParams");
 					ClickOk(dlg);
 				});
 

@@ -13,8 +13,8 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P10: move base and task frames after a freehand move (TaskFrameServices, whose Init runs behind the licence).</summary>
-	public class J2TaskFrameTests
+	/// <summary>Move base and task frames after a freehand move (TaskFrameServices, whose Init runs behind the licence).</summary>
+	public class TaskFrameTests
 	{
 		/// <summary>TaskFrameServices.Init as the licensed StationVCManager.Init runs it; disposing unhooks it again so
 		/// other tests' moves log nothing.</summary>
@@ -49,7 +49,7 @@ namespace Controller.Tests
 		{
 			using (new Hooked())
 			{
-				J2.NewStation(out RsIrc5Controller ctrl);
+				ControllerStations.NewStation(out RsIrc5Controller ctrl);
 				var robot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 				var states = new System.Collections.Generic.List<SystemState>();
 				ctrl.SystemStateChanged += (s, e) => states.Add(ctrl.SystemState);
@@ -57,7 +57,7 @@ namespace Controller.Tests
 				HostDialogs.Answers.Enqueue(DialogResult.Yes); // apply the configuration and restart
 
 				var e = Drag(robot, Target);
-				J2.Pump(() => states.Contains(SystemState.Started));
+				ControllerStations.Pump(() => states.Contains(SystemState.Started));
 
 				Assert.False(e.ResetFreehand);
 				Assert.True(robot.Transform.GlobalMatrix.AlmostEquals(Target));
@@ -73,7 +73,7 @@ namespace Controller.Tests
 		{
 			using (new Hooked())
 			{
-				J2.NewStation(out RsIrc5Controller ctrl);
+				ControllerStations.NewStation(out RsIrc5Controller ctrl);
 				var robot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 				// The robot stands 0.2 along x from its task frame.
 				var offset = new Matrix4(new Vector3(0.2, 0, 0));
@@ -93,7 +93,7 @@ namespace Controller.Tests
 		{
 			using (new Hooked())
 			{
-				J2.NewStation(out RsIrc5Controller ctrl, (system, c) =>
+				ControllerStations.NewStation(out RsIrc5Controller ctrl, (system, c) =>
 				{
 					ControllerHelper.AddTaskToController(c, new RsTask { Name = "T_ROB2" });
 					system.Configuration.Tasks.Add(new VcConfigurationData.CfgTask { Name = "T_ROB2", IsMotionTask = true });
@@ -119,7 +119,7 @@ namespace Controller.Tests
 		{
 			using (new Hooked())
 			{
-				J2.NewStation(out RsIrc5Controller ctrl);
+				ControllerStations.NewStation(out RsIrc5Controller ctrl);
 				var robot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 
 				var e = Drag(robot, Target); // no answer queued: the question is cancelled
@@ -133,14 +133,14 @@ namespace Controller.Tests
 		[Fact]
 		public void Aligning_the_layout_to_a_conveyor_connection_moves_the_task_frame_and_restarts()
 		{
-			J2.NewStation(out RsIrc5Controller ctrl);
+			ControllerStations.NewStation(out RsIrc5Controller ctrl);
 			var states = new System.Collections.Generic.List<SystemState>();
 			ctrl.SystemStateChanged += (s, e) => states.Add(ctrl.SystemState);
 			var connection = new ABB.Robotics.RobotStudio.Stations.Forms.ConveyorConnection { Irc5Controller = ctrl, MechanicalUnitName = "ROB_1" };
 			connection.Transform.GlobalMatrix = Target;
 
 			var aligned = TaskFrameServices.AlignSystemLayoutToConveyorConnection(connection, true);
-			J2.Pump(() => aligned.IsCompleted && states.Contains(SystemState.Started));
+			ControllerStations.Pump(() => aligned.IsCompleted && states.Contains(SystemState.Started));
 
 			Assert.True(aligned.Result);
 			Assert.True(ctrl.Tasks[0].Frame.AlmostEquals(Target));
@@ -152,7 +152,7 @@ namespace Controller.Tests
 		{
 			using (new Hooked())
 			{
-				var station = J2.NewStation(out RsIrc5Controller ctrl);
+				var station = ControllerStations.NewStation(out RsIrc5Controller ctrl);
 				var robot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 
 				robot.Transform.GlobalMatrix = Target;

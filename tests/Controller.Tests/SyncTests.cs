@@ -15,16 +15,16 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P8: synchronise RAPID between station and controller (ControllerSyncToVC, ControllerSyncToStation,
+	/// <summary>Synchronise RAPID between station and controller (ControllerSyncToVC, ControllerSyncToStation,
 	/// ControllerFileItemSyncToFile/ToStation; the dialog Synch is WPF-hosted, so the tests drive what its tree does:
 	/// SynchHelper.PopulateList, then SynchronizeAsync on the controller node).</summary>
-	public class J3SyncTests
+	public class SyncTests
 	{
 		/// <summary>A started controller whose task T_ROB1 holds in the station a tool, a work object and a path in
 		/// Module1 (and tool0 in BASE); the controller's task has Module1 and the system module BASE.</summary>
 		static RsTask NewTask(out RsIrc5Controller ctrl, out RapidTaskContext controllerTask)
 		{
-			J3.NewStation(out ctrl);
+			RobotStations.NewStation(out ctrl);
 			var conn = ctrl.GetControllerConnection();
 			conn.Rapid.Modules["T_ROB1"] = new List<RobModuleInfo> { new RobModuleInfo { Name = "Module1" }, new RobModuleInfo { Name = "BASE", IsSystemModule = true } };
 			controllerTask = ControllerSymbolManager.GetTaskContext(conn, "T_ROB1");
@@ -40,7 +40,7 @@ namespace Controller.Tests
 		static WpfTreeNode Populate(SynchHelper helper)
 		{
 			var model = new WpfTreeModel();
-			J3.Run(helper.PopulateList(model.Root));
+			RobotStations.Run(helper.PopulateList(model.Root));
 			return model.Root.Children.Single();
 		}
 
@@ -55,7 +55,7 @@ namespace Controller.Tests
 			Assert.True(Host.RegisterCommand("ControllerSyncToVC").UpdateUI().Enabled);
 
 			using (var helper = new SynchHelper(ctrl, SyncDirection.ToController))
-				Assert.True(J3.Run(helper.SynchronizeAsync(Populate(helper))));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(Populate(helper))));
 
 			Assert.Equal(new[] { "Module1/Path_10", "Module1/tGripper", "Module1/wobjTable" }, Symbols(controllerTask));
 			Assert.Contains(Logger.Messages, m => m.Text == string.Format(ControllerResource.SYNC_TO_VC_COMPLETED, ctrl));
@@ -75,7 +75,7 @@ namespace Controller.Tests
 			{
 				var node = (WpfCheckedTreeNode)Populate(helper);
 				node.IsChecked = true;
-				Assert.True(J3.Run(helper.SynchronizeAsync(node)));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(node)));
 			}
 
 			// The system module's tool is not offered.
@@ -96,7 +96,7 @@ namespace Controller.Tests
 			Selection.SelectedObjects.Add(path);
 
 			using (var helper = new SynchHelper(path, SyncDirection.ToController))
-				Assert.True(J3.Run(helper.SynchronizeAsync(Populate(helper))));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(Populate(helper))));
 
 			Assert.Equal(new[] { "Module1/Path_10", "Module1/Target_10" }, Symbols(controllerTask));
 		}
@@ -118,7 +118,7 @@ namespace Controller.Tests
 				var model = new WpfTreeModel();
 				// The dialog's tree fills a path's targets when the path is first expanded.
 				model.Populate += node => helper.PopulatePathTargets(node as SynchTreeNode);
-				J3.Run(helper.PopulateList(model.Root));
+				RobotStations.Run(helper.PopulateList(model.Root));
 				var path = model.Root.Descendants<SynchTreeNode>().Single(n => n.Name == "Path_10");
 				path.IsExpanded = true;
 				Assert.Equal(new[] { "Target_10", "Target_20" }, path.Children.Select(n => n.Text));
@@ -128,7 +128,7 @@ namespace Controller.Tests
 					node.Checked = false;
 				target.Checked = true;
 				Assert.Null(path.IsChecked);
-				Assert.True(J3.Run(helper.SynchronizeAsync(model.Root.Children.Single())));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(model.Root.Children.Single())));
 			}
 
 			Assert.Equal(new[] { "Module1/Target_10" }, Symbols(controllerTask));
@@ -137,7 +137,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Sync_commands_follow_the_controller_state_and_the_file_items_system()
 		{
-			var station = J3.NewStation(out RsIrc5Controller ctrl);
+			var station = RobotStations.NewStation(out RsIrc5Controller ctrl);
 			var toController = Host.RegisterCommand("ControllerSyncToVC");
 			Selection.SelectedObjects.Add(ctrl);
 			Assert.True(toController.UpdateUI().Enabled);
@@ -178,7 +178,7 @@ namespace Controller.Tests
 			{
 				var node = (WpfCheckedTreeNode)Populate(helper);
 				node.IsChecked = true;
-				Assert.True(J3.Run(helper.SynchronizeAsync(node)));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(node)));
 			}
 
 			Assert.Equal("Weld", task.FindPathProcedureFromModuleScope("Weld_1", "Weld")?.ModuleName);
@@ -195,7 +195,7 @@ namespace Controller.Tests
 			extra.PathProcedures.Add(new RsPathProcedure("Path_30") { ModuleName = "Module1" });
 
 			using (var helper = new SynchHelper(ctrl, SyncDirection.ToController))
-				Assert.True(J3.Run(helper.SynchronizeAsync(Populate(helper))));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(Populate(helper))));
 
 			Assert.Contains(Logger.Messages, m => m.Text == string.Format(ControllerResource.TASK_NOT_EXIST_IN_VC, "T_ROB2"));
 			Assert.Equal(new[] { "Module1/Path_10", "Module1/tGripper", "Module1/wobjTable" }, Symbols(controllerTask));
@@ -211,7 +211,7 @@ namespace Controller.Tests
 				var tool = root.Descendants<SynchTreeNode>().Single(n => n.Name == "tGripper");
 				Assert.Throws<System.ArgumentException>(() => tool.Module = "2nd");
 				tool.Module = "Tools";
-				Assert.True(J3.Run(helper.SynchronizeAsync(root)));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(root)));
 			}
 
 			Assert.Equal("Tools", task.FindDataDeclarationFromModuleScope("tGripper", "Tools").ModuleName);
@@ -226,7 +226,7 @@ namespace Controller.Tests
 			task.PathProcedures.Add(path);
 
 			using (var helper = new SynchHelper(ctrl, SyncDirection.ToController))
-				Assert.True(J3.Run(helper.SynchronizeAsync(Populate(helper))));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(Populate(helper))));
 
 			string module = (string)Options.GetValue("RobotStudio", "SyncDataPath.ModuleName");
 			Assert.Equal(module, path.ModuleName);
@@ -244,7 +244,7 @@ namespace Controller.Tests
 			{
 				var node = (WpfCheckedTreeNode)Populate(helper);
 				node.IsChecked = true;
-				Assert.True(J3.Run(helper.SynchronizeAsync(node)));
+				Assert.True(RobotStations.Run(helper.SynchronizeAsync(node)));
 			}
 
 			Assert.Equal(new[] { "T_ROB1/Module1" }, ctrl.GetControllerConnection().Rapid.SyncedPers);

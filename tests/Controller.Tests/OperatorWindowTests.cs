@@ -10,9 +10,9 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P15: the operator window, opened for each controller the station manager adds while option
+	/// <summary>The operator window, opened for each controller the station manager adds while option
 	/// Rapid.ShowOperatorWindow is set; its TPControl answers the controller's TP instructions.</summary>
-	public class J4OperatorWindowTests : IDisposable
+	public class OperatorWindowTests : IDisposable
 	{
 		const string Url = "/RAPID/TP/T_ROB1/1";
 
@@ -21,10 +21,10 @@ namespace Controller.Tests
 		readonly RsIrc5Controller _c;
 		readonly LgVCHelperClass _vc;
 
-		public J4OperatorWindowTests()
+		public OperatorWindowTests()
 		{
 			Host.NewStation(out _c);
-			_vc = J4.StartVc(_c);
+			_vc = WindowSteps.StartVc(_c);
 			Options.SetValue("RobotStudio", "Rapid.ShowOperatorWindow", true);
 		}
 
@@ -38,7 +38,7 @@ namespace Controller.Tests
 		static (TPControl tp, ListBox messages, TabControl tabs, Form form) Open(OperatorWindow window)
 		{
 			var tp = (TPControl)window.Control;
-			return (tp, J4.Field<ListBox>(tp, "listBox1"), J4.Field<TabControl>(tp, "tabControl1"), J4.Show(window));
+			return (tp, WindowSteps.Field<ListBox>(tp, "listBox1"), WindowSteps.Field<TabControl>(tp, "tabControl1"), WindowSteps.Show(window));
 		}
 
 		static System.Collections.Generic.IEnumerable<Control> All(Control c) =>
@@ -49,7 +49,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Added_controller_gets_an_operator_window_that_prints_and_answers_a_function_key_read()
 		{
-			J4.Subscribe(_c);
+			WindowSteps.Subscribe(_c);
 			var window = Windows.Single();
 			Assert.Equal("System1: " + ControllerResource.OperatorWindow, window.Caption);
 			Assert.Equal(UIEnvironment.Windows["Output"].DockStyle, window.DockStyle);
@@ -79,12 +79,12 @@ namespace Controller.Tests
 			var b = ControllerHelper.CreateController(station, _c.SystemPath + "b");
 			var d = ControllerHelper.CreateController(station, _c.SystemPath + "d");
 			Options.SetValue("RobotStudio", "Rapid.ShowOperatorWindow", false);
-			J4.Subscribe(_c);
+			WindowSteps.Subscribe(_c);
 			Assert.Empty(Windows);
 
 			Options.SetValue("RobotStudio", "Rapid.ShowOperatorWindow", true);
-			J4.Subscribe(b);
-			J4.Subscribe(d);
+			WindowSteps.Subscribe(b);
+			WindowSteps.Subscribe(d);
 			Assert.Equal(new[] { b, d }, Windows.Select(w => ((TPControl)w.Control).Controller));
 
 			StationVCManager.RemoveControllerFromStation(b);
@@ -96,7 +96,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Dialog_prompts_send_only_valid_answers_and_keep_the_prompt_open_otherwise()
 		{
-			J4.Subscribe(_c);
+			WindowSteps.Subscribe(_c);
 			var (tp, messages, tabs, form) = Open(Windows.Single());
 			using (form)
 			{
@@ -129,7 +129,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Unsupported_reads_are_answered_at_once_a_close_drops_the_prompt_and_erase_clears()
 		{
-			J4.Subscribe(_c);
+			WindowSteps.Subscribe(_c);
 			var (tp, messages, tabs, form) = Open(Windows.Single());
 			using (form)
 			{

@@ -10,12 +10,12 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P7: remove a system from the station (ControllerRemoveSystem → ControllerCommandHandler.RemoveSystem).</summary>
-	public class J1RemoveSystemTests
+	/// <summary>Remove a system from the station (ControllerRemoveSystem → ControllerCommandHandler.RemoveSystem).</summary>
+	public class RemoveSystemTests
 	{
 		static Station Select(out RsIrc5Controller ctrl, out Mechanism robot)
 		{
-			var station = J1Commands.NewStation(out ctrl);
+			var station = SystemCommands.NewStation(out ctrl);
 			robot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 			Selection.SelectedObjects.Clear();
 			Selection.SelectedObjects.Add(ctrl);
@@ -28,7 +28,7 @@ namespace Controller.Tests
 			var station = Select(out RsIrc5Controller ctrl, out Mechanism robot);
 			HostDialogs.Answers.Enqueue(DialogResult.Yes);
 
-			Assert.True(J1Commands.Run("ControllerRemoveSystem"));
+			Assert.True(SystemCommands.Run("ControllerRemoveSystem"));
 
 			Assert.Contains(HostDialogs.Shown, d => d.EndsWith(ControllerResource.KEEP_DATA_QUESTION));
 			Assert.Empty(station.Irc5Controllers);
@@ -50,7 +50,7 @@ namespace Controller.Tests
 			AttachHandler.DoAttach(new object[] { wobj }, table);
 			HostDialogs.Answers.Enqueue(DialogResult.No);
 
-			Assert.True(J1Commands.Run("ControllerRemoveSystem"));
+			Assert.True(SystemCommands.Run("ControllerRemoveSystem"));
 
 			Assert.False(AttachHandler.IsAttached(wobj));
 			Assert.Empty(station.Irc5Controllers);
@@ -65,7 +65,7 @@ namespace Controller.Tests
 			var station = Select(out RsIrc5Controller ctrl, out Mechanism robot);
 			HostDialogs.Answers.Enqueue(DialogResult.Cancel);
 
-			Assert.True(J1Commands.Run("ControllerRemoveSystem"));
+			Assert.True(SystemCommands.Run("ControllerRemoveSystem"));
 
 			Assert.Same(ctrl, station.Irc5Controllers.Single());
 			Assert.Contains(robot, station.GraphicComponents);
@@ -76,7 +76,7 @@ namespace Controller.Tests
 		public void Remove_system_is_disabled_with_a_reason_while_the_simulation_runs()
 		{
 			Select(out RsIrc5Controller ctrl, out Mechanism robot);
-			var button = J1Commands.Register("ControllerRemoveSystem");
+			var button = SystemCommands.Register("ControllerRemoveSystem");
 			Simulator.Start();
 			try
 			{

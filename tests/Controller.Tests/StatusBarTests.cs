@@ -12,8 +12,8 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P16, beyond StartTests: the pane's colours from the polled operating modes, and its popup.</summary>
-	public class J4StatusBarTests : IDisposable
+	/// <summary>The status bar beyond StartTests: the pane's colours from the polled operating modes, and its popup.</summary>
+	public class StatusBarTests : IDisposable
 	{
 		static StatusBarPane Pane => UIEnvironment.StatusBar.Panes.Single();
 
@@ -46,7 +46,7 @@ namespace Controller.Tests
 		public void Pane_is_green_only_with_all_controllers_started_in_auto_yellow_with_one_rule_kept_else_red()
 		{
 			Host.NewStation(out RsIrc5Controller c);
-			var vc = J4.StartVc(c);
+			var vc = WindowSteps.StartVc(c);
 			vc.SetModeSelector(LgVCMode.lgVCMode_Auto);
 			Assert.Equal(Color.MediumSeaGreen, WaitForColour(Color.MediumSeaGreen));
 			Assert.Equal(ControllerResource.CTRL_STATUS + "1/1", Pane.Text);
@@ -68,11 +68,11 @@ namespace Controller.Tests
 			System.IO.Directory.CreateDirectory(second.SystemPath);
 			Assert.Equal(new[] { "System1: " + ControllerResource.VCStarted, "System1b: " + ControllerResource.VCStopped }, Rows());
 
-			J4.StartVc(second);
+			WindowSteps.StartVc(second);
 			Assert.Null(Popup);
 
 			Pane.PerformClick();
-			J4.StartVc(first);
+			WindowSteps.StartVc(first);
 			Assert.NotNull(Popup);
 			((LgVCHelperClass)StationVCManager.GetVCHelper(first)).OnSystemFailure();
 			Pane.PerformClick();

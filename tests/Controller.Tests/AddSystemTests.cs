@@ -17,7 +17,7 @@ using Xunit;
 namespace Controller.Tests
 {
 	/// <summary>Runs a controller command behind the licence: the test registers it itself, as the protected InitializeFree would.</summary>
-	static class J1Commands
+	static class SystemCommands
 	{
 		public static CommandBarButton Register(string id) => Host.RegisterCommand(id);
 
@@ -59,8 +59,8 @@ namespace Controller.Tests
 		}
 	}
 
-	/// <summary>P1: add an existing system to the station (ControllerAddExisting, AddSystemCtrl).</summary>
-	public class J1AddSystemTests
+	/// <summary>Add an existing system to the station (ControllerAddExisting, AddSystemCtrl).</summary>
+	public class AddSystemTests
 	{
 		static T Find<T>(Control page, string text) where T : Control =>
 			page.Controls.Cast<Control>().SelectMany(c => c.Controls.Cast<Control>().Prepend(c)).OfType<T>().Single(c => c.Text == text);
@@ -71,7 +71,7 @@ namespace Controller.Tests
 			HostDialogs.FileNames.Enqueue(path);
 			if (onPage != null)
 				HostDialogs.PageInput.Enqueue(onPage);
-			Assert.True(J1Commands.Run("ControllerAddExisting"));
+			Assert.True(SystemCommands.Run("ControllerAddExisting"));
 			DialogBox.ApplyTask.GetAwaiter().GetResult();
 			return station.Irc5Controllers.SingleOrDefault(c => c.SystemPath == path);
 		}
@@ -79,8 +79,8 @@ namespace Controller.Tests
 		[Fact]
 		public void Add_existing_system_adds_and_starts_the_picked_system()
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
-			string path = J1Commands.NewSystem(first, "System2", robot: true);
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
+			string path = SystemCommands.NewSystem(first, "System2", robot: true);
 
 			var added = AddExisting(station, path);
 
@@ -95,10 +95,10 @@ namespace Controller.Tests
 		[Fact]
 		public void Using_the_station_libraries_maps_a_free_robot_to_the_added_system()
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
 			var free = new Mechanism { Name = "IRB1600_2", ModelName = "IRB1600", MechanismType = MechanismType.Robot };
 			station.GraphicComponents.Add(free);
-			string path = J1Commands.NewSystem(first, "System2", robot: true);
+			string path = SystemCommands.NewSystem(first, "System2", robot: true);
 
 			var added = AddExisting(station, path, page => Find<RadioButton>(page, ControllerResource.UseExistingLibs).Checked = true);
 
@@ -109,8 +109,8 @@ namespace Controller.Tests
 		[Fact]
 		public void Restarting_the_added_system_turns_off_the_sync_to_the_station()
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
-			string path = J1Commands.NewSystem(first, "System2");
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
+			string path = SystemCommands.NewSystem(first, "System2");
 			CheckBox sync = null;
 
 			AddExisting(station, path, page =>
@@ -126,7 +126,7 @@ namespace Controller.Tests
 		[Fact]
 		public void A_system_already_in_the_station_is_not_added_twice()
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
 
 			Assert.Same(first, AddExisting(station, first.SystemPath));
 
@@ -138,8 +138,8 @@ namespace Controller.Tests
 		[Fact]
 		public void A_system_whose_media_is_missing_is_not_added()
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
-			string path = J1Commands.NewSystem(first, "System2", edit: system =>
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
+			string path = SystemCommands.NewSystem(first, "System2", edit: system =>
 			{
 				system.RobotWareVersion = new RobMediaVersion(7, 3);
 				system.Products.Add(new MediaProduct { Id = "NotInstalled.Product", Version = "1.0" });

@@ -18,8 +18,8 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>Stations and answers for the J2 tests.</summary>
-	static class J2
+	/// <summary>Stations and answers for the controller start, restart, kill and task-frame tests.</summary>
+	static class ControllerStations
 	{
 		public static Station NewStation(out RsIrc5Controller controller, Action<SystemInfo, RsIrc5Controller> configure = null, Mechanism robot = null)
 			=> Host.NewStation(out controller, configure, robot);
@@ -79,14 +79,14 @@ namespace Controller.Tests
 		}
 	}
 
-	/// <summary>P4: start, auto-start and map controllers to the station (StationVirtualControllerManager, StationVcMapper,
+	/// <summary>Start, auto-start and map controllers to the station (StationVirtualControllerManager, StationVcMapper,
 	/// TaskMappingDialog).</summary>
-	public class J2StartTests
+	public class ControllerStartTests
 	{
 		[Fact]
 		public void Opening_a_station_starts_its_controller_and_maps_the_robot()
 		{
-			J2.NewStation(out RsIrc5Controller ctrl);
+			ControllerStations.NewStation(out RsIrc5Controller ctrl);
 
 			Assert.Equal(SystemState.Started, ctrl.SystemState);
 			Assert.Equal(ABB.Robotics.RobotStudio.UI.ControllerMappingState.Mapped, ctrl.MappingState);
@@ -98,7 +98,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Start_command_is_offered_for_a_stopped_controller_and_starts_it()
 		{
-			J2.NewStation(out RsIrc5Controller ctrl);
+			ControllerStations.NewStation(out RsIrc5Controller ctrl);
 			VcManager.ShutdownController(ctrl).Wait();
 			var menu = UIEnvironment.GetContextMenu(typeof(RsIrc5Controller));
 			var start = CommandBarButton.FromID("ControllerStartVC");
@@ -112,7 +112,7 @@ namespace Controller.Tests
 				Assert.True(start.UpdateUI().Enabled);
 
 				var done = start.Execute();
-				J2.Pump(() => done.IsCompleted);
+				ControllerStations.Pump(() => done.IsCompleted);
 
 				Assert.Equal(SystemState.Started, ctrl.SystemState);
 				EventDispatcher.RaiseUpdateContent(menu);
@@ -128,7 +128,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Missing_media_leaves_the_controller_stopped_and_listed_once_until_the_station_closes()
 		{
-			J2.NewStation(out RsIrc5Controller ctrl, (system, c) => system.Products.Add(new MediaProduct { Id = "NotInstalled", Version = "1.0" }));
+			ControllerStations.NewStation(out RsIrc5Controller ctrl, (system, c) => system.Products.Add(new MediaProduct { Id = "NotInstalled", Version = "1.0" }));
 
 			Assert.NotEqual(SystemState.Started, ctrl.SystemState);
 			Assert.Contains(HostDialogs.Shown, d => d.StartsWith("Error: " + string.Format(ControllerResource.MissingComponentsMsg, "System1", CommandBarButton.FromID("InstallationEditor").Caption)) && d.Contains("NotInstalled"));
@@ -138,7 +138,7 @@ namespace Controller.Tests
 			try
 			{
 				var done = start.Execute();
-				J2.Pump(() => done.IsCompleted);
+				ControllerStations.Pump(() => done.IsCompleted);
 			}
 			finally
 			{
@@ -159,7 +159,7 @@ namespace Controller.Tests
 			var station = new Station { Name = "Cell" };
 			string root = Path.Combine(Path.GetTempPath(), "ctrl-tests", Guid.NewGuid().ToString("N"));
 			string gone = Path.Combine(root, "Gone"), found = Path.Combine(root, "Found");
-			J2.NewSystem().Save(found);
+			ControllerStations.NewSystem().Save(found);
 			var ctrl = ControllerHelper.CreateController(station, gone);
 			HostDialogs.Shown.Clear();
 			HostDialogs.Answers.Clear();
@@ -181,7 +181,7 @@ namespace Controller.Tests
 			Host.Start();
 			string solution = Path.Combine(Path.GetTempPath(), "ctrl-tests", Guid.NewGuid().ToString("N"));
 			string inSolution = Path.Combine(solution, SolutionFolders.VirtualControllers, "System1");
-			J2.NewSystem().Save(inSolution);
+			ControllerStations.NewSystem().Save(inSolution);
 			var station = new Station { Name = "Cell" };
 			var ctrl = ControllerHelper.CreateController(station, Path.Combine(solution, "elsewhere", "System1"));
 			HostDialogs.Shown.Clear();
@@ -204,10 +204,10 @@ namespace Controller.Tests
 		public void Mapping_renames_a_chosen_station_task_adds_non_motion_tasks_and_drops_unknown_ones()
 		{
 			RsTask old = null;
-			using (J2.Answer<TaskMappingDialog>(null, DialogResult.OK))
+			using (ControllerStations.Answer<TaskMappingDialog>(null, DialogResult.OK))
 			{
 				// The station has T_ROB1 and T_OLD; the user maps T_OLD to the controller's T_ROB2.
-				J2.NewStation(out RsIrc5Controller ctrl, (system, c) =>
+				ControllerStations.NewStation(out RsIrc5Controller ctrl, (system, c) =>
 				{
 					ControllerHelper.AddTaskToController(c, old = new RsTask { Name = "T_OLD" });
 					system.Configuration.Tasks.Add(new VcConfigurationData.CfgTask { Name = "T_ROB2", IsMotionTask = true });
@@ -223,7 +223,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Mapping_takes_the_controller_joint_limits_onto_the_station_robot()
 		{
-			J2.NewStation(out RsIrc5Controller ctrl, null, J2.Robot(-1, 1));
+			ControllerStations.NewStation(out RsIrc5Controller ctrl, null, ControllerStations.Robot(-1, 1));
 			// The configuration read at the first start: set the limits, then restart to map again.
 			VcManager.GetConfigData(ctrl).MechUnits["ROB_1"].JointLimits[0] = new[] { -2.0, 3.0, 0.0 };
 
@@ -238,7 +238,7 @@ namespace Controller.Tests
 		[Fact]
 		public void A_mechanism_the_controller_no_longer_uses_is_removed_only_when_the_user_says_no()
 		{
-			var station = J2.NewStation(out RsIrc5Controller ctrl);
+			var station = ControllerStations.NewStation(out RsIrc5Controller ctrl);
 			var kept = new Mechanism { Name = "Kept", MechanismType = MechanismType.Robot };
 			var dropped = new Mechanism { Name = "Dropped", MechanismType = MechanismType.Robot };
 			station.GraphicComponents.Add(kept);
@@ -259,7 +259,7 @@ namespace Controller.Tests
 		public void A_unit_left_without_robot_gets_the_library_the_user_picks_at_the_next_start()
 		{
 			// ROB_2 (T_ROB2) is of a model the library map lacks: at the first start the user declines to pick a library.
-			var station = J2.NewStation(out RsIrc5Controller ctrl, (system, c) => Host.AddRobot(system, "T_ROB2", "rob2", "ROB_2", "IRB4600"));
+			var station = ControllerStations.NewStation(out RsIrc5Controller ctrl, (system, c) => Host.AddRobot(system, "T_ROB2", "rob2", "ROB_2", "IRB4600"));
 			Assert.Null(ctrl.MechanicalUnits["ROB_2"].Mechanism);
 			HostDialogs.Answers.Enqueue(DialogResult.OK);
 			HostDialogs.FileNames.Enqueue(Path.Combine(ApiConfiguration.ABBLibraryDirectory, "IRB2600.rslib"));
@@ -275,7 +275,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Older_manager_adding_a_missing_system_folder_answered_Cancel_adds_nothing()
 		{
-			var station = J2.NewStation(out RsIrc5Controller ctrl);
+			var station = ControllerStations.NewStation(out RsIrc5Controller ctrl);
 			HostDialogs.Answers.Enqueue(DialogResult.Cancel);
 
 			Assert.False(StationVCManager.StartController(StationVCManager.SystemStartMode.Add, Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), "Gone"),
@@ -297,7 +297,7 @@ namespace Controller.Tests
 			Project.ActiveProjectChanged += hook;
 			try
 			{
-				J2.NewStation(out RsIrc5Controller ctrl, null, J2.Robot(-1, 1));
+				ControllerStations.NewStation(out RsIrc5Controller ctrl, null, ControllerStations.Robot(-1, 1));
 				VcManager.GetConfigData(ctrl).MechUnits["ROB_1"].JointLimits[0] = new[] { -2.0, 3.0, 0.0 };
 
 				Assert.Equal(new[] { ctrl.SystemPath }, added);

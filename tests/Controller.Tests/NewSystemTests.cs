@@ -9,15 +9,15 @@ using Xunit;
 namespace Controller.Tests
 {
 	/// <summary>
-	/// P2: new system from a template (ControllerAddTemplate → AddNewVcCtrl, a WPF control that cannot be made under
+	/// New system from a template (ControllerAddTemplate → AddNewVcCtrl, a WPF control that cannot be made under
 	/// Mono). Its ApplyAsync is followed here through the non-WPF calls it makes.
 	/// </summary>
-	public class J1NewSystemTests
+	public class NewSystemTests
 	{
 		[Fact]
 		public void New_system_folder_is_added_and_started_as_the_template_dialog_does()
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
 			// AddNewVcCtrl.ApplyAsync with "Import mechanisms" (no station mechanisms) and a template: the host's
 			// create control makes the new system folder, then the controller is started.
 			string path = Directory.CreateDirectory(Path.Combine(Path.GetDirectoryName(first.SystemPath), "NewSystem")).FullName;
@@ -31,11 +31,11 @@ namespace Controller.Tests
 		[Fact]
 		public void Adding_systems_needs_an_open_station()
 		{
-			J1Commands.NewStation(out RsIrc5Controller first);
+			SystemCommands.NewStation(out RsIrc5Controller first);
 			Project.ActiveProject = null;
 
-			Assert.False(J1Commands.Register("ControllerAddTemplate").UpdateUI().Enabled);
-			Assert.False(J1Commands.Register("ControllerAddExisting").UpdateUI().Enabled);
+			Assert.False(SystemCommands.Register("ControllerAddTemplate").UpdateUI().Enabled);
+			Assert.False(SystemCommands.Register("ControllerAddExisting").UpdateUI().Enabled);
 		}
 	}
 }

@@ -21,15 +21,15 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P3: a system from the station layout (ControllerConfigurationWizard → SystemFromLayoutWizard and SystemFromLayout/**).</summary>
-	public class J1SystemFromLayoutTests : IDisposable
+	/// <summary>A system from the station layout (ControllerConfigurationWizard → SystemFromLayoutWizard and SystemFromLayout/**).</summary>
+	public class SystemFromLayoutTests : IDisposable
 	{
 		const string RobotOption = "abb.robotics.robotware.robots.irb1600";
 		readonly RobotWareInfo _robotWare;
 		readonly string _systemsDirectory = AppConfiguration.UserSystemsDirectory;
 
 		/// <summary>Uses the host's installed RobotWare.</summary>
-		public J1SystemFromLayoutTests()
+		public SystemFromLayoutTests()
 		{
 			_robotWare = RobotWareHelper.InstalledRobotWares.Single();
 			AppConfiguration.UserSystemsDirectory = Path.Combine(Path.GetTempPath(), "ctrl-tests", Guid.NewGuid().ToString("N"), "Systems");
@@ -43,7 +43,7 @@ namespace Controller.Tests
 		/// <summary>A station with a free IRB1600 (six rotational joints, no controller).</summary>
 		static Station StationWithFreeRobot(out Mechanism robot)
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
 			robot = NewMechanism(MechanismType.Robot, "IRB1600", "Robot");
 			station.GraphicComponents.Add(robot);
 			return station;
@@ -95,7 +95,7 @@ namespace Controller.Tests
 			Application.Idle += Drive;
 			try
 			{
-				Assert.True(J1Commands.Run("ControllerConfigurationWizard"));
+				Assert.True(SystemCommands.Run("ControllerConfigurationWizard"));
 				var watch = Stopwatch.StartNew();
 				while (SystemFromLayoutWizard.Working && watch.Elapsed < TimeSpan.FromSeconds(20))
 					Application.DoEvents();
@@ -165,7 +165,7 @@ namespace Controller.Tests
 		public void Wizard_is_offered_only_while_a_mechanism_with_joints_has_no_controller()
 		{
 			var station = StationWithFreeRobot(out Mechanism robot);
-			var button = J1Commands.Register("ControllerConfigurationWizard");
+			var button = SystemCommands.Register("ControllerConfigurationWizard");
 			Assert.True(button.UpdateUI().Enabled);
 
 			var first = station.Irc5Controllers.Single();
@@ -177,7 +177,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Each_robot_gets_a_task_with_the_positioner_it_stands_on_and_from_RobotWare_7_a_free_one()
 		{
-			var station = J1Commands.NewStation(out RsIrc5Controller first);
+			var station = SystemCommands.NewStation(out RsIrc5Controller first);
 			var left = NewMechanism(MechanismType.Robot, "IRB1600_L", "Left");
 			var right = NewMechanism(MechanismType.Robot, "IRB1600_R", "Right");
 			var under = NewMechanism(MechanismType.IndependentMovable, "IRBP_A250", "Under");
@@ -196,7 +196,7 @@ namespace Controller.Tests
 		[Fact]
 		public void A_model_without_a_template_is_not_supported()
 		{
-			J1Commands.NewStation(out RsIrc5Controller first);
+			SystemCommands.NewStation(out RsIrc5Controller first);
 
 			var model = Layout(NewMechanism(MechanismType.Robot, "IRB9999", "Unknown")).Model;
 
@@ -207,7 +207,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Two_robots_need_the_MultiMove_base_template()
 		{
-			J1Commands.NewStation(out RsIrc5Controller first);
+			SystemCommands.NewStation(out RsIrc5Controller first);
 			var multiMove = TemplateStoreRpk.BaseTemplates["Multimove"];
 			TemplateStoreRpk.BaseTemplates.Remove("Multimove");
 			try
@@ -226,7 +226,7 @@ namespace Controller.Tests
 		[Fact]
 		public void A_task_with_only_a_positioner_must_be_the_last()
 		{
-			J1Commands.NewStation(out RsIrc5Controller first);
+			SystemCommands.NewStation(out RsIrc5Controller first);
 			TemplateStoreRpk.ModelTemplates["IRBP_A250"] = new ModelTemplate { Items = { new TemplateOption(new OptionInfo("abb.robotics.positioner.mtd.positioners.irbp_a")) } };
 			try
 			{
@@ -247,7 +247,7 @@ namespace Controller.Tests
 		[Fact]
 		public void A_loaded_external_axis_that_clashes_moves_to_a_free_logical_axis_and_drive_unit()
 		{
-			J1Commands.NewStation(out RsIrc5Controller first);
+			SystemCommands.NewStation(out RsIrc5Controller first);
 			var conn = first.GetControllerConnection();
 			conn.RobotWareVersion = new RobMediaVersion(7, 3);
 			var cfg = conn.Configuration;

@@ -14,10 +14,10 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P12: replace a robot (the ReplaceRobot command; its window ReplaceRobotWindow is WPF, so the tests
+	/// <summary>Replace a robot (the ReplaceRobot command; its window ReplaceRobotWindow is WPF, so the tests
 	/// drive what the command does with the window's choice: RobotReplacer, with BackupMerger and RobotMechanismReplacer;
 	/// and the library reading behind the window's list: RobotModelHelper, RobotInfo).</summary>
-	public class J3ReplaceTests
+	public class ReplaceRobotTests
 	{
 		static string RobotOption(string model) => "abb.robotics.robotware.robots." + model.ToLowerInvariant();
 
@@ -25,7 +25,7 @@ namespace Controller.Tests
 		/// (ROB_1 in T_ROB1) carrying a gripper; configure may add to the system.</summary>
 		static Mechanism NewCell(out RsIrc5Controller ctrl, out Part gripper, Action<SystemInfo, RsIrc5Controller> configure = null)
 		{
-			var station = J3.NewStation(out ctrl, J3.Robot("IRB1600"), (system, c) => { system.Options.Add(RobotOption("IRB1600")); configure?.Invoke(system, c); });
+			var station = RobotStations.NewStation(out ctrl, RobotStations.Robot("IRB1600"), (system, c) => { system.Options.Add(RobotOption("IRB1600")); configure?.Invoke(system, c); });
 			string file = Path.Combine(Path.GetDirectoryName(Path.GetDirectoryName(ctrl.SystemPath)), "Cell.rsstn");
 			File.WriteAllText(file, "station");
 			station.FileInfo = new FileInfo(file);
@@ -52,7 +52,7 @@ namespace Controller.Tests
 		{
 			string library = Path.Combine(ApiConfiguration.ABBLibraryDirectory, model + ".rslib");
 			var features = TemplateSystems.TemplateStoreRpk.GetFeaturesFromTemplate(new RobMediaVersion(7, 10), model, robotNumber);
-			J3.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, features));
+			RobotStations.Run(new RobotReplacer(oldRobot, library).Replace(ctrl.GetControllerConnection(), null, features));
 		}
 
 		[Fact]
@@ -133,7 +133,7 @@ namespace Controller.Tests
 			int opened = ApiServices.Gui.OpenedProjects.Count;
 
 			// A library that holds no robot.
-			J3.Run(new RobotReplacer(oldRobot, Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), "nothing.rslib")).Replace(ctrl.GetControllerConnection(), null, new OptionInfo[0]));
+			RobotStations.Run(new RobotReplacer(oldRobot, Path.Combine(Path.GetDirectoryName(ctrl.SystemPath), "nothing.rslib")).Replace(ctrl.GetControllerConnection(), null, new OptionInfo[0]));
 
 			Assert.Contains(HostDialogs.Shown, d => d.Contains(ControllerResource.ReplaceRobotReverting));
 			Assert.Equal(stationFile, ApiServices.Gui.OpenedProjects.Skip(opened).Single());

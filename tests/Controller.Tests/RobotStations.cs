@@ -17,8 +17,8 @@ using ValleTia.GUISupport;
 
 namespace Controller.Tests
 {
-	/// <summary>Stations and helpers of the J3 tests (P8, P9, P11, P12).</summary>
-	static class J3
+	/// <summary>Stations and helpers of the synchronisation, properties, move and replace tests.</summary>
+	static class RobotStations
 	{
 		/// <summary>A station whose controller (system with task T_ROB1 driving ROB_1, six joints) is started and
 		/// mapped to a six-joint robot when the station opens.</summary>

@@ -13,9 +13,9 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P17: the I/O simulator. Nothing in the plug-in opens it: the host shows the public IOSimulator
+	/// <summary>The I/O simulator. Nothing in the plug-in opens it: the host shows the public IOSimulator
 	/// control in a tool window once a station is open and points it at a system with SetController.</summary>
-	public class J4IOSimulatorTests : IDisposable
+	public class IOSimulatorTests : IDisposable
 	{
 		readonly Station _station;
 		readonly RsIrc5Controller _c;
@@ -23,7 +23,7 @@ namespace Controller.Tests
 		readonly ToolWindow _window;
 		Form _form;
 
-		public J4IOSimulatorTests()
+		public IOSimulatorTests()
 		{
 			_station = Host.NewStation(out _c);
 			_sim = new IOSimulator();
@@ -40,7 +40,7 @@ namespace Controller.Tests
 
 		void Show(ProjectObject system)
 		{
-			_form = _form ?? J4.Show(_window);
+			_form = _form ?? WindowSteps.Show(_window);
 			_sim.SetController(system);
 			for (int i = 0; i < 5; i++)
 				Application.DoEvents();
@@ -48,7 +48,7 @@ namespace Controller.Tests
 
 		/// <summary>The signal buttons shown, inputs then outputs, by signal name.</summary>
 		Dictionary<string, Control> Shown() =>
-			new[] { "tableLayoutPanel1", "tableLayoutPanel2" }.SelectMany(t => J4.Field<TableLayoutPanel>(_sim, t).Controls.Cast<Control>()).ToDictionary(c => c.Name);
+			new[] { "tableLayoutPanel1", "tableLayoutPanel2" }.SelectMany(t => WindowSteps.Field<TableLayoutPanel>(_sim, t).Controls.Cast<Control>()).ToDictionary(c => c.Name);
 
 		/// <summary>Device d1 with the given signals (name, type, bits), in the controller's EIO configuration.</summary>
 		void Configure(params (string Name, string Type, string Map)[] signals)
@@ -88,9 +88,9 @@ namespace Controller.Tests
 			Configure(("sdi1", "DI", "0"), ("sdi2", "DI", "1"), ("sdo1", "DO", "0"));
 			StationVCManager.ShutdownController(_c);
 			Show(_c);
-			Assert.False(J4.Field<Panel>(_sim, "panelIOs").Visible);
+			Assert.False(WindowSteps.Field<Panel>(_sim, "panelIOs").Visible);
 
-			J4.StartVc(_c);
+			WindowSteps.StartVc(_c);
 			_c.GetControllerConnection().IO.LockedSignals.Add("sdi2");
 			Show(_c);
 			Assert.Equal(string.Format(ControllerResource.IOSIM_SIGNALS, _c.Name), _window.Caption);
@@ -108,16 +108,16 @@ namespace Controller.Tests
 		public void Range_pages_count_unit_bits_from_zero_and_signals_of_a_type_from_one()
 		{
 			Configure(Enumerable.Range(0, 17).Select(i => ("di" + i, "DI", i.ToString())).ToArray());
-			J4.StartVc(_c);
+			WindowSteps.StartVc(_c);
 			Show(_c);
-			var range = J4.Field<ComboBox>(_sim, "comboBoxRange");
+			var range = WindowSteps.Field<ComboBox>(_sim, "comboBoxRange");
 			Assert.Equal(new object[] { ControllerResource.IOSIM_RANGE_ALL, "0-15", "16-31" }, range.Items.Cast<object>());
 			Assert.Equal(16, Shown().Count);
 			range.SelectedIndex = 2;
 			Application.DoEvents();
 			Assert.Equal(new[] { "di16" }, Shown().Keys);
 
-			J4.Field<ComboBox>(_sim, "comboBoxFilterType").SelectedIndex = 3;
+			WindowSteps.Field<ComboBox>(_sim, "comboBoxFilterType").SelectedIndex = 3;
 			Application.DoEvents();
 			Assert.Equal(new object[] { ControllerResource.IOSIM_RANGE_ALL, "1-16", "17-32" }, range.Items.Cast<object>());
 			Assert.Equal(16, Shown().Count);
@@ -130,9 +130,9 @@ namespace Controller.Tests
 		public void Edited_user_list_is_stored_on_the_controller_and_filters_the_signals()
 		{
 			Configure(("sdi1", "DI", "0"), ("sdi2", "DI", "1"));
-			J4.StartVc(_c);
+			WindowSteps.StartVc(_c);
 			Show(_c);
-			J4.Field<ComboBox>(_sim, "comboBoxFilterType").SelectedIndex = 2;
+			WindowSteps.Field<ComboBox>(_sim, "comboBoxFilterType").SelectedIndex = 2;
 			Application.DoEvents();
 
 			// The dialog is modal: a timer running inside its loop plays the user.
@@ -143,20 +143,20 @@ namespace Controller.Tests
 				if (dialog == null)
 					return;
 				user.Stop();
-				J4.Field<ComboBox>(dialog, "comboBoxLists").Text = "L1";
-				J4.Field<Button>(dialog, "buttonAdd").PerformClick();
-				J4.Field<CheckedListBox>(dialog, "checkedListBoxSignals").SetItemChecked(1, true);
-				J4.Field<Button>(dialog, "buttonOK").PerformClick();
+				WindowSteps.Field<ComboBox>(dialog, "comboBoxLists").Text = "L1";
+				WindowSteps.Field<Button>(dialog, "buttonAdd").PerformClick();
+				WindowSteps.Field<CheckedListBox>(dialog, "checkedListBoxSignals").SetItemChecked(1, true);
+				WindowSteps.Field<Button>(dialog, "buttonOK").PerformClick();
 			};
 			user.Start();
-			J4.Field<Button>(_sim, "buttonEditLists").PerformClick();
+			WindowSteps.Field<Button>(_sim, "buttonEditLists").PerformClick();
 			user.Dispose();
 			for (int i = 0; i < 5; i++)
 				Application.DoEvents();
 
 			Assert.Equal("L1:sdi2", _c.Attributes["UserSignalLists"]);
 			Assert.Equal(ControllerResource.IOSIM_EDIT_LISTS, Project.UndoContext.UndoSteps.Last());
-			Assert.Equal("L1", J4.Field<ComboBox>(_sim, "comboBoxFilter").SelectedItem);
+			Assert.Equal("L1", WindowSteps.Field<ComboBox>(_sim, "comboBoxFilter").SelectedItem);
 			Assert.Equal(new[] { "sdi2" }, Shown().Keys);
 		}
 
@@ -170,8 +170,8 @@ namespace Controller.Tests
 				Assert.Equal("A:x y|B:", dialog.AllLists);
 				Assert.Equal("A", dialog.SelectedList);
 
-				var lists = J4.Field<ComboBox>(dialog, "comboBoxLists");
-				var add = J4.Field<Button>(dialog, "buttonAdd");
+				var lists = WindowSteps.Field<ComboBox>(dialog, "comboBoxLists");
+				var add = WindowSteps.Field<Button>(dialog, "buttonAdd");
 				foreach (string name in new[] { "C:D", "E|F", "A" })
 				{
 					lists.Text = name;
@@ -179,14 +179,14 @@ namespace Controller.Tests
 				}
 				Assert.Equal("A:x y|B:", dialog.AllLists);
 
-				var signals = J4.Field<CheckedListBox>(dialog, "checkedListBoxSignals");
+				var signals = WindowSteps.Field<CheckedListBox>(dialog, "checkedListBoxSignals");
 				signals.SetItemChecked(1, false);
 				dialog.SelectedList = "B";
 				Assert.Empty(signals.CheckedItems);
 				signals.SetItemChecked(2, true);
 				Assert.Equal("A:x|B:z", dialog.AllLists);
 
-				J4.Field<Button>(dialog, "buttonRemove").PerformClick();
+				WindowSteps.Field<Button>(dialog, "buttonRemove").PerformClick();
 				Assert.Equal("A:x", dialog.AllLists);
 				Assert.Equal("A", dialog.SelectedList);
 			}
@@ -203,10 +203,10 @@ namespace Controller.Tests
 				form.Controls.Add(page);
 				form.Show();
 				page.Station = _station;
-				J4.Field<Button>(page, "buttonAddDigital").PerformClick();
-				J4.Field<Button>(page, "buttonAddAnalog").PerformClick();
+				WindowSteps.Field<Button>(page, "buttonAddDigital").PerformClick();
+				WindowSteps.Field<Button>(page, "buttonAddAnalog").PerformClick();
 				page.SelectedSignal = "ai1";
-				J4.Field<Button>(page, "buttonRemove").PerformClick();
+				WindowSteps.Field<Button>(page, "buttonRemove").PerformClick();
 				Assert.True(page.CanApply);
 
 				int steps = Project.UndoContext.UndoSteps.Count;
@@ -254,7 +254,7 @@ namespace Controller.Tests
 		public void Controller_signal_row_reads_on_subscribe_follows_writes_and_writes_only_numbers()
 		{
 			Configure(("sdi1", "DI", "0"), ("sao1", "AO", "1"));
-			J4.StartVc(_c);
+			WindowSteps.StartVc(_c);
 			var conn = _c.GetControllerConnection();
 			var config = conn.GetRetained().IOConfiguration.Result;
 			var digital = new VmIOSignal(conn, new RobIOSignalObject("sdi1"), config.GetSignal("sdi1"), string.Empty);

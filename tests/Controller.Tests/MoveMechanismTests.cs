@@ -11,16 +11,16 @@ using Xunit;
 
 namespace Controller.Tests
 {
-	/// <summary>P11: move mechanisms, jump home, poses and robot configurations (MoveMechanismCommands; the pose editor's
+	/// <summary>Move mechanisms, jump home, poses and robot configurations (MoveMechanismCommands; the pose editor's
 	/// view model VmPoseList, whose WPF view MechanismPosesCtrl does not run under Mono).</summary>
-	public class J3MoveTests
+	public class MoveMechanismTests
 	{
 		static readonly double[] Pose = { 0.1, 0.2, 0.3, 0.4, 0.5, 0.6 };
 
 		static Mechanism NewRobot(out RsIrc5Controller ctrl)
 		{
-			J3.RegisterMoveMechanismCommands();
-			J3.NewStation(out ctrl);
+			RobotStations.RegisterMoveMechanismCommands();
+			RobotStations.NewStation(out ctrl);
 			var robot = ctrl.MechanicalUnits["ROB_1"].Mechanism;
 			robot.SetJointValues(Pose, false);
 			return robot;
@@ -34,7 +34,7 @@ namespace Controller.Tests
 			var jumpHome = CommandBarButton.FromID("JumpHome");
 
 			Assert.True(jumpHome.UpdateUI().Enabled);
-			J3.Run(jumpHome.Execute());
+			RobotStations.Run(jumpHome.Execute());
 
 			Assert.Equal(robot.GetHomePosition(), robot.GetJointValues());
 		}
@@ -46,7 +46,7 @@ namespace Controller.Tests
 			((Interop.LgVCHelper.LgVCHelperClass)VcManager.GetVCHelper(ctrl)).SetExecutionState(Interop.LgVCHelper.LgVCExecutionState.LgVCExecution_Resume);
 			Selection.SelectedObjects.Add(ctrl.Tasks["T_ROB1"]);
 
-			J3.Run(CommandBarButton.FromID("JumpHome").Execute());
+			RobotStations.Run(CommandBarButton.FromID("JumpHome").Execute());
 
 			Assert.Equal(Pose, robot.GetJointValues());
 			Assert.Contains(Logger.Messages, m => m.Text.EndsWith(string.Format(ControllerResource.TASK_WRONG_STATE_EXECUTING, "T_ROB1")));
@@ -66,7 +66,7 @@ namespace Controller.Tests
 			{
 				Simulator.Start();
 				Assert.True(move.UpdateUI().Enabled);
-				J3.Run(move.Execute());
+				RobotStations.Run(move.Execute());
 			}
 			finally
 			{
@@ -79,7 +79,7 @@ namespace Controller.Tests
 		[Fact]
 		public void Only_jump_home_and_move_along_path_are_registered_below_the_pro_level()
 		{
-			Assert.Equal(new[] { "JumpHome", "MoveAlongPathProcedure" }, J3.HandledAtBasicLevel);
+			Assert.Equal(new[] { "JumpHome", "MoveAlongPathProcedure" }, RobotStations.HandledAtBasicLevel);
 			Assert.True(CommandBarButton.FromID("MoveToMoveInstruction").IsHandled);
 		}
 
