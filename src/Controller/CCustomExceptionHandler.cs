@@ -25,8 +25,7 @@ namespace Controller
             // Every exception built here has the source fixed to "CoreController" and the location
             // formatted as "Class, Function". The ErrorID is passed through unchanged; callers in
             // this code mask it to its low 16 bits.
-            CCustomException exception = new CCustomException(ErrorID, "CoreController", ClassName + ", " + FunctionName, Trace);
-            return exception;
+            return new CCustomException(ErrorID, "CoreController", ClassName + ", " + FunctionName, Trace);
         }
     }
 }
