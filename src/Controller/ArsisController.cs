@@ -178,9 +178,7 @@ namespace Controller
 
         public bool remisionGenerada(DateTime today)
         {
-            bool resultado = historialRemisionRepository.isSave(today);
-
-            return resultado;
+            return historialRemisionRepository.isSave(today);
         }
 
         /// <summary>
@@ -405,8 +403,7 @@ namespace Controller
         private int getAlmacenActual()
         {
             Configuracion configuracion = configRepository.getConfiguracion();
-            int almacen = configuracion.ConfiguracionMultialmacen.AlmacenDefault;
-            return almacen;
+            return configuracion.ConfiguracionMultialmacen.AlmacenDefault;
         }
 
         /// <summary>

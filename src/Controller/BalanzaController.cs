@@ -86,8 +86,7 @@ namespace Controller
         
         private Empresa getEmpresa()
         {
-            Empresa empresa = Session.EmpresaSeleccionada;
-            return empresa;
+            return Session.EmpresaSeleccionada;
         }
         private BalanzaConTotal setBalanza(ParametrosBusqueda parametros)
         {
@@ -173,14 +172,12 @@ namespace Controller
         }
         public Boolean existBalanza(ParametrosBusqueda parametros)
         {
-            bool exist = balanzaRepository.exist(parametros);
-            return exist;
+            return balanzaRepository.exist(parametros);
         }
             
         public static BalanzaController getInstance()
         {
-            var controller = new BalanzaController(new SqlBalanzaRepository(), new SqlCuentaAgrupadaRepository());
-            return controller;
+            return new BalanzaController(new SqlBalanzaRepository(), new SqlCuentaAgrupadaRepository());
         }
     }
 }

@@ -19,8 +19,7 @@ namespace Controller
         /// </summary>
         public IEnumerable<RegistroBitacora> getRegistros()
         {
-            IEnumerable<RegistroBitacora> registros = repository.getAll();
-            return registros;
+            return repository.getAll();
         }
 
         /// <summary>
@@ -28,20 +27,17 @@ namespace Controller
         /// </summary>
         public IEnumerable<RegistroBitacora> getRegistrosOrdenesCompra()
         {
-            IEnumerable<RegistroBitacora> registros = repository.getByClaveActividad(ActividadesERP.OrdenCompra);
-            return registros;
+            return repository.getByClaveActividad(ActividadesERP.OrdenCompra);
         }
 
         public IEnumerable<RegistroBitacora> getRegistrosCambioPrecio()
         {
-            IEnumerable<RegistroBitacora> registros = repository.getByClaveActividad(ActividadesERP.CambioPrecio);
-            return registros;
+            return repository.getByClaveActividad(ActividadesERP.CambioPrecio);
         }
 
         public IEnumerable<RegistroBitacora> getRegistrosProductos()
         {
-            IEnumerable<RegistroBitacora> registros = repository.getByClaveActividad(ActividadesERP.Producto);
-            return registros;
+            return repository.getByClaveActividad(ActividadesERP.Producto);
         }
     }
 }

@@ -112,14 +112,12 @@ namespace Controller
 
         public ProductoOrdenCompra getProductoBy(string textToSearch)
         {
-            ProductoOrdenCompra producto = this.productoOrdenCompraRepository.getProductoBy(textToSearch);
-            return producto;
+            return this.productoOrdenCompraRepository.getProductoBy(textToSearch);
         }
 
         public bool existLinea(string nuevaLinea)
         {
-            bool exist = this.lineaRepository.exist(nuevaLinea);
-            return exist;
+            return this.lineaRepository.exist(nuevaLinea);
         }
 
         /// <summary>
@@ -134,8 +132,7 @@ namespace Controller
 
         public bool existUnidadMedida(string unidad)
         {
-            bool exist = this.unidadMedidaRepository.exist(unidad);
-            return exist;
+            return this.unidadMedidaRepository.exist(unidad);
         }
 
         public string getUnidadMedida(string unidad)
@@ -146,8 +143,7 @@ namespace Controller
 
         public bool existEsquema(string esquema)
         {
-            bool exist = this.esquemaRepository.exist(esquema);
-            return exist;
+            return this.esquemaRepository.exist(esquema);
         }
 
         public string getEsquema(string esquema)
@@ -158,8 +154,7 @@ namespace Controller
 
         public bool existClaveProveedor(string clave)
         {
-            bool exist = this.proveedorRepository.exist(clave);
-            return exist;
+            return this.proveedorRepository.exist(clave);
         }
 
         public string getClaveProveedor(string clave)
@@ -170,8 +165,7 @@ namespace Controller
 
         public bool existCategoriaProveedor(string clave)
         {
-            bool exist = this.categoriaRepository.exist(clave);
-            return exist;
+            return this.categoriaRepository.exist(clave);
         }
 
         public string getCategoriaProveedor(string clave)
@@ -182,8 +176,7 @@ namespace Controller
 
         public bool existCodigoProdServ(string clave)
         {
-            bool exist = this.codigoProdServRepository.exist(clave);
-            return exist;
+            return this.codigoProdServRepository.exist(clave);
         }
 
         public string getCodigoProdServ(string clave)

@@ -39,8 +39,7 @@ namespace Controller
         public static CatalogosController getInstance()
         {
 
-            var controller = new CatalogosController(new MockPeriodoMonthRepository(), new MockPeriodoYearRepository(), new MockItemEnvioBalanzaSatRepository());
-            return controller;
+            return new CatalogosController(new MockPeriodoMonthRepository(), new MockPeriodoYearRepository(), new MockItemEnvioBalanzaSatRepository());
         }
     }
 }

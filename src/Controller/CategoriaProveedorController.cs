@@ -49,8 +49,7 @@ namespace Controller
         public IEnumerable<CategoriaProveedor> filter(String text)
         {
             text = text.ToLower();
-            IEnumerable<CategoriaProveedor> result = cache.Where(l => l.Clave.ToLower().Contains(text) || l.Descripcion.ToLower().Contains(text));
-            return result;
+            return cache.Where(l => l.Clave.ToLower().Contains(text) || l.Descripcion.ToLower().Contains(text));
         }
 
     }
