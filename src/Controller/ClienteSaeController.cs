@@ -54,26 +54,22 @@ namespace Controller
 
         public IEnumerable<ClienteSae> getClientesSae()
         {
-            IEnumerable<ClienteSae> clientes = this.clienteRepository.getClientes();
-            return clientes;
+            return this.clienteRepository.getClientes();
         }
 
         public IEnumerable<ClienteErp> getClientesErp()
         {
-            IEnumerable<ClienteErp> clientes = this.clienteErpRepository.getClientes();
-            return clientes;
+            return this.clienteErpRepository.getClientes();
         }
 
         public bool importarCliente(ClienteSae cliente)
         {
-            bool success = this.clienteErpRepository.import(cliente);
-            return success;
+            return this.clienteErpRepository.import(cliente);
         }
 
         public bool isEmpty()
         {
-            bool empty = this.clienteErpRepository.isEmpty();
-            return empty;
+            return this.clienteErpRepository.isEmpty();
         }
 
         /// <summary>
@@ -102,8 +98,7 @@ namespace Controller
 
         public string getMatriz(string rfc)
         {
-            string matriz = this.clienteRepository.getMatriz(rfc);
-            return matriz;
+            return this.clienteRepository.getMatriz(rfc);
         }
 
         /// <summary>
@@ -313,9 +308,7 @@ namespace Controller
             // File name is the trimmed key, e.g. directory "C:\out" and CLAVE " 42" give
             // "C:\out\42.xml".
             string path = string.Format("{0}\\{1}.xml", directory, clienteErp.CLAVE.Trim());
-            bool success = this.xmlClienteDocument.saveAsXml(clienteErp, path);
-
-            return success;
+            return this.xmlClienteDocument.saveAsXml(clienteErp, path);
         }
 
         private bool notExistNombreInRepository(string field, string value)
@@ -450,8 +443,7 @@ namespace Controller
         private Configuracion getConfig()
         {
             var SqlConfiguracionReppositroy = new Model.Concrete.SqlConfiguracionRepository();
-            Configuracion configuracion = SqlConfiguracionReppositroy.getConfiguracion();
-            return configuracion;
+            return SqlConfiguracionReppositroy.getConfiguracion();
         }
 
         /// <summary>

@@ -25,8 +25,7 @@ namespace Controller
 
         public IEnumerable<Compra> getCompras(DateTime from, DateTime to)
         {
-            IEnumerable<Compra> existencias = this.repository.getCompras(from, to);
-            return existencias;
+            return this.repository.getCompras(from, to);
         }
 
         public bool imprimirCsv(List<Compra> compras, string path)

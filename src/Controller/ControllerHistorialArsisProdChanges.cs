@@ -52,8 +52,7 @@ namespace Controller
 
         public IEnumerable<TEMP_PROD_CHANGES> getRegistrosDesdeArsis(DateTime from)
         {
-            IEnumerable<TEMP_PROD_CHANGES> registros = this.arsisRepository.getTempProdByDate(from);
-            return registros;
+            return this.arsisRepository.getTempProdByDate(from);
         }
 
         public RegistroReplicaArsisProdChanges getRegistroHistorial(TEMP_PROD_CHANGES prodChanges)

@@ -20,8 +20,7 @@ namespace Controller
         /// </summary>
         public IEnumerable<CuentaCOI> getCuentas(string filter)
         {
-            List<CuentaCOI> cuentas = this.repository.getCuentasByFilter(filter).ToList();
-            return cuentas;
+            return this.repository.getCuentasByFilter(filter).ToList();
         }
     }
 }

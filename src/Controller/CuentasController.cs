@@ -37,25 +37,21 @@ namespace Controller
         public IEnumerable<CuentaAgrupada> getCuentasAgrupadasBy()
         {
             string rfc = Session.EmpresaSeleccionada?.Rfc ?? "";
-            IEnumerable<CuentaAgrupada> cuentas = repositoryCuentasAgrupadas.getCuentas(rfc);
-            return cuentas;
+            return repositoryCuentasAgrupadas.getCuentas(rfc);
         }
         public IEnumerable<CuentaAgrupada> getCuentasHijasBy(string parentId)
         {
             string rfc = Session.EmpresaSeleccionada?.Rfc ?? "";
-            IEnumerable<CuentaAgrupada> cuentas = repositoryCuentasAgrupadas.getCuentasHijas(rfc,parentId);
-            return cuentas;
+            return repositoryCuentasAgrupadas.getCuentasHijas(rfc,parentId);
         }
         public IEnumerable<SATAccount> getCuentasSAT()
         {
-            IEnumerable<SATAccount> cuentas = repositorySat.getAccounts();
-            return cuentas;
+            return repositorySat.getAccounts();
         }
         public IEnumerable<QBAccount> getCuentasQB()
         {
             string rfc = Session.EmpresaSeleccionada?.Rfc ?? "";
-            IEnumerable<QBAccount> cuentas = repositoryQb.getAccounts(rfc);
-            return cuentas;
+            return repositoryQb.getAccounts(rfc);
         }
         
         
@@ -126,15 +122,13 @@ namespace Controller
 
          private Empresa getEmpresa()
          {
-             Empresa empresa = Session.EmpresaSeleccionada;
-             return empresa;
+             return Session.EmpresaSeleccionada;
          }
 
 
          public static CuentasController getInstance()
          {
-             var controller = new CuentasController(new SqlCuentaAgrupadaRepository(), new SqlSATAccountRepository(), new SqlQBAccountRepository());
-             return controller;
+             return new CuentasController(new SqlCuentaAgrupadaRepository(), new SqlSATAccountRepository(), new SqlQBAccountRepository());
          }
      }
  }
