@@ -24,25 +24,21 @@ namespace Controller
         /// </summary>
         public bool save(Empresa empresa)
         {
-            bool result = repository.save(empresa);
-            return result;
+            return repository.save(empresa);
         }
         public bool update(Empresa empresa)
         {
-            bool result = repository.update(empresa);
-            return result;
+            return repository.update(empresa);
         }
         public bool delete(Empresa empresa)
         {
-            bool result = repository.delete(empresa);
-            return result;
+            return repository.delete(empresa);
         }
 
         public static EmpresaController getInstance()
         {
 
-            var controller = new EmpresaController(new SqlEmpresaRepository());
-            return controller;
+            return new EmpresaController(new SqlEmpresaRepository());
         }
     }
 }

@@ -40,8 +40,7 @@ namespace Controller {
         /// Returns department-level rows as given by the repository, with no total row appended.
         /// </summary>
         public List<ExistenciasYCostos> getDeptos() {
-            var existencias = repository.getDeptos().ToList();
-            return existencias;
+            return repository.getDeptos().ToList();
         }
 
         public List<Departamento> getClavesDepto() {

@@ -18,8 +18,7 @@ namespace Controller {
         }
 
         public IEnumerable<Inve> getInves() {
-            var inves = repository.getAll();
-            return inves;
+            return repository.getAll();
         }
 
         /// <summary>

@@ -32,8 +32,7 @@ namespace Controller {
         public IEnumerable<Remision> getByFilter(DateTime from,DateTime to) {
             // Both bounds are inclusive. The query is deferred, so it sees the cache as it stands
             // when enumerated.
-            var filtered = cache.Where(f => f.FechaElaboracion >= from && f.FechaElaboracion <= to);
-            return filtered;
+            return cache.Where(f => f.FechaElaboracion >= from && f.FechaElaboracion <= to);
         }
 
         public bool buildXml(Remision factura, string folder,out string fullName) {
@@ -43,9 +42,7 @@ namespace Controller {
             fullName = getNameFile(folder,nombreArchivo);
 
             var compra = xmlCompraRepository.getCompraBy(factura.Clave);
-            var result = builderXmlCompra.Build(compra,fullName);
-
-            return result;
+            return builderXmlCompra.Build(compra,fullName);
         }
 
         /// <summary>
@@ -70,8 +67,7 @@ namespace Controller {
         private string getNameFile(string folder, string nombreArchivo) {
             // Joins with a backslash and adds the .MOD extension, e.g. "C:\out" and "R12345" give
             // "C:\out\R12345.MOD".
-            var folderOut = string.Format("{0}\\{1}.MOD", folder, nombreArchivo);
-            return folderOut;
+            return string.Format("{0}\\{1}.MOD", folder, nombreArchivo);
         }
     }
 }

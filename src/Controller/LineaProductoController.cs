@@ -39,9 +39,7 @@ namespace Controller
 
         public Boolean save(LineaProducto lineaProducto)
         {
-            var Success = this.repository.save(lineaProducto);
-
-            return Success;
+            return this.repository.save(lineaProducto);
         }
     }
 }

@@ -30,16 +30,12 @@ namespace Controller
         /// </summary>
         public int getId(string name)
         {
-            int id = repository.getId(name);
-
-            return id;
+            return repository.getId(name);
         }
 
         public Usuario getById(int id)
         {
-            Usuario usuario = repository.getUser(id);
-
-            return usuario;
+            return repository.getUser(id);
         }
     }
 }
