@@ -18,8 +18,7 @@ namespace Controller {
         /// Passes tipo straight to the repository; no filtering happens here.
         /// </summary>
         public IEnumerable<OPER_TERCERO> getOperaciones(int tipo) {
-            var operacioes = repository.getOperaciones(tipo);
-            return operacioes;
+            return repository.getOperaciones(tipo);
         }
     }
 }

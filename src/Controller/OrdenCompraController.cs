@@ -34,14 +34,12 @@ namespace Controller
 
         public FolioOrdenCompra folioActual()
         {
-            var result = folioRepository.getUltimoFolio();
-            return result;
+            return folioRepository.getUltimoFolio();
         }
 
         public FolioObservacion folioObservaciones()
         {
-            var result = observacionRepository.getFolioActual();
-            return result;
+            return observacionRepository.getFolioActual();
         }
 
         public List<ProductoOrdenCompra> Import(string fileName)
@@ -162,14 +160,12 @@ namespace Controller
 
         public IEnumerable<ProductoOrdenCompra> getProductsBy(string textToSearch)
         {
-            var result = productoOrdenCompraRepository.getProductosBy(textToSearch);
-            return result;
+            return productoOrdenCompraRepository.getProductosBy(textToSearch);
         }
 
         public ProductoOrdenCompra getProductoBy(string textToSearch)
         {
-            var result = productoOrdenCompraRepository.getProductoBy(textToSearch);
-            return result;
+            return productoOrdenCompraRepository.getProductoBy(textToSearch);
         }
 
         /// <summary>
@@ -266,8 +262,7 @@ namespace Controller
         private Configuracion getConfig()
         {
             var repo = new Model.Concrete.SqlConfiguracionRepository();
-            var result = repo.getConfiguracion();
-            return result;
+            return repo.getConfiguracion();
         }
 
        

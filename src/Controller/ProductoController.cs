@@ -55,21 +55,17 @@ namespace Controller
             ProveedorFamilia familiaProv = proveedorFamiliaRepository.getBy(producto.CveArt);
             producto.CVE_PROV = familiaProv.ClaveProv;
             producto.CVE_PROVCAT = familiaProv.CatProv;
-            var index = respaldoRepository.respaldar(producto);
-
-            return index;
+            return respaldoRepository.respaldar(producto);
         }
 
         public IEnumerable<RespaldoProducto> getProductos()
         {
-            var productos = respaldoRepository.getProductos();
-            return productos; 
+            return respaldoRepository.getProductos();
         }
 
         public Boolean inventarioVacio()
         {
-            var isEmpty = respaldoRepository.isEmpty();
-            return isEmpty;
+            return respaldoRepository.isEmpty();
         }
 
         public void vaciarInventario() {
@@ -111,9 +107,7 @@ namespace Controller
             // A folio is fetched for every product. In the batch overload this happens once per
             // product.
             var folioProducto = getNextFolio();
-            var Success = this.service.save(usuario, producto, folioProducto, almacenes, finalize);
-
-            return Success;
+            return this.service.save(usuario, producto, folioProducto, almacenes, finalize);
         }
 
         public string getLogErrores()
@@ -179,30 +173,22 @@ namespace Controller
 
         public FolioProducto getNextFolio()
         {
-            FolioProducto folioProducto = folioProductoRepository.getUltimoFolio();
-
-            return folioProducto;
+            return folioProductoRepository.getUltimoFolio();
         }
 
         public Boolean Exist(string clave)
         {
-            Boolean exist = productoRepository.Exist(clave);
-
-            return exist;
+            return productoRepository.Exist(clave);
         }
 
         public Boolean existLinea(string linea)
         {
-            Boolean exist = lineaRepository.exist(linea);
-
-            return exist;
+            return lineaRepository.exist(linea);
         }
 
         public Boolean existCodigoSat(string codigo)
         {
-            Boolean exist = codigosSatRepository.exist(codigo);
-
-            return exist;
+            return codigosSatRepository.exist(codigo);
         }
     }
 }

@@ -62,16 +62,14 @@ namespace Controller
 
         public Proveedor getProveedor(string claveProveedor)
         {
-            var result = proveedorRepository.getBy(claveProveedor);
-            return result;
+            return proveedorRepository.getBy(claveProveedor);
         }
 
         public string getClaveProveedorByClaveArt(string claveArticulo)
         {
             var pf = proveedorFamiliaRepository.getBy(claveArticulo);
             // Empty string, not null, when no supplier-family record exists for the article.
-            var result = pf?.ClaveProv ?? "";
-            return result;
+            return pf?.ClaveProv ?? "";
         }
 
         public bool exist(Proveedor proveedor)
@@ -193,8 +191,7 @@ namespace Controller
 
         public ProductoOrdenCompra getProducto(string claveArt)
         {
-            var producto = repository.getProductoBy(claveArt);          
-            return producto;
+            return repository.getProductoBy(claveArt);
         }
 
         /// <summary>

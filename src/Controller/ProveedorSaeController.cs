@@ -79,28 +79,23 @@ namespace Controller {
 
         public bool buildXml(ProveedorErp proveedorErp, string directory) {
             var fullNameOutput = string.Format("{0}\\{1}.xml", directory, proveedorErp.CLAVE.Trim());
-            bool result = xmlProveedorDocument.saveAsXml(proveedorErp, fullNameOutput);
-            return result;
+            return xmlProveedorDocument.saveAsXml(proveedorErp, fullNameOutput);
         }
 
         public IEnumerable<ProveedorErp> getProveedoresErp() {
-            var proveedores = proveedorErpRepository.getProveedores();
-            return proveedores;
+            return proveedorErpRepository.getProveedores();
         }
 
         public IEnumerable<ProveedorSae> getProveedoresSae() {
-            var proveedores = proveedorSaeRepository.getProveedores();
-            return proveedores;
+            return proveedorSaeRepository.getProveedores();
         }
 
         public bool importarProveedor(ProveedorSae proveedor) {
-            var result = proveedorErpRepository.import(proveedor);
-            return result;
+            return proveedorErpRepository.import(proveedor);
         }
 
         public bool isEmpty() {
-            var result = proveedorErpRepository.isEmpty();
-            return result;
+            return proveedorErpRepository.isEmpty();
         }
 
         /// <summary>
@@ -255,8 +250,7 @@ namespace Controller {
         /// Always returns true in the code shown, so every insert goes through.
         /// </summary>
         private bool notExistNombreInRepository(string field, string value) {
-            bool exist = true;
-            return exist;
+            return true;
 
         }
 
@@ -348,14 +342,12 @@ namespace Controller {
             if (!Directory.Exists(folderPath)) {
                 Directory.CreateDirectory(folderPath);
             }
-            string fileNameXml = string.Format("{0}\\{1}\\{2}_{3}.xml",AppDomain.CurrentDomain.BaseDirectory, currentFolder,clave.Trim(),suffix);
-            return fileNameXml;
+            return string.Format("{0}\\{1}\\{2}_{3}.xml",AppDomain.CurrentDomain.BaseDirectory, currentFolder,clave.Trim(),suffix);
         }
 
         private Configuracion getConfig() {
             var context = new SqlConfiguracionRepository();
-            var configuracion = context.getConfiguracion();
-            return configuracion;
+            return context.getConfiguracion();
         }
 
         /// <summary>
@@ -363,8 +355,7 @@ namespace Controller {
         /// </summary>
         public static ProveedorSaeController getInstance() {
             var transaccion = new TransactionSqlConnectionDB();
-            var controller = new ProveedorSaeController(new SqlProveedorSaeRepository(transaccion), new SqlProveedorErpRepository(transaccion), new SqlTblControlProvRepository(transaccion), new SqlPROV_CLIBRepository(transaccion), transaccion, new XmlDocumentProveedorErpRepository(),new FtpDocumentoRepository(),new SqlRegistroReplicaProvClieRepository());
-            return controller;
+            return new ProveedorSaeController(new SqlProveedorSaeRepository(transaccion), new SqlProveedorErpRepository(transaccion), new SqlTblControlProvRepository(transaccion), new SqlPROV_CLIBRepository(transaccion), transaccion, new XmlDocumentProveedorErpRepository(),new FtpDocumentoRepository(),new SqlRegistroReplicaProvClieRepository());
         }
     }
 }
