@@ -31,16 +31,14 @@ namespace Controller
             // ConfiguracionRVU to the repository, so that repository has to accept null.
             var configuracion = configRepository.getConfiguracion();
             ConfiguracionRVU conf = configuracion?.ConfiguracionRvu;
-            var departamentos = repository.getDepartamentos(conf, from, to);
-            return departamentos;
+            return repository.getDepartamentos(conf, from, to);
         }
 
         public IEnumerable<Minve> getByCodigo(DateTime from, DateTime to, FiltroRvu filtro)
         {
             var configuracion = configRepository.getConfiguracion();
             ConfiguracionRVU conf = configuracion?.ConfiguracionRvu;
-            var minves = minveRepository.getBy(conf, from, to, filtro);
-            return minves;
+            return minveRepository.getBy(conf, from, to, filtro);
         }
 
         public Boolean build(IEnumerable<Minve> minves, DateTime from, DateTime to, string path)

@@ -19,16 +19,14 @@ namespace Controller {
         /// Returns a materialized list so the UI can bind and count it without requerying.
         /// </summary>
         public List<ClienteErp> searchClientesNombre(string nombre) {
-            var clientes = repository.searchClientesNombre(nombre).ToList();
-            return clientes;
+            return repository.searchClientesNombre(nombre).ToList();
         }
 
         /// <summary>
         /// Same search by key; matching rules are the repository's.
         /// </summary>
         public List<ClienteErp> searchClientesClave(string clave) {
-            var clientes = repository.searchClientesClave(clave).ToList();
-            return clientes;
+            return repository.searchClientesClave(clave).ToList();
         }
     }
 }

@@ -15,37 +15,32 @@ namespace Controller {
         }
 
         public IEnumerable<Sepomex> getEstados() {
-            var estados = sepomexRepository.getEstados();
-            return estados;
+            return sepomexRepository.getEstados();
         }
 
         /// <summary>
         /// Needs the state chosen in getEstados.
         /// </summary>
         public IEnumerable<Sepomex> getMunicipios(string estado) {
-            var municipios = sepomexRepository.getMunicipios(estado);
-            return municipios;
+            return sepomexRepository.getMunicipios(estado);
         }
 
         public IEnumerable<Sepomex> getCiudades(string estado,string municipio) {
-            var ciudades = sepomexRepository.getCiudades(estado,municipio);
-            return ciudades;
+            return sepomexRepository.getCiudades(estado,municipio);
         }
 
         /// <summary>
         /// Filters by state, municipality and city.
         /// </summary>
         public IEnumerable<Sepomex> getColonias(string estado,string municipio,string ciudad) {
-            var colonias = sepomexRepository.getColonias(estado,municipio,ciudad);
-            return colonias;
+            return sepomexRepository.getColonias(estado,municipio,ciudad);
         }
 
         /// <summary>
         /// Looks up postal codes by colonia rather than by city.
         /// </summary>
         public IEnumerable<Sepomex> getCodigosPostales(string estado, string municipio,string colonia) {
-            var cps = sepomexRepository.getCodigosPostales(estado,municipio,colonia);
-            return cps;
+            return sepomexRepository.getCodigosPostales(estado,municipio,colonia);
         }
 
     }

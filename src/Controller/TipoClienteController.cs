@@ -17,8 +17,7 @@ namespace Controller {
 
         public IEnumerable<TipoCliente> getTipos() {
             // Materialized so repeated enumeration by the UI does not requery.
-            var tipos = repository.getTipos().ToList();
-            return tipos;
+            return repository.getTipos().ToList();
         }
 
         public TipoCliente getTipoCliente(string descripcion) => repository.getTipoCliente(descripcion);

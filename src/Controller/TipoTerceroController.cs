@@ -18,8 +18,7 @@ namespace Controller {
         /// Returns the repository sequence unmaterialized.
         /// </summary>
         public IEnumerable<TIPO_TERCERO> getTipos() {
-            var types = repository.getTipos();
-            return types;
+            return repository.getTipos();
         }
     }
 }
