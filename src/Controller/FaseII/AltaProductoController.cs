@@ -46,15 +46,12 @@ namespace Controller.FaseII
 
             // Saving the whole batch is left to the service. Call getLogErrores afterwards for
             // details of any failure.
-            var Success = this.services.save(user, productos,almacenes);
-            return Success;
+            return this.services.save(user, productos,almacenes);
         }
 
         public FolioProducto getNextFolio()
         {
-            FolioProducto folioProducto = folioProductoRepository.getUltimoFolio();
-
-            return folioProducto;
+            return folioProductoRepository.getUltimoFolio();
         }
 
         /// <summary>
@@ -66,8 +63,7 @@ namespace Controller.FaseII
 
         public Boolean existeClave(String clave)
         {
-            Boolean exist = this.productoRepository.Exist(clave);
-            return exist;
+            return this.productoRepository.Exist(clave);
         }
 
         public IEnumerable<LineaProducto> getLineas()

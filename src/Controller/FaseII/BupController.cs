@@ -30,8 +30,7 @@ namespace Controller.FaseII
         {
             // The folio is "BUP" followed by the repository's last id as given, with no increment.
             // A last id of 42 gives "BUP42".
-            String folio = String.Format("BUP{0}", localRepository.getLastId());
-            return folio;
+            return String.Format("BUP{0}", localRepository.getLastId());
         }
 
         public IEnumerable<BoletinUnico> getBoletinesCreados()
@@ -52,8 +51,7 @@ namespace Controller.FaseII
 
         public bool save(BoletinUnico bup)
         {
-            bool isSaved = services.save(bup);
-            return isSaved;
+            return services.save(bup);
         }
 
         public String getLog()
@@ -83,14 +81,12 @@ namespace Controller.FaseII
 
         public Configuracion getConfig()
         {
-            Configuracion config = configRepository.getConfiguracion();
-            return config;
+            return configRepository.getConfiguracion();
         }
 
         public static BupController getInstance()
         {
-            BupController controller = new BupController(new SqlBoletinUnicoRepository(), new SqlConfiguracionRepository());
-            return controller;
+            return new BupController(new SqlBoletinUnicoRepository(), new SqlConfiguracionRepository());
         }
 
     }

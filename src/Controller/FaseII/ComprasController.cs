@@ -43,14 +43,12 @@ namespace Controller.FaseII
 
         public IEnumerable<COMPC> getAll()
         {
-            IEnumerable<COMPC> compras = repository.getAll();
-            return compras;
+            return repository.getAll();
         }
 
         public bool existArticuloEnAlmacen(String claveArticulo, int almancen)
         {
-            bool exist = multRepository.existArticuloEnAlmacen(claveArticulo, almancen);
-            return exist;
+            return multRepository.existArticuloEnAlmacen(claveArticulo, almancen);
         }
 
         public bool printPdf(AltaCompraSae compra, string path)
@@ -108,14 +106,12 @@ namespace Controller.FaseII
 
         public bool existProveedor(String claveProveedor)
         {
-            bool exist = proveedorRepository.exist(claveProveedor);
-            return exist;
+            return proveedorRepository.exist(claveProveedor);
         }
 
         public Proveedor getProveedor(String claveProveedor)
         {
-            Proveedor proveedor = proveedorRepository.getBy(claveProveedor);
-            return proveedor;
+            return proveedorRepository.getBy(claveProveedor);
         }
 
 
@@ -183,14 +179,12 @@ namespace Controller.FaseII
         public Configuracion getConfig()
         {
             SqlConfiguracionRepository configuracionRepository = new SqlConfiguracionRepository();
-            Configuracion configuracion = configuracionRepository.getConfiguracion();
-            return configuracion;
+            return configuracionRepository.getConfiguracion();
         }
 
         public String getLog()
         {
-            String log = servicio.LOG_ERRORES;
-            return log;
+            return servicio.LOG_ERRORES;
         }
 
         public static ComprasController getInstance()

@@ -43,26 +43,22 @@ namespace Controller.FaseII
 
         public IEnumerable<COMPD> getAll()
         {
-            var docs = repository.getAll();
-            return docs;
+            return repository.getAll();
         }
 
         public bool existProveedor(string claveProveedor)
         {
-            bool exist = this.proveedorRepository.exist(claveProveedor);
-            return exist;
+            return this.proveedorRepository.exist(claveProveedor);
         }
 
         public Proveedor getProveedor(string claveProveedor)
         {
-            var proveedor = proveedorRepository.getBy(claveProveedor);
-            return proveedor;
+            return proveedorRepository.getBy(claveProveedor);
         }
 
         public bool existArticuloEnAlmacen(string claveArticulo, int almancen)
         {
-            bool exist = this.multRepository.existArticuloEnAlmacen(claveArticulo, almancen);
-            return exist;
+            return this.multRepository.existArticuloEnAlmacen(claveArticulo, almancen);
         }
 
         public bool printPdf(AltaCompraDevolucionSae devolucion, string path)
@@ -161,15 +157,13 @@ namespace Controller.FaseII
         public Configuracion getConfig()
         {
             var configRepo = new SqlConfiguracionRepository();
-            var config = configRepo.getConfiguracion();
-            return config;
+            return configRepo.getConfiguracion();
         }
 
         public string getLog()
         {
             // Reflects the error text of the last save or cancel run through the shared service.
-            var result = service.LOG_ERRORES;
-            return result;
+            return service.LOG_ERRORES;
         }
 
         public static ComprasDevolucionesController getInstance()

@@ -28,14 +28,12 @@ namespace Controller.FaseII
 
         public IEnumerable<FACTC> getAll()
         {
-            IEnumerable<FACTC> facturas = repository.getAllEstatus();
-            return facturas;
+            return repository.getAllEstatus();
         }
 
         public bool save(AltaCotizacionSae facturaSae, Usuario currentUser)
         {
-            bool isSaved = servicio.save(facturaSae, currentUser);
-            return isSaved;
+            return servicio.save(facturaSae, currentUser);
         }
 
         public String getFolioConsecutivo()
@@ -72,14 +70,12 @@ namespace Controller.FaseII
         public  Configuracion getConfig()
         {
             SqlConfiguracionRepository configuracionRepository = new SqlConfiguracionRepository();
-            Configuracion configuracion = configuracionRepository.getConfiguracion();
-            return configuracion;
+            return configuracionRepository.getConfiguracion();
         }
 
         public String getLog()
         {
-            String log = servicio.LOG_ERRORES;
-            return log;
+            return servicio.LOG_ERRORES;
         }
 
 

@@ -24,8 +24,7 @@ namespace Controller.FaseII
         /// </summary>
         public static DashboardComprasController getInstance()
         {
-            DashboardComprasController controller = new DashboardComprasController(new SqlProveedorRepository());
-            return controller;
+            return new DashboardComprasController(new SqlProveedorRepository());
         }
     }
 }
