@@ -21,8 +21,7 @@ namespace Controller.FaseII
 
         public bool existProveedor(string claveProveedor)
         {
-            bool exist = this.proveedorRepository.exist(claveProveedor);
-            return exist;
+            return this.proveedorRepository.exist(claveProveedor);
         }
 
         public List<OrdenCompra> getDocumentosPorProveedor(string claveProveedor)
@@ -45,8 +44,7 @@ namespace Controller.FaseII
 
         public Proveedor getProveedor(string claveProveedor)
         {
-            var proveedor = proveedorRepository.getBy(claveProveedor);
-            return proveedor;
+            return proveedorRepository.getBy(claveProveedor);
         }
     }
 }

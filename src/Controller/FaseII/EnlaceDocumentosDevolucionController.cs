@@ -20,8 +20,7 @@ namespace Controller.FaseII
         }
         public bool existProveedor(string claveProveedor)
         {
-            bool exist = this.proveedorRepository.exist(claveProveedor);
-            return exist;
+            return this.proveedorRepository.exist(claveProveedor);
         }
 
         public List<AltaCompraSae> getDocumentosPorProveedor(string claveProveedor)
@@ -39,8 +38,7 @@ namespace Controller.FaseII
 
         public Proveedor getProveedor(string claveProveedor)
         {
-            var proveedor = proveedorRepository.getBy(claveProveedor);
-            return proveedor;
+            return proveedorRepository.getBy(claveProveedor);
         }
 
     }

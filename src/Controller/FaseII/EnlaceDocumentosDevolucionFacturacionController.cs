@@ -22,8 +22,7 @@ namespace Controller.FaseII
 
         public bool existCliente(string claveCliente)
         {
-            bool exist = clienteRepository.existClave(claveCliente);
-            return exist;
+            return clienteRepository.existClave(claveCliente);
         }
 
         public List<AltaFacturaSae> getDocumentosPorCliente(string claveCliente)
@@ -39,8 +38,7 @@ namespace Controller.FaseII
 
         public ClienteSae getCliente(string claveCliente)
         {
-            ClienteSae cliente = clienteRepository.getClienteByClave(claveCliente);
-            return cliente;
+            return clienteRepository.getClienteByClave(claveCliente);
         }
     }
 }

@@ -24,8 +24,7 @@ namespace Controller.FaseII
 
         public bool existCliente(string claveCliente)
         {
-            bool exist = clienteRepository.existClave(claveCliente);
-            return exist;
+            return clienteRepository.existClave(claveCliente);
         }
 
         public List<AltaCotizacionSae> getDocumentosPorCliente(string claveCliente)
@@ -42,8 +41,7 @@ namespace Controller.FaseII
 
         public ClienteSae getCliente(string claveCliente)
         {
-            ClienteSae cliente = clienteRepository.getClienteByClave(claveCliente);
-            return cliente;
+            return clienteRepository.getClienteByClave(claveCliente);
         }
     }
 }

@@ -23,8 +23,7 @@ namespace Controller.FaseII
 
         public bool existCliente(string claveCliente)
         {
-            bool exist = clienteRepository.existClave(claveCliente);
-            return exist;
+            return clienteRepository.existClave(claveCliente);
         }
 
         public List<AltaFacturaRemisionSae> getDocumentosPorCliente(string claveCliente)
@@ -41,8 +40,7 @@ namespace Controller.FaseII
 
         public ClienteSae getCliente(string claveCliente)
         {
-            ClienteSae cliente = clienteRepository.getClienteByClave(claveCliente);
-            return cliente;
+            return clienteRepository.getClienteByClave(claveCliente);
         }
     }
 }

@@ -25,8 +25,7 @@ namespace Controller.FaseII
 
         public bool existProveedor(string claveProveedor)
         {
-            bool exist = proveedorRepository.exist(claveProveedor);
-            return exist;
+            return proveedorRepository.exist(claveProveedor);
         }
 
         public List<OrdenCompra> getDocumentosPorProveedor(string claveProveedor)
@@ -47,8 +46,7 @@ namespace Controller.FaseII
 
         public Proveedor getProveedor(string claveProveedor)
         {
-            Proveedor proveedor = proveedorRepository.getBy(claveProveedor);
-            return proveedor;
+            return proveedorRepository.getBy(claveProveedor);
         }
 
         public static EnlaceDocumentosReparticionMercanciaController getInstance()

@@ -36,8 +36,7 @@ namespace Controller.FaseII
 
         public static EnlaceDocumentosTraspasoController getInstance()
         {
-            EnlaceDocumentosTraspasoController controller = new EnlaceDocumentosTraspasoController(new SqlAltaReparticionMercanciaRepository());
-            return controller;
+            return new EnlaceDocumentosTraspasoController(new SqlAltaReparticionMercanciaRepository());
         }
     }
 }
