@@ -35,34 +35,29 @@ namespace Controller.FaseII
 
         public IEnumerable<FACTF> getAll()
         {
-            IEnumerable<FACTF> facturas = repository.getAllEstatus();
-            return facturas;
+            return repository.getAllEstatus();
         }
 
 
         public IEnumerable<PAR_FACTF> getPartidasBy(String claveDocumento)
         {
-            IEnumerable<PAR_FACTF> partidas = partidasRepository.getBy(claveDocumento);
-            return partidas;
+            return partidasRepository.getBy(claveDocumento);
         }
 
 
         public bool existArticuloEnAlmacen(string claveArticulo, int almancen)
         {
-            bool exist = multRepository.existArticuloEnAlmacen(claveArticulo, almancen);
-            return exist;
+            return multRepository.existArticuloEnAlmacen(claveArticulo, almancen);
         }
 
         public bool save(AltaFacturaSae facturaSae, Usuario currentUser)
         {
-            bool isSaved = servicio.save(facturaSae, currentUser);
-            return isSaved;
+            return servicio.save(facturaSae, currentUser);
         }
 
         public bool cancel(AltaFacturaSae facturaSae, Usuario currentUser)
         {
-            bool isCanceled = servicio.Cancel(facturaSae, currentUser);
-            return isCanceled;
+            return servicio.Cancel(facturaSae, currentUser);
         }
 
         public String getFolioConsecutivo()
@@ -106,14 +101,12 @@ namespace Controller.FaseII
         public  Configuracion getConfig()
         {
             SqlConfiguracionRepository configuracionRepository = new SqlConfiguracionRepository();
-            Configuracion configuracion = configuracionRepository.getConfiguracion();
-            return configuracion;
+            return configuracionRepository.getConfiguracion();
         }
 
         public String getLog()
         {
-            String log = servicio.LOG_ERRORES;
-            return log;
+            return servicio.LOG_ERRORES;
         }
 
         public static FacturaController getInstance()

@@ -37,8 +37,7 @@ namespace Controller.FaseII
         public IEnumerable<FACTD> getAll()
         {
             // Pulls documents of every status, cancelled ones included, not only the active ones.
-            var docs = repository.getAllEstatus();
-            return docs;
+            return repository.getAllEstatus();
         }
 
         public IEnumerable<PAR_FACTD> getPartidasBy(string claveDocumento)
@@ -72,14 +71,12 @@ namespace Controller.FaseII
 
         public bool save(AltaFacturaDevolucionSae devolucionSae, Usuario currentUser)
         {
-            var result = this.servicio.save(devolucionSae, currentUser);
-            return result;
+            return this.servicio.save(devolucionSae, currentUser);
         }
 
         public bool cancel(AltaFacturaDevolucionSae devolucionSae, Usuario currentUser)
         {
-            var result = this.servicio.cancel(devolucionSae, currentUser);
-            return result;
+            return this.servicio.cancel(devolucionSae, currentUser);
         }
 
         public bool existClaveProducto(string claveProducto)
@@ -119,14 +116,12 @@ namespace Controller.FaseII
         public Configuracion getConfig()
         {
             var configRepo = new SqlConfiguracionRepository();
-            var config = configRepo.getConfiguracion();
-            return config;
+            return configRepo.getConfiguracion();
         }
 
         public string getLog()
         {
-            var result = servicio.LOG_ERRORES;
-            return result;
+            return servicio.LOG_ERRORES;
         }
 
         public static FacturaDevolucionController getInstance()

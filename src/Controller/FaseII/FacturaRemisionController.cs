@@ -37,8 +37,7 @@ namespace Controller.FaseII
         public IEnumerable<FACTR> getAll()
         {
             // Documents of every status are returned.
-            var docs = repository.getAllEstatus();
-            return docs;
+            return repository.getAllEstatus();
         }
 
         public IEnumerable<PAR_FACTR> getPartidasBy(string claveDocumento)
@@ -60,14 +59,12 @@ namespace Controller.FaseII
 
         public bool save(AltaFacturaRemisionSae remisionSae, Usuario currentUser)
         {
-            var result = this.servicio.save(remisionSae, currentUser);
-            return result;
+            return this.servicio.save(remisionSae, currentUser);
         }
 
         public bool cancel(AltaFacturaRemisionSae remisionSae, Usuario currentUser)
         {
-            var result = this.servicio.cancel(remisionSae, currentUser);
-            return result;
+            return this.servicio.cancel(remisionSae, currentUser);
         }
 
         /// <summary>
@@ -113,14 +110,12 @@ namespace Controller.FaseII
         public Configuracion getConfig()
         {
             var configRepo = new SqlConfiguracionRepository();
-            var config = configRepo.getConfiguracion();
-            return config;
+            return configRepo.getConfiguracion();
         }
 
         public string getLog()
         {
-            var result = servicio.LOG_ERRORES;
-            return result;
+            return servicio.LOG_ERRORES;
         }
 
         public static FacturaRemisionController getInstance()

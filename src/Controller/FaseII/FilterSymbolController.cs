@@ -55,8 +55,7 @@ namespace Controller.FaseII
         {
             // Symbols come from the mock repository, so the operator list is fixed in memory.
             var repo = new MockSymbolRepository();
-            var contro = new FilterSymbolController<T>(repo);
-            return contro;
+            return new FilterSymbolController<T>(repo);
         }
     }
 } 

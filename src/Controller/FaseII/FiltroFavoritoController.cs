@@ -21,8 +21,7 @@ namespace Controller.FaseII
 
         public IEnumerable<FiltroFavorito> getAll()
         {
-            IEnumerable<FiltroFavorito> collection = repository.getAll();
-            return collection;
+            return repository.getAll();
         }
 
         /// <summary>
@@ -55,8 +54,7 @@ namespace Controller.FaseII
                         break;
                 }
             }
-            bool isRegistered = repository.save(filtro);
-            return isRegistered;
+            return repository.save(filtro);
 
         }
 
@@ -69,8 +67,7 @@ namespace Controller.FaseII
         public static FiltroFavoritoController getInstance()
         {
             IFiltroFavoritoRepository repository = new SqlFiltroFavoritoRepository(null);
-            FiltroFavoritoController controller = new FiltroFavoritoController(repository);
-            return controller;
+            return new FiltroFavoritoController(repository);
         }
 
         /// <summary>
