@@ -28,8 +28,7 @@ namespace Controller.FaseII
 
         public IEnumerable<RegistroHistorialInve> RegistrosPendientesPorProcesar()
         {
-            var registros = this.localRepository.getRegistrosNoProcesados().ToList();
-            return registros;
+            return this.localRepository.getRegistrosNoProcesados().ToList();
         }
 
         public bool Procesar(RegistroHistorialInve registro, List<RegistroHistorialInve> registrosAnteriores)
@@ -62,8 +61,7 @@ namespace Controller.FaseII
             var repo = new SqlConfiguracionRepository();
             // Always uses the default warehouse, even when multi-warehouse is off, unlike the
             // document controllers.
-            var clave = repo.getConfiguracion().ConfiguracionMultialmacen.AlmacenDefault;
-            return clave;
+            return repo.getConfiguracion().ConfiguracionMultialmacen.AlmacenDefault;
         }
 
         public bool finalizarTransaccionesConExito()

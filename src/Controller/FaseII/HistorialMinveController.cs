@@ -44,8 +44,7 @@ namespace Controller.FaseII
         private int getAlmacen()
         {
             var config = this.configRepository.getConfiguracion().ConfiguracionMultialmacen;
-            var clave = config.AlmacenDefault; 
-            return clave;
+            return config.AlmacenDefault;
         }
 
         public static HistorialMinveController getInstance()

@@ -47,8 +47,7 @@ namespace Controller.FaseII
         }
         public static InventarioRotativoController getInstance()
         {
-            InventarioRotativoController controller = new InventarioRotativoController( new SqlConfiguracionRepository());
-            return controller;
+            return new InventarioRotativoController( new SqlConfiguracionRepository());
         }
     }
 } 

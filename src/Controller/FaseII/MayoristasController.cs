@@ -52,20 +52,17 @@ namespace Controller.FaseII
 
         public IEnumerable<MayoristaProducto> getProductosBy(int mayoristaId)
         {
-            var data = this.productosRepository.getProductosBy(mayoristaId);
-            return data;
+            return this.productosRepository.getProductosBy(mayoristaId);
         }
 
         public Mayorista getMayoristaBy(int id)
         {
-            var mayorista = mayoristaRepository.getById(id);
-            return mayorista;
+            return mayoristaRepository.getById(id);
         }
 
         public bool update(Mayorista mayorista)
         {
-            var result = mayoristaRepository.update(mayorista);
-            return result;
+            return mayoristaRepository.update(mayorista);
         }
 
         public static MayoristasController getInstance()

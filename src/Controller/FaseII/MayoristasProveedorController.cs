@@ -42,8 +42,7 @@ namespace Controller.FaseII
 
         public IEnumerable<MayoristaProveedorProducto> getProductosBy(int mayoristaId)
         {
-            var data = this.productosRepository.getProductosBy(mayoristaId);
-            return data;
+            return this.productosRepository.getProductosBy(mayoristaId);
         }
 
         public static MayoristasProveedorController getInstance()

@@ -92,8 +92,7 @@ namespace Controller.FaseII
         public Configuracion getConfig()
         {
             var configRepo = new SqlConfiguracionRepository();
-            var config = configRepo.getConfiguracion();
-            return config;
+            return configRepo.getConfiguracion();
         }
 
         private void setDatosComplementarios(List<AltaOrdenCompraSae_Partida> partidas)
@@ -110,8 +109,7 @@ namespace Controller.FaseII
 
         public static MultiOrdenComprasController getInstance()
         {
-            MultiOrdenComprasController controller = new MultiOrdenComprasController();
-            return controller;
+            return new MultiOrdenComprasController();
         }
     }
 } 

@@ -186,8 +186,7 @@ namespace Controller.FaseII
         public Configuracion getConfig()
         {
             SqlConfiguracionRepository configRepo = new SqlConfiguracionRepository();
-            Configuracion configuracion = configRepo.getConfiguracion();
-            return configuracion;
+            return configRepo.getConfiguracion();
         }
 
         public string getLog()
