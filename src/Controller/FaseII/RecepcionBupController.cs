@@ -41,9 +41,7 @@ namespace Controller.FaseII
 
         public static RecepcionBupController getInstance()
         {
-            RecepcionBupController instance = new RecepcionBupController();
-
-            return instance;
+            return new RecepcionBupController();
         }
     }
 }

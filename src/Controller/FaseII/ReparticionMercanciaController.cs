@@ -45,15 +45,12 @@ namespace Controller.FaseII
         {
             int ultimoId = repository.getLastId();
             int nuevoFolio = ultimoId + 1;
-            string folio = string.Format("RM-{0}", nuevoFolio);
-
-            return folio;
+            return string.Format("RM-{0}", nuevoFolio);
         }
 
         public bool save(AltaReparticionMercancia reparticionMercancia)
         {
-            bool success = service.save(reparticionMercancia);
-            return success;
+            return service.save(reparticionMercancia);
         }
 
         public bool cancel(AltaReparticionMercancia reparticionMercancia)

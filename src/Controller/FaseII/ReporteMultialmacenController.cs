@@ -95,8 +95,7 @@ namespace Controller.FaseII
 
         public static ReporteMultialmacenController getInstance()
         {
-            ReporteMultialmacenController controller = new ReporteMultialmacenController(new SqlReporteMultialmacenRepository(), new SqlConfiguracionRepository());
-            return controller;
+            return new ReporteMultialmacenController(new SqlReporteMultialmacenRepository(), new SqlConfiguracionRepository());
         }
     }
 }

@@ -40,9 +40,7 @@ namespace Controller.FaseII
             filtro.NumeroAlmacen = 26;
             IEnumerable<RegistroRVU> registrosFM = repository.getBy(config, from, to, filtro);
 
-            IEnumerable<RegistroRVUConsolidado> registros = consolidarRvu(registrosCM, registrosCB, registrosFM);
-
-            return registros;
+            return consolidarRvu(registrosCM, registrosCB, registrosFM);
         }
 
         /// <summary>
@@ -122,8 +120,7 @@ namespace Controller.FaseII
         private ConfiguracionRVU getConfigRvu()
         {
             Configuracion configuracion = configRepository.getConfiguracion();
-            ConfiguracionRVU config = configuracion != null? configuracion.ConfiguracionRvu : null;
-            return config;
+            return configuracion != null? configuracion.ConfiguracionRvu : null;
         }
 
         /// <summary>
@@ -199,8 +196,7 @@ namespace Controller.FaseII
 
         public static RvuConsolidadoController getInstance()
         {
-            RvuConsolidadoController controller = new RvuConsolidadoController(new SqlRvuRepository(), new SqlConfiguracionRepository());
-            return controller;
+            return new RvuConsolidadoController(new SqlRvuRepository(), new SqlConfiguracionRepository());
         }
     }
 }

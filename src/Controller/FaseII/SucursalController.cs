@@ -28,8 +28,7 @@ namespace Controller.FaseII
         public static SucursalController getInstance()
         {
             ISucursalRepository repository = new SqlSucursalRepository();
-            SucursalController controller = new SucursalController(repository);
-            return controller;
+            return new SucursalController(repository);
         }
     }
 }

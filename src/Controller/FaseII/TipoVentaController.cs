@@ -21,15 +21,13 @@ namespace Controller.FaseII
         public IEnumerable<TipoVenta> getTipos()
         {
             // ToList reads the repository result once, so callers get a materialised list.
-            var list = repository.getTipos().ToList();
-            return list;
+            return repository.getTipos().ToList();
         }
 
 
         public TipoVenta getTipoVenta(int clave)
         {
-            TipoVenta tipo = repository.getTipoVenta(clave);
-            return tipo;
+            return repository.getTipoVenta(clave);
 
         }
 
