@@ -21,8 +21,7 @@ namespace Controller.FaseII
 
         public IEnumerable<AltaTraspasoSae> getAll()
         {
-            IEnumerable<AltaTraspasoSae> collection = repository.getAll();
-            return collection;
+            return repository.getAll();
         }
 
         /// <summary>
@@ -42,16 +41,14 @@ namespace Controller.FaseII
         /// </summary>
         public bool existenNotificaciones()
         {
-            bool existen = repository.count() > 0;
-            return existen;
+            return repository.count() > 0;
         }
         public static TraspasoNotificacionesController getInstance()
         {
             // This uses the notifications repository, unlike TraspasosController, which reads the
             // general transfer repository.
             IAltaTraspasoSaeRepository repository = new SqlAltaTraspasoNotificacionesSaeRepository(null);
-            TraspasoNotificacionesController controller = new TraspasoNotificacionesController(repository);
-            return controller;
+            return new TraspasoNotificacionesController(repository);
         }
 
     }

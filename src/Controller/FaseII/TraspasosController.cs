@@ -36,8 +36,7 @@ namespace Controller.FaseII
 
         public IEnumerable<AltaTraspasoSae> getAll()
         {
-            IEnumerable<AltaTraspasoSae> collection = repository.getAll();
-            return collection;
+            return repository.getAll();
         }
 
         public ObservableCollection<AltaTraspasoSae_Partida> getPartidas(int idTraspaso)
@@ -51,8 +50,7 @@ namespace Controller.FaseII
 
         public IEnumerable<AltaTraspasoSae> getConciliaciones()
         {
-            IEnumerable<AltaTraspasoSae> collection = repository.getConciliaciones();
-            return collection;
+            return repository.getConciliaciones();
         }
 
 
@@ -60,20 +58,17 @@ namespace Controller.FaseII
         {
             // The true flag marks this as a single exit. TraspasosPorReparticionController passes
             // false and finalizes the transaction itself.
-            bool isRegistered = service.saveSalida(traspasoSae, true);
-            return isRegistered;
+            return service.saveSalida(traspasoSae, true);
         }
 
         public bool cancelSalida(AltaTraspasoSae traspasoSae)
         {
-            bool isCanceled = service.cancelSalida(traspasoSae);
-            return isCanceled;
+            return service.cancelSalida(traspasoSae);
         }
 
         public bool saveEntrada(AltaTraspasoSae traspasoSae)
         {
-            bool isRegistered = service.saveEntrada(traspasoSae);
-            return isRegistered;
+            return service.saveEntrada(traspasoSae);
         }
  
 
@@ -91,8 +86,7 @@ namespace Controller.FaseII
             Configuracion configuración = configRepository.getConfiguracion();
             // Falls back to warehouse 0 when the configuration or its multi-warehouse section is
             // null.
-            int numeroAlmacen = configuración?.ConfiguracionMultialmacen?.AlmacenDefault ?? 0;
-            return numeroAlmacen;
+            return configuración?.ConfiguracionMultialmacen?.AlmacenDefault ?? 0;
 
         }
 
@@ -101,15 +95,13 @@ namespace Controller.FaseII
             Configuracion configuración = configRepository.getConfiguracion();
            
             // Only the configuration is null-checked; a null DatosEmpresa would throw here.
-            string nombre = configuración?.DatosEmpresa.Nombre;
-            return nombre;
+            return configuración?.DatosEmpresa.Nombre;
         }
 
         public bool existClaveProducto(string claveProducto)
         {
             SqlProductoRepository repositoryProd = new SqlProductoRepository(null);
-            bool exist = repositoryProd.Exist(claveProducto);
-            return exist;
+            return repositoryProd.Exist(claveProducto);
         }
 
         /// <summary>
@@ -189,14 +181,11 @@ namespace Controller.FaseII
         {
  
           int numeroAlmacen = getNumeroAlmacen();
-          ALMACENES almacen = almacenesRepository.getBy(numeroAlmacen);
-
-           return almacen;
+          return almacenesRepository.getBy(numeroAlmacen);
         }
         private ALMACENES getAlmacenBy(int numeroAlmacenDestino)
         {
-            ALMACENES almacen = almacenesRepository.getBy(numeroAlmacenDestino);
-            return almacen;
+            return almacenesRepository.getBy(numeroAlmacenDestino);
         }
 
         /// <summary>
@@ -207,8 +196,7 @@ namespace Controller.FaseII
             IAltaTraspasoSaeRepository repository = new SqlAltaTraspasoSaeRepository(null);
             IALMACENESRepository almacenesRepository = new SqlALMACENESRepository();
             IConfiguracionRepository configRepository = new SqlConfiguracionRepository();
-            TraspasosController controller = new TraspasosController(repository, almacenesRepository, configRepository);
-            return controller;
+            return new TraspasosController(repository, almacenesRepository, configRepository);
         }
 
     }

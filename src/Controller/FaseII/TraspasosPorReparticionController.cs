@@ -62,8 +62,7 @@ namespace Controller.FaseII
 
         private Precios setPrecios(string producto)
         {
-            Precios precioBD = precioRepository.getBy(producto);
-            return precioBD;
+            return precioRepository.getBy(producto);
         }
 
         /// <summary>
@@ -73,16 +72,14 @@ namespace Controller.FaseII
         public string getFolioConsecutivo()
         {
             int consecutivo = traspasoRepository.count();
-            string folio = String.Format("12-TPS{0}", consecutivo + 1);
-            return folio;
+            return String.Format("12-TPS{0}", consecutivo + 1);
 
         }
 
         public int getNumeroAlmacen()
         {
             Configuracion configuración = configRepository.getConfiguracion();
-            int numeroAlmacen = configuración?.ConfiguracionMultialmacen?.AlmacenDefault ?? 0;
-            return numeroAlmacen;
+            return configuración?.ConfiguracionMultialmacen?.AlmacenDefault ?? 0;
 
         }
 
@@ -113,8 +110,7 @@ namespace Controller.FaseII
             Configuracion configuración = configRepository.getConfiguracion();
 
             // Only the configuration is null-checked; a null DatosEmpresa would throw.
-            string nombre = configuración?.DatosEmpresa.Nombre;
-            return nombre;
+            return configuración?.DatosEmpresa.Nombre;
         }
 
         /// <summary>
@@ -138,8 +134,7 @@ namespace Controller.FaseII
 
         private ALMACENES getAlmacenBy(int numeroAlmacenDestino)
         {
-            ALMACENES almacen = almacenesRepository.getBy(numeroAlmacenDestino);
-            return almacen;
+            return almacenesRepository.getBy(numeroAlmacenDestino);
         }
 
         public static TraspasosPorReparticionController getInstance()
@@ -150,8 +145,7 @@ namespace Controller.FaseII
             IALMACENESRepository almacenesRepository = new SqlALMACENESRepository();
             IConfiguracionRepository configRepository = new SqlConfiguracionRepository();
 
-            TraspasosPorReparticionController controller = new TraspasosPorReparticionController(traspasoRepository, productoRepository, precioRepository, almacenesRepository, configRepository);
-            return controller;
+            return new TraspasosPorReparticionController(traspasoRepository, productoRepository, precioRepository, almacenesRepository, configRepository);
         }
     }
 }

@@ -31,20 +31,17 @@ namespace Controller.FaseII
 
         public Usuario getUser(int id)
         {
-            Usuario user = userRepository.getUser(id);
-            return user;
+            return userRepository.getUser(id);
         }
 
         public IEnumerable<Usuario> getAll()
         {
-            IEnumerable<Usuario> collection = userRepository.getAll();
-            return collection;
+            return userRepository.getAll();
         }
 
         public IEnumerable<Puesto> getPuestos()
         {
-            IEnumerable<Puesto> collection = puestoRepository.getAll();
-            return collection;
+            return puestoRepository.getAll();
         }
 
 
@@ -53,20 +50,17 @@ namespace Controller.FaseII
 
             // A new user goes through UserServices, whose errors are read with getLogErrores.
             // Update and password changes go straight to the repository and leave no log.
-            bool isRegistered = service.save(user);
-            return isRegistered;
+            return service.save(user);
         }
 
         public bool update(Usuario user)
         {
-            bool isRegistered = userRepository.update(user);
-            return isRegistered;
+            return userRepository.update(user);
         }
 
         public bool updatePassword(Usuario user)
         {
-            bool isRegistered = userRepository.updatePassword(user);
-            return isRegistered;
+            return userRepository.updatePassword(user);
 
         }
 
@@ -118,8 +112,7 @@ namespace Controller.FaseII
             // SQL.
             IPuestoRepository puestoRepository = new MockPuestoRepository();
             IModuloRepository moduloRepository = new MockModuloRepository();
-            UsersController controller = new UsersController(userRepository, puestoRepository, moduloRepository);
-            return controller;
+            return new UsersController(userRepository, puestoRepository, moduloRepository);
         }
 
     }
