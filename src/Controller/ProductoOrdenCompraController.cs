@@ -39,8 +39,8 @@ namespace Controller
                         var productos = Productos.Where(p => p.Linea == linea.Linea).ToList();
                         foreach (var sp in productos)
                         {
-                            var myProductLIst = productosFiltrados.Where(p => p.Clave == sp.Clave).Count();
-                            if (myProductLIst == 0)
+                            var coincidencias = productosFiltrados.Where(p => p.Clave == sp.Clave).Count();
+                            if (coincidencias == 0)
                                 productosFiltrados.Add(sp);
                         }
                     }

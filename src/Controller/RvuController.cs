@@ -189,8 +189,8 @@ namespace Controller
                         Departamentos = grp.ToList()
                     }).ToList();
 
-                XlsReporteRvu csv = new XlsReporteRvu();
-                csv.build(sucursalName, areas, from, to, path);
+                XlsReporteRvu xls = new XlsReporteRvu();
+                xls.build(sucursalName, areas, from, to, path);
             }
             catch (Exception ex)
             {
