@@ -61,9 +61,9 @@ namespace Controller.FaseII
         public bool printPdf(AltaCotizacionSae cotizacion, string path)
         {
             bool isPrinted = false;
-            PdfReporteCotizacion pdfFactura = new PdfReporteCotizacion();
+            PdfReporteCotizacion pdfCotizacion = new PdfReporteCotizacion();
             Configuracion config = getConfig();
-            isPrinted = pdfFactura.build(cotizacion, config, path);
+            isPrinted = pdfCotizacion.build(cotizacion, config, path);
             return isPrinted;
         }
 
