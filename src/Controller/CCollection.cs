@@ -109,7 +109,7 @@ namespace Controller
                     // contiguous from 1 up to this point. The dummy head's 0 makes the first
                     // handle 1.
                     nodeNext.m_nodeNext.m_uiHandle = nodeNext.m_uiHandle + 1;	// Set Unique ID
-                    uiHandle = (uint)nodeNext.m_nodeNext.m_uiHandle;	// return ID
+                    uiHandle = nodeNext.m_nodeNext.m_uiHandle;	// return ID
                     nodeNext.m_nodeNext.m_uiDBType = uiDBType;
                     nodeNext.m_nodeNext.m_objDB = objDB;
                     nodeNext.m_nodeNext.m_nodeNext = null;	// tail of collection
@@ -125,7 +125,7 @@ namespace Controller
                         // add object between current nodeNext and nodeNext->Next
                         CCollection.CElement nodeTemp = new CElement();
                         nodeTemp.m_uiHandle = nodeNext.m_uiHandle+1;	// Set Unique ID
-                        uiHandle = (uint)nodeTemp.m_uiHandle;	// return ID
+                        uiHandle = nodeTemp.m_uiHandle;	// return ID
                         nodeTemp.m_uiDBType = uiDBType;
                         nodeTemp.m_objDB = objDB;
                         // Link the new node to the rest of the list before making the predecessor
@@ -167,7 +167,7 @@ namespace Controller
                 {
                     nodeNext.m_nodeNext = new CElement();
                     nodeNext.m_nodeNext.m_uiHandle = nodeNext.m_uiHandle + 1;	// Set Unique ID
-                    uiHandle = (uint)nodeNext.m_nodeNext.m_uiHandle;	// return ID
+                    uiHandle = nodeNext.m_nodeNext.m_uiHandle;	// return ID
                     nodeNext.m_nodeNext.m_uiDBType = uiDBType;
                     nodeNext.m_nodeNext.m_objDB = objDB;
                     nodeNext.m_nodeNext.m_strCom = strCom;
@@ -183,7 +183,7 @@ namespace Controller
                         // add object between current nodeNext and nodeNext->Next
                         CCollection.CElement nodeTemp = new CElement();
                         nodeTemp.m_uiHandle = nodeNext.m_uiHandle + 1;	// Set Unique ID
-                        uiHandle = (uint)nodeTemp.m_uiHandle;	// return ID
+                        uiHandle = nodeTemp.m_uiHandle;	// return ID
                         nodeTemp.m_uiDBType = uiDBType;
                         nodeTemp.m_objDB = objDB;
                         nodeTemp.m_strCom = strCom;
@@ -216,7 +216,7 @@ namespace Controller
             }
             CElement nodePrev = m_nodeHead;
             // The search starts past the dummy head, so the head itself can never be removed.
-            CElement nodeThis = (CElement)m_nodeHead.m_nodeNext;
+            CElement nodeThis = m_nodeHead.m_nodeNext;
             bool blComplete = false;
             while (!blComplete)
             {
