@@ -38,7 +38,7 @@ namespace ABB.Robotics.RobotStudio.Stations.Forms
 		/// <summary>The name shown to the user: "conveyor/mechanical unit" unless set.</summary>
 		public string DisplayName
 		{
-			get { return _displayName ?? ((Parent as ProjectObject)?.Name + "/" + MechanicalUnitName); }
+			get { return _displayName ?? (Parent?.Name + "/" + MechanicalUnitName); }
 			set { _displayName = value; }
 		}
 

@@ -40,7 +40,7 @@ namespace ABB.Robotics.RobotStudio.UI
 				return null;
 			return robotWares
 				.Where(rw => rw.Version != null && rw.Version.Major == version.Major && rw.Version.Minor == version.Minor)
-				.OrderBy(rw => (int)rw.Version.Revision)
+				.OrderBy(rw => rw.Version.Revision)
 				.LastOrDefault();
 		}
 	}
