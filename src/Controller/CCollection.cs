@@ -94,7 +94,7 @@ namespace Controller
             // Always overwritten below, because the loop ends only after a node has been inserted.
             // No free handle is ever reported by leaving this at 0.
             uiHandle = 0; // Set to zero, only set when non zero to indicate  error.
-            CElement nodeNext = m_nodeHead;            // head of the collection
+            CElement node = m_nodeHead;            // head of the collection
             bool blComplete = false;
 
             // Walks from the dummy head and reuses the lowest free handle. Example: with handles
@@ -102,17 +102,17 @@ namespace Controller
             // between them. With handles 1, 2 and 3 it reaches the tail and appends handle 4.
             while (!blComplete)
             {
-                if (nodeNext.m_nodeNext == null)	// reached the tail so add
+                if (node.m_nodeNext == null)	// reached the tail so add
                 {
-                    nodeNext.m_nodeNext = new CElement();
+                    node.m_nodeNext = new CElement();
                     // The new handle is always one above the last handle on the list, which stays
                     // contiguous from 1 up to this point. The dummy head's 0 makes the first
                     // handle 1.
-                    nodeNext.m_nodeNext.m_uiHandle = nodeNext.m_uiHandle + 1;	// Set Unique ID
-                    uiHandle = nodeNext.m_nodeNext.m_uiHandle;	// return ID
-                    nodeNext.m_nodeNext.m_uiDBType = uiDBType;
-                    nodeNext.m_nodeNext.m_objDB = objDB;
-                    nodeNext.m_nodeNext.m_nodeNext = null;	// tail of collection
+                    node.m_nodeNext.m_uiHandle = node.m_uiHandle + 1;	// Set Unique ID
+                    uiHandle = node.m_nodeNext.m_uiHandle;	// return ID
+                    node.m_nodeNext.m_uiDBType = uiDBType;
+                    node.m_nodeNext.m_objDB = objDB;
+                    node.m_nodeNext.m_nodeNext = null;	// tail of collection
                     m_uiCount += 1;
                     blComplete = true;
                 }
@@ -120,24 +120,24 @@ namespace Controller
                 {
                     // A gap exists exactly when the next handle is not one above the current one.
                     // The new node fills the first such gap, which keeps the list sorted.
-                    if (nodeNext.m_nodeNext.m_uiHandle != (nodeNext.m_uiHandle+1))  // if need ID is not contiguous
+                    if (node.m_nodeNext.m_uiHandle != (node.m_uiHandle+1))  // if need ID is not contiguous
                     {
-                        // add object between current nodeNext and nodeNext->Next
+                        // add object between current node and node->Next
                         CCollection.CElement nodeTemp = new CElement();
-                        nodeTemp.m_uiHandle = nodeNext.m_uiHandle+1;	// Set Unique ID
+                        nodeTemp.m_uiHandle = node.m_uiHandle+1;	// Set Unique ID
                         uiHandle = nodeTemp.m_uiHandle;	// return ID
                         nodeTemp.m_uiDBType = uiDBType;
                         nodeTemp.m_objDB = objDB;
                         // Link the new node to the rest of the list before making the predecessor
                         // point at it, so the chain is never cut during insertion.
-                        nodeTemp.m_nodeNext = nodeNext.m_nodeNext;
-                        nodeNext.m_nodeNext = nodeTemp;
+                        nodeTemp.m_nodeNext = node.m_nodeNext;
+                        node.m_nodeNext = nodeTemp;
                         m_uiCount += 1;
                         blComplete = true;
                     }
                     else
                     {
-                        nodeNext = nodeNext.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                 }
             }
@@ -158,44 +158,44 @@ namespace Controller
             // port and serial number. GetSerialNobyComPort and AddOpenConnectionInfo can only find
             // nodes added through this overload.
             uiHandle = 0; // Set to zero, only set when non zero to indicate  error.
-            CElement nodeNext = m_nodeHead;            // head of the collection
+            CElement node = m_nodeHead;            // head of the collection
             bool blComplete = false;
 
             while (!blComplete)
             {
-                if (nodeNext.m_nodeNext == null)	// reached the tail so add
+                if (node.m_nodeNext == null)	// reached the tail so add
                 {
-                    nodeNext.m_nodeNext = new CElement();
-                    nodeNext.m_nodeNext.m_uiHandle = nodeNext.m_uiHandle + 1;	// Set Unique ID
-                    uiHandle = nodeNext.m_nodeNext.m_uiHandle;	// return ID
-                    nodeNext.m_nodeNext.m_uiDBType = uiDBType;
-                    nodeNext.m_nodeNext.m_objDB = objDB;
-                    nodeNext.m_nodeNext.m_strCom = strCom;
-                    nodeNext.m_nodeNext.m_strSerialNo = strSerialNo;
-                    nodeNext.m_nodeNext.m_nodeNext = null;	// tail of collection
+                    node.m_nodeNext = new CElement();
+                    node.m_nodeNext.m_uiHandle = node.m_uiHandle + 1;	// Set Unique ID
+                    uiHandle = node.m_nodeNext.m_uiHandle;	// return ID
+                    node.m_nodeNext.m_uiDBType = uiDBType;
+                    node.m_nodeNext.m_objDB = objDB;
+                    node.m_nodeNext.m_strCom = strCom;
+                    node.m_nodeNext.m_strSerialNo = strSerialNo;
+                    node.m_nodeNext.m_nodeNext = null;	// tail of collection
                     m_uiCount += 1;
                     blComplete = true;
                 }
                 else
                 {
-                    if (nodeNext.m_nodeNext.m_uiHandle != (nodeNext.m_uiHandle + 1))  // if need ID is not contiguous
+                    if (node.m_nodeNext.m_uiHandle != (node.m_uiHandle + 1))  // if need ID is not contiguous
                     {
-                        // add object between current nodeNext and nodeNext->Next
+                        // add object between current node and node->Next
                         CCollection.CElement nodeTemp = new CElement();
-                        nodeTemp.m_uiHandle = nodeNext.m_uiHandle + 1;	// Set Unique ID
+                        nodeTemp.m_uiHandle = node.m_uiHandle + 1;	// Set Unique ID
                         uiHandle = nodeTemp.m_uiHandle;	// return ID
                         nodeTemp.m_uiDBType = uiDBType;
                         nodeTemp.m_objDB = objDB;
                         nodeTemp.m_strCom = strCom;
                         nodeTemp.m_strSerialNo = strSerialNo;
-                        nodeTemp.m_nodeNext = nodeNext.m_nodeNext;
-                        nodeNext.m_nodeNext = nodeTemp;
+                        nodeTemp.m_nodeNext = node.m_nodeNext;
+                        node.m_nodeNext = nodeTemp;
                         m_uiCount += 1;
                         blComplete = true;
                     }
                     else
                     {
-                        nodeNext = nodeNext.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                 }
             }
@@ -260,7 +260,7 @@ namespace Controller
         {
             objDB = null;
             uiDBType = 0;
-            CElement dummy = m_nodeHead;
+            CElement node = m_nodeHead;
             // Handle 0 is rejected here because the search below starts at the dummy head, whose
             // handle is 0 and would otherwise match.
             if (uiHandle == 0)
@@ -273,17 +273,17 @@ namespace Controller
 
             while (!blComplete)
             {
-                if (dummy.m_uiHandle == uiHandle)	// if ID matches, found object
+                if (node.m_uiHandle == uiHandle)	// if ID matches, found object
                 {
-                    objDB = dummy.m_objDB;
-                    uiDBType = dummy.m_uiDBType;
+                    objDB = node.m_objDB;
+                    uiDBType = node.m_uiDBType;
                     blComplete = true;
                 }
                 else
                 {
-                    if (dummy.m_nodeNext != null)
+                    if (node.m_nodeNext != null)
                     {
-                        dummy = dummy.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                     else
                     {
@@ -306,7 +306,7 @@ namespace Controller
             // matches the head at once and returns its null serial number with bIsFound true.
             bIsFound = false;
             strSerialNo = String.Empty;
-            CElement dummy = m_nodeHead;
+            CElement node = m_nodeHead;
             bool blComplete = false;
 
             while (!blComplete)
@@ -314,17 +314,17 @@ namespace Controller
                 // String equality is ordinal and case-sensitive, so a port name that differs only
                 // in case is reported as not found. The first node in handle order wins if several
                 // share a port.
-                if (dummy.m_strCom == strCom)
+                if (node.m_strCom == strCom)
                 {
-                    strSerialNo = dummy.m_strSerialNo;
+                    strSerialNo = node.m_strSerialNo;
                     bIsFound = true;
                     blComplete = true;
                 }
                 else
                 {
-                    if (dummy.m_nodeNext != null)
+                    if (node.m_nodeNext != null)
                     {
-                        dummy = dummy.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                     else
                     {
@@ -345,21 +345,21 @@ namespace Controller
             // There is no handle 0 guard here. Passing 0 matches the dummy head and stores the
             // path on it, where GetCommPath and DeleteCommPath both reject 0, so that path can
             // never be read or cleared.
-            CElement dummy = m_nodeHead;
+            CElement node = m_nodeHead;
             bool blComplete = false;
 
             while (!blComplete)
             {
-                if (dummy.m_uiHandle == uiHandle)	// if ID matches, found object
+                if (node.m_uiHandle == uiHandle)	// if ID matches, found object
                 {
-                    dummy.m_objCommPath = objCommPath;
+                    node.m_objCommPath = objCommPath;
                     blComplete = true;
                 }
                 else
                 {
-                    if (dummy.m_nodeNext != null)
+                    if (node.m_nodeNext != null)
                     {
-                        dummy = dummy.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                     else
                     {
@@ -378,23 +378,23 @@ namespace Controller
         /// <param name="bIsOpen">Boolean to determine if port is open.</param>
         internal void AddOpenConnectionInfo(String strCom, String strSerialNumber, bool bIsOpen)	// add connection info to collection
         {
-            CElement dummy = m_nodeHead;
+            CElement node = m_nodeHead;
             bool blComplete = false;
             while (!blComplete)
             {
                 // Only the first node with this COM port is updated. If no node has the port, the
                 // call does nothing and no element is created.
-                if (dummy.m_strCom == strCom)	// if COM port matches, found object
+                if (node.m_strCom == strCom)	// if COM port matches, found object
                 {
-                    dummy.m_strSerialNo = strSerialNumber;
-                    dummy.m_bIsOpen = bIsOpen;
+                    node.m_strSerialNo = strSerialNumber;
+                    node.m_bIsOpen = bIsOpen;
                     blComplete = true;
                 }
                 else
                 {
-                    if (dummy.m_nodeNext != null)
+                    if (node.m_nodeNext != null)
                     {
-                        dummy = dummy.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                     else
                     {
@@ -417,23 +417,23 @@ namespace Controller
                 uint ErrorID = 1;
                 throw CCustomExceptionHandler.CreateException(ErrorID & 0xFFFF, this.GetType().ToString(), "DeleteCommPath", Environment.StackTrace.ToString());
             }
-            CElement dummy = m_nodeHead;
+            CElement node = m_nodeHead;
             bool blComplete = false;
             while (!blComplete)
             {
 
-                if (dummy.m_uiHandle == uiHandle)	// if ID is correct
+                if (node.m_uiHandle == uiHandle)	// if ID is correct
                 {
                     // Only the path reference is cleared. The element and its handle stay valid
                     // until DeleteElement is called.
-                    dummy.m_objCommPath = null;
+                    node.m_objCommPath = null;
                     blComplete = true;
                 }
                 else
                 {
-                    if (dummy.m_nodeNext != null)
+                    if (node.m_nodeNext != null)
                     {
-                        dummy = dummy.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                     else
                     {
@@ -457,20 +457,20 @@ namespace Controller
             }
             // Assigned after the guard because the throw path does not need the out value set.
             objCommPath = null;
-            CElement dummy = m_nodeHead;
+            CElement node = m_nodeHead;
             bool blComplete = false;
             while (!blComplete)
             {
-                if (dummy.m_uiHandle == uiHandle)	// if ID matches, found object
+                if (node.m_uiHandle == uiHandle)	// if ID matches, found object
                 {
-                    objCommPath = dummy.m_objCommPath;
+                    objCommPath = node.m_objCommPath;
                     blComplete = true;
                 }
                 else
                 {
-                    if (dummy.m_nodeNext != null)
+                    if (node.m_nodeNext != null)
                     {
-                        dummy = dummy.m_nodeNext;
+                        node = node.m_nodeNext;
                     }
                     else
                     {
