@@ -80,17 +80,17 @@ namespace wellavio.UI
 			}
 			InitGridStyle(vd);
 		}
-		private static void InitGridStyle(System.Windows.Forms.DataGrid grid1)
+		private static void InitGridStyle(System.Windows.Forms.DataGrid grid)
 		{
 			// Width is one pixel per allowed character, so MaxLength 50 gives 50 px. MaxLength -1
 			// (unlimited) keeps the default width.
 			int pwidth = 1;
-			grid1.BeginInit();
+			grid.BeginInit();
 			// Clearing first makes TableStyles[0] below the style built here.
-			grid1.TableStyles.Clear(); 
+			grid.TableStyles.Clear(); 
       
 			//資料來源是DataView
-			System.Data.DataView dv = (System.Data.DataView)grid1.DataSource;
+			System.Data.DataView dv = (System.Data.DataView)grid.DataSource;
 			System.Data.DataTable dt = dv.Table;
 
 			//Header Style 
@@ -105,13 +105,13 @@ namespace wellavio.UI
 					// columns.
 					if (dc.DataType == System.Type.GetType("System.Boolean"))
 					{
-						System.Windows.Forms.DataGridBoolColumn textcol = new System.Windows.Forms.DataGridBoolColumn();
-						textcol.HeaderText = dc.Caption;
-						textcol.MappingName = dc.ColumnName;
-						textcol.NullText = "(空)";
+						System.Windows.Forms.DataGridBoolColumn boolcol = new System.Windows.Forms.DataGridBoolColumn();
+						boolcol.HeaderText = dc.Caption;
+						boolcol.MappingName = dc.ColumnName;
+						boolcol.NullText = "(空)";
 						if (dc.MaxLength>0)
-							textcol.Width = dc.MaxLength*pwidth;
-						myGridTableStyle.GridColumnStyles.Add(textcol);
+							boolcol.Width = dc.MaxLength*pwidth;
+						myGridTableStyle.GridColumnStyles.Add(boolcol);
 					}
 					else 
 					{
@@ -128,27 +128,27 @@ namespace wellavio.UI
 			// The style applies only if this equals the bound table's name.
 			myGridTableStyle.MappingName = dt.TableName;
 
-			grid1.TableStyles.Add(myGridTableStyle);
-			grid1.TableStyles[0].AllowSorting = grid1.AllowSorting;
-			grid1.TableStyles[0].AlternatingBackColor = System.Drawing.Color.WhiteSmoke;
-			grid1.TableStyles[0].BackColor = System.Drawing.Color.Gainsboro;
-			grid1.BackgroundColor = System.Drawing.Color.DarkGray;
-			grid1.BorderStyle = System.Windows.Forms.BorderStyle.None;
-			grid1.CaptionVisible = false;
-			grid1.FlatMode = true;
-			grid1.TableStyles[0].ForeColor = System.Drawing.Color.Black;
-			grid1.TableStyles[0].GridLineColor = System.Drawing.Color.Silver;
-			grid1.TableStyles[0].HeaderBackColor = System.Drawing.Color.Black;
-			grid1.TableStyles[0].HeaderFont = new System.Drawing.Font("Tahoma", 9, System.Drawing.FontStyle.Bold);
-			grid1.TableStyles[0].HeaderForeColor = System.Drawing.Color.White;
-			grid1.TableStyles[0].RowHeaderWidth = 7;
-			grid1.RowHeaderWidth = 7;
-			grid1.TableStyles[0].SelectionBackColor = System.Drawing.Color.Firebrick;
-			grid1.TableStyles[0].SelectionForeColor = System.Drawing.Color.White;
+			grid.TableStyles.Add(myGridTableStyle);
+			grid.TableStyles[0].AllowSorting = grid.AllowSorting;
+			grid.TableStyles[0].AlternatingBackColor = System.Drawing.Color.WhiteSmoke;
+			grid.TableStyles[0].BackColor = System.Drawing.Color.Gainsboro;
+			grid.BackgroundColor = System.Drawing.Color.DarkGray;
+			grid.BorderStyle = System.Windows.Forms.BorderStyle.None;
+			grid.CaptionVisible = false;
+			grid.FlatMode = true;
+			grid.TableStyles[0].ForeColor = System.Drawing.Color.Black;
+			grid.TableStyles[0].GridLineColor = System.Drawing.Color.Silver;
+			grid.TableStyles[0].HeaderBackColor = System.Drawing.Color.Black;
+			grid.TableStyles[0].HeaderFont = new System.Drawing.Font("Tahoma", 9, System.Drawing.FontStyle.Bold);
+			grid.TableStyles[0].HeaderForeColor = System.Drawing.Color.White;
+			grid.TableStyles[0].RowHeaderWidth = 7;
+			grid.RowHeaderWidth = 7;
+			grid.TableStyles[0].SelectionBackColor = System.Drawing.Color.Firebrick;
+			grid.TableStyles[0].SelectionForeColor = System.Drawing.Color.White;
 			// Each call adds another pair of handlers.
-			grid1.Leave  +=new EventHandler(GridMoveCell);
-			grid1.CurrentCellChanged +=new EventHandler(GridMoveCell);
-			grid1.EndInit();
+			grid.Leave  +=new EventHandler(GridMoveCell);
+			grid.CurrentCellChanged +=new EventHandler(GridMoveCell);
+			grid.EndInit();
 		}
 
 		/// <summary>
@@ -160,15 +160,15 @@ namespace wellavio.UI
 		{
 			try 
 			{
-				System.Windows.Forms.DataGrid grid2 = (System.Windows.Forms.DataGrid)sender;
-				System.Data.DataView dv = (System.Data.DataView)grid2.DataSource;
+				System.Windows.Forms.DataGrid grid = (System.Windows.Forms.DataGrid)sender;
+				System.Data.DataView dv = (System.Data.DataView)grid.DataSource;
 				// Highlights the current row after a cell move or when the grid loses focus. Any
 				// exception is swallowed, so navigation never throws from here.
-				if (grid2.CurrentRowIndex>=0 && grid2.CurrentRowIndex<dv.Table.Rows.Count)
+				if (grid.CurrentRowIndex>=0 && grid.CurrentRowIndex<dv.Table.Rows.Count)
 				{
 					try
 					{
-						grid2.Select(grid2.CurrentRowIndex);
+						grid.Select(grid.CurrentRowIndex);
 					}
 					catch
 					{}
@@ -185,8 +185,8 @@ namespace wellavio.UI
 		/// <param name="e"></param>
 		private static void GridMouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
 		{
-			System.Windows.Forms.DataGrid grid1 = (System.Windows.Forms.DataGrid)sender;
-			System.Windows.Forms.DataGrid.HitTestInfo hit = grid1.HitTest(e.X, e.Y );
+			System.Windows.Forms.DataGrid grid = (System.Windows.Forms.DataGrid)sender;
+			System.Windows.Forms.DataGrid.HitTestInfo hit = grid.HitTest(e.X, e.Y );
 			string caption = "You clicked ";
 			switch ( hit.Type ) 
 			{

@@ -19,12 +19,12 @@ namespace wellavio.UI
 		}
 		public void Add(string text, string toolTipText)
 		{
-			System.Windows.Forms.StatusBarPanel a = new System.Windows.Forms.StatusBarPanel();
-			a.Text = text;
-			a.ToolTipText = toolTipText;
+			System.Windows.Forms.StatusBarPanel panel = new System.Windows.Forms.StatusBarPanel();
+			panel.Text = text;
+			panel.ToolTipText = toolTipText;
 			// Each panel sizes to its content. Panels appear in the order added.
-			a.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
-			this._StatusBar.Panels.Add(a);
+			panel.AutoSize = System.Windows.Forms.StatusBarPanelAutoSize.Contents;
+			this._StatusBar.Panels.Add(panel);
 		}
 		#endregion
 
