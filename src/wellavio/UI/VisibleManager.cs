@@ -14,10 +14,10 @@ namespace wellavio.UI
 			vM=vMc;
 			vS=vSc;
 			vS.Visible = vM.Visible;
-			vMc.VisibleChanged +=new EventHandler(currencyControl_VisibleChanged);
+			vMc.VisibleChanged +=new EventHandler(vM_VisibleChanged);
 		}
 
-		private void currencyControl_VisibleChanged(object sender, EventArgs e)
+		private void vM_VisibleChanged(object sender, EventArgs e)
 		{
 			vS.Visible = vM.Visible;
 		}
