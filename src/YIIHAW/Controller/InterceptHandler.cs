@@ -91,7 +91,7 @@ namespace YIIHAW.Controller
         {
             MethodDefinition result = null;
             int maxMatch = -1;
-            bool foundNS = false;
+            bool foundExactReturn = false;
             foreach (var adviceMethod in adviceMethods)
                 if (!adviceMethod.IsStatic && targetMethod.IsStatic)
                     continue;
@@ -103,16 +103,16 @@ namespace YIIHAW.Controller
                         int match = GetParametersThatMatch(targetMethod, adviceMethod);
                         // Exact-return matches always beat generic ones: the first exact match
                         // wins over any earlier generic pick regardless of score, because the
-                        // threshold stays -1 until foundNS is set; later exact matches must then
+                        // threshold stays -1 until foundExactReturn is set; later exact matches must then
                         // score higher.
-                        if (match > (foundNS ? maxMatch : -1))
+                        if (match > (foundExactReturn ? maxMatch : -1))
                         {
                             maxMatch = match;
                             result = adviceMethod;
-                            foundNS = true;
+                            foundExactReturn = true;
                         }
                     }
-                    else if (!foundNS && adviceReturnType is GenericParameter)
+                    else if (!foundExactReturn && adviceReturnType is GenericParameter)
                     {
                         int match = GetParametersThatMatch(targetMethod, adviceMethod);
                         if (match > maxMatch)
@@ -146,16 +146,16 @@ namespace YIIHAW.Controller
             // unusable, which never beats the starting maxMatch of -1.
             if (adviceMethod.Parameters.Count > targetMethod.Parameters.Count)
                 return -1;
-            int num = 0;
+            int matched = 0;
             // Parameters are compared by position, so the advice's list must equal the leading
             // part of the target's list in both type name and defining scope.
             foreach (ParameterDefinition item in adviceMethod.Parameters)
-                if (item.ParameterType.FullName.Equals(targetMethod.Parameters[num].ParameterType.FullName) && item.ParameterType.Scope.Name.Equals(targetMethod.Parameters[num].ParameterType.Scope.Name))
-                    num++;
+                if (item.ParameterType.FullName.Equals(targetMethod.Parameters[matched].ParameterType.FullName) && item.ParameterType.Scope.Name.Equals(targetMethod.Parameters[matched].ParameterType.Scope.Name))
+                    matched++;
                 else
                     return -1;
 
-            return num;
+            return matched;
         }
         /// <summary>
         /// Gets the return type of a method, accounting for generics
@@ -186,11 +186,11 @@ namespace YIIHAW.Controller
             var list = new List<MethodDefinition>();
             // An advice type name matching no class, or an advice name matching no method, yields
             // an empty list; every target then goes unintercepted.
-            foreach (TypeDefinition tempClass in _aspectAssembly.MainModule.Types)
-                if (tempClass.FullName.Equals(adviceType))
-                    foreach (MethodDefinition tempMethod in tempClass.Methods)
-                        if (tempMethod.Name.Equals(adviceName))
-                            list.Add(tempMethod);
+            foreach (TypeDefinition adviceClass in _aspectAssembly.MainModule.Types)
+                if (adviceClass.FullName.Equals(adviceType))
+                    foreach (MethodDefinition adviceMethod in adviceClass.Methods)
+                        if (adviceMethod.Name.Equals(adviceName))
+                            list.Add(adviceMethod);
             return list;
         }
     }
