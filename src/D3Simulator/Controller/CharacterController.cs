@@ -129,14 +129,11 @@ namespace D3Simulator.Controller
                 case "maxdmg":
                     return CharacterData.MaxDmg.ToString();
                 case "steadyaim":
-                    int h = Convert.ToInt32(CharacterData.SteadyAim);
-                    return h.ToString();
+                    return Convert.ToInt32(CharacterData.SteadyAim).ToString();
                 case "archery":
-                    int h1 = Convert.ToInt32(CharacterData.Archery);
-                    return h1.ToString();
+                    return Convert.ToInt32(CharacterData.Archery).ToString();
                 case "snipershoot":
-                    int h2 = Convert.ToInt32(CharacterData.FullCri);
-                    return h2.ToString();
+                    return Convert.ToInt32(CharacterData.FullCri).ToString();
                 case "weapontype":
                     return CharacterData.WeaponType;
                 case "local":
