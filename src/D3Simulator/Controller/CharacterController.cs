@@ -338,8 +338,8 @@ namespace D3Simulator.Controller
             double tempMainSpd = Convert.ToDouble((CharacterData.MainSpeed / (1 + CharacterData.MainIAS)).ToString("#0.0"));
             CharacterData.MainSpeed = tempMainSpd * (1 + CharacterData.MainIAS);
             // A per-hit value assuming every hit is critical. 100 * Chd / 10000 equals Chd / 100.
-            double normalDamageDPS = (CharacterData.Maindps / CharacterData.MainSpeed + (CharacterData.MinDmg + CharacterData.MaxDmg) / 2) * (1 + CharacterData.DEX / 100) * (1 + 100 * CharacterData.Chd / 10000)*(1+CharacterData.SkillBonus);
-            return normalDamageDPS.ToString(Global.TEXT_FORMAT);
+            double criticalDamageDPS = (CharacterData.Maindps / CharacterData.MainSpeed + (CharacterData.MinDmg + CharacterData.MaxDmg) / 2) * (1 + CharacterData.DEX / 100) * (1 + 100 * CharacterData.Chd / 10000)*(1+CharacterData.SkillBonus);
+            return criticalDamageDPS.ToString(Global.TEXT_FORMAT);
 
         }
 

@@ -188,8 +188,8 @@ namespace D3Simulator.Controller
             int i;
             for (i = Gears.Count-1; i >=0; i--)
             {
-                Gear temp = (Gear)Gears[i];
-                if (temp.Geartype == GearType)
+                Gear gear = (Gear)Gears[i];
+                if (gear.Geartype == GearType)
                 {
                     break;
                 }
