@@ -73,7 +73,7 @@ namespace wellavio.UI
 		private void lookupOrgNO_Descr(DataRowView drv){
 			IPersistent  osp =  OrgSupply.getInstance();
 			string arg = drv[dataMember].ToString();
-			string aid = osp.getNO(arg);
+			string orgNo = osp.getNO(arg);
 			string name = osp.getDescr(arg);
 			if(dv.Table.Columns.Contains("ORGDESCR")) drv["ORGDESCR"] = name;
 			else if(dv.Table.Columns.Contains("TODESCR")) drv["TODESCR"] = name;
@@ -81,11 +81,11 @@ namespace wellavio.UI
 			else if(dv.Table.Columns.Contains("PASSDESCR")) drv["PASSDESCR"] = name;
 			else if(dv.Table.Columns.Contains("SUPPLYDESCR")) drv["SUPPLYDESCR"] = name;
 
-			if(dv.Table.Columns.Contains("ORGDNO")) drv["ORGDNO"] = aid ;
-			else if(dv.Table.Columns.Contains("TONO")) drv["TONO"] = aid ;
-			else if(dv.Table.Columns.Contains("FROMNO")) drv["FROMNO"] = aid ;
-			else if(dv.Table.Columns.Contains("PASSNO")) drv["PASSNO"] = aid ;
-			else if(dv.Table.Columns.Contains("SUPPLYNO")) drv["SUPPLYNO"] = aid ;
+			if(dv.Table.Columns.Contains("ORGDNO")) drv["ORGDNO"] = orgNo ;
+			else if(dv.Table.Columns.Contains("TONO")) drv["TONO"] = orgNo ;
+			else if(dv.Table.Columns.Contains("FROMNO")) drv["FROMNO"] = orgNo ;
+			else if(dv.Table.Columns.Contains("PASSNO")) drv["PASSNO"] = orgNo ;
+			else if(dv.Table.Columns.Contains("SUPPLYNO")) drv["SUPPLYNO"] = orgNo ;
 		}
 		//根据料号获取料号的全称
 		private void lookupItemID_Descr(DataRowView drv){
