@@ -24,9 +24,9 @@ namespace Controller
 
         public IEnumerable<ComprasPorDepartamento> getByDeptos(DateTime from, DateTime to)
         {
-            List<ComprasPorDepartamento> Existencias = new List<ComprasPorDepartamento>();
-            Existencias = this.comprasRepository.getCompras(from, to).ToList<ComprasPorDepartamento>();
-            return Existencias;
+            List<ComprasPorDepartamento> compras = new List<ComprasPorDepartamento>();
+            compras = this.comprasRepository.getCompras(from, to).ToList<ComprasPorDepartamento>();
+            return compras;
         }
 
         public bool buildPdf(List<ComprasPorDepartamento> codigos, string path, DateTime from, DateTime to)
