@@ -30,11 +30,10 @@ namespace Controller
         public IEnumerable<LineaProducto> filter(String text)
         {
             text = text.ToLower();
-            var filteredResults = this.cache
+            return this.cache
                 .Where(
                     l => l.Linea.ToLower().Contains(text) || l.Descripcion.ToLower().Contains(text) || l.CuentaContable.ToLower().Contains(text)
                 );
-            return filteredResults;
         }
 
         public Boolean save(LineaProducto lineaProducto)

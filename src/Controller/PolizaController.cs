@@ -107,14 +107,12 @@ namespace Controller
         /// </summary>
         public static PolizaController getInstance()
         {
-            PolizaController controller = new PolizaController(
+            return new PolizaController(
                 new QBReceivePaymentRepository(),
                 new QBRecordDepositRepository(),
                 new QBCheckRepository(),
                 new QBBillPaymentCheckRepository()
             );
-
-            return controller;
         }
     }
 }

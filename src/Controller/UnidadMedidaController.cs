@@ -31,11 +31,10 @@ namespace Controller
             text = text.ToLower();
             // Lazily evaluated over the cached list. Results show what the last getUnidades call
             // loaded, and a null Clave, Nombre or Simbolo throws when the results are enumerated.
-            var filteredResults = this.cache
+            return this.cache
                 .Where(
                     l => l.Clave.ToLower().Contains(text) || l.Nombre.ToLower().Contains(text) || l.Simbolo.ToLower().Contains(text)
                 );
-            return filteredResults;
         }
 
     }

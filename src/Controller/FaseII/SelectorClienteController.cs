@@ -34,15 +34,13 @@ namespace Controller.FaseII
         public IEnumerable<ClienteErp> filter(string text)
         {
             text = text.ToLower();
-            IEnumerable<ClienteErp> filtrados = cache.Where
+            return cache.Where
                 (
                         l => l.NOMBRE.ToLower().Contains(text) ||
                         l.CLAVE.ToLower().Contains(text) ||
                         l.CALLE.ToLower().Contains(text) ||
                         l.TELEFONO.ToLower().Contains(text)
                 );
-
-            return filtrados;
         }
 
         public string getTipoCliente(string clave)

@@ -47,15 +47,13 @@ namespace Controller.FaseII
         public IEnumerable<ClienteSae> filter(string text)
         {
             text = text.ToLower();
-            IEnumerable<ClienteSae> filtrados = cache.Where
+            return cache.Where
                 (
                         l => l.NOMBRE.ToLower().Contains(text) ||
                         l.CLAVE.ToLower().Contains(text) ||
                         l.CALLE.ToLower().Contains(text) ||
                         l.TELEFONO.ToLower().Contains(text)
                 );
-
-            return filtrados;
         }
     }
 }

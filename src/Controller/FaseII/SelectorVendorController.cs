@@ -48,14 +48,12 @@ namespace Controller.FaseII
         public IEnumerable<VEND> filter(string text)
         {
             text = text.ToLower();
-            IEnumerable<VEND> filtrados = cache.Where
+            return cache.Where
                 (
                         l => l.NOMBRE.ToLower().Contains(text) ||
                         l.CVE_VEND.ToLower().Contains(text) ||
                         l.CORREOE.ToLower().Contains(text)
                 );
-
-            return filtrados;
         }
     }
 }
