@@ -169,10 +169,9 @@ namespace Controller.FaseII
         public static ComprasDevolucionesController getInstance()
         {
             // Folio type D selects the return series of purchase folios.
-            ComprasDevolucionesController controller = new ComprasDevolucionesController(new SqlCOMPDRepository(),
+            return new ComprasDevolucionesController(new SqlCOMPDRepository(),
                 new SqlPAR_COMPDRepository(), new SqlFOLIOSCRepository(TipoDocumentoFolio.D), new SqlMULTRepository(), 
                 new SqlConfiguracionRepository(), new SqlProveedorRepository(), CompraDevolucionService.getInstance());
-            return controller;
         }
     }
 } 

@@ -126,10 +126,9 @@ namespace Controller.FaseII
 
         public static FacturaDevolucionController getInstance()
         {
-            FacturaDevolucionController controller = new FacturaDevolucionController(new SqlFACTDRepository(), 
+            return new FacturaDevolucionController(new SqlFACTDRepository(), 
                 new SqlPAR_FACTDRepository(), new SqlFOLIOSFRepository(TipoDocumentoFolioFactura.DV), 
                 new SqlConfiguracionRepository());
-            return controller;
         }
     }
 } 

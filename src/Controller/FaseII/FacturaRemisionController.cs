@@ -120,10 +120,9 @@ namespace Controller.FaseII
 
         public static FacturaRemisionController getInstance()
         {
-            FacturaRemisionController controller = new FacturaRemisionController(new SqlFACTRRepository(), 
+            return new FacturaRemisionController(new SqlFACTRRepository(), 
                 new SqlPAR_FACTRRepository(), new SqlFOLIOSFRepository(TipoDocumentoFolioFactura.R),
                 new SqlConfiguracionRepository());
-            return controller;
         }
     }
 } 

@@ -86,11 +86,10 @@ namespace Controller.FaseII
 
         public static HistorialInveController getInstance()
         {
-            HistorialInveController controller = new HistorialInveController(
+            return new HistorialInveController(
                 new SqlRegistroHistorialInveRepository(),
                 new SqlUpdaterInventario(),
                 null);
-            return controller;
         }
     }
 } 

@@ -52,10 +52,9 @@ namespace Controller.FaseII
             // This connection is never used, and it is not passed to the controller.
             var conLocal = new TransactionSqlConnectionDB();
 
-            HistorialMinveController controller = new HistorialMinveController(
+            return new HistorialMinveController(
                 new SqlLinkedMinveRepository(),
                 new SqlConfiguracionRepository());
-            return controller;
         }
     }
 } 

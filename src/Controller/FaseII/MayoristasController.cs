@@ -67,9 +67,8 @@ namespace Controller.FaseII
 
         public static MayoristasController getInstance()
         {
-            MayoristasController mayoCont = new MayoristasController(
+            return new MayoristasController(
                 new SqlMayoristaRepository(), new SqlMayoristaProductoRepository(), new ExcelMayoristaProductoRepository());
-            return mayoCont;
         }
     }
 } 

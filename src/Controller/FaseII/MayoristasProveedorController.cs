@@ -47,9 +47,8 @@ namespace Controller.FaseII
 
         public static MayoristasProveedorController getInstance()
         {
-            MayoristasProveedorController contro = new MayoristasProveedorController(
+            return new MayoristasProveedorController(
                 new SqlMayoristaProveedorProductoRepository(), new ExcelMayoristaProveedorProductoRepository());
-            return contro;
         }
     }
 } 

@@ -44,13 +44,11 @@ namespace Controller.FaseII
 
         public static PreviewOrdenController getInstance()
         {
-            PreviewOrdenController controller = new PreviewOrdenController
+            return new PreviewOrdenController
                 (
                     new SqlPreOrdenFenixRepository(),
                     new SqlProveedorRepository()
                 );
-
-            return controller;
         }
     }
 }

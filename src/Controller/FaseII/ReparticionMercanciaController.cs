@@ -88,14 +88,12 @@ namespace Controller.FaseII
 
         public static ReparticionMercanciaController getInstance()
         {
-            ReparticionMercanciaController instance = new ReparticionMercanciaController
+            return new ReparticionMercanciaController
             (
                 new SqlAltaReparticionMercanciaRepository(),
                 new SqlProveedorRepository(),
                 new SqlConfiguracionRepository()
             );
-
-            return instance;
         }
     }
 }

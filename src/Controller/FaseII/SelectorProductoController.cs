@@ -79,12 +79,10 @@ namespace Controller.FaseII
 
         public static SelectorProductoController getInstance()
         {
-            SelectorProductoController controller = new SelectorProductoController
+            return new SelectorProductoController
                 (
                     new SqlProductoOrdenCompraRepository(), new SqlPrecioRepository()
                 );
-
-            return controller;
         }
     }
 }
