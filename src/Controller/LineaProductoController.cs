@@ -30,18 +30,15 @@ namespace Controller
         public IEnumerable<LineaProducto> filter(String text)
         {
             text = text.ToLower();
-            var filteredResults = this.cache
+            return this.cache
                 .Where(
                     l => l.Linea.ToLower().Contains(text) || l.Descripcion.ToLower().Contains(text) || l.CuentaContable.ToLower().Contains(text)
                 );
-            return filteredResults;
         }
 
         public Boolean save(LineaProducto lineaProducto)
         {
-            var Success = this.repository.save(lineaProducto);
-
-            return Success;
+            return this.repository.save(lineaProducto);
         }
     }
 }

@@ -39,8 +39,8 @@ namespace Controller
                         var productos = Productos.Where(p => p.Linea == linea.Linea).ToList();
                         foreach (var sp in productos)
                         {
-                            var myProductLIst = productosFiltrados.Where(p => p.Clave == sp.Clave).Count();
-                            if (myProductLIst == 0)
+                            var coincidencias = productosFiltrados.Where(p => p.Clave == sp.Clave).Count();
+                            if (coincidencias == 0)
                                 productosFiltrados.Add(sp);
                         }
                     }
@@ -62,16 +62,14 @@ namespace Controller
 
         public Proveedor getProveedor(string claveProveedor)
         {
-            var result = proveedorRepository.getBy(claveProveedor);
-            return result;
+            return proveedorRepository.getBy(claveProveedor);
         }
 
         public string getClaveProveedorByClaveArt(string claveArticulo)
         {
             var pf = proveedorFamiliaRepository.getBy(claveArticulo);
             // Empty string, not null, when no supplier-family record exists for the article.
-            var result = pf?.ClaveProv ?? "";
-            return result;
+            return pf?.ClaveProv ?? "";
         }
 
         public bool exist(Proveedor proveedor)
@@ -193,8 +191,7 @@ namespace Controller
 
         public ProductoOrdenCompra getProducto(string claveArt)
         {
-            var producto = repository.getProductoBy(claveArt);          
-            return producto;
+            return repository.getProductoBy(claveArt);
         }
 
         /// <summary>

@@ -28,14 +28,12 @@ namespace Controller.FaseII
 
         public IEnumerable<FACTC> getAll()
         {
-            IEnumerable<FACTC> facturas = repository.getAllEstatus();
-            return facturas;
+            return repository.getAllEstatus();
         }
 
         public bool save(AltaCotizacionSae facturaSae, Usuario currentUser)
         {
-            bool isSaved = servicio.save(facturaSae, currentUser);
-            return isSaved;
+            return servicio.save(facturaSae, currentUser);
         }
 
         public String getFolioConsecutivo()
@@ -63,23 +61,21 @@ namespace Controller.FaseII
         public bool printPdf(AltaCotizacionSae cotizacion, string path)
         {
             bool isPrinted = false;
-            PdfReporteCotizacion pdfFactura = new PdfReporteCotizacion();
+            PdfReporteCotizacion pdfCotizacion = new PdfReporteCotizacion();
             Configuracion config = getConfig();
-            isPrinted = pdfFactura.build(cotizacion, config, path);
+            isPrinted = pdfCotizacion.build(cotizacion, config, path);
             return isPrinted;
         }
 
         public  Configuracion getConfig()
         {
             SqlConfiguracionRepository configuracionRepository = new SqlConfiguracionRepository();
-            Configuracion configuracion = configuracionRepository.getConfiguracion();
-            return configuracion;
+            return configuracionRepository.getConfiguracion();
         }
 
         public String getLog()
         {
-            String log = servicio.LOG_ERRORES;
-            return log;
+            return servicio.LOG_ERRORES;
         }
 
 

@@ -44,8 +44,7 @@ namespace Controller.FaseII
         private int getAlmacen()
         {
             var config = this.configRepository.getConfiguracion().ConfiguracionMultialmacen;
-            var clave = config.AlmacenDefault; 
-            return clave;
+            return config.AlmacenDefault;
         }
 
         public static HistorialMinveController getInstance()
@@ -53,10 +52,9 @@ namespace Controller.FaseII
             // This connection is never used, and it is not passed to the controller.
             var conLocal = new TransactionSqlConnectionDB();
 
-            HistorialMinveController controller = new HistorialMinveController(
+            return new HistorialMinveController(
                 new SqlLinkedMinveRepository(),
                 new SqlConfiguracionRepository());
-            return controller;
         }
     }
 } 

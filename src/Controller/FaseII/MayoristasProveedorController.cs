@@ -42,15 +42,13 @@ namespace Controller.FaseII
 
         public IEnumerable<MayoristaProveedorProducto> getProductosBy(int mayoristaId)
         {
-            var data = this.productosRepository.getProductosBy(mayoristaId);
-            return data;
+            return this.productosRepository.getProductosBy(mayoristaId);
         }
 
         public static MayoristasProveedorController getInstance()
         {
-            MayoristasProveedorController contro = new MayoristasProveedorController(
+            return new MayoristasProveedorController(
                 new SqlMayoristaProveedorProductoRepository(), new ExcelMayoristaProveedorProductoRepository());
-            return contro;
         }
     }
 } 

@@ -129,14 +129,11 @@ namespace D3Simulator.Controller
                 case "maxdmg":
                     return CharacterData.MaxDmg.ToString();
                 case "steadyaim":
-                    int h = Convert.ToInt32(CharacterData.SteadyAim);
-                    return h.ToString();
+                    return Convert.ToInt32(CharacterData.SteadyAim).ToString();
                 case "archery":
-                    int h1 = Convert.ToInt32(CharacterData.Archery);
-                    return h1.ToString();
+                    return Convert.ToInt32(CharacterData.Archery).ToString();
                 case "snipershoot":
-                    int h2 = Convert.ToInt32(CharacterData.FullCri);
-                    return h2.ToString();
+                    return Convert.ToInt32(CharacterData.FullCri).ToString();
                 case "weapontype":
                     return CharacterData.WeaponType;
                 case "local":
@@ -341,8 +338,8 @@ namespace D3Simulator.Controller
             double tempMainSpd = Convert.ToDouble((CharacterData.MainSpeed / (1 + CharacterData.MainIAS)).ToString("#0.0"));
             CharacterData.MainSpeed = tempMainSpd * (1 + CharacterData.MainIAS);
             // A per-hit value assuming every hit is critical. 100 * Chd / 10000 equals Chd / 100.
-            double normalDamageDPS = (CharacterData.Maindps / CharacterData.MainSpeed + (CharacterData.MinDmg + CharacterData.MaxDmg) / 2) * (1 + CharacterData.DEX / 100) * (1 + 100 * CharacterData.Chd / 10000)*(1+CharacterData.SkillBonus);
-            return normalDamageDPS.ToString(Global.TEXT_FORMAT);
+            double criticalDamageDPS = (CharacterData.Maindps / CharacterData.MainSpeed + (CharacterData.MinDmg + CharacterData.MaxDmg) / 2) * (1 + CharacterData.DEX / 100) * (1 + 100 * CharacterData.Chd / 10000)*(1+CharacterData.SkillBonus);
+            return criticalDamageDPS.ToString(Global.TEXT_FORMAT);
 
         }
 
