@@ -29,12 +29,12 @@ namespace ValleTia.Controller
     {
       this.InitializeComponent();
       WinFormsUtils.ScaleColumns(this.listView);
-      this.Caption = string.Format(ControllerResource.SelectLibraryFor, (object) title);
-      this.PopulateListView((IEnumerable<StationVcMapper.LibraryInfo>) libraries, oldLibraryId);
+      this.Caption = string.Format(ControllerResource.SelectLibraryFor, title);
+      this.PopulateListView(libraries, oldLibraryId);
       if (browseMode)
       {
         // In browse mode label2 holds a format string that takes the title.
-        this.label2.Text = string.Format(this.label2.Text, (object) title);
+        this.label2.Text = string.Format(this.label2.Text, title);
         this.PopulateExistingLibraries();
       }
       else
@@ -58,9 +58,9 @@ namespace ValleTia.Controller
         return;
       // Walks the whole component tree through ChildInstances and keeps only mechanisms with at
       // least one joint.
-      IEnumerable<ABB.Robotics.RobotStudio.Stations.Mechanism> source = activeStation.GraphicComponents.Descendants<GraphicComponent>((Func<GraphicComponent, IEnumerable<GraphicComponent>>) (g => g.ChildInstances)).OfType<ABB.Robotics.RobotStudio.Stations.Mechanism>().Where<ABB.Robotics.RobotStudio.Stations.Mechanism>((Func<ABB.Robotics.RobotStudio.Stations.Mechanism, bool>) (m => m.GetJointTypes().Length != 0));
+      IEnumerable<ABB.Robotics.RobotStudio.Stations.Mechanism> source = activeStation.GraphicComponents.Descendants<GraphicComponent>(g => g.ChildInstances).OfType<ABB.Robotics.RobotStudio.Stations.Mechanism>().Where<ABB.Robotics.RobotStudio.Stations.Mechanism>(m => m.GetJointTypes().Length != 0);
       foreach (ABB.Robotics.RobotStudio.Stations.Mechanism mechanism in source)
-        this.comboBoxExistingLibraries.Items.Add((object) new StationVcMapper.LibraryInfo((GraphicComponent) mechanism));
+        this.comboBoxExistingLibraries.Items.Add(new StationVcMapper.LibraryInfo(mechanism));
     }
 
     private void PopulateListView(IEnumerable<StationVcMapper.LibraryInfo> libraries, string oldLibraryId)
@@ -71,7 +71,7 @@ namespace ValleTia.Controller
         listViewItem.Text = library.ToString();
         // Preselects the previously chosen library, if it is listed.
         listViewItem.Selected = library.LibraryId == oldLibraryId;
-        listViewItem.Tag = (object) library;
+        listViewItem.Tag = library;
         this.listView.Items.Add(listViewItem);
       }
     }
@@ -96,43 +96,43 @@ namespace ValleTia.Controller
       this.listView.FullRowSelect = true;
       this.listView.HeaderStyle = ColumnHeaderStyle.Nonclickable;
       this.listView.HideSelection = false;
-      componentResourceManager.ApplyResources((object) this.listView, "listView");
+      componentResourceManager.ApplyResources(this.listView, "listView");
       this.listView.MultiSelect = false;
       this.listView.Name = "listView";
       this.listView.UseCompatibleStateImageBehavior = false;
       this.listView.View = View.Details;
       this.listView.SelectedIndexChanged += new EventHandler(this.listView_SelectedIndexChanged);
       this.listView.DoubleClick += new EventHandler(this.listView_DoubleClick);
-      componentResourceManager.ApplyResources((object) this.columnHeader1, "columnHeader1");
+      componentResourceManager.ApplyResources(this.columnHeader1, "columnHeader1");
       this.label2.FlatStyle = FlatStyle.System;
-      componentResourceManager.ApplyResources((object) this.label2, "label2");
+      componentResourceManager.ApplyResources(this.label2, "label2");
       this.label2.Name = "label2";
-      componentResourceManager.ApplyResources((object) this.buttonBrowse, "buttonBrowse");
+      componentResourceManager.ApplyResources(this.buttonBrowse, "buttonBrowse");
       this.buttonBrowse.Name = "buttonBrowse";
       this.buttonBrowse.Click += new EventHandler(this.buttonBrowse_Click);
-      componentResourceManager.ApplyResources((object) this.labelExistingLibraries, "labelExistingLibraries");
+      componentResourceManager.ApplyResources(this.labelExistingLibraries, "labelExistingLibraries");
       this.labelExistingLibraries.FlatStyle = FlatStyle.System;
       this.labelExistingLibraries.Name = "labelExistingLibraries";
       this.comboBoxExistingLibraries.DropDownStyle = ComboBoxStyle.DropDownList;
       this.comboBoxExistingLibraries.FormattingEnabled = true;
-      componentResourceManager.ApplyResources((object) this.comboBoxExistingLibraries, "comboBoxExistingLibraries");
+      componentResourceManager.ApplyResources(this.comboBoxExistingLibraries, "comboBoxExistingLibraries");
       this.comboBoxExistingLibraries.Name = "comboBoxExistingLibraries";
       this.comboBoxExistingLibraries.SelectedValueChanged += new EventHandler(this.comboBoxExistingLibraries_SelectedValueChanged);
       this.pictureBox1.BorderStyle = BorderStyle.FixedSingle;
-      componentResourceManager.ApplyResources((object) this.pictureBox1, "pictureBox1");
+      componentResourceManager.ApplyResources(this.pictureBox1, "pictureBox1");
       this.pictureBox1.Name = "pictureBox1";
       this.pictureBox1.TabStop = false;
-      componentResourceManager.ApplyResources((object) this.label1, "label1");
+      componentResourceManager.ApplyResources(this.label1, "label1");
       this.label1.Name = "label1";
-      componentResourceManager.ApplyResources((object) this, "$this");
+      componentResourceManager.ApplyResources(this, "$this");
       this.AutoScaleMode = AutoScaleMode.Font;
-      this.Controls.Add((Control) this.label1);
-      this.Controls.Add((Control) this.pictureBox1);
-      this.Controls.Add((Control) this.comboBoxExistingLibraries);
-      this.Controls.Add((Control) this.labelExistingLibraries);
-      this.Controls.Add((Control) this.buttonBrowse);
-      this.Controls.Add((Control) this.label2);
-      this.Controls.Add((Control) this.listView);
+      this.Controls.Add(this.label1);
+      this.Controls.Add(this.pictureBox1);
+      this.Controls.Add(this.comboBoxExistingLibraries);
+      this.Controls.Add(this.labelExistingLibraries);
+      this.Controls.Add(this.buttonBrowse);
+      this.Controls.Add(this.label2);
+      this.Controls.Add(this.listView);
       this.Name = nameof (LibraryLoadCtrl);
       ((ISupportInitialize) this.pictureBox1).EndInit();
       this.ResumeLayout(false);
@@ -142,7 +142,7 @@ namespace ValleTia.Controller
     private void listView_SelectedIndexChanged(object sender, EventArgs e)
     {
       // With no single selection, the preview and caption are cleared.
-      Image image = (Image) null;
+      Image image = null;
       string str = string.Empty;
       if (this.listView.SelectedIndices.Count == 1)
       {
@@ -153,7 +153,7 @@ namespace ValleTia.Controller
         StationVcMapper.LibraryInfo tag = this.listView.SelectedItems[0].Tag as StationVcMapper.LibraryInfo;
         if (tag.LibraryId != null)
         {
-          string fileName = (string) null;
+          string fileName = null;
           // A LibraryId starting with "{" is the unique id of an object in the active station, and
           // its preview comes from that object's library file. Any other id is taken as the
           // library file path itself.
@@ -176,13 +176,13 @@ namespace ValleTia.Controller
         }
         else if (tag.LibraryType != null)
         {
-          string str1 = tag.LibraryType.Attribute((XName) "preview")?.Value;
+          string str1 = tag.LibraryType.Attribute("preview")?.Value;
           if (!string.IsNullOrEmpty(str1))
           {
             // The preview file name is resolved relative to the library type's "path" attribute.
-            string path = Path.Combine(tag.LibraryType.Attribute((XName) "path").Value, str1);
+            string path = Path.Combine(tag.LibraryType.Attribute("path").Value, str1);
             if (File.Exists(path))
-              image = (Image) new Bitmap(path);
+              image = new Bitmap(path);
           }
         }
       }
@@ -191,30 +191,30 @@ namespace ValleTia.Controller
       EventHandler canApplyChanged = this.CanApplyChanged;
       if (canApplyChanged == null)
         return;
-      canApplyChanged((object) this, EventArgs.Empty);
+      canApplyChanged(this, EventArgs.Empty);
     }
 
     private void buttonBrowse_Click(object sender, EventArgs e)
     {
       ShellOpenProjectDialog openProjectDialog = new ShellOpenProjectDialog(ProjectFileTypes.Libraries);
-      ((ShellFileDialog) openProjectDialog).Title = this.Caption;
-      if (((ShellFileDialog) openProjectDialog).ShowDialog((IWin32Window) this) != DialogResult.OK)
+      openProjectDialog.Title = this.Caption;
+      if (openProjectDialog.ShowDialog(this) != DialogResult.OK)
         return;
-      ListViewItem listViewItem = this.listView.Items.Cast<ListViewItem>().FirstOrDefault<ListViewItem>((Func<ListViewItem, bool>) (i =>
+      ListViewItem listViewItem = this.listView.Items.Cast<ListViewItem>().FirstOrDefault<ListViewItem>(i =>
       {
         StationVcMapper.LibraryInfo tag = i.Tag as StationVcMapper.LibraryInfo;
         // A Tag may hold a LibraryInfo or a plain path string. The paths are compared ignoring
         // case so that browsing again to a listed file reselects it instead of adding a duplicate.
         string b = tag != null ? tag.LibraryId : i.Tag as string;
-        return string.Equals(((ShellFileDialog) openProjectDialog).FileName, b, StringComparison.OrdinalIgnoreCase);
-      }));
+        return string.Equals(openProjectDialog.FileName, b, StringComparison.OrdinalIgnoreCase);
+      });
       if (listViewItem == null)
       {
         listViewItem = new ListViewItem()
         {
           Checked = false,
-          Text = Path.GetFileNameWithoutExtension(((ShellFileDialog) openProjectDialog).FileName),
-          Tag = (object) new StationVcMapper.LibraryInfo(((ShellFileDialog) openProjectDialog).FileName)
+          Text = Path.GetFileNameWithoutExtension(openProjectDialog.FileName),
+          Tag = new StationVcMapper.LibraryInfo(openProjectDialog.FileName)
         };
         this.listView.Items.Add(listViewItem);
       }
@@ -225,7 +225,7 @@ namespace ValleTia.Controller
 
     private void listView_DoubleClick(object sender, EventArgs e)
     {
-      this.Activated((object) this, new EventArgs());
+      this.Activated(this, new EventArgs());
     }
 
     internal StationVcMapper.LibraryInfo GetSelectedLibrary()
@@ -235,7 +235,7 @@ namespace ValleTia.Controller
         return this.listView.SelectedItems[0].Tag as StationVcMapper.LibraryInfo;
       if (this.comboBoxExistingLibraries.SelectedIndex != -1)
         return this.comboBoxExistingLibraries.SelectedItem as StationVcMapper.LibraryInfo;
-      return (StationVcMapper.LibraryInfo) null;
+      return null;
     }
 
     private void comboBoxExistingLibraries_SelectedValueChanged(object sender, EventArgs e)
@@ -245,7 +245,7 @@ namespace ValleTia.Controller
       EventHandler canApplyChanged = this.CanApplyChanged;
       if (canApplyChanged == null)
         return;
-      canApplyChanged((object) this, EventArgs.Empty);
+      canApplyChanged(this, EventArgs.Empty);
     }
 
     public bool Apply()
@@ -261,7 +261,7 @@ namespace ValleTia.Controller
           StationVcMapper.LibraryInfo newTag = StationVcMapper.ShowLibraryConfigDlg(tag.LibraryType, this);
           if (newTag == null)
             return false;
-          this.listView.SelectedItems[0].Tag = (object) newTag;
+          this.listView.SelectedItems[0].Tag = newTag;
         }
       }
       return true;
@@ -273,7 +273,7 @@ namespace ValleTia.Controller
     {
       get
       {
-        return (Bitmap) null;
+        return null;
       }
     }
 
