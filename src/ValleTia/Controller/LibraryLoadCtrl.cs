@@ -188,10 +188,7 @@ namespace ValleTia.Controller
       }
       this.pictureBox1.Image = image;
       this.label1.Text = str;
-      EventHandler canApplyChanged = this.CanApplyChanged;
-      if (canApplyChanged == null)
-        return;
-      canApplyChanged(this, EventArgs.Empty);
+      this.CanApplyChanged?.Invoke(this, EventArgs.Empty);
     }
 
     private void buttonBrowse_Click(object sender, EventArgs e)
@@ -242,10 +239,7 @@ namespace ValleTia.Controller
     {
       if (this.comboBoxExistingLibraries.SelectedIndex != -1)
         this.listView.SelectedIndices.Clear();
-      EventHandler canApplyChanged = this.CanApplyChanged;
-      if (canApplyChanged == null)
-        return;
-      canApplyChanged(this, EventArgs.Empty);
+      this.CanApplyChanged?.Invoke(this, EventArgs.Empty);
     }
 
     public bool Apply()
