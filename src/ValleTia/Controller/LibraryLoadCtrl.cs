@@ -58,8 +58,8 @@ namespace ValleTia.Controller
         return;
       // Walks the whole component tree through ChildInstances and keeps only mechanisms with at
       // least one joint.
-      IEnumerable<ABB.Robotics.RobotStudio.Stations.Mechanism> source = activeStation.GraphicComponents.Descendants<GraphicComponent>(g => g.ChildInstances).OfType<ABB.Robotics.RobotStudio.Stations.Mechanism>().Where<ABB.Robotics.RobotStudio.Stations.Mechanism>(m => m.GetJointTypes().Length != 0);
-      foreach (ABB.Robotics.RobotStudio.Stations.Mechanism mechanism in source)
+      IEnumerable<ABB.Robotics.RobotStudio.Stations.Mechanism> mechanisms = activeStation.GraphicComponents.Descendants<GraphicComponent>(g => g.ChildInstances).OfType<ABB.Robotics.RobotStudio.Stations.Mechanism>().Where<ABB.Robotics.RobotStudio.Stations.Mechanism>(m => m.GetJointTypes().Length != 0);
+      foreach (ABB.Robotics.RobotStudio.Stations.Mechanism mechanism in mechanisms)
         this.comboBoxExistingLibraries.Items.Add(new StationVcMapper.LibraryInfo(mechanism));
     }
 
@@ -143,7 +143,7 @@ namespace ValleTia.Controller
     {
       // With no single selection, the preview and caption are cleared.
       Image image = null;
-      string str = string.Empty;
+      string caption = string.Empty;
       if (this.listView.SelectedIndices.Count == 1)
       {
         // List and combo selections are kept exclusive: choosing here clears the combo, and
@@ -159,8 +159,8 @@ namespace ValleTia.Controller
           // library file path itself.
           if (tag.LibraryId.StartsWith("{"))
           {
-            if (ABB.Robotics.RobotStudio.Stations.Station.ActiveStation.GetObjectFromUniqueId(tag.LibraryId) is GraphicComponent objectFromUniqueId && objectFromUniqueId.Library != null)
-              fileName = objectFromUniqueId.Library.FileInfo.FullName;
+            if (ABB.Robotics.RobotStudio.Stations.Station.ActiveStation.GetObjectFromUniqueId(tag.LibraryId) is GraphicComponent component && component.Library != null)
+              fileName = component.Library.FileInfo.FullName;
           }
           else
             fileName = tag.LibraryId;
@@ -170,24 +170,24 @@ namespace ValleTia.Controller
             if (libInfo != null)
             {
               image = libInfo.Image;
-              str = libInfo.Caption;
+              caption = libInfo.Caption;
             }
           }
         }
         else if (tag.LibraryType != null)
         {
-          string str1 = tag.LibraryType.Attribute("preview")?.Value;
-          if (!string.IsNullOrEmpty(str1))
+          string previewFileName = tag.LibraryType.Attribute("preview")?.Value;
+          if (!string.IsNullOrEmpty(previewFileName))
           {
             // The preview file name is resolved relative to the library type's "path" attribute.
-            string path = Path.Combine(tag.LibraryType.Attribute("path").Value, str1);
+            string path = Path.Combine(tag.LibraryType.Attribute("path").Value, previewFileName);
             if (File.Exists(path))
               image = new Bitmap(path);
           }
         }
       }
       this.pictureBox1.Image = image;
-      this.label1.Text = str;
+      this.label1.Text = caption;
       this.CanApplyChanged?.Invoke(this, EventArgs.Empty);
     }
 
@@ -202,8 +202,8 @@ namespace ValleTia.Controller
         StationVcMapper.LibraryInfo tag = i.Tag as StationVcMapper.LibraryInfo;
         // A Tag may hold a LibraryInfo or a plain path string. The paths are compared ignoring
         // case so that browsing again to a listed file reselects it instead of adding a duplicate.
-        string b = tag != null ? tag.LibraryId : i.Tag as string;
-        return string.Equals(openProjectDialog.FileName, b, StringComparison.OrdinalIgnoreCase);
+        string libraryPath = tag != null ? tag.LibraryId : i.Tag as string;
+        return string.Equals(openProjectDialog.FileName, libraryPath, StringComparison.OrdinalIgnoreCase);
       });
       if (listViewItem == null)
       {
