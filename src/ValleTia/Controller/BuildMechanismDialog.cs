@@ -1089,7 +1089,7 @@ namespace ValleTia.Controller
       }
 
       bool restart2 = await UpdateGravityParameters();
-      bool restart3 = (updateLimits) ? (bool)await UpdateControllerLimits() : false;
+      bool restart3 = (updateLimits) ? await UpdateControllerLimits() : false;
       if (!updateTaskFrame)
       {
         _mechanism.Transform.GlobalMatrix = Matrix4.Identity;  // during add on onfiguration mechanism is applied with controller base frame

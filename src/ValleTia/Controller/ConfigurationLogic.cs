@@ -1387,11 +1387,11 @@ namespace ValleTia.Controller
 				// signature at 0.
 				if (i == 0 && value > DriveModuleSignature)
 				{
-					DriveModuleSignature = (int)value;
+					DriveModuleSignature = value;
 				}
 				else if (i != 0 && value > ControlModuleSignature)
 				{
-					ControlModuleSignature = (int)value;
+					ControlModuleSignature = value;
 				}
 				pos1 = pos2 + 1;
 			}
@@ -1419,7 +1419,7 @@ namespace ValleTia.Controller
 											 : RobInstallOwner.SYS;
 			// The control module signature must fit a ushort, or Convert.ToUInt16 throws an
 			// OverflowException.
-			m_RobInstallMedia.GetVCKey((ushort)Convert.ToUInt16(signature), owner, out key); 
+			m_RobInstallMedia.GetVCKey(Convert.ToUInt16(signature), owner, out key); 
 		}
 
 		private int GetNoTasks()

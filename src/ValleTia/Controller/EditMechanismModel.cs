@@ -351,7 +351,7 @@ namespace ValleTia.Controller
             string mechanismTypeName = _manipulator.LibraryType + robotName;
             using (LibraryLoadCtrl dlg = new
                    LibraryLoadCtrl(mechanismList.Select(m =>
-                                                            new LibraryInfo((GraphicComponent)m)).ToList(),
+                                                            new LibraryInfo(m)).ToList(),
                                    mechanismTypeName, _manipulator.LibraryId, false))
             {
                 if (DialogResult.OK != DialogBox.Show(this, dlg))
@@ -708,7 +708,7 @@ namespace ValleTia.Controller
             catch (Exception ex2)
             {
                 Project.UndoContext.CancelUndoStep(CancelUndoStepType.Rollback);
-                Logger.AddMessage((LogMessage)new ExceptionLogMessage(ControllerResource.LIB_CHANGE_FAILED, ex2));
+                Logger.AddMessage(new ExceptionLogMessage(ControllerResource.LIB_CHANGE_FAILED, ex2));
             }
             finally
             {
