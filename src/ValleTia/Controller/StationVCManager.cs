@@ -958,7 +958,7 @@ namespace ValleTia.Controller
                                 names.Sort();
                                 if (names.Count > 0)
                                 {
-                                    libFile = (string)names[names.Count - 1];
+                                    libFile = names[names.Count - 1];
                                 }
                                 
                                 GraphicComponent component = GraphicComponent.ImportXml(strXmlLibTemplateFile,
@@ -1515,9 +1515,9 @@ namespace ValleTia.Controller
             // match without asking, whatever its old name was.
             if (nTaskStationCount == 1 && vcMotionTasks.Count == 1)
             {
-                if (irc5Controller.Tasks[0].Name != (string)vcMotionTasks[0])
+                if (irc5Controller.Tasks[0].Name != vcMotionTasks[0])
                 {
-                    RenameTask(irc5Controller.Tasks[0], (string)vcMotionTasks[0]);
+                    RenameTask(irc5Controller.Tasks[0], vcMotionTasks[0]);
                 }
             }
             else
@@ -1705,7 +1705,7 @@ namespace ValleTia.Controller
             {
                     // The keys are copied first, because StopSubscription removes entries from the
                     // table.
-                    List<RsIrc5Controller> controllerList = new List<RsIrc5Controller>((IEnumerable<RsIrc5Controller>)m_irc5ControllerToEventSinkTable.Keys);
+                    List<RsIrc5Controller> controllerList = new List<RsIrc5Controller>(m_irc5ControllerToEventSinkTable.Keys);
                     foreach (RsIrc5Controller irc5 in controllerList)
                     {
                         StopSubscription(irc5);

@@ -213,7 +213,7 @@ namespace ValleTia.Controller
 					bool bMotionTaskPresentInStn = false;
 					foreach (RsTask t in _irc5Controller.Tasks)
 					{
-						if (((RsTask)t).Name == taskName)
+						if (t.Name == taskName)
 						{
 							bMotionTaskPresentInStn = true;
 							break;
@@ -271,7 +271,7 @@ namespace ValleTia.Controller
 				bool bMotionTaskPresentInStn = false;
 				foreach (RsTask t in _irc5Controller.NonMotionTasks)
 				{
-					if (((RsTask)t).Name == nonMotionTaskName)
+					if (t.Name == nonMotionTaskName)
 					{
 						bMotionTaskPresentInStn = true;
 					}
