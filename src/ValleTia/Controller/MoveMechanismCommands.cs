@@ -202,7 +202,7 @@ namespace ValleTia.Controller
             {
                 // Each message with id 4057 produces a prefixed error line followed by the
                 // identifier-too-long text. Several such messages produce several pairs.
-                if (logMessage.Id == 4057)
+                if (logMessage.Id == (int)SyncLogMessageId.IdentifierTooLong)
                 {
                     Logger.AddMessage(new LogMessage(MoveMechanismCommands.MakeLogPrefix(obj, cmdId), LogMessageSeverity.Error));
                     Logger.AddMessage(new LogMessage(ControllerResource.IDENTIFIER_TO_LONG, LogMessageSeverity.Error));

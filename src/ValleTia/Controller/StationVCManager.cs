@@ -129,7 +129,7 @@ namespace ValleTia.Controller
                     string key = string.Format("SYNCLOGMSG_{0}", Enum.GetName(typeof(SyncLogMessageId), message.Id));
                     // Message ID 4057 uses its own resource key instead of the one built from the
                     // enum name.
-                    if ((int)message.Id == 4057) 
+                    if (message.Id == (int)SyncLogMessageId.IdentifierTooLong) 
                     {
                         key = "SYNCLOGMSG_IdentifierTooLong2";
                     }
