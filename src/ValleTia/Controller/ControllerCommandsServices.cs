@@ -78,8 +78,7 @@ namespace ValleTia.Controller
         static DialogResult SaveAllDataBeforeRemovingSystemQuestion()
         {
             string msg = ControllerResource.KEEP_DATA_QUESTION;
-            DialogResult dlgResult = MessageBox.Show(msg, AppConfiguration.ApplicationName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
-            return dlgResult;
+            return MessageBox.Show(msg, AppConfiguration.ApplicationName, MessageBoxButtons.YesNoCancel, MessageBoxIcon.Question, MessageBoxDefaultButton.Button1);
         }
 
         static void RemoveMechanisms(RsIrc5Controller ctrl)

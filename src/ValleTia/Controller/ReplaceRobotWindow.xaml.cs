@@ -256,8 +256,7 @@ namespace ValleTia.Controller
             var library = await GraphicComponentLibrary.LoadAsync(robotPath);
             // Null when the library fails to load or its root component is not a Mechanism. The
             // copy leaves the library's own component untouched.
-            var mechanism = library?.RootComponent.CopyInstance() as Mechanism;
-            return mechanism;
+            return library?.RootComponent.CopyInstance() as Mechanism;
         }
 
         /// <summary>

@@ -683,8 +683,7 @@ namespace ValleTia.Controller
         {
             try
             {
-                var ma = await _ctrl.GetControllerConnection().Rapid.GetModuleAttributes(taskName, moduleName);
-                return ma;
+                return await _ctrl.GetControllerConnection().Rapid.GetModuleAttributes(taskName, moduleName);
             }
             catch
             {

@@ -89,8 +89,7 @@ namespace ValleTia.Controller.SystemFromLayout
         }
         public int GetDynamicTracksCount()
         {
-            int num = this.Model.Tasks.Select(t => GetDynamicTracksCount(t)).Aggregate((int t, int u) => t + u);
-            return num;
+            return this.Model.Tasks.Select(t => GetDynamicTracksCount(t)).Aggregate((int t, int u) => t + u);
         }
         public int GetDynamicTracksCount(SystemFromLayoutTask task)
         {
