@@ -944,7 +944,7 @@ namespace ValleTia.Controller
     /// </summary>
     private int GetNumIOsOfType(string type)
     {
-      int num = 0;
+      int count = 0;
       if (type == "VIRTUAL")
       {
         // We have to go through all io signals as there is no equivalant of retained config
@@ -956,7 +956,7 @@ namespace ValleTia.Controller
           else if (s.SignalType == IOSignalType.DigitalOutput || s.SignalType == IOSignalType.DigitalGroupOutput || s.SignalType == IOSignalType.AnalogOutput)
             numOutputs++;
         }
-        num = Math.Max(numInputs, numOutputs);
+        count = Math.Max(numInputs, numOutputs);
       }
       else
       {
@@ -965,10 +965,10 @@ namespace ValleTia.Controller
           // skip disabled unit
           if (s.Type.ToString() != type || !IsEnabled(s.Unit))
             continue;
-          ++num;
+          ++count;
         }
       }
-      return num;
+      return count;
     }
 
     private void comboBoxFilter_DropDown(object sender, EventArgs e)

@@ -145,7 +145,7 @@ namespace ValleTia.Controller
                     return;
                 Mechanism mechanism = (Mechanism)obj;
                 double[] jointValues = mechanism.GetJointValues();
-                int num;
+                int enabled;
                 // A mechanism is enabled only when it has joints and its home position has the
                 // same length as its joint values. For example 6 joints and a 6-value home enables
                 // it; an empty home disables it.
@@ -153,11 +153,11 @@ namespace ValleTia.Controller
                 {
                     int length = jointValues.Length;
                     double[] homePosition = mechanism.GetHomePosition();
-                    num = homePosition.Length == length ? 1 : 0;
+                    enabled = homePosition.Length == length ? 1 : 0;
                 }
                 else
-                    num = 0;
-                e.Enabled = num != 0;
+                    enabled = 0;
+                e.Enabled = enabled != 0;
             }
         }
 
@@ -461,19 +461,19 @@ namespace ValleTia.Controller
             // has errors; moving along a path or to an instruction also needs error-free code.
             if (!fullCheck)
                 return true;
-            bool flag = true;
+            bool noRapidErrors = true;
             switch (await RapidHelper.CheckRapidErrors(task))
             {
                 case RapidHelper.RAPIDError.Syntax:
                     RapidHelper.LogRapidSyntaxError(msgPrefix, task.Name);
-                    flag = false;
+                    noRapidErrors = false;
                     break;
                 case RapidHelper.RAPIDError.Semantic:
                     RapidHelper.LogRapidSemanticError(msgPrefix, task.Name, false);
-                    flag = false;
+                    noRapidErrors = false;
                     break;
             }
-            return flag;
+            return noRapidErrors;
         }
 
         private struct MechCfg

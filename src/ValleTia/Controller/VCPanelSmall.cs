@@ -312,8 +312,8 @@ namespace ValleTia.Controller
             if (this.selectedController != null)
             {
                 ILgVCHelper vCHelper = StationVCManager.GetVCHelper(this.selectedController);
-                bool flag = (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_Connected) || (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_UpdateInProgress);
-                if (!flag)
+                bool connectedOrUpdating = (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_Connected) || (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_UpdateInProgress);
+                if (!connectedOrUpdating)
                 {
                     this.m_radioButtonModeAuto.Enabled = this.m_radioButtonModeManual.Enabled = this.m_radioButtonModeManualFullSpeed.Enabled = false;
                 }
@@ -354,10 +354,10 @@ namespace ValleTia.Controller
                 LgVCState controllerState = vCHelper.GetControllerState();
                 // A disconnected helper disables the button and all mode buttons below. The
                 // caption is left unchanged.
-                bool flag = (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_Connected) || (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_UpdateInProgress);
-                bool flag2 = !flag;
-                FontStyle regular = FontStyle.Regular;
-                if (flag)
+                bool connectedOrUpdating = (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_Connected) || (vCHelper.ControllerState == LgVCHelperState.LgVCHelperState_UpdateInProgress);
+                bool modesBlocked = !connectedOrUpdating;
+                FontStyle fontStyle = FontStyle.Regular;
+                if (connectedOrUpdating)
                 {
                     switch (controllerState)
                     {
@@ -389,15 +389,15 @@ namespace ValleTia.Controller
                             break;
 
                         case LgVCState.LgVCState_EStop:
-                            regular = FontStyle.Bold;
+                            fontStyle = FontStyle.Bold;
                             // During an emergency stop or with the safety gate open, mode changes
                             // are blocked.
-                            flag2 = true;
+                            modesBlocked = true;
                             this.m_buttonMultiUse.Text = ControllerResource.EmergencyStopReset;
                             break;
 
                         case LgVCState.LgVCState_SGate:
-                            flag2 = true;
+                            modesBlocked = true;
                             this.m_buttonMultiUse.Text = ControllerResource.PushMotorsButton;
                             break;
 
@@ -408,13 +408,13 @@ namespace ValleTia.Controller
                 }
                 // A new Font is built on each update so the caption is bold only during an
                 // emergency stop.
-                this.m_buttonMultiUse.Font = new Font(this.m_buttonMultiUse.Font, regular);
-                this.m_buttonMultiUse.Enabled = flag;
+                this.m_buttonMultiUse.Font = new Font(this.m_buttonMultiUse.Font, fontStyle);
+                this.m_buttonMultiUse.Enabled = connectedOrUpdating;
                 // This repeats the auto and full-speed exclusion from UpdateModeSession on top of
-                // the blocking from flag2.
-                this.m_radioButtonModeAuto.Enabled = !this.m_radioButtonModeManualFullSpeed.Checked ? !flag2 : false;
-                this.m_radioButtonModeManual.Enabled = !flag2;
-                this.m_radioButtonModeManualFullSpeed.Enabled = !this.m_radioButtonModeAuto.Checked ? !flag2 : false;
+                // the blocking from modesBlocked.
+                this.m_radioButtonModeAuto.Enabled = !this.m_radioButtonModeManualFullSpeed.Checked ? !modesBlocked : false;
+                this.m_radioButtonModeManual.Enabled = !modesBlocked;
+                this.m_radioButtonModeManualFullSpeed.Enabled = !this.m_radioButtonModeAuto.Checked ? !modesBlocked : false;
             }
         }
     }
