@@ -137,15 +137,15 @@ namespace ValleTia.Controller.SystemFromLayout
             {
                 return value + " m";
             }
-            int num = modelName.IndexOf("_", 0);
-            int num2 = modelName.IndexOf("_", num + 1) + 1;
+            int firstUnderscore = modelName.IndexOf("_", 0);
+            int thirdFieldStart = modelName.IndexOf("_", firstUnderscore + 1) + 1;
             // Example: "IRBT6004_S_0_5_X" gives field "5", so 5 - 0.3 = "4.7 m".
-            int start = modelName.IndexOf("_", num2 + 1) + 1;
-            int num3 = modelName.IndexOf("_", start);
+            int start = modelName.IndexOf("_", thirdFieldStart + 1) + 1;
+            int end = modelName.IndexOf("_", start);
             // With no fourth underscore, the field runs to the end of the name.
-            if (num3 < 0)
+            if (end < 0)
             {
-                num3 = modelName.Length;
+                end = modelName.Length;
             }
 
             double valueToSubtract = 0.3;
@@ -155,7 +155,7 @@ namespace ValleTia.Controller.SystemFromLayout
             }
             // Invariant culture keeps '.' as the decimal separator both when reading the name and
             // when writing the value; a field that is not numeric throws.
-            value = Convert.ToString(Convert.ToDouble(modelName.Substring(start, num3 - start), CultureInfo.InvariantCulture) - valueToSubtract, CultureInfo.InvariantCulture);
+            value = Convert.ToString(Convert.ToDouble(modelName.Substring(start, end - start), CultureInfo.InvariantCulture) - valueToSubtract, CultureInfo.InvariantCulture);
             return value + " m";
         }
 
@@ -165,11 +165,11 @@ namespace ValleTia.Controller.SystemFromLayout
         /// </summary>
         private string GetDynamicTrackType(Mechanism mech, string modelName)
         {
-            int num = modelName.IndexOf("_", 0);
-            int start = modelName.IndexOf("_", num + 1) + 1;
-            int num2 = modelName.IndexOf("_", start);
+            int firstUnderscore = modelName.IndexOf("_", 0);
+            int start = modelName.IndexOf("_", firstUnderscore + 1) + 1;
+            int end = modelName.IndexOf("_", start);
             // Throws when the name has no underscore after this field.
-            string text = modelName.Substring(start, num2 - start);
+            string text = modelName.Substring(start, end - start);
             if (text == "0" || string.Compare(text, "D", true) == 0)
             {
                 return "In line";
@@ -189,10 +189,10 @@ namespace ValleTia.Controller.SystemFromLayout
             {
                 return value;
             }
-            int num = modelName.IndexOf("_", 0);
-            int start = modelName.IndexOf("_", num + 1) + 1;
-            int num2 = modelName.IndexOf("_", start);
-            value = modelName.Substring(start, num2 - start);
+            int firstUnderscore = modelName.IndexOf("_", 0);
+            int start = modelName.IndexOf("_", firstUnderscore + 1) + 1;
+            int end = modelName.IndexOf("_", start);
+            value = modelName.Substring(start, end - start);
             if (value == "0" || string.Compare(value, "D", true) == 0)
             {
                 return "Standard carriage In line";
