@@ -2645,7 +2645,6 @@ namespace ValleTia.Controller
 			//e.g. IRB 2400+IRBT 6002+IRBP B CURVE
 			//then the VC cfg file will contain a "BaseFrameMovedBy" value
 			//To let the VC figure out the mounting we can use the same API as the VC CFG
-			//REF: ITP 14437
 		 
 			bool b = HandleBaseFrameMovedBy(cmIrc5Ctrl, VCHelper);
 			//BaseFrameMovedBy setup changes also require a restart.
