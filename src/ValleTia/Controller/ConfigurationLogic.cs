@@ -372,10 +372,10 @@ namespace ValleTia.Controller
 
 			robotWareVersions = Programs.ToArray();
 			paths = pathprograms.ToArray();
-			var val = new RWPaths();
-			val.paths = pathprograms;
-			val.RWversions = Programs;
-			_dicMediapoolsRWs[path] = val;
+			var rwPaths = new RWPaths();
+			rwPaths.paths = pathprograms;
+			rwPaths.RWversions = Programs;
+			_dicMediapoolsRWs[path] = rwPaths;
 		}
 
 		public MultiMoveOption GetMultiMoveOption()
@@ -2646,9 +2646,9 @@ namespace ValleTia.Controller
 			//then the VC cfg file will contain a "BaseFrameMovedBy" value
 			//To let the VC figure out the mounting we can use the same API as the VC CFG
 		 
-			bool b = HandleBaseFrameMovedBy(cmIrc5Ctrl, VCHelper);
+			bool baseFrameMovedBySet = HandleBaseFrameMovedBy(cmIrc5Ctrl, VCHelper);
 			//BaseFrameMovedBy setup changes also require a restart.
-			bRestartNeeded = bRestartNeeded ? true : b;
+			bRestartNeeded = bRestartNeeded ? true : baseFrameMovedBySet;
 		}
 
 		/// <summary>
@@ -2911,19 +2911,19 @@ namespace ValleTia.Controller
 			// falls back to "IRB140" and "IRB140_02" does too.
 			if (new System.Text.RegularExpressions.Regex("(__[0-9][0-9])$").Match(modelName).Success)
 			{
-				string tmp = modelName.Substring(0, modelName.Length - 4);
-				if (GetMappingNode(string.Format(mappingType, tmp)) != null)
+				string strippedModelName = modelName.Substring(0, modelName.Length - 4);
+				if (GetMappingNode(string.Format(mappingType, strippedModelName)) != null)
 				{
-					modelName = tmp;
+					modelName = strippedModelName;
 					return true;
 				}
 			}
 			else if (new System.Text.RegularExpressions.Regex("(_[0-9][0-9])$").Match(modelName).Success)
 			{
-				string tmp = modelName.Substring(0, modelName.Length - 3);
-				if (GetMappingNode(string.Format(mappingType, tmp)) != null)
+				string strippedModelName = modelName.Substring(0, modelName.Length - 3);
+				if (GetMappingNode(string.Format(mappingType, strippedModelName)) != null)
 				{
-					modelName = tmp;
+					modelName = strippedModelName;
 					return true;
 				}
 			}
