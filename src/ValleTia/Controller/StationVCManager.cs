@@ -534,14 +534,14 @@ namespace ValleTia.Controller
                         // Once an explicit mapping has failed, the advanced properties dialog is
                         // not shown again after this point.
                         advancedStartup = false;
-                        string str = ControllerResource.MAP_MECHUNIT_ERROR;
+                        string message = ControllerResource.MAP_MECHUNIT_ERROR;
                         // With exactly one mechanism the message names it. With several, a generic
                         // message is used because the one that failed is not tracked.
                         if (mechanismToMap.Length == 1)
                         {
-                            str = string.Format(ControllerResource.UNKNOWN_MECH, mechanismToMap[0]);
+                            message = string.Format(ControllerResource.UNKNOWN_MECH, mechanismToMap[0]);
                         }
-                        DialogResult dlgRes = MessageBox.Show(str, AppConfiguration.ApplicationName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+                        DialogResult dlgRes = MessageBox.Show(message, AppConfiguration.ApplicationName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
                         if (dlgRes == DialogResult.OK)
                         {
                             MechanicalUnitPropertiesDialog muProperties = new MechanicalUnitPropertiesDialog(irc5Controller.SystemPath, true); //show
@@ -1151,8 +1151,8 @@ namespace ValleTia.Controller
                 if ((m != null) && !(ContainerList.Contains(m)))
                 {
                     ContainerList.Add(m);
-                    string str = string.Format(ControllerResource.UNREFERENCED_MECHANISM, m.Name);
-                    DialogResult dr = MessageBox.Show(str, AppConfiguration.ApplicationName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    string message = string.Format(ControllerResource.UNREFERENCED_MECHANISM, m.Name);
+                    DialogResult dr = MessageBox.Show(message, AppConfiguration.ApplicationName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     if (dr == DialogResult.No)
                     {
                         station.GraphicComponents.Remove(m);

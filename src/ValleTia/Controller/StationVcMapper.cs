@@ -267,17 +267,16 @@ namespace ValleTia.Controller
 			foreach (string nonMotionTaskName in listNonMotionTasksInCtrl)
 			{
 				// This loop runs to the end even after a match, so duplicate names change nothing.
-				// The flag's name is reused although these are non-motion tasks.
-				bool bMotionTaskPresentInStn = false;
+				bool bNonMotionTaskPresentInStn = false;
 				foreach (RsTask t in _irc5Controller.NonMotionTasks)
 				{
 					if (t.Name == nonMotionTaskName)
 					{
-						bMotionTaskPresentInStn = true;
+						bNonMotionTaskPresentInStn = true;
 					}
 				}
 
-				if (bMotionTaskPresentInStn == false)
+				if (bNonMotionTaskPresentInStn == false)
 				{
 					RsTask newTask = ControllerHelper.CreateTask(false, _irc5Controller);
 					newTask.Name = nonMotionTaskName;
