@@ -1076,20 +1076,20 @@ namespace ValleTia.Controller
 
     private async Task UpdateController(bool updateLimits, Matrix4 baseframe, bool updateTaskFrame)
     {
-      bool restart1 = false;
+      bool baseFrameRestart = false;
       // When aligning with the task frame, the base frame goes to the first task's frame instead.
-      // The controller base frame is left alone and restart1 stays false.
+      // The controller base frame is left alone and baseFrameRestart stays false.
       if(!updateTaskFrame)
       {
-        restart1 = await UpdateBaseFrame(baseframe);
+        baseFrameRestart = await UpdateBaseFrame(baseframe);
       }
       else
       {
         UpdateControllerTaskFrame(baseframe);
       }
 
-      bool restart2 = await UpdateGravityParameters();
-      bool restart3 = (updateLimits) ? await UpdateControllerLimits() : false;
+      bool gravityRestart = await UpdateGravityParameters();
+      bool limitsRestart = (updateLimits) ? await UpdateControllerLimits() : false;
       if (!updateTaskFrame)
       {
         _mechanism.Transform.GlobalMatrix = Matrix4.Identity;  // during add on onfiguration mechanism is applied with controller base frame
@@ -1097,7 +1097,7 @@ namespace ValleTia.Controller
         Station.UpdateGraphics(true);
       }
       // Any one of the three changes needs a controller restart to take effect.
-      if (restart1 | restart2 | restart3)
+      if (baseFrameRestart | gravityRestart | limitsRestart)
       {
         this.NeedRestart = true;  // notify caller we need restart controller for change to take effect
       }

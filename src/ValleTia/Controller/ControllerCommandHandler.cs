@@ -200,7 +200,7 @@ namespace ValleTia.Controller
 			var ctrl = VcUtils.GetSelectedController();
 			// Set when a task or controller is picked in the controller browser rather than in the
 			// station tree.
-			var ctrl2 = Selection.SelectedObjects.SingleSelectedObject as ControllerObjectReference;
+			var ctrlRef = Selection.SelectedObjects.SingleSelectedObject as ControllerObjectReference;
 			
 			switch (id)
 			{
@@ -253,10 +253,10 @@ namespace ValleTia.Controller
 						new Synch( paths.First(), true ).ShowDialog( UIEnvironment.MainWindow );
 					else if( task != null )
 						new Synch( task, true ).ShowDialog( UIEnvironment.MainWindow );
-					else if( ctrl2 != null && ctrl2.ObjectType == ControllerObjectType.Task )
+					else if( ctrlRef != null && ctrlRef.ObjectType == ControllerObjectType.Task )
 					{
-						ctrl = VcUtils.GetControllerFromSystemId( ctrl2.SystemIdString );
-						var taskName = ctrl2.Name;
+						ctrl = VcUtils.GetControllerFromSystemId( ctrlRef.SystemIdString );
+						var taskName = ctrlRef.Name;
 						if( ctrl == null )
 							break;
 						// Task names are matched case-insensitively.
@@ -308,10 +308,10 @@ namespace ValleTia.Controller
 					var stnTask = Selection.SelectedObjects.SingleSelectedObject as RsTask;
 					if( stnTask != null )
 						new Synch( stnTask, false ).ShowDialog( UIEnvironment.MainWindow );
-					else if( ctrl2?.ObjectType == ControllerObjectType.Task )
+					else if( ctrlRef?.ObjectType == ControllerObjectType.Task )
 					{
-						ctrl = VcUtils.GetControllerFromSystemId( ctrl2.SystemIdString );
-						var taskName = ctrl2.Name;
+						ctrl = VcUtils.GetControllerFromSystemId( ctrlRef.SystemIdString );
+						var taskName = ctrlRef.Name;
 						if( ctrl == null )
 							break;
 						var tsk = ctrl.Tasks.FirstOrDefault( t => t.Name.Equals( taskName, StringComparison.OrdinalIgnoreCase ) );

@@ -546,10 +546,10 @@ namespace ValleTia.Controller
           }
 
           // Read cross connection info
-          var or = await _conn.GetRetained().GetCfgType("EIO", "EIO_CROSS");
+          var crossConnCfg = await _conn.GetRetained().GetCfgType("EIO", "EIO_CROSS");
           // Cross connections are keyed by their resulting signal. The text shows how that signal
           // is produced.
-          Dictionary<string, string> crossConnDict = or != null ? or.Instances.ToDictionary(inst => inst["Res"], inst => ParseCrossConnection(inst)) : new Dictionary<string, string>();
+          Dictionary<string, string> crossConnDict = crossConnCfg != null ? crossConnCfg.Instances.ToDictionary(inst => inst["Res"], inst => ParseCrossConnection(inst)) : new Dictionary<string, string>();
 
           foreach (string s in names)
           {
