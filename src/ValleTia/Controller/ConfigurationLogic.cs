@@ -2999,12 +2999,12 @@ namespace ValleTia.Controller
 			{//seems this can be called at creation
 				return;
 			}
-			string String1 = string.Empty;
-			string String2 = string.Empty;
-			string String3 = string.Empty;
+			string title = string.Empty;
+			string type = string.Empty;
+			string buildTag = string.Empty;
 			m_RobInstallMedia.GetProgramInfo(out m_RwVersion.Major, out m_RwVersion.Minor,
 												out m_RwVersion.Rev, out m_RwVersion.Build,
-												out String1, out String2, out String3);
+												out title, out type, out buildTag);
 		}
 
 		private bool IsPaintSystem()

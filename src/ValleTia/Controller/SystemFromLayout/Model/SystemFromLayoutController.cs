@@ -241,18 +241,18 @@ namespace ValleTia.Controller.SystemFromLayout.Model
 
         private static int CompareTasks(SystemFromLayoutTask left, SystemFromLayoutTask right)
         {
-            var l1 = left.Any(m => m.MechanismType == MechanismType.Robot);
-            var r1 = right.Any(m => m.MechanismType == MechanismType.Robot);
-            if (l1 && !r1)
+            var leftHasRobot = left.Any(m => m.MechanismType == MechanismType.Robot);
+            var rightHasRobot = right.Any(m => m.MechanismType == MechanismType.Robot);
+            if (leftHasRobot && !rightHasRobot)
                 return -1;
-            if (r1 && !l1)
+            if (rightHasRobot && !leftHasRobot)
                 return 1;
 
-            var l2 = left.Any(m => m.MechanismType == MechanismType.IndependentMovable);
-            var r2 = right.Any(m => m.MechanismType == MechanismType.IndependentMovable);
-            if (l2 && !r2)
+            var leftHasIndependent = left.Any(m => m.MechanismType == MechanismType.IndependentMovable);
+            var rightHasIndependent = right.Any(m => m.MechanismType == MechanismType.IndependentMovable);
+            if (leftHasIndependent && !rightHasIndependent)
                 return -1;
-            if (r2 && !l2)
+            if (rightHasIndependent && !leftHasIndependent)
                 return 1;
 
             return right.Count.CompareTo(left.Count);
