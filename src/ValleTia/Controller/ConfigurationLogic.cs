@@ -2149,12 +2149,12 @@ namespace ValleTia.Controller
 				index4 = modelName.Length;
 			}
 
-			double sub = 0.3;
+			double valueToSubtract = 0.3;
 			if (string.Compare(trackName, "IRBT 4004", true) == 0)
 			{
-				sub = 0.1;
+				valueToSubtract = 0.1;
 			}
-			string length = Convert.ToString(Convert.ToDouble(modelName.Substring(index3, index4 - index3), CultureInfo.InvariantCulture) - sub, CultureInfo.InvariantCulture);
+			string length = Convert.ToString(Convert.ToDouble(modelName.Substring(index3, index4 - index3), CultureInfo.InvariantCulture) - valueToSubtract, CultureInfo.InvariantCulture);
 			return (length + " m");
 		}
 

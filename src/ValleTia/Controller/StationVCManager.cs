@@ -913,9 +913,9 @@ namespace ValleTia.Controller
                         else
                         {
                             //The library could not be found, look for it in LibraryTemplates.
-                            string dirition = Path.GetDirectoryName(libFile);
+                            string libraryDirectory = Path.GetDirectoryName(libFile);
 
-                            string strXmlLibTemplateFile = Path.Combine(dirition, "LibraryTemplates.xml");
+                            string strXmlLibTemplateFile = Path.Combine(libraryDirectory, "LibraryTemplates.xml");
                             if (File.Exists(strXmlLibTemplateFile))
                             {
                                 List<String> names = new List<String>();
@@ -941,7 +941,7 @@ namespace ValleTia.Controller
                                         {
                                             if (!Path.IsPathRooted(source))
                                             {
-                                                source = Path.Combine(dirition, source);
+                                                source = Path.Combine(libraryDirectory, source);
                                             }
                                             GetLibraryNames(source, libFile, ref names);
                                         }
@@ -949,7 +949,7 @@ namespace ValleTia.Controller
                                 }
                                 else
                                 {
-                                    GetLibraryNames(Path.Combine(dirition, "LibraryTemplates.xml"), libFile, ref names);
+                                    GetLibraryNames(Path.Combine(libraryDirectory, "LibraryTemplates.xml"), libFile, ref names);
                                 }
                                 
                                 // After an ordinal sort the last name is taken. For example,
