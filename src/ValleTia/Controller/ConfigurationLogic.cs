@@ -372,10 +372,10 @@ namespace ValleTia.Controller
 
 			robotWareVersions = Programs.ToArray();
 			paths = pathprograms.ToArray();
-			var val = new RWPaths();
-			val.paths = pathprograms;
-			val.RWversions = Programs;
-			_dicMediapoolsRWs[path] = val;
+			var rwPaths = new RWPaths();
+			rwPaths.paths = pathprograms;
+			rwPaths.RWversions = Programs;
+			_dicMediapoolsRWs[path] = rwPaths;
 		}
 
 		public MultiMoveOption GetMultiMoveOption()
@@ -1387,11 +1387,11 @@ namespace ValleTia.Controller
 				// signature at 0.
 				if (i == 0 && value > DriveModuleSignature)
 				{
-					DriveModuleSignature = (int)value;
+					DriveModuleSignature = value;
 				}
 				else if (i != 0 && value > ControlModuleSignature)
 				{
-					ControlModuleSignature = (int)value;
+					ControlModuleSignature = value;
 				}
 				pos1 = pos2 + 1;
 			}
@@ -1419,7 +1419,7 @@ namespace ValleTia.Controller
 											 : RobInstallOwner.SYS;
 			// The control module signature must fit a ushort, or Convert.ToUInt16 throws an
 			// OverflowException.
-			m_RobInstallMedia.GetVCKey((ushort)Convert.ToUInt16(signature), owner, out key); 
+			m_RobInstallMedia.GetVCKey(Convert.ToUInt16(signature), owner, out key); 
 		}
 
 		private int GetNoTasks()
@@ -2149,12 +2149,12 @@ namespace ValleTia.Controller
 				index4 = modelName.Length;
 			}
 
-			double sub = 0.3;
+			double valueToSubtract = 0.3;
 			if (string.Compare(trackName, "IRBT 4004", true) == 0)
 			{
-				sub = 0.1;
+				valueToSubtract = 0.1;
 			}
-			string length = Convert.ToString(Convert.ToDouble(modelName.Substring(index3, index4 - index3), CultureInfo.InvariantCulture) - sub, CultureInfo.InvariantCulture);
+			string length = Convert.ToString(Convert.ToDouble(modelName.Substring(index3, index4 - index3), CultureInfo.InvariantCulture) - valueToSubtract, CultureInfo.InvariantCulture);
 			return (length + " m");
 		}
 
@@ -2645,11 +2645,10 @@ namespace ValleTia.Controller
 			//e.g. IRB 2400+IRBT 6002+IRBP B CURVE
 			//then the VC cfg file will contain a "BaseFrameMovedBy" value
 			//To let the VC figure out the mounting we can use the same API as the VC CFG
-			//REF: ITP 14437
 		 
-			bool b = HandleBaseFrameMovedBy(cmIrc5Ctrl, VCHelper);
+			bool baseFrameMovedBySet = HandleBaseFrameMovedBy(cmIrc5Ctrl, VCHelper);
 			//BaseFrameMovedBy setup changes also require a restart.
-			bRestartNeeded = bRestartNeeded ? true : b;
+			bRestartNeeded = bRestartNeeded ? true : baseFrameMovedBySet;
 		}
 
 		/// <summary>
@@ -2912,19 +2911,19 @@ namespace ValleTia.Controller
 			// falls back to "IRB140" and "IRB140_02" does too.
 			if (new System.Text.RegularExpressions.Regex("(__[0-9][0-9])$").Match(modelName).Success)
 			{
-				string tmp = modelName.Substring(0, modelName.Length - 4);
-				if (GetMappingNode(string.Format(mappingType, tmp)) != null)
+				string strippedModelName = modelName.Substring(0, modelName.Length - 4);
+				if (GetMappingNode(string.Format(mappingType, strippedModelName)) != null)
 				{
-					modelName = tmp;
+					modelName = strippedModelName;
 					return true;
 				}
 			}
 			else if (new System.Text.RegularExpressions.Regex("(_[0-9][0-9])$").Match(modelName).Success)
 			{
-				string tmp = modelName.Substring(0, modelName.Length - 3);
-				if (GetMappingNode(string.Format(mappingType, tmp)) != null)
+				string strippedModelName = modelName.Substring(0, modelName.Length - 3);
+				if (GetMappingNode(string.Format(mappingType, strippedModelName)) != null)
 				{
-					modelName = tmp;
+					modelName = strippedModelName;
 					return true;
 				}
 			}
@@ -3000,12 +2999,12 @@ namespace ValleTia.Controller
 			{//seems this can be called at creation
 				return;
 			}
-			string String1 = string.Empty;
-			string String2 = string.Empty;
-			string String3 = string.Empty;
+			string title = string.Empty;
+			string type = string.Empty;
+			string buildTag = string.Empty;
 			m_RobInstallMedia.GetProgramInfo(out m_RwVersion.Major, out m_RwVersion.Minor,
 												out m_RwVersion.Rev, out m_RwVersion.Build,
-												out String1, out String2, out String3);
+												out title, out type, out buildTag);
 		}
 
 		private bool IsPaintSystem()

@@ -546,10 +546,10 @@ namespace ValleTia.Controller
           }
 
           // Read cross connection info
-          var or = await _conn.GetRetained().GetCfgType("EIO", "EIO_CROSS");
+          var crossConnCfg = await _conn.GetRetained().GetCfgType("EIO", "EIO_CROSS");
           // Cross connections are keyed by their resulting signal. The text shows how that signal
           // is produced.
-          Dictionary<string, string> crossConnDict = or != null ? or.Instances.ToDictionary(inst => inst["Res"], inst => ParseCrossConnection(inst)) : new Dictionary<string, string>();
+          Dictionary<string, string> crossConnDict = crossConnCfg != null ? crossConnCfg.Instances.ToDictionary(inst => inst["Res"], inst => ParseCrossConnection(inst)) : new Dictionary<string, string>();
 
           foreach (string s in names)
           {
@@ -944,7 +944,7 @@ namespace ValleTia.Controller
     /// </summary>
     private int GetNumIOsOfType(string type)
     {
-      int num = 0;
+      int count = 0;
       if (type == "VIRTUAL")
       {
         // We have to go through all io signals as there is no equivalant of retained config
@@ -956,7 +956,7 @@ namespace ValleTia.Controller
           else if (s.SignalType == IOSignalType.DigitalOutput || s.SignalType == IOSignalType.DigitalGroupOutput || s.SignalType == IOSignalType.AnalogOutput)
             numOutputs++;
         }
-        num = Math.Max(numInputs, numOutputs);
+        count = Math.Max(numInputs, numOutputs);
       }
       else
       {
@@ -965,10 +965,10 @@ namespace ValleTia.Controller
           // skip disabled unit
           if (s.Type.ToString() != type || !IsEnabled(s.Unit))
             continue;
-          ++num;
+          ++count;
         }
       }
-      return num;
+      return count;
     }
 
     private void comboBoxFilter_DropDown(object sender, EventArgs e)

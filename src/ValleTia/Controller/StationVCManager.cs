@@ -129,7 +129,7 @@ namespace ValleTia.Controller
                     string key = string.Format("SYNCLOGMSG_{0}", Enum.GetName(typeof(SyncLogMessageId), message.Id));
                     // Message ID 4057 uses its own resource key instead of the one built from the
                     // enum name.
-                    if ((int)message.Id == 4057) 
+                    if (message.Id == (int)SyncLogMessageId.IdentifierTooLong) 
                     {
                         key = "SYNCLOGMSG_IdentifierTooLong2";
                     }
@@ -534,14 +534,14 @@ namespace ValleTia.Controller
                         // Once an explicit mapping has failed, the advanced properties dialog is
                         // not shown again after this point.
                         advancedStartup = false;
-                        string str = ControllerResource.MAP_MECHUNIT_ERROR;
+                        string message = ControllerResource.MAP_MECHUNIT_ERROR;
                         // With exactly one mechanism the message names it. With several, a generic
                         // message is used because the one that failed is not tracked.
                         if (mechanismToMap.Length == 1)
                         {
-                            str = string.Format(ControllerResource.UNKNOWN_MECH, mechanismToMap[0]);
+                            message = string.Format(ControllerResource.UNKNOWN_MECH, mechanismToMap[0]);
                         }
-                        DialogResult dlgRes = MessageBox.Show(str, AppConfiguration.ApplicationName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
+                        DialogResult dlgRes = MessageBox.Show(message, AppConfiguration.ApplicationName, MessageBoxButtons.OKCancel, MessageBoxIcon.Warning);
                         if (dlgRes == DialogResult.OK)
                         {
                             MechanicalUnitPropertiesDialog muProperties = new MechanicalUnitPropertiesDialog(irc5Controller.SystemPath, true); //show
@@ -913,9 +913,9 @@ namespace ValleTia.Controller
                         else
                         {
                             //The library could not be found, look for it in LibraryTemplates.
-                            string dirition = Path.GetDirectoryName(libFile);
+                            string libraryDirectory = Path.GetDirectoryName(libFile);
 
-                            string strXmlLibTemplateFile = Path.Combine(dirition, "LibraryTemplates.xml");
+                            string strXmlLibTemplateFile = Path.Combine(libraryDirectory, "LibraryTemplates.xml");
                             if (File.Exists(strXmlLibTemplateFile))
                             {
                                 List<String> names = new List<String>();
@@ -941,7 +941,7 @@ namespace ValleTia.Controller
                                         {
                                             if (!Path.IsPathRooted(source))
                                             {
-                                                source = Path.Combine(dirition, source);
+                                                source = Path.Combine(libraryDirectory, source);
                                             }
                                             GetLibraryNames(source, libFile, ref names);
                                         }
@@ -949,7 +949,7 @@ namespace ValleTia.Controller
                                 }
                                 else
                                 {
-                                    GetLibraryNames(Path.Combine(dirition, "LibraryTemplates.xml"), libFile, ref names);
+                                    GetLibraryNames(Path.Combine(libraryDirectory, "LibraryTemplates.xml"), libFile, ref names);
                                 }
                                 
                                 // After an ordinal sort the last name is taken. For example,
@@ -958,7 +958,7 @@ namespace ValleTia.Controller
                                 names.Sort();
                                 if (names.Count > 0)
                                 {
-                                    libFile = (string)names[names.Count - 1];
+                                    libFile = names[names.Count - 1];
                                 }
                                 
                                 GraphicComponent component = GraphicComponent.ImportXml(strXmlLibTemplateFile,
@@ -1151,8 +1151,8 @@ namespace ValleTia.Controller
                 if ((m != null) && !(ContainerList.Contains(m)))
                 {
                     ContainerList.Add(m);
-                    string str = string.Format(ControllerResource.UNREFERENCED_MECHANISM, m.Name);
-                    DialogResult dr = MessageBox.Show(str, AppConfiguration.ApplicationName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
+                    string message = string.Format(ControllerResource.UNREFERENCED_MECHANISM, m.Name);
+                    DialogResult dr = MessageBox.Show(message, AppConfiguration.ApplicationName, MessageBoxButtons.YesNo, MessageBoxIcon.Question);
                     if (dr == DialogResult.No)
                     {
                         station.GraphicComponents.Remove(m);
@@ -1515,9 +1515,9 @@ namespace ValleTia.Controller
             // match without asking, whatever its old name was.
             if (nTaskStationCount == 1 && vcMotionTasks.Count == 1)
             {
-                if (irc5Controller.Tasks[0].Name != (string)vcMotionTasks[0])
+                if (irc5Controller.Tasks[0].Name != vcMotionTasks[0])
                 {
-                    RenameTask(irc5Controller.Tasks[0], (string)vcMotionTasks[0]);
+                    RenameTask(irc5Controller.Tasks[0], vcMotionTasks[0]);
                 }
             }
             else
@@ -1705,7 +1705,7 @@ namespace ValleTia.Controller
             {
                     // The keys are copied first, because StopSubscription removes entries from the
                     // table.
-                    List<RsIrc5Controller> controllerList = new List<RsIrc5Controller>((IEnumerable<RsIrc5Controller>)m_irc5ControllerToEventSinkTable.Keys);
+                    List<RsIrc5Controller> controllerList = new List<RsIrc5Controller>(m_irc5ControllerToEventSinkTable.Keys);
                     foreach (RsIrc5Controller irc5 in controllerList)
                     {
                         StopSubscription(irc5);
