@@ -81,13 +81,10 @@ namespace Controller
             int clave = 0;
             if (updateClave && this.IsAutomatico)
             {
-                if (this.IsAutomatico)
-                {
-                    TblControlClie tblControlClie = this.tblControlRepository.getTblControl();
-                    // The pre-increment changes the in-memory counter object as well; the stored
-                    // counter is only written later by tblControlRepository.update.
-                    clave = ++tblControlClie.Clave;
-                }
+                TblControlClie tblControlClie = this.tblControlRepository.getTblControl();
+                // The pre-increment changes the in-memory counter object as well; the stored
+                // counter is only written later by tblControlRepository.update.
+                clave = ++tblControlClie.Clave;
             }
             else
             {

@@ -65,12 +65,10 @@ namespace Controller {
         public int getClave(ProveedorErp proveedor,bool updateClave) {
             int clave = 0;
             if (updateClave && IsAutomatico) {  //Actualiza clave de proveedor
-                if (IsAutomatico) {
-                    var tblControl = tblControlRepository.getTblControl();
-                    // Increments the control counter in memory; it is only written back by
-                    // tblControlRepository.update in save.
-                    clave = tblControl.Clave += 1;
-                }
+                var tblControl = tblControlRepository.getTblControl();
+                // Increments the control counter in memory; it is only written back by
+                // tblControlRepository.update in save.
+                clave = tblControl.Clave += 1;
             } else { //toma clave actual
                 int.TryParse(proveedor.CLAVE.Trim(),out clave);
             }
