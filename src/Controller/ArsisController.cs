@@ -92,9 +92,11 @@ namespace Controller
 
 
                 // The matching sale must be on the same ticket and barcode, with at least as many
-                // units as the return, and must not be the return line itself. If none exists
-                // posPositivo is null and the next line throws.
+                // units as the return, and must not be the return line itself. A return without
+                // one is left out of netting.
                 PosVsSae posPositivo = posTicket.Where(g => g.BarCode == posNegativo.BarCode && g.Unit >= posNegativo.Unit && g.ID != posNegativo.ID).FirstOrDefault();
+                if (posPositivo == null)
+                    continue;
                 result += String.Format("Positivo a recalcular: TicketId: {0}--BarCode: {1}--Precio Anterior: {2}--Unit: {3}\n", posPositivo.TicketID, posPositivo.BarCode, posPositivo.DiscountPrice, posPositivo.Unit);
 
 
@@ -314,14 +316,14 @@ namespace Controller
                         ProductoRemision nPoductoRemision = ProductoRemision.getFrom(partida, nRemision, nEsquema, ultimoMovimientoKardex, ++claveRenglon, almacen);
 
                         Kardex k = Kardex.getFrom(partida, ultimoMovimientoKardex, folioRemision.NextFolio(), control.UltimoFolioKardex, almacen);
-                        KardexSae7 ks = FactoryFacturaRemisionService.getKardexVA(k);
-
-                        historialMinveRepository.save(ks);
-
                         k.Fecha = fechaDoc;
                         // The kardex row records stock after this line is deducted, so rows for
                         // one product show a running balance.
                         k.Existencia = productoEditado.EXIST;
+                        KardexSae7 ks = FactoryFacturaRemisionService.getKardexVA(k);
+
+                        historialMinveRepository.save(ks);
+
                         partida.Inve.FCH_ULTVTA = fechaDoc.ToShortDateString();
                         result = result && kardexRepository.save(k);
                         result = result && productoRemisionRepository.Save(nPoductoRemision);
