@@ -216,9 +216,9 @@ namespace Controller
             // and number are left empty when the payee is not found.
             QBAccount account = repository.getAccountBy(cuentaAgrupada);
             poliza.Tipo = "1";
-            // Checks are labelled with the deposit document and poliza types.
-            poliza.TipoDocumento = "RECORDSDEPOSIT";
-            poliza.TipoPoliza = "Ingreso";
+            // Checks are paid out, so they are expense entries.
+            poliza.TipoDocumento = "CHECK";
+            poliza.TipoPoliza = "Egreso";
             poliza.TxnId = qbCheck.TxnID;
             poliza.ListId = qbCheck.PayeeRefId;
             poliza.NombreCuenta = account?.Nombre ?? "";
@@ -256,8 +256,8 @@ namespace Controller
             };
             QBAccount account = repository.getAccountBy(cuentaAgrupada);
             poliza.Tipo = "1";
-            poliza.TipoDocumento = "RECORDSDEPOSIT";
-            poliza.TipoPoliza = "Ingreso";
+            poliza.TipoDocumento = "BILLPAYMENTCHECK";
+            poliza.TipoPoliza = "Egreso";
             poliza.TxnId = qbBillPaymentCheck.TxnID;
             poliza.ListId = qbBillPaymentCheck.PayeeRefId;
             poliza.NombreCuenta = account?.Nombre ?? "";
