@@ -53,7 +53,7 @@ namespace Controller.Tests
 		}
 
 		[Fact]
-		public void Move_along_path_is_offered_only_while_simulating_and_refused_for_a_program_with_errors()
+		public void Move_along_path_is_offered_only_while_no_simulation_runs_and_refused_for_a_program_with_errors()
 		{
 			NewRobot(out RsIrc5Controller ctrl);
 			var path = new RsPathProcedure("Path_10") { ModuleName = "Module1" };
@@ -61,17 +61,17 @@ namespace Controller.Tests
 			ctrl.GetControllerConnection().Rapid.ProgramErrors["T_ROB1"] = new RobRapidError { SyntaxError = true };
 			Selection.SelectedObjects.Add(path);
 			var move = CommandBarButton.FromID("MoveAlongPathProcedure");
-			Assert.False(move.UpdateUI().Enabled);
 			try
 			{
 				Simulator.Start();
-				Assert.True(move.UpdateUI().Enabled);
-				RobotStations.Run(move.Execute());
+				Assert.False(move.UpdateUI().Enabled);
 			}
 			finally
 			{
 				Simulator.Stop();
 			}
+			Assert.True(move.UpdateUI().Enabled);
+			RobotStations.Run(move.Execute());
 
 			Assert.Contains(Logger.Messages, m => m.Text.EndsWith(string.Format(ControllerResource.TASK_RAPID_SYNTAX_ERRORS, "T_ROB1")));
 		}

@@ -26,14 +26,14 @@ namespace ValleTia.Controller
 
         /// <summary>
         /// A command is enabled only for an object that resolves to a task in a started IRC5
-        /// controller with a mechanism. By default a simulation must also be running or paused;
+        /// controller with a mechanism. By default no simulation may be running or paused;
         /// JumpHome passes false to skip that.
         /// </summary>
         private static bool EnableCommandForObject(ProjectObject projectObject, bool checkSimulating = true)
         {
             if (projectObject == null)
                 return false;
-            if (checkSimulating && Simulator.State != SimulationState.Running && Simulator.State != SimulationState.Paused)
+            if (checkSimulating && (Simulator.State == SimulationState.Running || Simulator.State == SimulationState.Paused))
                 return false;
             RsTask taskObject = GetTask(projectObject);
             if (taskObject == null || !IsValidController(taskObject) || !IsValidMechanismInTask(taskObject))
