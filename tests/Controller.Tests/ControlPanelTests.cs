@@ -25,7 +25,7 @@ namespace Controller.Tests
 		}
 
 		[Fact]
-		public void Command_opens_the_small_panel_on_the_controller_and_its_button_resets_an_emergency_stop()
+		public void Command_opens_the_small_panel_on_the_controller_and_its_button_resets_an_emergency_stop_and_releases_the_enabling_device()
 		{
 			Host.NewStation(out RsIrc5Controller c);
 			var vc = WindowSteps.StartVc(c);
@@ -41,6 +41,12 @@ namespace Controller.Tests
 				vc.SetEmergencyStop(1);
 				var button = WindowSteps.Field<Button>(panel, "m_buttonMultiUse");
 				Assert.Equal(ControllerResource.EmergencyStopReset, button.Text);
+				button.PerformClick();
+				Assert.Equal(LgVCState.lgVCState_MotorsOff, vc.GetControllerState());
+
+				WindowSteps.Field<RadioButton>(panel, "m_radioButtonModeManual").PerformClick();
+				vc.SetMotorsOn(1);
+				Assert.Equal(ControllerResource.DeviceRelease, button.Text);
 				button.PerformClick();
 				Assert.Equal(LgVCState.lgVCState_MotorsOff, vc.GetControllerState());
 			}

@@ -373,7 +373,7 @@ namespace ValleTia.Controller
                             // the enabling device.
                             if (!this.m_radioButtonModeAuto.Checked)
                             {
-                                this.m_buttonMultiUse.Text = ControllerResource.DeviceEnable;
+                                this.m_buttonMultiUse.Text = ControllerResource.DeviceRelease;
                                 break;
                             }
                             this.m_buttonMultiUse.Text = ControllerResource.PushMotorsButton;
@@ -382,7 +382,7 @@ namespace ValleTia.Controller
                         case LgVCState.LgVCState_Disabled:
                             if (!this.m_radioButtonModeAuto.Checked)
                             {
-                                this.m_buttonMultiUse.Text = ControllerResource.DeviceRelease;
+                                this.m_buttonMultiUse.Text = ControllerResource.DeviceEnable;
                                 break;
                             }
                             this.m_buttonMultiUse.Text = ControllerResource.PushMotorsButton;
