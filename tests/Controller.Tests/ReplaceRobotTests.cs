@@ -187,7 +187,7 @@ namespace Controller.Tests
 				"<LibraryTypes xmlns=\"" + ns + "\"><Group>" +
 				"<LibraryType caption=\"IRB 2600\"><Variant>IRB2600_12_165.rslib</Variant><Variant>IRB2600_12_165.rslib;IRB4600_40_255.rslib</Variant></LibraryType>" +
 				"<LibraryType caption=\"Missing\"><Variant>IRB9999.rslib</Variant></LibraryType>" +
-				"<Library include=\"Arms\\*.rslib\" exclude=\"*_old.rslib\"/>" +
+				"<Library include=\"Gone\\*.rslib\"/><Library include=\"Arms\\*.rslib\" exclude=\"*_old.rslib\"/>" +
 				"</Group><Include source=\"Paint.xml\"/></LibraryTypes>");
 			File.WriteAllText(Path.Combine(dir, "Paint.xml"),
 				"<LibraryTypes xmlns=\"" + ns + "\"><Group><LibraryType caption=\"IRB 5500\"><Variant>IRB5500.rslib</Variant></LibraryType></Group></LibraryTypes>");

@@ -86,8 +86,9 @@ namespace ValleTia.Controller
                     // The include is split at its last backslash. The folder part is resolved
                     // against the directory of this XML file, and the file part is used as the
                     // search pattern. With no backslash, the pattern is searched in that directory
-                    // itself.
-                    var files = Directory.GetFiles(lastSlash == -1 ? libraryComponentsDir : Path.GetFullPath(Path.Combine(libraryComponentsDir, include.Substring(0, lastSlash))), include.Substring(lastSlash + 1));
+                    // itself. A folder missing on this installation gives no files.
+                    var includeDir = lastSlash == -1 ? libraryComponentsDir : Path.GetFullPath(Path.Combine(libraryComponentsDir, include.Substring(0, lastSlash)));
+                    var files = Directory.Exists(includeDir) ? Directory.GetFiles(includeDir, include.Substring(lastSlash + 1)) : new string[0];
                     // The exclude patterns are separated by semicolons. '*' becomes \w* and '.' is
                     // matched literally, case-insensitive. Since the regexes are not anchored, a
                     // match anywhere in the file name excludes the file.
