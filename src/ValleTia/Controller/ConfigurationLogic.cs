@@ -1712,6 +1712,9 @@ namespace ValleTia.Controller
 				//trying to add option that has been 
 				//renamed/or deleted from this release/or not supported
 			}
+			// An option missing from this release's tree is not found, and is left unset.
+			if (parentNode == null)
+				return;
 			XmlNodeList nodeList = parentNode.ChildNodes;
 			XmlNode myNode = null;
 			foreach (XmlNode n in nodeList)
