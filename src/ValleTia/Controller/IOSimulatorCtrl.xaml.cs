@@ -126,7 +126,8 @@ namespace ValleTia.Controller
                 }
 
                 // UpdateSignals is async void and runs only until its first pending await, so the
-                // signal list may still be filling when the lines below run.
+                // signal list may still be filling when the lines below run. It rebuilds the unit
+                // choices once the list is filled.
                 this.UpdateSignals();
 
                 // Set up and enable/disable controls only valid for IRC5 systems
@@ -221,6 +222,14 @@ namespace ValleTia.Controller
                 // In an async void method an uncaught exception goes to the dispatcher, so
                 // everything is caught and logged.
                 ApplicationLogger.LogException(e);
+            }
+            finally
+            {
+                // The unit choices are built again from the signals now loaded.
+                if (this.selectedSystem is RsIrc5Controller && this._cboFilterType.SelectedIndex == 0)
+                {
+                    this._cboFilterType_SelectionChanged(this._cboFilterType, null);
+                }
             }
         }
 
@@ -324,7 +333,7 @@ namespace ValleTia.Controller
             }
         }
 
-        private void _cboFilterType_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private async void _cboFilterType_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             this._cboFilterItem.Items.Clear();
             // The cast expects a controller to be selected; this combo is enabled only for one.
@@ -338,12 +347,17 @@ namespace ValleTia.Controller
                     break;
                 case 1:
                     this._cboFilterItem.IsEnabled = true;
-                    // Result waits synchronously for the retained configuration. Only signals of
-                    // types DigitalOutputAnalog and DigitalInputAnalog are listed.
-                    this._cboFilterItem.Items.AddRange(
-                        conn.GetRetained().IOConfiguration.Result.Signals.Where(s =>
-                        s.Type == RobIOSignalType.DigitalOutputAnalog || s.Type == RobIOSignalType.DigitalInputAnalog)
-                        .Select(s => s.Name).ToArray());
+                    // The retained configuration is awaited, and a controller that is not
+                    // connected lists nothing. Only signals of types DigitalOutputAnalog and
+                    // DigitalInputAnalog are listed.
+                    if (conn != null && conn.IsConnected)
+                    {
+                        this._cboFilterItem.Items.AddRange(
+                            (await conn.GetRetained().IOConfiguration).Signals.Where(s =>
+                            s.Type == RobIOSignalType.DigitalOutputAnalog || s.Type == RobIOSignalType.DigitalInputAnalog)
+                            .Select(s => s.Name).ToArray());
+                    }
+
                     break;
                 case 2:
                     this._cboFilterItem.IsEnabled = true;
